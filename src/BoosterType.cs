@@ -1,0 +1,8 @@
+public enum BoosterType
+{
+    /// <summary>
+    /// Store is 0 and Chest is 1.
+    /// </summary>
+    Store,
+    Chest
+}

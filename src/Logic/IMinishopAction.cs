@@ -1,0 +1,10 @@
+namespace Logic
+{
+    /// <summary>
+    /// Implementers supply one parameterless run call with no result.
+    /// </summary>
+    public interface IMinishopAction
+    {
+        void run();
+    }
+}

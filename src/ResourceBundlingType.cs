@@ -1,0 +1,5 @@
+public enum ResourceBundlingType
+{
+    StartingBundle,
+    AdditionalBundle
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+using Common.Utils;
+using EtherGUI;
+using Common.Logger;
+
+/// <summary>
+/// Text list used as a log view; it adds no behaviour of its own.
+/// </summary>
+public class UILogWindow : UITextList
+{
+}

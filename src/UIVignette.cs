@@ -1,0 +1,9 @@
+using UnityEngine;
+
+
+/// <summary>
+/// Window type with no added behaviour.
+/// </summary>
+public class UIVignette : UIWindow
+{
+}

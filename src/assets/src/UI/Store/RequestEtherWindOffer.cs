@@ -1,0 +1,9 @@
+namespace assets.src.UI.Store
+{
+	/// <summary>
+	/// No members.
+	/// </summary>
+	internal class RequestEtherWindOffer
+	{
+	}
+}

@@ -1,0 +1,4 @@
+/// <summary>
+/// Handlers can change the limit through the ref parameter.
+/// </summary>
+public delegate void countdownTimerDelegate(ref float limit);
