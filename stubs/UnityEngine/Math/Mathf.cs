@@ -6,10 +6,8 @@ namespace UnityEngine
     public static class Mathf
     {
         public const float PI = (float)Math.PI;
-        public const float Infinity = float.PositiveInfinity;
         public const float Deg2Rad = PI / 180f;
         public const float Rad2Deg = 180f / PI;
-        public static readonly float Epsilon = float.Epsilon;
 
         public static float Sin(float f) { return (float)Math.Sin(f); }
         public static float Cos(float f) { return (float)Math.Cos(f); }
@@ -21,6 +19,17 @@ namespace UnityEngine
         public static float Min(float a, float b) { return a < b ? a : b; }
         public static int Min(int a, int b) { return a < b ? a : b; }
         public static float Max(float a, float b) { return a > b ? a : b; }
+
+        // Largest of the values; 0 when there are none.
+        public static float Max(params float[] values)
+        {
+            if (values.Length == 0)
+                return 0f;
+            float m = values[0];
+            for (int i = 1; i < values.Length; i++)
+                m = Max(m, values[i]);
+            return m;
+        }
         public static int Max(int a, int b) { return a > b ? a : b; }
         public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
         public static int RoundToInt(float f) { return (int)Math.Round(f, MidpointRounding.ToEven); }
@@ -31,7 +40,7 @@ namespace UnityEngine
         public static int Clamp(int value, int min, int max) { return value < min ? min : value > max ? max : value; }
         public static float Clamp01(float value) { return Clamp(value, 0f, 1f); }
         public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
-        public static float Repeat(float t, float length) { return Clamp(t - (float)Math.Floor(t / length) * length, 0f, length); }
+        static float Repeat(float t, float length) { return Clamp(t - (float)Math.Floor(t / length) * length, 0f, length); }
 
         public static float DeltaAngle(float current, float target)
         {
@@ -43,7 +52,7 @@ namespace UnityEngine
 
         public static bool Approximately(float a, float b)
         {
-            return Abs(b - a) < Max(1e-6f * Max(Abs(a), Abs(b)), Epsilon * 8f);
+            return Abs(b - a) < Max(1e-6f * Max(Abs(a), Abs(b)), float.Epsilon * 8f);
         }
     }
 }
