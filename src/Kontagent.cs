@@ -4,7 +4,7 @@ using System.Text;
 using System.IO;
 using UnityEngine;
 using EVDEFEN.Kontagent;
-using Spark;
+using static Spark;
 using Testing;
 
 

@@ -1,6 +1,6 @@
 using System;
 using Common;
-using Spark;
+using static Spark;
 using UnityEngine;
 
 /// <summary>

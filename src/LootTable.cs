@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Common;
 using MongoDB.Bson.Serialization.Attributes;
-using Spark;
+using static Spark;
 
 /// <summary>
 /// Серверная таблица лута.

@@ -1,6 +1,6 @@
 using System;
 using MongoDB.Bson.Serialization.Attributes;
-using Spark;
+using static Spark;
 
 /// <summary>
 /// Серверный класс, хранящий указанную сущность и ее вероятность выпадения в лутовой таблице.

@@ -1,5 +1,5 @@
 using MongoDB.Bson.Serialization.Attributes;
-using Spark;
+using static Spark;
 
 /// <summary>
 /// Stored reward record; unknown fields in stored documents are skipped when read.

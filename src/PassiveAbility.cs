@@ -1,7 +1,7 @@
 using System;
 using Veltelix.BattleLogic;
 using JsonFx.Json;
-using Spark;
+using static Spark;
 using SharedTypes;
 using Veltelix.Common;
 using Veltelix.Battle;

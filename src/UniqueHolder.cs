@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization.Attributes;
-using Spark;
+using static Spark;
 
 #if SERVER_LOGIC
 [BsonDiscriminator(Required = true)]

@@ -10,7 +10,7 @@ using Veltelix.BattleLogic;
 using Veltelix.Battle;
 using Ether.Events;
 using SharedTypes;
-using Spark;
+using static Spark;
 
 /// <summary>
 /// Persisted collection of a player's units; three-slot deck of collection ids; lazily validated on

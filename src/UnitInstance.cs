@@ -5,7 +5,7 @@ using System.Text;
 using Veltelix.BattleLogic;
 using Eo;
 using MongoDB.Bson.Serialization.Attributes;
-using Spark;
+using static Spark;
 using Veltelix.Common;
 using System.Linq;
 using JsonFx.Json;

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using ProtoBuf;
 using SharedTypes;
-using Spark;
+using static Spark;
 
 namespace Ether
 {

@@ -5,7 +5,7 @@ using System.IO;
 using MongoDB.Bson.Serialization.Attributes;
 using MongoDB.Bson;
 using Common;
-using Spark;
+using static Spark;
 
 namespace SharedTypes
 {

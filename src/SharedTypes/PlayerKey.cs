@@ -1,5 +1,5 @@
 using System;
-using Spark;
+using static Spark;
 using MongoDB.Bson.Serialization.Attributes;
 
 namespace SharedTypes

@@ -1,4 +1,4 @@
-using Spark;
+using static Spark;
 using MongoDB.Bson.Serialization.Attributes;
 
 namespace SharedTypes

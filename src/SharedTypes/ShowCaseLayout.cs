@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization.Attributes;
-using Spark;
+using static Spark;
 
 namespace SharedTypes
 {

@@ -1,6 +1,6 @@
 namespace SharedTypes
 {
-    using Spark;
+    using static Spark;
     using MongoDB.Bson.Serialization.Attributes;
   
    

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization.Attributes;
-using Spark;
+using static Spark;
 using SharedExtentions;
 
 namespace SharedTypes

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Spark;
+using static Spark;
 
 using WorldGridSharedTypes;
 

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Linq;
 
-using Spark;
+using static Spark;
 
 using WorldGridSharedTypes;
 

@@ -13,7 +13,7 @@ using Common.Logger.Writers;
 
 using Eocamp.MetagameLocation;
 
-using Spark;
+using static Spark;
 
 namespace WorldGridLogic {
     /// <summary>

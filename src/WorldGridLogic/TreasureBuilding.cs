@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-using Spark;
+using static Spark;
 
 using WorldGridSharedTypes;
 

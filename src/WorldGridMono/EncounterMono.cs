@@ -2,7 +2,7 @@ using System;
 
 using UnityEngine;
 
-using Spark;
+using static Spark;
 
 using Common.Logger;
 using Common.Logger.Printers;

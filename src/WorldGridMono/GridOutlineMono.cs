@@ -2,7 +2,7 @@ using Eocamp.MetagameLocation;
 
 using UnityEngine;
 
-using Spark;
+using static Spark;
 
 using Common.Logger;
 using Common.Logger.Writers;
