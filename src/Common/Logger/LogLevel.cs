@@ -1,0 +1,12 @@
+namespace Common.Logger
+{
+
+public enum LogLevel
+{
+    Debug,
+    Info,
+    Warn,
+    Error
+}
+
+}
