@@ -1,0 +1,283 @@
+// Stand-in for the game engine (a host program, not rebuilt): written from the game's callers.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+
+namespace UnityEngine
+{
+    /// <summary>
+    /// Object.Instantiate: copies an object with its children and components. A script's serialized fields
+    /// (public or [SerializeField]) are copied, the engine's own parts copy all they hold, and references to
+    /// objects inside the copied hierarchy are pointed at their copies.
+    /// </summary>
+    internal static class Cloner
+    {
+        const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+        const int MaxDepth = 7;
+
+        internal static Object Clone(Object original, Vector3? position, Quaternion? rotation, Transform parent)
+        {
+            if (!original)
+                throw new ArgumentException("The Object you want to instantiate is null.");
+            GameObject go = original as GameObject;
+            Component comp = original as Component;
+            if (go == null && comp != null)
+                go = comp.gameObject;
+            if (go != null)
+            {
+                Dictionary<Object, Object> map = new Dictionary<Object, Object>(ReferenceComparer.Instance);
+                List<KeyValuePair<Component, Component>> pairs = new List<KeyValuePair<Component, Component>>();
+                GameObject copy = CopyObject(go, map, pairs);
+                copy.name = go.name + "(Clone)";
+                foreach (KeyValuePair<Component, Component> p in pairs)
+                    CopyComponent(p.Key, p.Value, map);
+                Place(go.transform, copy.transform, position, rotation, parent);
+                foreach (KeyValuePair<Component, Component> p in pairs)
+                    if (!p.Value.m_destroyed)
+                        Engine.OnComponentAdded(p.Value);
+                return comp != null ? map[comp] : copy;
+            }
+            Object clone = CopyAsset(original);
+            clone.name = original.name + "(Clone)";
+            if (clone is ScriptableObject)
+                ScriptableObject.Created((ScriptableObject)clone);
+            return clone;
+        }
+
+        static GameObject CopyObject(GameObject src, Dictionary<Object, Object> map, List<KeyValuePair<Component, Component>> pairs)
+        {
+            GameObject dst = new GameObject(src.name);
+            dst.tag = src.tag;
+            dst.layer = src.layer;
+            dst.isStatic = src.isStatic;
+            dst.hideFlags = src.hideFlags;
+            dst.m_activeSelf = src.m_activeSelf;
+            map[src] = dst;
+            map[src.transform] = dst.transform;
+            pairs.Add(new KeyValuePair<Component, Component>(src.transform, dst.transform));
+            foreach (Component c in src.m_components)
+            {
+                if (c is Transform || c.m_destroyed)
+                    continue;
+                Component d = (Component)Activator.CreateInstance(c.GetType(), true);
+                dst.AttachComponent(d);
+                map[c] = d;
+                pairs.Add(new KeyValuePair<Component, Component>(c, d));
+            }
+            foreach (Transform child in src.transform.m_children)
+            {
+                if (child.gameObject.m_destroyed)
+                    continue;
+                GameObject childCopy = CopyObject(child.gameObject, map, pairs);
+                childCopy.transform.m_parent = dst.transform;
+                dst.transform.m_children.Add(childCopy.transform);
+            }
+            return dst;
+        }
+
+        static void Place(Transform src, Transform dst, Vector3? position, Quaternion? rotation, Transform parent)
+        {
+            if (parent != null)
+            {
+                dst.m_parent = parent;
+                parent.m_children.Add(dst);
+            }
+            else if (src.parent != null)
+            {
+                dst.localPosition = src.position;
+                dst.localRotation = src.rotation;
+                dst.localScale = src.lossyScale;
+            }
+            if (position.HasValue)
+                dst.position = position.Value;
+            if (rotation.HasValue)
+                dst.rotation = rotation.Value;
+        }
+
+        static void CopyComponent(Component src, Component dst, Dictionary<Object, Object> map)
+        {
+            Transform t = src as Transform;
+            if (t != null)
+            {
+                Transform d = (Transform)dst;
+                d.localPosition = t.localPosition;
+                d.localRotation = t.localRotation;
+                d.localScale = t.localScale;
+                return;
+            }
+            Behaviour b = src as Behaviour;
+            if (b != null)
+                ((Behaviour)dst).m_enabled = b.m_enabled;
+            dst.hideFlags = src.hideFlags;
+            CopyFields(src, dst, src.GetType(), map, 0);
+        }
+
+        /// <summary>Copies the fields each class declares, up to the engine's base classes.</summary>
+        static void CopyFields(object src, object dst, Type type, Dictionary<Object, Object> map, int depth)
+        {
+            for (Type t = type; t != null && t != typeof(object) && !IsCoreType(t); t = t.BaseType)
+            {
+                bool engineType = t.Assembly == typeof(Object).Assembly;
+                foreach (FieldInfo f in t.GetFields(Fields))
+                {
+                    if (f.IsLiteral)
+                        continue;
+                    if (engineType)
+                    {
+                        f.SetValue(dst, CopyHeld(f.GetValue(src), map));
+                        continue;
+                    }
+                    if (!IsSerialized(f))
+                        continue;
+                    f.SetValue(dst, CopySerialized(f.GetValue(src), f.FieldType, map, depth));
+                }
+            }
+        }
+
+        static bool IsCoreType(Type t)
+        {
+            return t == typeof(Object) || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour)
+                || t == typeof(ScriptableObject) || t == typeof(Transform);
+        }
+
+        static bool IsSerialized(FieldInfo f)
+        {
+            if (f.IsStatic || f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false))
+                return false;
+            if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true))
+                return false;
+            return IsSerializableType(f.FieldType);
+        }
+
+        static bool IsSerializableType(Type t)
+        {
+            if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t))
+                return true;
+            if (t.IsArray)
+                return t.GetArrayRank() == 1 && IsSerializableType(t.GetElementType());
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+                return IsSerializableType(t.GetGenericArguments()[0]);
+            if (t.Assembly == typeof(Object).Assembly && t.IsValueType)
+                return true;
+            return t.IsDefined(typeof(SerializableAttribute), false) && !t.IsAbstract && !t.IsInterface && !typeof(Delegate).IsAssignableFrom(t)
+                && !t.IsGenericTypeDefinition && !typeof(IDictionary).IsAssignableFrom(t);
+        }
+
+        /// <summary>A script's serialized value: objects inside the copy are remapped, lists and serializable classes copied.</summary>
+        static object CopySerialized(object value, Type declared, Dictionary<Object, Object> map, int depth)
+        {
+            if (value == null)
+                return null;
+            Object o = value as Object;
+            if (!ReferenceEquals(o, null))
+                return Remap(o, map);
+            Type type = value.GetType();
+            if (type.IsPrimitive || type.IsEnum || value is string)
+                return value;
+            if (depth >= MaxDepth)
+                return null;
+            Array array = value as Array;
+            if (array != null)
+            {
+                Type element = type.GetElementType();
+                Array copy = Array.CreateInstance(element, array.Length);
+                for (int i = 0; i < array.Length; i++)
+                    copy.SetValue(CopySerialized(array.GetValue(i), element, map, depth + 1), i);
+                return copy;
+            }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                Type element = type.GetGenericArguments()[0];
+                IList list = (IList)Activator.CreateInstance(type);
+                foreach (object item in (IList)value)
+                    list.Add(CopySerialized(item, element, map, depth + 1));
+                return list;
+            }
+            if (type.Assembly == typeof(Object).Assembly && type.IsValueType)
+                return value;
+            object made = New(type);
+            CopyFields(value, made, type, map, depth + 1);
+            return made;
+        }
+
+        /// <summary>A value an engine part holds: objects are remapped, arrays and lists copied, the rest kept.</summary>
+        static object CopyHeld(object value, Dictionary<Object, Object> map)
+        {
+            if (value == null)
+                return null;
+            Object o = value as Object;
+            if (!ReferenceEquals(o, null))
+                return Remap(o, map);
+            Array array = value as Array;
+            if (array != null)
+            {
+                Array copy = (Array)array.Clone();
+                for (int i = 0; i < copy.Length; i++)
+                    copy.SetValue(CopyHeld(copy.GetValue(i), map), i);
+                return copy;
+            }
+            Type type = value.GetType();
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                IList list = (IList)Activator.CreateInstance(type);
+                foreach (object item in (IList)value)
+                    list.Add(CopyHeld(item, map));
+                return list;
+            }
+            return value;
+        }
+
+        static Object Remap(Object o, Dictionary<Object, Object> map)
+        {
+            Object mapped;
+            return map.TryGetValue(o, out mapped) ? mapped : o;
+        }
+
+        static object New(Type type)
+        {
+            if (type.IsValueType || type.GetConstructor(Fields & ~BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null) == null)
+                return RuntimeHelpers.GetUninitializedObject(type);
+            return Activator.CreateInstance(type, true);
+        }
+
+        /// <summary>A copy of an object outside the scene (a ScriptableObject, a material, a mesh...).</summary>
+        static Object CopyAsset(Object original)
+        {
+            Type type = original.GetType();
+            Object copy;
+            if (type.GetConstructor(Fields & ~BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null) != null)
+                copy = (Object)Activator.CreateInstance(type, true);
+            else
+            {
+                copy = (Object)RuntimeHelpers.GetUninitializedObject(type);
+                copy.m_instanceId = Object.s_nextInstanceId++;
+                Engine.Register(copy);
+            }
+            if (original is ScriptableObject)
+                CopyFields(original, copy, type, new Dictionary<Object, Object>(ReferenceComparer.Instance), 0);
+            else
+                for (Type t = type; t != null && t != typeof(Object); t = t.BaseType)
+                    foreach (FieldInfo f in t.GetFields(Fields))
+                        if (!f.IsLiteral && !f.IsStatic)
+                            f.SetValue(copy, CopyHeld(f.GetValue(original), new Dictionary<Object, Object>(ReferenceComparer.Instance)));
+            return copy;
+        }
+
+        sealed class ReferenceComparer : IEqualityComparer<Object>
+        {
+            internal static readonly ReferenceComparer Instance = new ReferenceComparer();
+
+            public bool Equals(Object x, Object y)
+            {
+                return ReferenceEquals(x, y);
+            }
+
+            public int GetHashCode(Object o)
+            {
+                return RuntimeHelpers.GetHashCode(o);
+            }
+        }
+    }
+}

@@ -1,0 +1,547 @@
+// Stand-in for the game engine (a host program, not rebuilt): written from the game's callers.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    /// <summary>
+    /// The host's handle on the engine stand-in: it steps frames (Step), loads scenes through a hook the host
+    /// sets (SceneLoader), and holds the folders the engine's data calls use. It keeps every live object of the
+    /// scene and runs the scripts' messages, coroutines, delayed calls and destruction in the engine's order.
+    /// </summary>
+    public static class Engine
+    {
+        // --- settings -------------------------------------------------------------------------
+
+        /// <summary>Seconds a frame lasts when Step is called without a time.</summary>
+        public static float DefaultDeltaTime = 1f / 30f;
+
+        /// <summary>Called by Application.LoadLevel / LoadLevelAdditive (and their async forms) with the scene's name; the host builds the scene's objects in it.</summary>
+        public static Action<string> SceneLoader;
+
+        /// <summary>The scenes of the build, in order: their index is the level number (Application.loadedLevel, LoadLevel(int)).</summary>
+        public static readonly List<string> Scenes = new List<string>();
+
+        /// <summary>Application.persistentDataPath (PlayerPrefs live here too): env GAME_PERSISTENT_DATA_PATH, else a folder under the system temp folder.</summary>
+        public static string PersistentDataPath = Setting("GAME_PERSISTENT_DATA_PATH", "persistent");
+
+        /// <summary>Application.temporaryCachePath: env GAME_TEMPORARY_CACHE_PATH, else a folder under the system temp folder.</summary>
+        public static string TemporaryCachePath = Setting("GAME_TEMPORARY_CACHE_PATH", "cache");
+
+        /// <summary>Application.dataPath: env GAME_DATA_PATH, else a folder under the system temp folder.</summary>
+        public static string DataPath = Setting("GAME_DATA_PATH", "data");
+
+        /// <summary>The folder Resources.Load looks in: env GAME_RESOURCES_PATH, else "Resources" under DataPath.</summary>
+        public static string ResourcesPath = Environment.GetEnvironmentVariable("GAME_RESOURCES_PATH") ?? Path.Combine(DataPath, "Resources");
+
+        static string Setting(string variable, string folder)
+        {
+            string value = Environment.GetEnvironmentVariable(variable);
+            if (!string.IsNullOrEmpty(value))
+                return value;
+            return Path.Combine(Path.GetTempPath(), "GameEngine", folder);
+        }
+
+        /// <summary>Application.platform: env GAME_PLATFORM (a RuntimePlatform name), else the player of this machine's system.</summary>
+        public static RuntimePlatform Platform = PlatformSetting();
+
+        static RuntimePlatform PlatformSetting()
+        {
+            RuntimePlatform p;
+            if (Enum.TryParse(Environment.GetEnvironmentVariable("GAME_PLATFORM") ?? "", out p))
+                return p;
+            if (OperatingSystem.IsWindows())
+                return RuntimePlatform.WindowsPlayer;
+            if (OperatingSystem.IsMacOS())
+                return RuntimePlatform.OSXPlayer;
+            return RuntimePlatform.LinuxPlayer;
+        }
+
+        /// <summary>Application.isPlaying: true while a host runs the game.</summary>
+        public static bool IsPlaying = true;
+
+        /// <summary>Called by Application.OpenURL with the address, where the host has a browser to hand it to.</summary>
+        public static Action<string> UrlOpener;
+
+        /// <summary>Every address Application.OpenURL was given.</summary>
+        public static readonly List<string> OpenedUrls = new List<string>();
+
+        /// <summary>Set by Application.Quit; the host stops stepping when it sees it.</summary>
+        public static bool QuitRequested { get; private set; }
+
+        /// <summary>Set by Debug.Break in the editor; Step does nothing while it is set.</summary>
+        public static bool Paused;
+
+        // --- objects --------------------------------------------------------------------------
+
+        static readonly List<GameObject> s_gameObjects = new List<GameObject>();
+        static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
+        static readonly List<WeakReference<Object>> s_others = new List<WeakReference<Object>>();
+        static int s_othersPruneAt = 1024;
+
+        internal static void Register(Object o)
+        {
+            if (o is GameObject || o is Component)
+                return;
+            s_others.Add(new WeakReference<Object>(o));
+            if (s_others.Count >= s_othersPruneAt)
+            {
+                s_others.RemoveAll(w => { Object t; return !w.TryGetTarget(out t) || t.m_destroyed; });
+                s_othersPruneAt = Math.Max(1024, s_others.Count * 2);
+            }
+        }
+
+        internal static void AddGameObject(GameObject go)
+        {
+            s_gameObjects.Add(go);
+        }
+
+        internal static IEnumerable<GameObject> GameObjects()
+        {
+            foreach (GameObject go in s_gameObjects.ToArray())
+                if (!go.m_destroyed)
+                    yield return go;
+        }
+
+        /// <summary>Live objects of a type: scene objects (active ones unless asked), then other objects when all are asked for or the type is a ScriptableObject.</summary>
+        internal static IEnumerable<Object> SceneObjects(Type type, bool all)
+        {
+            foreach (GameObject go in GameObjects())
+            {
+                if (!all && !go.activeInHierarchy)
+                    continue;
+                if (type.IsInstanceOfType(go))
+                    yield return go;
+                foreach (Component c in go.m_components.ToArray())
+                    if (!c.m_destroyed && type.IsInstanceOfType(c))
+                        yield return c;
+            }
+            if (!all && !typeof(ScriptableObject).IsAssignableFrom(type))
+                yield break;
+            foreach (WeakReference<Object> w in s_others.ToArray())
+            {
+                Object o;
+                if (w.TryGetTarget(out o) && !o.m_destroyed && type.IsInstanceOfType(o))
+                    yield return o;
+            }
+        }
+
+        internal static Type FindType(string className)
+        {
+            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type t = a.GetType(className, false);
+                if (t != null)
+                    return t;
+            }
+            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type[] types;
+                try
+                {
+                    types = a.GetTypes();
+                }
+                catch (ReflectionTypeLoadException e)
+                {
+                    types = e.Types;
+                }
+                foreach (Type t in types)
+                    if (t != null && t.Name == className && typeof(Component).IsAssignableFrom(t))
+                        return t;
+            }
+            Debug.LogError("Can't add component '" + className + "' because such a class doesn't exist!");
+            return null;
+        }
+
+        // --- life of scripts ------------------------------------------------------------------
+
+        /// <summary>A component was added to an object: a script gets Awake and OnEnable if the object is active.</summary>
+        internal static void OnComponentAdded(Component c)
+        {
+            MonoBehaviour mb = c as MonoBehaviour;
+            if (mb == null)
+                return;
+            s_behaviours.Add(mb);
+            if (mb.m_gameObject.activeInHierarchy)
+                Activate(mb);
+        }
+
+        static void Activate(MonoBehaviour mb)
+        {
+            if (!mb.m_awoken)
+            {
+                mb.m_awoken = true;
+                Messages.Call(mb, "Awake");
+            }
+            if (mb.m_enabled && !mb.m_onEnableCalled && !mb.m_destroyed && mb.m_gameObject.activeInHierarchy)
+            {
+                mb.m_onEnableCalled = true;
+                Messages.Call(mb, "OnEnable");
+            }
+        }
+
+        static void Deactivate(MonoBehaviour mb)
+        {
+            if (!mb.m_onEnableCalled)
+                return;
+            mb.m_onEnableCalled = false;
+            Messages.Call(mb, "OnDisable");
+        }
+
+        /// <summary>An object's own active state or its parent changed; wasActive is whether it was active in the hierarchy before.</summary>
+        internal static void OnHierarchyActiveChanged(Transform t, bool wasActive)
+        {
+            bool isActive = t.gameObject.activeInHierarchy;
+            if (isActive == wasActive)
+                return;
+            foreach (Transform d in t.SelfAndDescendants())
+            {
+                GameObject go = d.gameObject;
+                foreach (Component c in go.m_components.ToArray())
+                {
+                    MonoBehaviour mb = c as MonoBehaviour;
+                    if (mb == null || mb.m_destroyed)
+                        continue;
+                    if (isActive)
+                    {
+                        if (go.activeInHierarchy)
+                            Activate(mb);
+                    }
+                    else
+                    {
+                        Deactivate(mb);
+                        StopCoroutines(mb, x => true);
+                    }
+                }
+            }
+        }
+
+        internal static void OnBehaviourEnabledChanged(Behaviour b)
+        {
+            MonoBehaviour mb = b as MonoBehaviour;
+            if (mb == null || mb.m_destroyed || mb.m_gameObject == null || !mb.m_gameObject.activeInHierarchy)
+                return;
+            if (mb.m_enabled)
+                Activate(mb);
+            else
+                Deactivate(mb);
+        }
+
+        static List<MonoBehaviour> LiveBehaviours()
+        {
+            s_behaviours.RemoveAll(b => b.m_destroyed);
+            return new List<MonoBehaviour>(s_behaviours);
+        }
+
+        /// <summary>Sends a message to every live script of active objects (OnApplicationPause, OnLevelWasLoaded, ...).</summary>
+        internal static void SendToAll(string message, object value)
+        {
+            foreach (MonoBehaviour mb in LiveBehaviours())
+                if (!mb.m_destroyed && mb.m_gameObject.activeInHierarchy)
+                    Messages.Call(mb, message, value);
+        }
+
+        // --- destruction ----------------------------------------------------------------------
+
+        struct PendingDestroy
+        {
+            public Object target;
+            public float time;
+        }
+
+        static readonly List<PendingDestroy> s_pendingDestroy = new List<PendingDestroy>();
+
+        internal static void ScheduleDestroy(Object obj, float delay)
+        {
+            s_pendingDestroy.Add(new PendingDestroy { target = obj, time = Time.time + Math.Max(0f, delay) });
+        }
+
+        internal static void DestroyNow(Object obj)
+        {
+            if (obj.m_destroyed)
+                return;
+            GameObject go = obj as GameObject;
+            if (go != null)
+            {
+                List<Transform> all = new List<Transform>(go.transform.SelfAndDescendants());
+                foreach (Transform t in all)
+                    foreach (Component c in t.gameObject.m_components.ToArray())
+                        if (c is MonoBehaviour)
+                            Deactivate((MonoBehaviour)c);
+                foreach (Transform t in all)
+                    foreach (Component c in t.gameObject.m_components.ToArray())
+                        if (c is MonoBehaviour)
+                            EndBehaviour((MonoBehaviour)c);
+                if (go.transform.parent != null)
+                    go.transform.parent.m_children.Remove(go.transform);
+                foreach (Transform t in all)
+                {
+                    t.gameObject.DestroyObject();
+                    s_gameObjects.Remove(t.gameObject);
+                }
+                return;
+            }
+            Component comp = obj as Component;
+            if (comp != null && comp.m_gameObject != null)
+            {
+                if (comp is Transform)
+                {
+                    Debug.LogError("Can't destroy Transform component of '" + comp.name + "'. If you want to destroy the game object, please call 'Destroy' on the game object instead.", comp);
+                    return;
+                }
+                MonoBehaviour mb = comp as MonoBehaviour;
+                if (mb != null)
+                {
+                    Deactivate(mb);
+                    EndBehaviour(mb);
+                }
+                comp.m_gameObject.m_components.Remove(comp);
+            }
+            obj.DestroyObject();
+        }
+
+        static void EndBehaviour(MonoBehaviour mb)
+        {
+            if (mb.m_destroyed)
+                return;
+            StopCoroutines(mb, x => true);
+            CancelInvokes(mb, null);
+            if (mb.m_awoken)
+                Messages.Call(mb, "OnDestroy");
+            StopCoroutines(mb, x => true);
+            CancelInvokes(mb, null);
+        }
+
+        static void RunPendingDestroys()
+        {
+            if (s_pendingDestroy.Count == 0)
+                return;
+            List<PendingDestroy> due = new List<PendingDestroy>();
+            float now = Time.time;
+            s_pendingDestroy.RemoveAll(p =>
+            {
+                if (p.time > now)
+                    return false;
+                due.Add(p);
+                return true;
+            });
+            foreach (PendingDestroy p in due)
+                DestroyNow(p.target);
+        }
+
+        // --- coroutines -----------------------------------------------------------------------
+
+        static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
+
+        internal static void AddCoroutine(Coroutine c)
+        {
+            s_coroutines.Add(c);
+        }
+
+        internal static void RemoveCoroutine(Coroutine c)
+        {
+            s_coroutines.Remove(c);
+        }
+
+        internal static void StopCoroutines(MonoBehaviour owner, Predicate<Coroutine> which)
+        {
+            foreach (Coroutine c in s_coroutines.ToArray())
+                if (ReferenceEquals(c.m_owner, owner) && which(c))
+                    c.Stop();
+        }
+
+        static void StepCoroutines(Predicate<Coroutine> due)
+        {
+            foreach (Coroutine c in s_coroutines.ToArray())
+                if (!c.m_done && due(c))
+                    c.Resume();
+        }
+
+        // --- delayed calls --------------------------------------------------------------------
+
+        sealed class PendingInvoke
+        {
+            public MonoBehaviour target;
+            public string method;
+            public float time;
+            public float repeatRate;
+        }
+
+        static readonly List<PendingInvoke> s_invokes = new List<PendingInvoke>();
+
+        internal static void AddInvoke(MonoBehaviour target, string method, float delay, float repeatRate)
+        {
+            s_invokes.Add(new PendingInvoke { target = target, method = method, time = Time.time + delay, repeatRate = repeatRate });
+        }
+
+        internal static void CancelInvokes(MonoBehaviour target, string method)
+        {
+            s_invokes.RemoveAll(i => ReferenceEquals(i.target, target) && (method == null || i.method == method));
+        }
+
+        internal static bool IsInvoking(MonoBehaviour target, string method)
+        {
+            return s_invokes.Exists(i => ReferenceEquals(i.target, target) && (method == null || i.method == method));
+        }
+
+        static void RunInvokes()
+        {
+            float now = Time.time;
+            foreach (PendingInvoke i in s_invokes.ToArray())
+            {
+                if (i.time > now || !s_invokes.Contains(i))
+                    continue;
+                if (i.target.m_destroyed)
+                {
+                    s_invokes.Remove(i);
+                    continue;
+                }
+                if (i.repeatRate > 0f)
+                    i.time += i.repeatRate;
+                else
+                    s_invokes.Remove(i);
+                if (Messages.Has(i.target.GetType(), i.method))
+                    Messages.Call(i.target, i.method);
+                else
+                    Debug.LogError("Trying to Invoke method: " + i.target.GetType().Name + "." + i.method + " couldn't be called.", i.target);
+            }
+        }
+
+        // --- scenes ---------------------------------------------------------------------------
+
+        sealed class PendingLoad
+        {
+            public string name;
+            public bool additive;
+            public AsyncOperation operation;
+        }
+
+        static readonly List<PendingLoad> s_pendingLoads = new List<PendingLoad>();
+
+        internal static string s_loadedLevelName = "";
+        internal static int s_loadedLevel = -1;
+
+        /// <summary>Queues a scene load; it happens at the end of the frame, as the engine does it.</summary>
+        internal static AsyncOperation QueueLoad(string name, bool additive)
+        {
+            AsyncOperation op = new AsyncOperation();
+            s_pendingLoads.Add(new PendingLoad { name = name, additive = additive, operation = op });
+            return op;
+        }
+
+        static void RunPendingLoads()
+        {
+            while (s_pendingLoads.Count > 0)
+            {
+                PendingLoad load = s_pendingLoads[0];
+                s_pendingLoads.RemoveAt(0);
+                if (!load.additive)
+                    foreach (GameObject go in GameObjects())
+                        if (go.transform.parent == null && !go.m_dontDestroyOnLoad)
+                            DestroyNow(go);
+                if (SceneLoader == null)
+                    Debug.LogError("Level '" + load.name + "' couldn't be loaded: no scene loader is set (Engine.SceneLoader).");
+                else
+                {
+                    try
+                    {
+                        SceneLoader(load.name);
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogException(e);
+                    }
+                }
+                int index = Scenes.IndexOf(load.name);
+                if (!load.additive)
+                {
+                    s_loadedLevelName = load.name;
+                    s_loadedLevel = index;
+                    Time.OnLevelLoaded();
+                }
+                load.operation.Complete();
+                SendToAll("OnLevelWasLoaded", index);
+            }
+        }
+
+        // --- the frame ------------------------------------------------------------------------
+
+        /// <summary>Steps one frame of DefaultDeltaTime seconds.</summary>
+        public static void Step()
+        {
+            Step(DefaultDeltaTime);
+        }
+
+        /// <summary>
+        /// Steps one frame of the given seconds (before Time.timeScale): Start for new scripts, FixedUpdate for each
+        /// fixed step that fits, Update, due Invokes, coroutines, LateUpdate, end-of-frame coroutines, due Destroys,
+        /// then queued scene loads.
+        /// </summary>
+        public static void Step(float deltaTime)
+        {
+            if (Paused)
+                return;
+            Time.Advance(deltaTime);
+
+            foreach (MonoBehaviour mb in LiveBehaviours())
+                if (!mb.m_started && !mb.m_destroyed && mb.isActiveAndEnabled)
+                {
+                    mb.m_started = true;
+                    Messages.Call(mb, "Start");
+                }
+
+            while (Time.BeginFixedStep())
+            {
+                foreach (MonoBehaviour mb in LiveBehaviours())
+                    if (mb.m_started && !mb.m_destroyed && mb.isActiveAndEnabled)
+                        Messages.Call(mb, "FixedUpdate");
+                StepCoroutines(c => c.m_wait == Coroutine.Wait.FixedUpdate);
+                Time.EndFixedStep();
+            }
+
+            foreach (MonoBehaviour mb in LiveBehaviours())
+                if (mb.m_started && !mb.m_destroyed && mb.isActiveAndEnabled)
+                    Messages.Call(mb, "Update");
+
+            RunInvokes();
+
+            int frame = Time.frameCount;
+            float now = Time.time;
+            StepCoroutines(c =>
+                (c.m_wait == Coroutine.Wait.NextFrame && frame >= c.m_resumeFrame)
+                || (c.m_wait == Coroutine.Wait.Seconds && frame >= c.m_resumeFrame && now >= c.m_resumeTime)
+                || (c.m_wait == Coroutine.Wait.Async && c.m_async.IsDone));
+
+            foreach (MonoBehaviour mb in LiveBehaviours())
+                if (mb.m_started && !mb.m_destroyed && mb.isActiveAndEnabled)
+                    Messages.Call(mb, "LateUpdate");
+
+            StepCoroutines(c => c.m_wait == Coroutine.Wait.EndOfFrame);
+
+            RunPendingDestroys();
+            RunPendingLoads();
+        }
+
+        /// <summary>Tells every script the application went to the background (true) or came back (false): OnApplicationPause.</summary>
+        public static void SetApplicationPaused(bool paused)
+        {
+            SendToAll("OnApplicationPause", paused);
+        }
+
+        /// <summary>Tells every script the application got or lost the focus: OnApplicationFocus.</summary>
+        public static void SetApplicationFocus(bool focus)
+        {
+            SendToAll("OnApplicationFocus", focus);
+        }
+
+        internal static void Quit()
+        {
+            if (QuitRequested)
+                return;
+            QuitRequested = true;
+            SendToAll("OnApplicationQuit", null);
+        }
+    }
+}
