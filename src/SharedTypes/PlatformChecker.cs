@@ -11,22 +11,15 @@ namespace SharedTypes
         /// Android is GOOGLE and iPhone is IOS; any other platform counts as OTHER, which needs
         /// both bits, so only data marked for every platform is shown there.
         /// </summary>
-        public static SupportedPlatform currentPlatform
-        {
-            get
-            {
-                switch (Application.platform)
-                {
-                    case RuntimePlatform.Android: return SupportedPlatform.GOOGLE;
-                    case RuntimePlatform.IPhonePlayer: return SupportedPlatform.IOS;
-                    default: return SupportedPlatform.OTHER;
-                }
-            }
-        }
-
         public static bool isCurrentPlatformSupported(SupportedPlatform platforms)
         {
-            SupportedPlatform current = currentPlatform;
+            SupportedPlatform current;
+            switch (Application.platform)
+            {
+                case RuntimePlatform.Android: current = SupportedPlatform.GOOGLE; break;
+                case RuntimePlatform.IPhonePlayer: current = SupportedPlatform.IOS; break;
+                default: current = SupportedPlatform.OTHER; break;
+            }
             return (platforms & current) == current;
         }
     }
