@@ -129,9 +129,19 @@ namespace EVDEFEN.Kontagent
                     data.AddEtherWindReward(((EtherWindGoods)goods).count);
                     eventName = "WindBought";
                 }
+                else if (goods is JokerPackageGoods)
+                {
+                    data.AddJokerReward(((JokerPackageGoods)goods).jokerCount);
+                    eventName = "JokerBought";
+                }
+                else if (goods is HonorPackageGoods)
+                {
+                    data.Get()["honorReward"] = ((HonorPackageGoods)goods).honorCount.ToString();
+                    eventName = "HonorBought";
+                }
                 else
                 {
-                    eventName = "GoodsBought";
+                    continue;
                 }
                 SendEvent(eventName, data.Get());
             }
