@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Eo;
 using Veltelix.Common;
 
 [Serializable]

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ether.Events;
-using SharedConsts;
+using static SharedConsts;
 
 /// <summary>
 /// Lazily created singleton, not thread-safe; InitEvents must run before any achievement event is

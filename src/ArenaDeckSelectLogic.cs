@@ -1,7 +1,6 @@
 using System;
 using Common;
 using Veltelix.Battle;
-using ZipCompression;
 using SharedTypes;
 using Logic;
 using Veltelix.BattleLogic;

@@ -1,7 +1,6 @@
 using Veltelix.BattleLogic;
 using Audio;
 using SharedTypes;
-using Eo;
 using Veltelix.Battle;
 using UnityEngine;
 using EtherGUI;

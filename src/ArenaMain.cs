@@ -5,7 +5,6 @@ using System.Linq;
 
 using UnityEngine;
 
-using GameCore;
 using Veltelix.Battle;
 using Veltelix.BattleLogic;
 using Veltelix.Common;

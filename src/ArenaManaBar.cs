@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using Eo;
-using Eo.Graphics;
 using Veltelix.BattleLogic;
 
 public class ArenaManaBar : UIForm

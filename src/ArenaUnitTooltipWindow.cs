@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-using Eo;
 using Veltelix.Battle;
-using Eo.Graphics;
-using Eo.UserProfiles;
 
 public class ArenaUnitTooltipWindow : UIWindow
 {

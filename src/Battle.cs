@@ -10,9 +10,10 @@ using EtherGUI;
 using Ether;
 using Ether.Events;
 using Audio;
-using Kontagent;
+using static Kontagent;
 using Logic;
 using SharedTypes;
+using BattleType = Veltelix.Battle.BattleType;
 
 using Debug=UnityEngine.Debug;
 

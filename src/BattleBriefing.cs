@@ -8,7 +8,6 @@ using Logic;
 using Veltelix.Common;
 using Veltelix.BattleLogic;
 using Audio;
-using Veltelix.BattleLogic.Impl.Core;
 using Ether;
 using System.Collections.Generic;
 using Debug = UnityEngine.Debug;

@@ -1,5 +1,4 @@
 using System;
-using Veltelix.Common.TextStorage;
 using Veltelix.Battle;
 using UnityEngine;
 using Logic;

@@ -1,5 +1,5 @@
 using System;
-using Veltelix.Common.TextStorage;
+using static Veltelix.Common.TextStorage;
 using Veltelix.Battle;
 using Ether;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Veltelix.Common.TextStorage;
 using Veltelix.Battle;
 using UnityEngine;
 using LogicEvents = Ether.Events;

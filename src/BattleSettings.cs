@@ -1,10 +1,9 @@
-using Eo;
 using Veltelix.Battle;
 using Veltelix.BattleLogic;
 using Veltelix.Effects;
 using System;
 using System.Collections.Generic;
-using TgTween;
+using static TgTween;
 using UnityEngine;
 
 public class BattleSettings : ScriptableObject {

@@ -1,8 +1,6 @@
 using Veltelix.Battle;
 using Veltelix.BattleLogic;
 using Veltelix.Common;
-using Veltelix.UI;
-using PlayerData;
 using Veltelix;
 using Common.Logger;
 using Social;

@@ -1,6 +1,5 @@
 using Veltelix.BattleLogic;
 using UnityEngine;
-using GameDataEditor;
 
 public class BattleTopPanelTooltip : UIWindow {
     #region Methods

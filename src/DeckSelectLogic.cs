@@ -1,8 +1,6 @@
 using Common;
 using Veltelix.Battle;
 using Veltelix.Common;
-using ZipCompression;
-using GameServer;
 using SharedTypes;
 
 /// <summary>

@@ -1,5 +1,3 @@
-using EtherWorld.Behaviours;
-using EoUI;
 using Data;
 using Veltelix.Common;
 using EtherGUI;

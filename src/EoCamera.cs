@@ -2,8 +2,6 @@ using System;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Data.MetagameData;
-using IntentConfig = Data.MetagameData.IntentConfig;
 
 public class EoCamera : MonoBehaviour {
 
@@ -613,8 +611,8 @@ public class EoCamera : MonoBehaviour {
   }
 
   private void MetagameCamUpdate() {
-    enableMovement = Ether.EtherWorldInput.mode == IntentConfig.eMode.DEFAULT &&
-                     !Ether.EtherWorldInput.cameraLocked;
+    enableMovement = MetagameLocation.InputMode == WorldGrid.WorldGridCore.InputMode.ON &&
+                     !GameTutorial.CameraLocked;
   }
 
   void LateUpdate() {

@@ -5,17 +5,11 @@ using Common;
 using DebugUtils;
 using UnityEngine;
 using SharedTypes;
-using DataTypes;
 using Data;
-using GUITypes;
 using Render;
-using Rounds;
-using Store;
 using Logic;
-using Ether.GridsGenerator.BossLevel;
 using Ether;
 using Ether.Events;
-using Eo;
 using Veltelix.Battle;
 using WorldGridSharedTypes;
 

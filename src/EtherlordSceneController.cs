@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Extensions;
-using Keys;
 using Veltelix.Common;
 
 using Common;

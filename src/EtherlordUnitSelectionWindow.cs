@@ -1,8 +1,5 @@
-using EtherEditorTools.Storage;
-using EtherEditorTools.Tools.BattleSimulator.Serialization;
 using UnityEngine;
 using Extensions;
-using Observer;
 
 /// <summary>
 /// Deck window handling drag-to-swap between scene cells and opening the unit picker on a cell tap.

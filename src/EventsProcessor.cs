@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.ExceptionServices;
 using Logic;
-using SharedConsts;
+using static SharedConsts;
 using SharedTypes;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Veltelix.Common;
-using Ether.States;
 
 public class ExcellentFusionDialog : UIWindow
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-using GameCore;
 using Ether;
 using EtherGUI;
 using Extensions;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Data;
 using Extensions;
-using GarbageCollector;
 using Veltelix.Battle;
 using Veltelix.BattleLogic;
 using System;

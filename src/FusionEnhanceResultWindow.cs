@@ -5,7 +5,6 @@ using UnityEngine;
 
 using Audio;
 using Extensions;
-using TgTools.Tweener;
 
 using Gui;
 

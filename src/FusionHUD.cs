@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Ether.Events;
-using Eo;
 using Veltelix.Common;
 using UnityEngine;
 using Object = UnityEngine.Object;

@@ -4,11 +4,8 @@ using System;
 using UnityEngine;
 using Common;
 using Veltelix.Common;
-using ZipCompression;
-using GameServer;
 using SharedTypes;
 using Logic;
-using ValterenGUI;
 
 /// <summary>
 /// Bottom button bar of the fusion screen; the same apply and back buttons serve two states, and

@@ -1,22 +1,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Game.Tweening;
 using UnityEngine;
 using Ether;
-using Ether.Network.Common;
-using Ether.Network.Client;
-using Game.Unit;
-using Ether.Network.Packets;
-using Ether.Network.Packets.Client;
-using Ether.Network.Packets.Server;
-using Ether.Database;
-using Ether.Logic.Card;
-using Game.Camera;
 using Holoville.HOTween;
 using Logic;
 using Raven;
-using Player = Game.Player;
 
 /// <summary>
 /// Scene controller for the fusion screen: the base unit sits in cell 0, donors take the cells

@@ -7,17 +7,12 @@ using EtherGUI;
 
 using Common;
 using Veltelix.Common;
-using Eo.EtherMachine;
 using Veltelix.BattleLogic;
-using Veltelix.Common.Data;
 
-using Ether.Common;
 
-using EtherTween;
 
 using Audio;
 
-using MgStaticData = EtherMachine.MgStaticData;
 
 public class FusionSelectLogic : SelectLogicBase
 {

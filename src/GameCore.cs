@@ -7,29 +7,18 @@ using UnityEngine;
 using AndroidUtils;
 
 using JsonFx.Json;
-using ChatProtocol;
 using Logic;
 using Data;
 using Audio;
-using Stream_Project;
 using DebugUtils;
 using Ether;
-using Ether.Audio.Unity;
-using Ether.Network.Common;
-using Ether.Network.Packets;
 using eu.outerspace.Trade.CommunityTradeInterface;
-using TradeProto;
-using PlaygroundGoodsGroup;
-using MissionActivationInterface;
 using Common;
 using Common.Logger;
 
 using Veltelix.BattleLogic;
-using Eo.UI;
 using Veltelix.Battle;
 using Veltelix.Common;
-using Eo.Resources;
-using Eo.Exceptions;
 
 //
 // Global game settings

@@ -6,7 +6,6 @@ using ProtoBuf;
 using UnityEngine;
 using SharedTypes;
 using Logic;
-using Common.Helpers;
 
 /// <summary>
 /// Both Unity serialization and protobuf-net read this type. Protobuf field numbers must stay

@@ -1,17 +1,12 @@
 using UnityEngine;
-using Ether.Network;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using EtherLogic = Ether.Logic;
-using FriendDevelopment;
 using ProtoBuf;
 using TableSerializer;
 using System;
 using Veltelix.BattleLogic;
-using Ether.Utils.Json;
 using JsonFx.Json;
 using System.Linq;
-using Logic = Ether.Logic;
 
 /// <summary>
 /// One mission's settings, loaded from storage by Id. The ProtoMember tags below are the binary

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Collections.ObjectModel;
 using System;
-using LandscapeSceafeExport;
-using GameMath.Smooth;
 
 using ProtoBuf;
 using Buff = System.Int32;

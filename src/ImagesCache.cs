@@ -8,7 +8,6 @@ using UnityEngine;
 using System;
 using System.IO;
 using Logic;
-using Midworld;
 using SharedTypes;
 
 public class ImageInfo

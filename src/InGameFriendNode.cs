@@ -1,6 +1,4 @@
 using UnityEngine;
-using brimenixCommon;
-using brimenix.ScrollList;
 using Extensions;
 
 /// <summary>

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using SharedTypes;
-using SharedConsts;
+using static SharedConsts;
 
 /// <summary>
 /// Lazily created single proxy for the Info service.

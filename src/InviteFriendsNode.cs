@@ -1,10 +1,7 @@
 using UnityEngine;
-using brimenix.ScrollList;
-using brimenixCommon;
 using System;
 using System.Linq;
 using Extensions;
-using Common.TextTokens;
 
 /// <summary>
 /// Reward row whose button is hidden, claimable or shown as accepted, depending on the invite count

@@ -5,7 +5,7 @@ using Common;
 using ProtoBuf;
 using SharedTypes;
 using UnityEngine;
-using UserData;
+using static UserData;
 
 [System.Serializable]
 [ProtoContract]

@@ -1,7 +1,6 @@
 using Data;
 using Ether.Events;
-using GameCore;
-using UI;
+using static GameCore;
 using UnityEngine;
 
 /// <summary>

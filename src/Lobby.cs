@@ -5,19 +5,12 @@ using Common;
 using Common.Logger;
 using Data;
 using Veltelix.Common;
-using Ether.Commands;
-using Ether.Data;
 using Ether.Events;
-using Ether.Logic;
-using Ether.Quests;
-using Ether.Shops;
-using SeaBattleLogic;
 using SharedTypes;
 using Logic;
 using Testing;
 using UnityEngine;
 using gmtool;
-using Eo.Ab;
 
 /// <summary>
 /// Lobby scene entry point: on start it validates or resets the saved mission, loads extra bundles,

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using SharedConsts;
+using static SharedConsts;
 using SharedTypes;
 using IO = System.IO;
 

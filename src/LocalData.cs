@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using SharedTypes;
 using UnityEngine;
-using SharedConsts;
+using static SharedConsts;
 using IO    = System.IO;
 
 /// <summary>

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Common.Service;
 using Veltelix.Common;
-using Veltelix.Common.Extensions;
 using UnityEngine;
 
 [AddComponentMenu("NGUI/Custom/Localized Label")]

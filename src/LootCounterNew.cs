@@ -4,7 +4,6 @@ using MongoDB.Bson.Serialization.Attributes;
 using MongoDB.Bson.Serialization.IdGenerators;
 using Spark;
 using SharedTypes;
-using SharedExtentions;
 
 [BsonIgnoreExtraElements]
 #if SERVER_LOGIC

@@ -7,7 +7,6 @@ using Audio;
 using Common;
 using Common.Logger;
 using UnityEngine;
-using Common.BitmapMeshTextLib;
 using Veltelix.Common;
 using WorldGridMono;
 using SharedTypes;

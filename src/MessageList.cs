@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using brimenix.ScrollList;
 using UnityEngine;
 using Common.Logger;
 

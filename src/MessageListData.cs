@@ -1,4 +1,3 @@
-using brimenix.ScrollList;
 
 /// <summary>
 /// Row data wrapping one mailbox entry.

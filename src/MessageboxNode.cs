@@ -1,6 +1,4 @@
 using UnityEngine;
-using brimenix.ScrollList;
-using brimenixCommon;
 using Veltelix.Common;
 
 /// <summary>

@@ -7,9 +7,6 @@ using Logic;
 using Veltelix.Common;
 
 using Common.Logger;
-using Game;
-using UnityTools;
-using UnityTools.GUI;
 using EtherGUI;
 
 public class MetagameBottomPanel : UIWindow

@@ -2,7 +2,6 @@ using System;
 
 using UnityEngine;
 
-using UnityTools.GUI;
 
 [RequireComponent(typeof(BoxCollider))]
 public class MetagameBottomPanelButton : UIForm

@@ -5,8 +5,6 @@ using Logic;
 using Ether;
 using UnityEngine;
 using EtherGUI;
-using Ether.Entities;
-using Ether.EntityEffects;
 using Testing;
 
 /// <summary>

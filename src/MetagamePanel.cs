@@ -2,23 +2,11 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Ether;
-using Logic.EtherService;
 using Audio;
-using Ether.Network;
-using Ether.Network.Packets;
 using Extensions;
-using Game.UI.NotificationCenter;
-using InfoCommunication;
 using JsonFx.Json;
 using UnityEngine;
-using UIMessagesTable = Ether.UIMessagesTable;
-using Kontagent;
-using PlayerInfo = Logic.PlayerInfo;
-using GameEventManager = Logic.GameEventManager;
-using BlockMonsterCollision = Logic.BlockMonsterCollision;
-using MonsterView = Logic.MonsterView;
-using BlockMonsterImpactCalculation = Logic.BlockMonsterImpactCalculation;
-using FieldGridInfoProvider = WorldGrid.FieldGridInfoProvider;
+using static Kontagent;
 
 public class MetagamePanel : UIWindow
 {

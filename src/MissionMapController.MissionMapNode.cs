@@ -1,7 +1,6 @@
 using System.Collections;
 
 using UnityEngine;
-using Observer;
 
 using Extensions;
 using Veltelix.Common;

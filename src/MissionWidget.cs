@@ -1,7 +1,5 @@
 using UnityEngine;
 using System;
-using UserData;
-using BgoUI;
 using Extensions;
 
 /// <summary>

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Veltelix.Battle;
 using Audio;
-using Eo.GameMeta;
-using Eo.GameMeta.ModelViewing;
 
 /// <summary>
 /// Developer window for previewing unit models. It owns a camera and an ArenaMain object for as

@@ -1,5 +1,5 @@
 using System;
-using SharedConsts;
+using static SharedConsts;
 using SharedTypes;
 
 /// <summary>

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using SharedTypes;
-using SharedConsts;
+using static SharedConsts;
 
 
 /// <summary>

@@ -1,11 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Mg.MgCommands;
 using JsonFx.Json;
 using Extensions;
-using Game.Mg.Systems.UserFusionTopList.Behavior;
-using Eo.Utils.Diagnostics;
 
 /// <summary>
 /// List row with a small panel and an expanded panel, animating height and alpha between them.

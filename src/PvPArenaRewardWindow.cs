@@ -4,8 +4,6 @@ using UnityEngine;
 using Veltelix.Common;
 using Logic;
 using SharedTypes;
-using UserData;
-using Utils;
 
 /// <summary>
 /// Shows the league name, icon and reward summary for a ranked season, and hands the packages on to

@@ -4,13 +4,10 @@ using System.Collections.Generic;
 
 using UnityEngine;
 using Veltelix.Common;
-using Events;
 using Logic;
-using SharedConsts;
+using static SharedConsts;
 using SharedTypes;
-using UserData;
-using UserStats;
-using Utils;
+using static UserData;
 
 /// <summary>
 /// Arena screen with four modes (battle, local, global and friends' leaderboards), kept current by

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
 using SharedTypes;
-using SharedConsts;
+using static SharedConsts;
 
 
 /// <summary>

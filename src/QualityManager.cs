@@ -3,18 +3,11 @@ using System.Collections.Generic;
 using Social;
 using SharedTypes;
 using Ether.Events;
-using FacebookSSO.Api;
 using System;
-using EtherLogin;
 using Logic;
 using PixelsoftGames.PSLoader;
 using TeamUtility.IO;
-using MH = Common.ClassMessageHandler;
 using Common;
-using EtherProfile;
-using Ether.Utility;
-using SharedConsts;
-using SharedConsts.ServerErrors;
 
 /// <summary>
 /// Chooses graphics features per device by matching the reported device model against a fixed

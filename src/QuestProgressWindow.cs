@@ -4,7 +4,6 @@ using UnityEngine;
 
 using Common;
 using Ether;
-using NGUIControls;
 
 /// <summary>
 /// Summary window for a quest's goals and ether reward; shown content comes from _questInstance.

@@ -1,6 +1,5 @@
 using Veltelix.Common;
 using Logic;
-using Midworld;
 using SharedTypes;
 using System;
 using System.Collections;

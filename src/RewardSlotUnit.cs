@@ -1,8 +1,5 @@
 using UnityEngine;
 
-using GButton = GameButton;
-using GameLocalization;
-using ClientShared.Locale;
 
 public class RewardSlotUnit : UIForm {
     [SerializeField]

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Common;
 using Veltelix.Battle;
-using ZipCompression;
 using SharedTypes;
 using Veltelix.BattleLogic;
 

@@ -4,7 +4,6 @@ using MongoDB.Bson;
 using MongoDB.Bson.Serialization.Attributes;
 using Spark;
 using SharedTypes;
-using SharedExtentions;
 
 [BsonIgnoreExtraElements]
 #if SERVER_LOGIC

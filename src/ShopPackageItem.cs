@@ -3,7 +3,6 @@ using Veltelix.Common;
 using Ether.Events;
 using EtherGUI;
 using Logic;
-using Logic.Metagame;
 using SharedTypes;
 using UnityEngine;
 

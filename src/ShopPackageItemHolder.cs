@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Veltelix.Common;
-using Eo.Utility;
 using UnityEngine;
 
 

@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Collections.Generic;
 using Common;
-using GameCore;
 using SharedTypes;
 using UnityEngine;
 using Logic;

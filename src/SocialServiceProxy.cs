@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using SharedTypes;
-using SharedConsts;
+using static SharedConsts;
 
 /// <summary>
 /// Lazily created single proxy for the SocialService; the getter has no lock.

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 
-using Common.Utils;
 using Ether;
 
 using EtherGUI;

@@ -1,8 +1,6 @@
-using Logic.MetagameSounds;
 using UnityEngine;
 using System.Collections.Generic;
 
-using Common.Utils;
 using Ether;
 
 /// <summary>

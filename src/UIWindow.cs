@@ -5,7 +5,6 @@ using Logic;
 using Audio;
 using Common;
 using Common.Logger;
-using DI;
 
 [RequireComponent(typeof(UIPanel))]
 public abstract class UIWindow : UIForm

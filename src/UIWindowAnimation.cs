@@ -3,7 +3,6 @@ using Common;
 using Common.Logger;
 using System;
 using System.Collections.Generic;
-using DI;
 
 [RequireComponent(typeof(Animation))]
 public class UIWindowAnimation : IgnoreTimeScale

@@ -1,10 +1,8 @@
 using System.Collections;
 using System;
 using System.Collections.Generic;
-using Eo;
 using Veltelix.Battle;
 using Veltelix.BattleLogic;
-using Eo.Meta;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using Veltelix.Core;
 using UnityEngine;
 using Random = System.Random;
 

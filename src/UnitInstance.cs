@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Text;
 using Veltelix.BattleLogic;
-using Eo;
 using MongoDB.Bson.Serialization.Attributes;
 using Spark;
 using Veltelix.Common;
 using System.Linq;
 using JsonFx.Json;
 using Veltelix.Battle;
-using Eo.Client;
 using UnityEngine;
 
 [BsonIgnoreExtraElements]

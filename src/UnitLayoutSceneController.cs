@@ -1,6 +1,5 @@
 using Common;
 using Common.Logger;
-using Common.Mixin;
 using Veltelix.BattleLogic;
 using System;
 using System.Collections.Generic;

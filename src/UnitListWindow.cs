@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Common.Utils;
 using EtherGUI;
 
 /// <summary>

@@ -1,7 +1,5 @@
 using UnityEngine;
 using Common.Logger;
-using EtherGUI.Language;
-using Meta.BattleMap.AI;
 using Logic;
 
 public class UnitPreviewController : MonoBehaviour

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using SharedTypes = Ether.Shared.Types.SharedTypes;
 
 /// <summary>
 /// Fusion of donor units into a base unit: RegisterEnhance rolls and stores the pending fusion,

@@ -1,5 +1,4 @@
 using Ether.Events;
-using Eo;
 using Veltelix.Battle;
 using Veltelix.BattleLogic;
 using Veltelix.Common;
@@ -9,7 +8,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UserData;
+using static UserData;
 using Event = UIForm.Event;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using Battle.BattleMap;
 using Veltelix.BattleLogic;
 using Veltelix.Common;
 using UnityEngine;

@@ -1,14 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
-using Eo.Meta;
 using UnityEngine;
 using EtherGUI;
 using System;
-using Eo;
 using Veltelix.Common;
 using Veltelix.Battle;
 using Veltelix.BattleLogic;
-using Eo.View;
 using Logic;
 using Audio;
 using System.Collections.ObjectModel;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Gui.Fonts.Dynamic;
 
 /// <summary>
 /// Control reflecting state of ability within the particular unit widget within Unit Window. 

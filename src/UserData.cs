@@ -6,12 +6,10 @@ using System.Collections;
 using System.Collections.ObjectModel;
 using Ether;
 using Ether.Events;
-using PlayerWebRequest;
 using SharedTypes;
 using WorldGrid;
 using WorldGridLogic;
 using WorldGridSharedTypes;
-using AssetBundleCommon;
 using Logger = Common.Logger.Logger;
 
 

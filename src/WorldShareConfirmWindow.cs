@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using Veltelix.Common;
 using System.Collections.Generic;
-using FacebookExt;
 
 class WorldShareConfirmWindow : UIWindow
 {

@@ -4,7 +4,7 @@ using Ether.Events;
 using EtherGUI;
 using Logic;
 using MiniJSON;
-using SharedConsts;
+using static SharedConsts;
 using SharedTypes;
 using UnityEngine;
 using Ether;

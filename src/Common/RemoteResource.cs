@@ -3,7 +3,6 @@ using System.IO;
 using System.Collections.Generic;
 using System;
 using UnityEngine;
-using Midworld;
 
 namespace Common
 {

@@ -6,10 +6,6 @@ using Common.Logger;
 using UnityEngine;
 
 using Audio;
-using Chest;
-using Game.Core;
-using Gear;
-using Models;
 
 namespace Data
 {

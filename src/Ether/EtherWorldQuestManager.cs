@@ -6,8 +6,8 @@ using UnityEngine;
 using Common.Logger;
 using SharedTypes;
 using WorldGridSharedTypes;
-using GameCore;
 using Veltelix.Battle;
+using BattleType = Veltelix.Battle.BattleType;
 using Logic;
 
 namespace Ether
@@ -74,8 +74,8 @@ namespace Ether
         const int GOAL_CONDITION_NONE = -1;
 
         //-----------------------------------------------------------
-        static EventSystem m_events = new EventSystem();
-        public static EventSystem EventSystem
+        static WorldGridSharedTypes.EventSystem m_events = new WorldGridSharedTypes.EventSystem();
+        public static WorldGridSharedTypes.EventSystem EventSystem
         {
             get { return m_events; }
         }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Ether.Events;
-using EtherGame;
 using Data;
 
 namespace Ether

@@ -1,5 +1,5 @@
 using Veltelix.Common;
-using Kontagent;
+using static Kontagent;
 using UnityEngine;
 
 namespace Logic

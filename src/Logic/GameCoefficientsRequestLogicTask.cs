@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using GameCore;
 using Common.Logger;
 
 namespace Logic

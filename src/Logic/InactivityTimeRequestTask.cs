@@ -1,5 +1,5 @@
 using Common.Logger;
-using SharedConsts;
+using static SharedConsts;
 using UnityEngine;
 
 namespace Logic

@@ -1,4 +1,3 @@
-using Device.EtherAppStoreBridge;
 using Veltelix.Common;
 using UnityEngine;
 using SharedTypes;

@@ -1,5 +1,5 @@
 using UnityEngine;
-using SharedConsts;
+using static SharedConsts;
 using Common.Logger;
 using Veltelix.Common;
 

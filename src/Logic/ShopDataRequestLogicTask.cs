@@ -4,7 +4,6 @@ using Ether.Events;
 using UnityEngine;
 using Common;
 using Common.Logger;
-using Common.Time;
 
 using JsonFx.Json;
 

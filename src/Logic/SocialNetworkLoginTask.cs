@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Ether.Network;
 using EtherGUI;
-using Valteren.Main;
 using UnityEngine;
 using System.Collections.Generic;
 using IFacebook;
@@ -12,7 +10,6 @@ using Veltelix.Common;
 using Testing;
 using Social;
 using Ether.Events;
-using ValterenCommandsGUI;
 namespace Logic
 {
 	/// <summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Ether.Network;
 using Social;
 
 namespace Logic

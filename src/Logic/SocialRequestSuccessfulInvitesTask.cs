@@ -1,4 +1,3 @@
-using Ether.Network;
 using UnityEngine;
 
 namespace Logic {

@@ -1,6 +1,3 @@
-using Ether.Network;
-using Valteren.Main;
-using ValterenCommandsGUI;
 using Social;
 using System;
 using System.Collections;

@@ -1,5 +1,3 @@
-using Bltw.Util;
-using SeaBattleLogic;
 using SharedTypes;
 
 namespace Logic {

@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-using Common.Сontainers;
 
-using Eocsf.Dev;
 
 namespace Logic
 {

@@ -1,5 +1,4 @@
 using Common.Logger;
-using GameCore;
 using System;
 
 namespace Logic

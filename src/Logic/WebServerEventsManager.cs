@@ -1,6 +1,6 @@
 using System.Linq;
 using Common.Logger;
-using GameCore;
+using static GameCore;
 using SharedTypes;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Audio;
 using Common;
 using Veltelix.Common;
-using GameCore;
+using static GameCore;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

@@ -1,4 +1,3 @@
-using Ether.Network;
 using System;
 using UnityEngine;
 

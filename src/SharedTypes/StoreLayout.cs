@@ -4,7 +4,6 @@ using System.Linq;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization.Attributes;
 using Spark;
-using SharedExtentions;
 
 namespace SharedTypes
 {

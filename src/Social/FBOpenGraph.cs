@@ -5,7 +5,7 @@ using Ether.Events;
 using Logic;
 using Veltelix.Common;
 using Veltelix.Battle;
-using Kontagent;
+using static Kontagent;
 using EtherGUI;
 
 namespace Social {

@@ -1,5 +1,4 @@
 using Veltelix.Common;
-using Eo.Utility;
 
 using UnityEngine;
 using System;
@@ -8,7 +7,6 @@ using System.Collections.Generic;
 using Facebook.MiniJSON;
 using Facebook;
 
-using Core.Social.Facebook;
 
 using Social;
 

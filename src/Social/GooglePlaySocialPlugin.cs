@@ -3,7 +3,6 @@ using System;
 using AndroidUtils;
 using Veltelix.Common;
 using UnityEngine;
-using Core.Logic;
 using EtherGUI;
 
 using Logic;

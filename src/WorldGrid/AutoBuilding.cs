@@ -7,7 +7,6 @@ using UnityEngine;
 using WorldGridLogic;
 using WorldGridSharedTypes;
 using WorldGridMono;
-using WorldLogic;
 
 
 

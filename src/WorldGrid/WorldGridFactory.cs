@@ -1,8 +1,8 @@
 using UnityEngine;
 
-using WorldGrid.WorldGridLogic;
-using WorldGrid.WorldGridMono;
-using WorldGrid.WorldGridSharedTypes;
+using WorldGridLogic;
+using WorldGridMono;
+using WorldGridSharedTypes;
 
 namespace WorldGrid
 {

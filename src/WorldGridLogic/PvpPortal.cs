@@ -2,7 +2,7 @@ using System;
 
 using UnityEngine;
 
-using SharedConsts;
+using static SharedConsts;
 using SharedTypes;
 
 using Action = System.Action;
@@ -11,7 +11,6 @@ using ArmyDescription = SharedTypes.ArmyDescription;
 using Common.Logger;
 using Common.Logger.Writers;
 
-using Eocamp.MetagameLocation;
 
 using Spark;
 

@@ -4,7 +4,6 @@ using WorldGridLogic;
 
 using Common.Logger;
 
-using Eocamp.MetagameLocation;
 
 namespace WorldGridMono {
     public static class BuildingMono {

@@ -1,4 +1,3 @@
-using Eocamp.MetagameLocation;
 
 using UnityEngine;
 

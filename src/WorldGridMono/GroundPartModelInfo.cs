@@ -1,4 +1,3 @@
-using Eo.PlatformHelpers;
 
 namespace WorldGridMono{
 	public class GroundPartModelInfo

@@ -1,4 +1,3 @@
-using Enhance;
 
 
 namespace EVDEFEN.Kontagent

@@ -1,4 +1,3 @@
-using bb.gfx.fastui.behaviour;
 using UnityEngine;
 
 namespace Veltelix.Battle

@@ -1,6 +1,4 @@
 using Common;
-using Common.Signal;
-using Eo.Utility;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -3,7 +3,6 @@ namespace Veltelix.BattleLogic
     #region Abilities
 
     using Veltelix.Common;
-    using Veltelix.BattleLogic.Data;
 
     /// <summary>
     /// Explicit, gapped values group targets in tens, so a member's number, not its place in the

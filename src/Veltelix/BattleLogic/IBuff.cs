@@ -1,6 +1,5 @@
 namespace Veltelix.BattleLogic
 {
-    using Veltelix.BattleLogic.Data;
 
     /// <summary>
     /// TickType names the round phase this buff is tied to, from BuffTickType.

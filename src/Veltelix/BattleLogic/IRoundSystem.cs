@@ -1,7 +1,6 @@
 namespace Veltelix.BattleLogic
 {
     using System;
-    using Veltelix.BattleLogic.Data;
     using System.Collections.ObjectModel;
     using System.Collections.Generic;
 

@@ -2,7 +2,6 @@ using HutongGames.PlayMaker;
 using UnityEngine;
 
 using SharedTypes;
-using GameMechanics;
 
 namespace Veltelix.PlayMaker.Actions
 {
