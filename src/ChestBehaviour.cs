@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Eo;
 using Veltelix.BattleLogic;
 using UnityEngine;
 using Random = SharedTypes.RandomStatic;

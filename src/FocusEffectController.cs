@@ -1,6 +1,8 @@
 using UnityEngine;
 using System.Collections.Generic;
 
+// A second copy of FocusEffectType, held out of the build: the one built is in FocusEffectType.cs.
+#if FOCUS_EFFECT_TYPE_SECOND_COPY
 /// <summary>
 /// Shared is never returned by GetEffect; it returns null for that type.
 /// </summary>
@@ -10,6 +12,7 @@ public enum FocusEffectType
 	Stored,
 	Reincarnation,
 }
+#endif
 
 /// <summary>
 /// Routes button events to whichever listed focus effects are currently active.
@@ -90,7 +93,7 @@ public class FocusEffectController : MonoBehaviour
 
 	public FocusEffect GetEffect(FocusEffectType type)
 	{
-		if (type == FocusEffectType.Shared)
+		if (type == FocusEffectType.Invalid)
 		{
 			return null;
 		}

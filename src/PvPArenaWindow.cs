@@ -379,7 +379,7 @@ public class PvPArenaWindow : UIWindow
                     clientId = GameCore.clientId,
                     playerName = Stats.PlayerName,
                     scores = this.arenaInfo.playerGlobalPoints,
-                    army = UnitCollection.GetDeck(),
+                    army = UserData.UnitCollection.GetDeck(),
                     avatar = Stats.Avatar,
                 });
 
@@ -477,7 +477,7 @@ public class PvPArenaWindow : UIWindow
                     clientId = GameCore.clientId,
                     playerName = Stats.PlayerName,
                 }));
-            _playerArmyRating.localize(0, RatingProcessor.calcEffect(UnitCollection.GetDeck()));
+            _playerArmyRating.localize(0, RatingProcessor.calcEffect(UserData.UnitCollection.GetDeck()));
             this._playerArmyNode.traverseTree();
             this._playerArmyNode.propagateColor();
         }

@@ -8,7 +8,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using static UserData;
 using Event = UIForm.Event;
 
 /// <summary>
@@ -936,7 +935,7 @@ public abstract class UnitTableWindowBase : UIWindow
             bounds.Encapsulate(vector2);
             if (outerBounds.Contains(bounds.min) && outerBounds.Contains(bounds.max) && !fusionCreatureSlot.unitInstance.WasViewed)
             {
-                UnitCollection.MarkAsViewed(fusionCreatureSlot.unitInstance.CollectionId);
+                UserData.UnitCollection.MarkAsViewed(fusionCreatureSlot.unitInstance.CollectionId);
             }
         }
     }

@@ -153,6 +153,47 @@ namespace SharedTypes
             set { m_boosterInternalId = value; }
         }
 
+        public IGoods DeepCopy()
+        {
+            BoosterGoods deepCopy = new BoosterGoods();
+
+            deepCopy.unitId = unitId;
+            deepCopy.lootTables = new List<int>(lootTables);
+            deepCopy.weights = new List<int>(weights);
+            deepCopy.increments = new List<int>(increments);
+            deepCopy.uniqueTables = new List<int>(uniqueTables);
+            deepCopy.boosterSkinType = boosterSkinType;
+            deepCopy.offsetLevels = new List<int>(offsetLevels);
+            deepCopy.isEther = new List<bool>(isEther);
+            deepCopy.offset = offset;
+            deepCopy.isCurrentEther = isCurrentEther;
+            deepCopy.boosterInternalId = boosterInternalId;
+
+            return deepCopy;
+        }
+
+        public string Track(object changedObj)
+        {
+            string info = string.Empty;
+            BoosterGoods changed = (BoosterGoods)changedObj;
+            if (unitId != changed.unitId)
+            {
+                info += string.Format("unitId: {0} -> {1}\n", unitId, changed.unitId);
+            }
+
+            if (offset != changed.offset)
+            {
+                info += string.Format("offset: {0} -> {1}\n", offset, changed.offset);
+            }
+
+            if (boosterSkinType != changed.boosterSkinType)
+            {
+                info += string.Format("boosterSkinType: {0} -> {1}\n", boosterSkinType, changed.boosterSkinType);
+            }
+
+            return info;
+        }
+
         /// <summary>
         /// Opening is refused once the collection holds 30 or more units.
         /// </summary>
@@ -430,6 +471,18 @@ namespace SharedTypes
         #region Setters
         #endregion
 
+        public CostTable DeepCopy()
+        {
+            CostTable deepCopy = new CostTable();
+
+            foreach (CostTableRecord record in costRecords)
+            {
+                deepCopy.costRecords.Add(new CostTableRecord { argument = record.argument, multiplier = record.multiplier });
+            }
+
+            return deepCopy;
+        }
+
         public float GetBy(int value)
         {
             return cached_function.evaluate(value);
@@ -679,6 +732,41 @@ namespace SharedTypes
 
         #region Setters
         #endregion
+        public IGoods DeepCopy()
+        {
+            CrystalGoods deepCopy = new CrystalGoods();
+
+            deepCopy.costTable = costTable.DeepCopy();
+            deepCopy.costMissionTable = costMissionTable.DeepCopy();
+            deepCopy.count = count;
+            deepCopy.actualCost = actualCost;
+            deepCopy.resourceIcon = resourceIcon;
+
+            return deepCopy;
+        }
+
+        public string Track(object changedObj)
+        {
+            string info = string.Empty;
+            CrystalGoods changed = (CrystalGoods)changedObj;
+            if (count != changed.count)
+            {
+                info += string.Format("count: {0} -> {1}\n", count, changed.count);
+            }
+
+            if (actualCost != changed.actualCost)
+            {
+                info += string.Format("actualCost: {0} -> {1}\n", actualCost, changed.actualCost);
+            }
+
+            return info;
+        }
+
+        public bool Check()
+        {
+            return true;
+        }
+
         #region IGoods Members
         /// <summary>
         /// OnGet runs before the crystals are added, OnUnpackComplete after.
@@ -892,6 +980,40 @@ namespace SharedTypes
 
         #region Setters
         #endregion
+
+        public IGoods DeepCopy()
+        {
+            EtherWindGoods deepCopy = new EtherWindGoods();
+
+            deepCopy.costTable = costTable.DeepCopy();
+            deepCopy.count = count;
+            deepCopy.actualCost = actualCost;
+            deepCopy.resourceIcon = resourceIcon;
+
+            return deepCopy;
+        }
+
+        public string Track(object changedObj)
+        {
+            string info = string.Empty;
+            EtherWindGoods changed = (EtherWindGoods)changedObj;
+            if (count != changed.count)
+            {
+                info += string.Format("count: {0} -> {1}\n", count, changed.count);
+            }
+
+            if (actualCost != changed.actualCost)
+            {
+                info += string.Format("actualCost: {0} -> {1}\n", actualCost, changed.actualCost);
+            }
+
+            return info;
+        }
+
+        public bool Check()
+        {
+            return true;
+        }
 
         #region IGoods Members
 
