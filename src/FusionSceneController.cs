@@ -13,9 +13,7 @@ using Ether.Network.Packets.Server;
 using Ether.Database;
 using Ether.Logic.Card;
 using Game.Camera;
-using Holoville.HOTween;
 using Logic;
-using Raven;
 using Player = Game.Player;
 
 /// <summary>

@@ -7,8 +7,6 @@ using FacebookSSO.Api;
 using System;
 using EtherLogin;
 using Logic;
-using PixelsoftGames.PSLoader;
-using TeamUtility.IO;
 using MH = Common.ClassMessageHandler;
 using Common;
 using EtherProfile;

@@ -2,7 +2,6 @@ using Veltelix.BattleLogic;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UniLinq;
 
 /// <summary>
 /// Swaps the main texture on each listed renderer to match the skin type.
