@@ -6,7 +6,6 @@ using EtherGUI;
 using Valteren.Main;
 using UnityEngine;
 using System.Collections.Generic;
-using IFacebook;
 using EVDEFEN.Kontagent;
 using Veltelix.Common;
 using Testing;
