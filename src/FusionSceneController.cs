@@ -3,9 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Ether;
-using Holoville.HOTween;
 using Logic;
-using Raven;
 
 /// <summary>
 /// Scene controller for the fusion screen: the base unit sits in cell 0, donors take the cells

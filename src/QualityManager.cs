@@ -5,8 +5,6 @@ using SharedTypes;
 using Ether.Events;
 using System;
 using Logic;
-using PixelsoftGames.PSLoader;
-using TeamUtility.IO;
 using Common;
 
 /// <summary>

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using EtherGUI;
 using UnityEngine;
 using System.Collections.Generic;
-using IFacebook;
 using EVDEFEN.Kontagent;
 using Veltelix.Common;
 using Testing;
