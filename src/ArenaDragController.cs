@@ -2,6 +2,7 @@ using Veltelix.BattleLogic;
 using Audio;
 using SharedTypes;
 using Veltelix.Battle;
+using BattleType = Veltelix.Battle.BattleType;
 using UnityEngine;
 using EtherGUI;
 

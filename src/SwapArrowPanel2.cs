@@ -1,5 +1,6 @@
 using UnityEngine;
 using Veltelix.Battle;
+using BattleType = Veltelix.Battle.BattleType;
 using Veltelix.BattleLogic;
 using SharedTypes;
 
