@@ -289,7 +289,7 @@ namespace Veltelix.Battle
 		public void CreateGameObjects()
 		{
 			// 0 for the player's own side, 1 for any other side.
-			int colorType = ((base.Side != UnitSide.Mine) ? 1 : 0);
+			int colorType = ((base.Side != UnitSide.Agressor) ? 1 : 0);
 			this.HealthBar.CreateGameObject(this.WorldPosition, this.HealthBarScale, (CellHP.HpColorType)colorType, this.MaxHealth);
 		}
 

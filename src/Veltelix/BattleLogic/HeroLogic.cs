@@ -34,7 +34,7 @@ namespace Veltelix.BattleLogic
 		private readonly List<UnitLogic> localVar_allUnits = new List<UnitLogic>(MaxUnits);
 		private readonly List<UnitLogic> localVar_aliveUnits = new List<UnitLogic>(MaxUnits);
 
-		public HeroLogic(string name, UnitSide side, UnitLogic[] units)
+		public HeroLogic(string name, UnitSide side, params UnitLogic[] units)
 			: this(name, side, 0, units)
 		{
 		}
