@@ -282,7 +282,7 @@ public class BattleSettings : ScriptableObject {
 
 	public static float GetEffectSoundVolume(UnitSide unitSide) {
 		// Allies always play at full volume; only other sides are scaled by Sound.EnemyVolume.
-		return unitSide == UnitSide.Ally ? 1 : Sound.EnemyVolume;
+		return unitSide == UnitSide.Agressor ? 1 : Sound.EnemyVolume;
 	}
 
 	[Serializable]
@@ -446,7 +446,7 @@ public class BattleSettings : ScriptableObject {
 		/// m_enemyWowTexts, so an empty list turns them off for all enemies.
 		/// </summary>
 		public bool IsWowTextEnabled(IUnit unit) {
-			if (unit.Side == UnitSide.Ally) {
+			if (unit.Side == UnitSide.Agressor) {
 				return true;
 			}
 			return m_enemyWowTexts.Contains(unit.Variation);
@@ -456,7 +456,7 @@ public class BattleSettings : ScriptableObject {
 		/// Allies get the plain ability-name mode; every other side gets the boss variant.
 		/// </summary>
 		public WowTextEffect.Mode GetAbilityTextMode(IUnit unit) {
-			if (unit.Side == UnitSide.Ally) {
+			if (unit.Side == UnitSide.Agressor) {
 				return WowTextEffect.Mode.AbilityName;
 			}
 

@@ -27,7 +27,7 @@ public class GlyphTransitionUpEffect : MonoBehaviour
         var posX = (int)pos;
         // The friend side uses row 1 of WorldPos and the other side row 0; the position enum value
         // is the column.
-        var side_index = side == UnitSide.FRIEND ? 1 : 0;
+        var side_index = side == UnitSide.Agressor ? 1 : 0;
 
         var positionX = Veltelix.Battle.BattlefieldView.WorldPos[ side_index , posX ];
 

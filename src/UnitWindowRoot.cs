@@ -277,7 +277,7 @@ public class UnitWindowRoot : UIWindow
 					Veltelix.Battle.Unit unit = _activeWindows[idx].unitInBattle;
 					if (unit != null)
 					{
-						if (unit.Side == UnitSide.Left)
+						if (unit.Side == UnitSide.Agressor)
 						{
 							_arenaMain.TweenCamController.ExecuteTask("Battle Unit Card.Ally." + unit.Position);
 						}
@@ -464,7 +464,7 @@ public class UnitWindowRoot : UIWindow
 			ui_setActiveRec(rightWindow, false);
 		}
 		
-		if (unit.Side == UnitSide.Left)
+		if (unit.Side == UnitSide.Agressor)
 		{
 			_arenaMain.TweenCamController.ExecuteTask("Battle Unit Card.Ally." + unit.Position);
 		}

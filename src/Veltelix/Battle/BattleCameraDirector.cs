@@ -11,7 +11,7 @@ namespace Veltelix.Battle
         public static string GetSwapTaskName(UnitSide unitSide, UnitPos currentPosition, UnitPos newPosition, TweenCam.CameraController cameraController)
         {
             string cameraTaskName = "Special Attack";
-            if (unitSide == UnitSide.Attacker)
+            if (unitSide == UnitSide.Agressor)
             {
                 cameraTaskName += " Player";
             }
@@ -31,7 +31,7 @@ namespace Veltelix.Battle
 
             bool unitCameraFound = false;
 
-            if (caster.Side == UnitSide.Attacker)
+            if (caster.Side == UnitSide.Agressor)
             {
                 cameraTaskName += " Player";
                 // если камера переопределена
@@ -159,17 +159,17 @@ namespace Veltelix.Battle
             // WorldPos table.
             if (lAT == BattlefieldView.WorldPos[1, 0])
             {
-                side = unit.Side != UnitSide.Attacker ? "Enemy" : "Ally";
+                side = unit.Side != UnitSide.Agressor ? "Enemy" : "Ally";
                 pos = "Left";
             }
             else if (lAT == BattlefieldView.WorldPos[1, 1])
             {
-                side = unit.Side != UnitSide.Attacker ? "Enemy" : "Ally";
+                side = unit.Side != UnitSide.Agressor ? "Enemy" : "Ally";
                 pos = "Center";
             }
             else if (lAT == BattlefieldView.WorldPos[1, 2])
             {
-                side = unit.Side != UnitSide.Attacker ? "Enemy" : "Ally";
+                side = unit.Side != UnitSide.Agressor ? "Enemy" : "Ally";
                 pos = "Right";
             }
             else if (lAT == BattlefieldView.WorldPos[0, 0])

@@ -30,9 +30,9 @@ namespace Veltelix.Battle
         {
             Unit u = unit as Unit;
             // The position enum doubles as the column index into WorldPos, and the side picks the
-            // row: Attacker is row 1, Defender row 0.
+            // row: Agressor is row 1, Defender row 0.
             int x = (int)u.Position;
-            int y = (u.Side == UnitSide.Attacker) ? 1 : 0;
+            int y = (u.Side == UnitSide.Agressor) ? 1 : 0;
             GameObject go = Instantiate(x, y, u.UnitData.Prefab);
             // Returning false leaves u.GameObject unset; the caller decides what to do with a unit
             // that has no model.

@@ -143,7 +143,7 @@ namespace Veltelix.Battle
                         m_unit.Behaviour.EffectAnchor.Add(effect.gameObject, EffectAnchorType.Bottom, false);
                         float extentsX = m_unit.Behaviour.StartBounds.extents.x;
                         effect.transform.rotation = Quaternion.Euler(0, 90, 0);
-                        effect.transform.localPosition = (m_unit.Side == UnitSide.Attacker) ? Vector3.right * extentsX : -Vector3.right * extentsX;
+                        effect.transform.localPosition = (m_unit.Side == UnitSide.Agressor) ? Vector3.right * extentsX : -Vector3.right * extentsX;
                     }
                     else
                     {

@@ -34,10 +34,10 @@ namespace Veltelix.Battle
         {
             get
             {
-                // Uses the same indexing as BattlefieldView: position enum as column, Attacker as
+                // Uses the same indexing as BattlefieldView: position enum as column, Agressor as
                 // row 1.
                 int x = (int)m_cell.Position;
-                int y = (m_cell.Side == UnitSide.Attacker) ? 1 : 0;
+                int y = (m_cell.Side == UnitSide.Agressor) ? 1 : 0;
                 return BattlefieldView.WorldPos[y, x];
             }
         }

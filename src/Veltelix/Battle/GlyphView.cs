@@ -28,7 +28,7 @@ namespace Veltelix.Battle
 
 			// Enemy cells turn the glyph 180 degrees. AppearCoroutine later copies this yaw into
 			// the particle start rotation.
-			Quaternion rotation = (cell.Side == UnitSide.Player) ? Quaternion.identity : Quaternion.Euler( 0f, 180f, 0f );
+			Quaternion rotation = (cell.Side == UnitSide.Agressor) ? Quaternion.identity : Quaternion.Euler( 0f, 180f, 0f );
 			
 			if( prefab != null )
 				m_behaviour = Object.Instantiate( prefab, cell.View.WorldPosition, rotation ) as GlyphBehaviour;
@@ -47,7 +47,7 @@ namespace Veltelix.Battle
 		{
 			// Player charge effects play in the ability panel at the unit's position. Enemy charge
 			// effects play at the glyph itself.
-			if( side == UnitSide.Player )
+			if( side == UnitSide.Agressor )
 			{
 				// show in panel if player side
 				GameObject prefab = BattleSettings.Glyph.GetChargeEffect( m_glyph.Race );

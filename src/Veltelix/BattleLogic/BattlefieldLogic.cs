@@ -26,8 +26,9 @@ namespace Veltelix.BattleLogic
 		{
 			for( Int32 i = 0; i < CellCount; i++ )
 			{
-				// The first three cells are built as Hero cells and the last three as Enemy cells.
-				var side = ( UnitSide )( i < CellCount / 2 ? UnitSide.Hero : UnitSide.Enemy );
+				// The first three cells (row 0) are built as Defender cells and the last three (row 1)
+				// as Agressor cells, as the view lays them out.
+				var side = ( UnitSide )( i < CellCount / 2 ? UnitSide.Defender : UnitSide.Agressor );
 				var unitPos = ( UnitPos )( i % (Width) );
 
 				CellLogic cell = new CellLogic( side, unitPos, OnUnitChangePosition );
@@ -45,8 +46,8 @@ namespace Veltelix.BattleLogic
 		void OnUnitChangePosition()
 		{
 			m_allUnits = new List<IUnit>( CellCount );
-			m_unitsBySide[( int )UnitSide.Hero] = new List<IUnit>( CellCount / 2 );
-			m_unitsBySide[( int )UnitSide.Enemy] = new List<IUnit>( CellCount / 2 );
+			m_unitsBySide[( int )UnitSide.Defender] = new List<IUnit>( CellCount / 2 );
+			m_unitsBySide[( int )UnitSide.Agressor] = new List<IUnit>( CellCount / 2 );
 
 			for( Int32 i = 0; i < m_allCells.Count; i++ )
 			{
@@ -66,8 +67,8 @@ namespace Veltelix.BattleLogic
 		public Boolean AddUnit( IUnit unit, UnitPos position )
 		{
 			var x = ( Int32 )position;
-			// Hero maps to the Enemy row index and Enemy to the Hero one, matching GetCell.
-			var y = ( Int32 )(unit.Side == UnitSide.Hero ? UnitSide.Enemy : UnitSide.Hero);
+			// Defender maps to row 0 and Agressor to row 1, matching GetCell.
+			var y = ( Int32 )(unit.Side == UnitSide.Defender ? UnitSide.Agressor : UnitSide.Defender);
 
 			if( x < 0 || x >= Width ) throw new ArgumentException();
 			if( y < 0 || y >= Height ) throw new ArgumentException();
@@ -116,7 +117,7 @@ namespace Veltelix.BattleLogic
 		public ICell GetCell( UnitSide side, UnitPos position )
 		{
 			var x = ( Int32 )position;
-			var y = ( Int32 )(side == UnitSide.Hero ? UnitSide.Enemy : UnitSide.Hero);
+			var y = ( Int32 )(side == UnitSide.Defender ? UnitSide.Agressor : UnitSide.Defender);
 
 			if( x < 0 || x >= Width ) throw new ArgumentException();
 			if( y < 0 || y >= Height ) throw new ArgumentException();

@@ -21,8 +21,8 @@ namespace Veltelix.BattleLogic
         {
             get
             {
-                // Every side other than Left counts down on EnemyUnitsTurnEnd.
-                return m_side == UnitSide.Left ? DebuffTickType.PlayerUnitsTurnEnd : DebuffTickType.EnemyUnitsTurnEnd;
+                // Every side other than the Agressor counts down on EnemyUnitsTurnEnd.
+                return m_side == UnitSide.Agressor ? DebuffTickType.PlayerUnitsTurnEnd : DebuffTickType.EnemyUnitsTurnEnd;
             }
         }
 
