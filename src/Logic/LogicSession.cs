@@ -88,12 +88,12 @@ namespace Logic {
       BundleLoader.TryStartBackgroundDownloading();
     }
 
-    Veltelix.Common.EventSystem<EventObjectBase> s_globalEventSystem = null;
-    public Veltelix.Common.EventSystem<EventObjectBase> globalEventSystem {
+    EventSystem<EventObjectBase> s_globalEventSystem = null;
+    public EventSystem<EventObjectBase> globalEventSystem {
       get {
         // Created on first access and kept for the session's lifetime.
         if (s_globalEventSystem == null) {
-          s_globalEventSystem = new Veltelix.Common.EventSystem<EventObjectBase>(true);
+          s_globalEventSystem = new EventSystem<EventObjectBase>(true);
         }
         return s_globalEventSystem;
       }
