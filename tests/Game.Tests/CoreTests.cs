@@ -8,8 +8,8 @@ namespace Game.Tests
 {
     public class CoreTests
     {
-        // Written as a proxy writes its arguments (see AuthServiceProxy), then read back argument by
-        // argument as the server does, up to the x-DL length that RemoteWebService sends.
+        // Written as AuthServiceProxy writes its arguments, then read back argument by argument as
+        // the server does, up to the x-DL length that RemoteWebService sends.
         [Fact]
         public void ProxyArgumentStream_IsReadBackArgumentByArgument()
         {
@@ -36,6 +36,11 @@ namespace Game.Tests
             Assert.Equal(42u, Spark.Deserialize<uint>(next()));
             Assert.Equal(new byte[] { 9, 8, 7 }, Spark.Deserialize<byte[]>(next()));
             Assert.Equal(paramLength, reader.BaseStream.Position);
+
+            // The server's reply to Reg, read as the proxy's callback reads it.
+            var key = Spark.Deserialize<PlayerKey>(Spark.Serialize(new PlayerKey { clientId = 4000000000u, key = new byte[] { 1, 2 } }));
+            Assert.Equal(4000000000u, key.clientId);
+            Assert.Equal(new byte[] { 1, 2 }, key.key);
         }
 
         // The reply of GameDataBundleServiceProxy, nested in the collection the data sync keeps.
