@@ -1,0 +1,31 @@
+// Stand-in for the game engine (a host program, not rebuilt): written from the game's callers.
+
+namespace UnityEngine
+{
+    public enum TextureFormat
+    {
+        Alpha8,
+        RGB24,
+        ARGB32,
+        PVRTC_RGB4,
+        PVRTC_RGBA4,
+        ETC_RGB4
+    }
+
+    /// <summary>Base of the textures: a size in pixels.</summary>
+    public class Texture : Object
+    {
+        internal int m_width;
+        internal int m_height;
+
+        public int width
+        {
+            get { return m_width; }
+        }
+
+        public int height
+        {
+            get { return m_height; }
+        }
+    }
+}
