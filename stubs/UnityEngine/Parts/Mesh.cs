@@ -64,6 +64,25 @@ namespace UnityEngine
             set { m_colors = value == null ? new Color[0] : (Color[])value.Clone(); }
         }
 
+        /// <summary>The same vertex colors as colors, in bytes.</summary>
+        public Color32[] colors32
+        {
+            get
+            {
+                Color32[] c = new Color32[m_colors.Length];
+                for (int i = 0; i < c.Length; i++)
+                    c[i] = m_colors[i];
+                return c;
+            }
+            set
+            {
+                Color[] c = new Color[value == null ? 0 : value.Length];
+                for (int i = 0; i < c.Length; i++)
+                    c[i] = value[i];
+                m_colors = c;
+            }
+        }
+
         /// <summary>The triangles of every sub-mesh together; setting them makes one sub-mesh.</summary>
         public int[] triangles
         {

@@ -12,7 +12,13 @@ namespace UnityEngine
         ETC_RGB4
     }
 
-    /// <summary>Base of the textures: a size in pixels.</summary>
+    public enum TextureWrapMode
+    {
+        Repeat,
+        Clamp
+    }
+
+    /// <summary>Base of the textures: a size in pixels and how it repeats.</summary>
     public class Texture : Object
     {
         internal int m_width;
@@ -27,5 +33,8 @@ namespace UnityEngine
         {
             get { return m_height; }
         }
+
+        /// <summary>How uvs outside 0..1 read the texture.</summary>
+        public TextureWrapMode wrapMode { get; set; }
     }
 }
