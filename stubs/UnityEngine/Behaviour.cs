@@ -7,6 +7,7 @@ namespace UnityEngine
     {
         internal bool m_enabled = true;
 
+        /// <summary>Switching a script of an active object on or off calls its OnEnable or OnDisable.</summary>
         public bool enabled
         {
             get { return m_enabled; }
@@ -19,7 +20,7 @@ namespace UnityEngine
             }
         }
 
-        public bool isActiveAndEnabled
+        internal bool isActiveAndEnabled
         {
             get { return m_enabled && m_gameObject != null && m_gameObject.activeInHierarchy; }
         }

@@ -17,7 +17,7 @@ namespace UnityEngine
         const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         const int MaxDepth = 7;
 
-        internal static Object Clone(Object original, Vector3? position, Quaternion? rotation, Transform parent)
+        internal static Object Clone(Object original, Vector3? position, Quaternion? rotation)
         {
             if (!original)
                 throw new ArgumentException("The Object you want to instantiate is null.");
@@ -33,7 +33,7 @@ namespace UnityEngine
                 copy.name = go.name + "(Clone)";
                 foreach (KeyValuePair<Component, Component> p in pairs)
                     CopyComponent(p.Key, p.Value, map);
-                Place(go.transform, copy.transform, position, rotation, parent);
+                Place(go.transform, copy.transform, position, rotation);
                 foreach (KeyValuePair<Component, Component> p in pairs)
                     if (!p.Value.m_destroyed)
                         Engine.OnComponentAdded(p.Value);
@@ -51,7 +51,6 @@ namespace UnityEngine
             GameObject dst = new GameObject(src.name);
             dst.tag = src.tag;
             dst.layer = src.layer;
-            dst.isStatic = src.isStatic;
             dst.hideFlags = src.hideFlags;
             dst.m_activeSelf = src.m_activeSelf;
             map[src] = dst;
@@ -77,14 +76,10 @@ namespace UnityEngine
             return dst;
         }
 
-        static void Place(Transform src, Transform dst, Vector3? position, Quaternion? rotation, Transform parent)
+        /// <summary>The copy is a root object where the original is; or at the place and turn given.</summary>
+        static void Place(Transform src, Transform dst, Vector3? position, Quaternion? rotation)
         {
-            if (parent != null)
-            {
-                dst.m_parent = parent;
-                parent.m_children.Add(dst);
-            }
-            else if (src.parent != null)
+            if (src.parent != null)
             {
                 dst.localPosition = src.position;
                 dst.localRotation = src.rotation;

@@ -1,10 +1,9 @@
 // Stand-in for the game engine (a host program, not rebuilt): written from the game's callers.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    /// <summary>A part of a GameObject; its lookups and messages go to its object.</summary>
+    /// <summary>A part of a GameObject; its lookups go to its object.</summary>
     public class Component : Object
     {
         internal GameObject m_gameObject;
@@ -19,6 +18,7 @@ namespace UnityEngine
             get { return m_gameObject == null ? null : m_gameObject.transform; }
         }
 
+        /// <summary>The name of its object.</summary>
         public override string name
         {
             get { return m_gameObject == null ? base.name : m_gameObject.name; }
@@ -31,15 +31,9 @@ namespace UnityEngine
             }
         }
 
-        public string tag
-        {
-            get { return m_gameObject.tag; }
-            set { m_gameObject.tag = value; }
-        }
-
         public bool CompareTag(string tag)
         {
-            return m_gameObject.CompareTag(tag);
+            return m_gameObject.tag == tag;
         }
 
         public Component GetComponent(Type type)
@@ -52,54 +46,14 @@ namespace UnityEngine
             return m_gameObject.GetComponent<T>();
         }
 
-        public Component GetComponent(string type)
-        {
-            return m_gameObject.GetComponent(type);
-        }
-
-        public Component[] GetComponents(Type type)
-        {
-            return m_gameObject.GetComponents(type);
-        }
-
         public T[] GetComponents<T>()
         {
             return m_gameObject.GetComponents<T>();
         }
 
-        public Component GetComponentInChildren(Type type)
-        {
-            return m_gameObject.GetComponentInChildren(type);
-        }
-
         public T GetComponentInChildren<T>()
         {
             return m_gameObject.GetComponentInChildren<T>();
-        }
-
-        public T GetComponentInChildren<T>(bool includeInactive)
-        {
-            return m_gameObject.GetComponentInChildren<T>(includeInactive);
-        }
-
-        public Component GetComponentInParent(Type type)
-        {
-            return m_gameObject.GetComponentInParent(type);
-        }
-
-        public T GetComponentInParent<T>()
-        {
-            return m_gameObject.GetComponentInParent<T>();
-        }
-
-        public Component[] GetComponentsInChildren(Type type)
-        {
-            return m_gameObject.GetComponentsInChildren(type);
-        }
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive)
-        {
-            return m_gameObject.GetComponentsInChildren(type, includeInactive);
         }
 
         public T[] GetComponentsInChildren<T>()
@@ -112,79 +66,36 @@ namespace UnityEngine
             return m_gameObject.GetComponentsInChildren<T>(includeInactive);
         }
 
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> result)
+        // --- the engine's parts of its object ---------------------------------------------------
+
+        public Animation animation
         {
-            m_gameObject.GetComponentsInChildren<T>(includeInactive, result);
+            get { return m_gameObject.GetComponent<Animation>(); }
         }
 
-        public Component[] GetComponentsInParent(Type type)
+        public AudioSource audio
         {
-            return m_gameObject.GetComponentsInParent(type);
+            get { return m_gameObject.GetComponent<AudioSource>(); }
         }
 
-        public T[] GetComponentsInParent<T>()
+        public Camera camera
         {
-            return m_gameObject.GetComponentsInParent<T>();
+            get { return m_gameObject.GetComponent<Camera>(); }
         }
 
-        public T[] GetComponentsInParent<T>(bool includeInactive)
+        public Collider collider
         {
-            return m_gameObject.GetComponentsInParent<T>(includeInactive);
+            get { return m_gameObject.GetComponent<Collider>(); }
         }
 
-        public void SendMessage(string methodName)
+        public ParticleSystem particleSystem
         {
-            m_gameObject.SendMessage(methodName);
+            get { return m_gameObject.GetComponent<ParticleSystem>(); }
         }
 
-        public void SendMessage(string methodName, object value)
+        public Renderer renderer
         {
-            m_gameObject.SendMessage(methodName, value);
-        }
-
-        public void SendMessage(string methodName, SendMessageOptions options)
-        {
-            m_gameObject.SendMessage(methodName, options);
-        }
-
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
-        {
-            m_gameObject.SendMessage(methodName, value, options);
-        }
-
-        public void SendMessageUpwards(string methodName)
-        {
-            m_gameObject.SendMessageUpwards(methodName);
-        }
-
-        public void SendMessageUpwards(string methodName, object value)
-        {
-            m_gameObject.SendMessageUpwards(methodName, value);
-        }
-
-        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-        {
-            m_gameObject.SendMessageUpwards(methodName, value, options);
-        }
-
-        public void BroadcastMessage(string methodName)
-        {
-            m_gameObject.BroadcastMessage(methodName);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter)
-        {
-            m_gameObject.BroadcastMessage(methodName, parameter);
-        }
-
-        public void BroadcastMessage(string methodName, SendMessageOptions options)
-        {
-            m_gameObject.BroadcastMessage(methodName, options);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-        {
-            m_gameObject.BroadcastMessage(methodName, parameter, options);
+            get { return m_gameObject.GetComponent<Renderer>(); }
         }
     }
 }

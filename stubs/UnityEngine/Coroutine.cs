@@ -44,7 +44,6 @@ namespace UnityEngine
 
         internal readonly MonoBehaviour m_owner;
         internal readonly IEnumerator m_routine;
-        internal readonly string m_methodName;
         internal bool m_done;
         internal Wait m_wait;
         internal int m_resumeFrame;
@@ -54,11 +53,21 @@ namespace UnityEngine
         readonly List<Coroutine> m_waiters = new List<Coroutine>();
         bool m_running;
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             m_owner = owner;
             m_routine = routine;
-            m_methodName = methodName;
+        }
+
+        /// <summary>The iterator method the routine runs: the compiler names its class "&lt;Method&gt;d__N".</summary>
+        internal string MethodName
+        {
+            get
+            {
+                string n = m_routine.GetType().Name;
+                int close = n.IndexOf('>');
+                return n.StartsWith("<") && close > 1 ? n.Substring(1, close - 1) : n;
+            }
         }
 
         /// <summary>Runs the routine to its next yield and notes what it waits on.</summary>

@@ -68,6 +68,61 @@ namespace UnityEngine
         /// <summary>Every address Application.OpenURL was given.</summary>
         public static readonly List<string> OpenedUrls = new List<string>();
 
+        /// <summary>SystemInfo.graphicsDeviceName/Vendor/PixelFillrate: the stand-in draws nothing, so by default it is the engine's "Null Device" of unknown (-1) fill rate.</summary>
+        public static string GraphicsDeviceName = "Null Device";
+        public static string GraphicsDeviceVendor = "";
+        public static int GraphicsPixelFillrate = -1;
+
+        internal static int IntSetting(string variable, int fallback)
+        {
+            int value;
+            return int.TryParse(Environment.GetEnvironmentVariable(variable), out value) ? value : fallback;
+        }
+
+        /// <summary>Screen.width and Screen.height (at start: env GAME_SCREEN_WIDTH / GAME_SCREEN_HEIGHT, else 1024 x 768).</summary>
+        public static void SetScreenSize(int width, int height)
+        {
+            Screen.width = width;
+            Screen.height = height;
+        }
+
+        /// <summary>Puts an asset where Resources.Load / LoadAll find it under the path ("ui/windows/main"), before the files of ResourcesPath.</summary>
+        public static void AddResource(string path, Object asset)
+        {
+            Resources.s_added[path.Replace('\\', '/').Trim('/')] = asset;
+        }
+
+        // --- input the host gives -------------------------------------------------------------
+
+        /// <summary>Holds a key down (true) or lets it go (false): Input.GetKey, and GetKeyDown/GetKeyUp in the next frame.</summary>
+        public static void SetKey(KeyCode key, bool pressed)
+        {
+            Input.SetKey(key, pressed);
+        }
+
+        /// <summary>Holds a mouse button (0 left, 1 right, 2 middle) down or lets it go.</summary>
+        public static void SetMouseButton(int button, bool pressed)
+        {
+            Input.SetMouseButton(button, pressed);
+        }
+
+        public static void SetMousePosition(Vector3 position)
+        {
+            Input.mousePosition = position;
+        }
+
+        /// <summary>The value Input.GetAxis gives for the axis ("Mouse X", "Mouse Y", "Mouse ScrollWheel", ...).</summary>
+        public static void SetAxis(string axisName, float value)
+        {
+            Input.SetAxis(axisName, value);
+        }
+
+        /// <summary>The fingers on the screen (Input.touches, Input.touchCount).</summary>
+        public static void SetTouches(params Touch[] touches)
+        {
+            Input.SetTouches(touches);
+        }
+
         /// <summary>Set by Application.Quit; the host stops stepping when it sees it.</summary>
         public static bool QuitRequested { get; private set; }
 
@@ -278,7 +333,7 @@ namespace UnityEngine
                     go.transform.parent.m_children.Remove(go.transform);
                 foreach (Transform t in all)
                 {
-                    t.gameObject.DestroyObject();
+                    t.gameObject.MarkDestroyed();
                     s_gameObjects.Remove(t.gameObject);
                 }
                 return;
@@ -299,7 +354,7 @@ namespace UnityEngine
                 }
                 comp.m_gameObject.m_components.Remove(comp);
             }
-            obj.DestroyObject();
+            obj.MarkDestroyed();
         }
 
         static void EndBehaviour(MonoBehaviour mb)
@@ -307,11 +362,9 @@ namespace UnityEngine
             if (mb.m_destroyed)
                 return;
             StopCoroutines(mb, x => true);
-            CancelInvokes(mb, null);
             if (mb.m_awoken)
                 Messages.Call(mb, "OnDestroy");
             StopCoroutines(mb, x => true);
-            CancelInvokes(mb, null);
         }
 
         static void RunPendingDestroys()
@@ -357,56 +410,6 @@ namespace UnityEngine
             foreach (Coroutine c in s_coroutines.ToArray())
                 if (!c.m_done && due(c))
                     c.Resume();
-        }
-
-        // --- delayed calls --------------------------------------------------------------------
-
-        sealed class PendingInvoke
-        {
-            public MonoBehaviour target;
-            public string method;
-            public float time;
-            public float repeatRate;
-        }
-
-        static readonly List<PendingInvoke> s_invokes = new List<PendingInvoke>();
-
-        internal static void AddInvoke(MonoBehaviour target, string method, float delay, float repeatRate)
-        {
-            s_invokes.Add(new PendingInvoke { target = target, method = method, time = Time.time + delay, repeatRate = repeatRate });
-        }
-
-        internal static void CancelInvokes(MonoBehaviour target, string method)
-        {
-            s_invokes.RemoveAll(i => ReferenceEquals(i.target, target) && (method == null || i.method == method));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour target, string method)
-        {
-            return s_invokes.Exists(i => ReferenceEquals(i.target, target) && (method == null || i.method == method));
-        }
-
-        static void RunInvokes()
-        {
-            float now = Time.time;
-            foreach (PendingInvoke i in s_invokes.ToArray())
-            {
-                if (i.time > now || !s_invokes.Contains(i))
-                    continue;
-                if (i.target.m_destroyed)
-                {
-                    s_invokes.Remove(i);
-                    continue;
-                }
-                if (i.repeatRate > 0f)
-                    i.time += i.repeatRate;
-                else
-                    s_invokes.Remove(i);
-                if (Messages.Has(i.target.GetType(), i.method))
-                    Messages.Call(i.target, i.method);
-                else
-                    Debug.LogError("Trying to Invoke method: " + i.target.GetType().Name + "." + i.method + " couldn't be called.", i.target);
-            }
         }
 
         // --- scenes ---------------------------------------------------------------------------
@@ -475,8 +478,9 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Steps one frame of the given seconds (before Time.timeScale): Start for new scripts, FixedUpdate for each
-        /// fixed step that fits, Update, due Invokes, coroutines, LateUpdate, end-of-frame coroutines, due Destroys,
+        /// Steps one frame of the given seconds (before Time.timeScale, at most Time.maximumDeltaTime): Start for new
+        /// scripts, FixedUpdate for each fixed step that fits, Update, coroutines, the engine's parts (animations,
+        /// particles, sounds), LateUpdate, rendering and OnGUI (Event.current), end-of-frame coroutines, due Destroys,
         /// then queued scene loads.
         /// </summary>
         public static void Step(float deltaTime)
@@ -505,8 +509,6 @@ namespace UnityEngine
                 if (mb.m_started && !mb.m_destroyed && mb.isActiveAndEnabled)
                     Messages.Call(mb, "Update");
 
-            RunInvokes();
-
             int frame = Time.frameCount;
             float now = Time.time;
             StepCoroutines(c =>
@@ -514,14 +516,23 @@ namespace UnityEngine
                 || (c.m_wait == Coroutine.Wait.Seconds && frame >= c.m_resumeFrame && now >= c.m_resumeTime)
                 || (c.m_wait == Coroutine.Wait.Async && c.m_async.IsDone));
 
+            PartsFrame.Step();
+
             foreach (MonoBehaviour mb in LiveBehaviours())
                 if (mb.m_started && !mb.m_destroyed && mb.isActiveAndEnabled)
                     Messages.Call(mb, "LateUpdate");
+
+            PartsFrame.Render();
+
+            foreach (MonoBehaviour mb in LiveBehaviours())
+                if (mb.m_started && !mb.m_destroyed && mb.isActiveAndEnabled)
+                    Messages.Call(mb, "OnGUI");
 
             StepCoroutines(c => c.m_wait == Coroutine.Wait.EndOfFrame);
 
             RunPendingDestroys();
             RunPendingLoads();
+            Input.EndFrame();
         }
 
         /// <summary>Tells every script the application went to the background (true) or came back (false): OnApplicationPause.</summary>
@@ -542,6 +553,7 @@ namespace UnityEngine
                 return;
             QuitRequested = true;
             SendToAll("OnApplicationQuit", null);
+            PlayerPrefs.Save();
         }
     }
 }

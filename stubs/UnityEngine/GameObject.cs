@@ -11,24 +11,22 @@ namespace UnityEngine
         internal bool m_activeSelf = true;
         internal bool m_dontDestroyOnLoad;
         string m_tag = "Untagged";
-        Transform m_transform;
+        readonly Transform m_transform;
+
+        /// <summary>The clip and time the object was last posed at by SampleAnimation.</summary>
+        internal AnimationClip m_sampledClip;
+        internal float m_sampledTime;
 
         public GameObject() : this("New Game Object")
         {
         }
 
-        public GameObject(string name) : this(name, new Type[0])
-        {
-        }
-
-        public GameObject(string name, params Type[] components)
+        public GameObject(string name)
         {
             this.name = name;
             m_transform = new Transform();
             AttachComponent(m_transform);
             Engine.AddGameObject(this);
-            foreach (Type t in components)
-                AddComponent(t);
         }
 
         public Transform transform
@@ -58,21 +56,19 @@ namespace UnityEngine
         {
             get
             {
-                for (Transform t = m_transform; t != null; t = t.parent)
+                for (Transform t = m_transform; t != null; t = t.m_parent)
                     if (!t.gameObject.m_activeSelf)
                         return false;
                 return true;
             }
         }
 
-        /// <summary>The old form of activeSelf/SetActive.</summary>
+        /// <summary>The old form of activeInHierarchy / SetActive.</summary>
         public bool active
         {
             get { return activeInHierarchy; }
             set { SetActive(value); }
         }
-
-        public bool isStatic { get; set; }
 
         public void SetActive(bool value)
         {
@@ -96,11 +92,6 @@ namespace UnityEngine
             }
         }
 
-        public bool CompareTag(string tag)
-        {
-            return m_tag == tag;
-        }
-
         // --- components ---------------------------------------------------------------------
 
         internal void AttachComponent(Component c)
@@ -109,6 +100,7 @@ namespace UnityEngine
             m_components.Add(c);
         }
 
+        /// <summary>Adds a component (first those its [RequireComponent] names, if missing); a script gets Awake and OnEnable if the object is active.</summary>
         public Component AddComponent(Type componentType)
         {
             if (m_destroyed || componentType == null)
@@ -130,13 +122,7 @@ namespace UnityEngine
             return (T)AddComponent(typeof(T));
         }
 
-        /// <summary>The old form that names the component's class.</summary>
-        public Component AddComponent(string className)
-        {
-            return AddComponent(Engine.FindType(className));
-        }
-
-        public Component GetComponent(Type type)
+        internal Component GetComponent(Type type)
         {
             foreach (Component c in m_components)
                 if (!c.m_destroyed && type.IsInstanceOfType(c))
@@ -150,21 +136,6 @@ namespace UnityEngine
             return c == null ? default(T) : (T)c;
         }
 
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in m_components)
-                if (!c.m_destroyed && c.GetType().Name == type)
-                    return c;
-            return null;
-        }
-
-        public Component[] GetComponents(Type type)
-        {
-            List<Component> found = new List<Component>();
-            CollectComponents(type, found);
-            return found.ToArray();
-        }
-
         public T[] GetComponents<T>()
         {
             List<T> found = new List<T>();
@@ -174,74 +145,18 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        internal void CollectComponents(Type type, List<Component> into)
-        {
-            foreach (Component c in m_components)
-                if (!c.m_destroyed && type.IsInstanceOfType(c))
-                    into.Add(c);
-        }
-
-        public Component GetComponentInChildren(Type type)
-        {
-            return GetComponentInChildren(type, false);
-        }
-
-        public Component GetComponentInChildren(Type type, bool includeInactive)
-        {
-            foreach (Transform t in m_transform.SelfAndDescendants())
-            {
-                if (!includeInactive && !t.gameObject.activeInHierarchy)
-                    continue;
-                Component c = t.gameObject.GetComponent(type);
-                if (c != null)
-                    return c;
-            }
-            return null;
-        }
-
+        /// <summary>The first component of the type on this object or an active one under it.</summary>
         public T GetComponentInChildren<T>()
         {
-            object c = GetComponentInChildren(typeof(T));
-            return c == null ? default(T) : (T)c;
-        }
-
-        public T GetComponentInChildren<T>(bool includeInactive)
-        {
-            object c = GetComponentInChildren(typeof(T), includeInactive);
-            return c == null ? default(T) : (T)c;
-        }
-
-        public Component GetComponentInParent(Type type)
-        {
-            for (Transform t = m_transform; t != null; t = t.parent)
+            foreach (Transform t in m_transform.SelfAndDescendants())
             {
                 if (!t.gameObject.activeInHierarchy)
                     continue;
-                Component c = t.gameObject.GetComponent(type);
+                object c = t.gameObject.GetComponent(typeof(T));
                 if (c != null)
-                    return c;
+                    return (T)c;
             }
-            return null;
-        }
-
-        public T GetComponentInParent<T>()
-        {
-            object c = GetComponentInParent(typeof(T));
-            return c == null ? default(T) : (T)c;
-        }
-
-        public Component[] GetComponentsInChildren(Type type)
-        {
-            return GetComponentsInChildren(type, false);
-        }
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive)
-        {
-            List<Component> found = new List<Component>();
-            foreach (Transform t in m_transform.SelfAndDescendants())
-                if (includeInactive || t.gameObject.activeInHierarchy)
-                    t.gameObject.CollectComponents(type, found);
-            return found.ToArray();
+            return default(T);
         }
 
         public T[] GetComponentsInChildren<T>()
@@ -249,124 +164,84 @@ namespace UnityEngine
             return GetComponentsInChildren<T>(false);
         }
 
+        /// <summary>Every component of the type on this object and those under it (the inactive ones too if asked).</summary>
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             List<T> found = new List<T>();
-            foreach (Component c in GetComponentsInChildren(typeof(T), includeInactive))
-                found.Add((T)(object)c);
-            return found.ToArray();
-        }
-
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> result)
-        {
-            result.Clear();
-            result.AddRange(GetComponentsInChildren<T>(includeInactive));
-        }
-
-        public Component[] GetComponentsInParent(Type type)
-        {
-            return GetComponentsInParent(type, false);
-        }
-
-        public Component[] GetComponentsInParent(Type type, bool includeInactive)
-        {
-            List<Component> found = new List<Component>();
-            for (Transform t = m_transform; t != null; t = t.parent)
+            foreach (Transform t in m_transform.SelfAndDescendants())
                 if (includeInactive || t.gameObject.activeInHierarchy)
-                    t.gameObject.CollectComponents(type, found);
+                    found.AddRange(t.gameObject.GetComponents<T>());
             return found.ToArray();
         }
 
-        public T[] GetComponentsInParent<T>()
+        // --- the engine's parts of the object -------------------------------------------------
+
+        public Animation animation
         {
-            return GetComponentsInParent<T>(false);
+            get { return GetComponent<Animation>(); }
         }
 
-        public T[] GetComponentsInParent<T>(bool includeInactive)
+        public Camera camera
         {
-            List<T> found = new List<T>();
-            foreach (Component c in GetComponentsInParent(typeof(T), includeInactive))
-                found.Add((T)(object)c);
-            return found.ToArray();
+            get { return GetComponent<Camera>(); }
         }
 
-        // --- messages -----------------------------------------------------------------------
-
-        public void SendMessage(string methodName)
+        public Collider collider
         {
-            SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
+            get { return GetComponent<Collider>(); }
         }
 
-        public void SendMessage(string methodName, object value)
+        public ParticleSystem particleSystem
         {
-            SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
+            get { return GetComponent<ParticleSystem>(); }
         }
 
+        public Renderer renderer
+        {
+            get { return GetComponent<Renderer>(); }
+        }
+
+        /// <summary>Poses the object as the clip has it at the time; the stand-in keeps the clip and time as the pose.</summary>
+        public void SampleAnimation(AnimationClip animation, float time)
+        {
+            m_sampledClip = animation;
+            m_sampledTime = time;
+        }
+
+        /// <summary>An object with a mesh, a renderer and a collider of the shape. The game makes cubes only.</summary>
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            GameObject go = new GameObject(type.ToString());
+            Mesh mesh = new Mesh();
+            mesh.name = type.ToString();
+            mesh.vertices = new Vector3[]
+            {
+                new Vector3(-0.5f, -0.5f, -0.5f), new Vector3(0.5f, -0.5f, -0.5f), new Vector3(0.5f, 0.5f, -0.5f), new Vector3(-0.5f, 0.5f, -0.5f),
+                new Vector3(-0.5f, -0.5f, 0.5f), new Vector3(0.5f, -0.5f, 0.5f), new Vector3(0.5f, 0.5f, 0.5f), new Vector3(-0.5f, 0.5f, 0.5f)
+            };
+            mesh.triangles = new int[]
+            {
+                0, 2, 1, 0, 3, 2, 4, 5, 6, 4, 6, 7, 0, 1, 5, 0, 5, 4,
+                3, 6, 2, 3, 7, 6, 0, 4, 7, 0, 7, 3, 1, 2, 6, 1, 6, 5
+            };
+            mesh.RecalculateBounds();
+            go.AddComponent<MeshFilter>().sharedMesh = mesh;
+            go.AddComponent<MeshRenderer>();
+            go.AddComponent<BoxCollider>();
+            return go;
+        }
+
+        // --- messages and lookup --------------------------------------------------------------
+
+        /// <summary>Calls the named method on every script of the object (if it is active); with RequireReceiver, an error is logged when none has it.</summary>
         public void SendMessage(string methodName, SendMessageOptions options)
         {
-            SendMessage(methodName, null, options);
-        }
-
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
-        {
-            bool received = Messages.Send(this, methodName, value);
+            bool received = Messages.Send(this, methodName, null);
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!", this);
         }
 
-        public void SendMessageUpwards(string methodName)
-        {
-            SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver);
-        }
-
-        public void SendMessageUpwards(string methodName, object value)
-        {
-            SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver);
-        }
-
-        public void SendMessageUpwards(string methodName, SendMessageOptions options)
-        {
-            SendMessageUpwards(methodName, null, options);
-        }
-
-        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-        {
-            bool received = false;
-            for (Transform t = m_transform; t != null; t = t.parent)
-                if (t.gameObject.activeInHierarchy)
-                    received |= Messages.Send(t.gameObject, methodName, value);
-            if (!received && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("SendMessage " + methodName + " has no receiver!", this);
-        }
-
-        public void BroadcastMessage(string methodName)
-        {
-            BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter)
-        {
-            BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
-        }
-
-        public void BroadcastMessage(string methodName, SendMessageOptions options)
-        {
-            BroadcastMessage(methodName, null, options);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-        {
-            bool received = false;
-            foreach (Transform t in m_transform.SelfAndDescendants())
-                if (t.gameObject.activeInHierarchy)
-                    received |= Messages.Send(t.gameObject, methodName, parameter);
-            if (!received && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("BroadcastMessage " + methodName + " has no receiver!", this);
-        }
-
-        // --- lookup -------------------------------------------------------------------------
-
-        /// <summary>Finds an active object by name, or by a path of names ("a/b/c", "/root/child").</summary>
+        /// <summary>Finds an active object by name, or by a path of names ("a/b/c"; "/a/b" starts at a root object).</summary>
         public static GameObject Find(string name)
         {
             if (string.IsNullOrEmpty(name))
@@ -384,7 +259,7 @@ namespace UnityEngine
                     continue;
                 if (rest == null)
                     return go;
-                Transform found = go.transform.Find(rest);
+                Transform found = go.transform.FindPath(rest);
                 if (found != null && found.gameObject.activeInHierarchy)
                     return found.gameObject;
             }
@@ -392,11 +267,6 @@ namespace UnityEngine
         }
 
         public static GameObject FindWithTag(string tag)
-        {
-            return FindGameObjectWithTag(tag);
-        }
-
-        public static GameObject FindGameObjectWithTag(string tag)
         {
             foreach (GameObject go in Engine.GameObjects())
                 if (go.m_tag == tag && go.activeInHierarchy)
@@ -413,9 +283,9 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        internal override void DestroyObject()
+        internal override void MarkDestroyed()
         {
-            base.DestroyObject();
+            base.MarkDestroyed();
             foreach (Component c in m_components)
                 c.m_destroyed = true;
         }

@@ -60,14 +60,6 @@ namespace UnityEngine
             return parameterType.IsInstanceOfType(value);
         }
 
-        internal static bool Has(Type type, string name)
-        {
-            foreach (MethodInfo m in Methods(type, name))
-                if (m.GetParameters().Length == 0)
-                    return true;
-            return false;
-        }
-
         /// <summary>Calls a message taking nothing, if the script has it; a message that returns IEnumerator runs as a coroutine.</summary>
         internal static void CallOn(Object target, string name)
         {

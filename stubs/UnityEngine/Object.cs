@@ -54,6 +54,7 @@ namespace UnityEngine
             return !ReferenceEquals(o, null) && !o.m_destroyed;
         }
 
+        /// <summary>A destroyed object equals null.</summary>
         public static bool operator ==(Object x, Object y)
         {
             bool xAlive = IsAlive(x), yAlive = IsAlive(y);
@@ -78,41 +79,33 @@ namespace UnityEngine
 
         public static Object Instantiate(Object original)
         {
-            return Cloner.Clone(original, null, null, null);
+            return Cloner.Clone(original, null, null);
         }
 
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
         {
-            return Cloner.Clone(original, position, rotation, null);
-        }
-
-        public static Object Instantiate(Object original, Transform parent)
-        {
-            return Cloner.Clone(original, null, null, parent);
+            return Cloner.Clone(original, position, rotation);
         }
 
         public static T Instantiate<T>(T original) where T : Object
         {
-            return (T)Cloner.Clone(original, null, null, null);
+            return (T)Cloner.Clone(original, null, null);
         }
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
-            return (T)Cloner.Clone(original, position, rotation, null);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return (T)Cloner.Clone(original, null, null, parent);
+            return (T)Cloner.Clone(original, position, rotation);
         }
 
         // --- destruction --------------------------------------------------------------------
 
+        /// <summary>Destroys the object at the end of the frame.</summary>
         public static void Destroy(Object obj)
         {
             Destroy(obj, 0f);
         }
 
+        /// <summary>Destroys the object at the end of the frame in which t seconds of game time have passed.</summary>
         public static void Destroy(Object obj, float t)
         {
             if (!IsAlive(obj))
@@ -120,12 +113,13 @@ namespace UnityEngine
             Engine.ScheduleDestroy(obj, t);
         }
 
-        public static void DestroyImmediate(Object obj)
+        /// <summary>The old name of Destroy.</summary>
+        public static void DestroyObject(Object obj)
         {
-            DestroyImmediate(obj, false);
+            Destroy(obj, 0f);
         }
 
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
+        public static void DestroyImmediate(Object obj)
         {
             if (!IsAlive(obj))
                 return;
@@ -133,11 +127,12 @@ namespace UnityEngine
         }
 
         /// <summary>Called by the engine when the object is destroyed; kinds that own more undo it here.</summary>
-        internal virtual void DestroyObject()
+        internal virtual void MarkDestroyed()
         {
             m_destroyed = true;
         }
 
+        /// <summary>Keeps the object (its root object, with all under it) when Application.LoadLevel loads another scene.</summary>
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject;
@@ -149,6 +144,7 @@ namespace UnityEngine
 
         // --- lookup -------------------------------------------------------------------------
 
+        /// <summary>The first live object of the type on an active object of the scene (or a ScriptableObject of the type).</summary>
         public static Object FindObjectOfType(Type type)
         {
             foreach (Object o in Engine.SceneObjects(type, false))
@@ -159,11 +155,6 @@ namespace UnityEngine
         public static Object[] FindObjectsOfType(Type type)
         {
             return new List<Object>(Engine.SceneObjects(type, false)).ToArray();
-        }
-
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            return (T)FindObjectOfType(typeof(T));
         }
 
         public static T[] FindObjectsOfType<T>() where T : Object

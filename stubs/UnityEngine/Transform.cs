@@ -71,19 +71,16 @@ namespace UnityEngine
         public Vector3 forward
         {
             get { return rotation * new Vector3(0f, 0f, 1f); }
-            set { rotation = Quaternion.LookRotation(value); }
         }
 
         public Vector3 right
         {
             get { return rotation * new Vector3(1f, 0f, 0f); }
-            set { rotation = FromToRotation(new Vector3(1f, 0f, 0f), value); }
         }
 
         public Vector3 up
         {
             get { return rotation * new Vector3(0f, 1f, 0f); }
-            set { rotation = FromToRotation(new Vector3(0f, 1f, 0f), value); }
         }
 
         public Matrix4x4 localToWorldMatrix
@@ -103,20 +100,10 @@ namespace UnityEngine
             return m_parent == null ? p : m_parent.TransformPoint(p);
         }
 
-        public Vector3 TransformPoint(float x, float y, float z)
-        {
-            return TransformPoint(new Vector3(x, y, z));
-        }
-
         public Vector3 InverseTransformPoint(Vector3 position)
         {
             Vector3 p = m_parent == null ? position : m_parent.InverseTransformPoint(position);
             return Div(Inverse(m_localRotation) * (p - m_localPosition), m_localScale);
-        }
-
-        public Vector3 InverseTransformPoint(float x, float y, float z)
-        {
-            return InverseTransformPoint(new Vector3(x, y, z));
         }
 
         public Vector3 TransformDirection(Vector3 direction)
@@ -132,18 +119,6 @@ namespace UnityEngine
         public Vector3 InverseTransformDirection(Vector3 direction)
         {
             return Inverse(rotation) * direction;
-        }
-
-        public Vector3 TransformVector(Vector3 vector)
-        {
-            Vector3 v = m_localRotation * Mul(m_localScale, vector);
-            return m_parent == null ? v : m_parent.TransformVector(v);
-        }
-
-        public Vector3 InverseTransformVector(Vector3 vector)
-        {
-            Vector3 v = m_parent == null ? vector : m_parent.InverseTransformVector(vector);
-            return Div(Inverse(m_localRotation) * v, m_localScale);
         }
 
         // --- moves ----------------------------------------------------------------------------
@@ -163,38 +138,14 @@ namespace UnityEngine
             Translate(new Vector3(x, y, z), Space.Self);
         }
 
-        public void Translate(float x, float y, float z, Space relativeTo)
-        {
-            Translate(new Vector3(x, y, z), relativeTo);
-        }
-
         public void Translate(Vector3 translation, Transform relativeTo)
         {
             position = position + (relativeTo == null ? translation : relativeTo.TransformDirection(translation));
         }
 
-        public void Rotate(Vector3 eulerAngles)
-        {
-            Rotate(eulerAngles, Space.Self);
-        }
-
-        public void Rotate(Vector3 eulerAngles, Space relativeTo)
-        {
-            Quaternion q = Quaternion.Euler(eulerAngles);
-            if (relativeTo == Space.Self)
-                m_localRotation = m_localRotation * q;
-            else
-                rotation = q * rotation;
-        }
-
         public void Rotate(float xAngle, float yAngle, float zAngle)
         {
-            Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
-        }
-
-        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo)
-        {
-            Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
+            m_localRotation = m_localRotation * Quaternion.Euler(new Vector3(xAngle, yAngle, zAngle));
         }
 
         public void Rotate(Vector3 axis, float angle)
@@ -218,27 +169,12 @@ namespace UnityEngine
             rotation = q * rotation;
         }
 
-        public void LookAt(Transform target)
-        {
-            LookAt(target.position, new Vector3(0f, 1f, 0f));
-        }
-
-        public void LookAt(Transform target, Vector3 worldUp)
-        {
-            LookAt(target.position, worldUp);
-        }
-
         public void LookAt(Vector3 worldPosition)
-        {
-            LookAt(worldPosition, new Vector3(0f, 1f, 0f));
-        }
-
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
         {
             Vector3 dir = worldPosition - position;
             if (dir.x == 0f && dir.y == 0f && dir.z == 0f)
                 return;
-            rotation = Quaternion.LookRotation(dir, worldUp);
+            rotation = Quaternion.LookRotation(dir, new Vector3(0f, 1f, 0f));
         }
 
         // --- hierarchy ------------------------------------------------------------------------
@@ -246,19 +182,15 @@ namespace UnityEngine
         public Transform parent
         {
             get { return m_parent; }
-            set { SetParent(value, true); }
+            set { SetParent(value); }
         }
 
-        public void SetParent(Transform parent)
-        {
-            SetParent(parent, true);
-        }
-
-        public void SetParent(Transform parent, bool worldPositionStays)
+        /// <summary>Moves the object under another parent (or to the root), keeping its place, turn and size in the world.</summary>
+        void SetParent(Transform parent)
         {
             if (ReferenceEquals(parent, m_parent))
                 return;
-            if (parent != null && parent.IsChildOf(this))
+            if (IsUnder(parent, this))
             {
                 Debug.LogError("Can't make " + name + " a child of its own child " + parent.name, this);
                 return;
@@ -272,12 +204,9 @@ namespace UnityEngine
             m_parent = parent;
             if (parent != null)
                 parent.m_children.Add(this);
-            if (worldPositionStays)
-            {
-                position = worldPos;
-                rotation = worldRot;
-                m_localScale = parent == null ? worldScale : Div(worldScale, parent.lossyScale);
-            }
+            position = worldPos;
+            rotation = worldRot;
+            m_localScale = parent == null ? worldScale : Div(worldScale, parent.lossyScale);
             Engine.OnHierarchyActiveChanged(this, wasActive);
         }
 
@@ -302,31 +231,8 @@ namespace UnityEngine
             return m_children[index];
         }
 
-        public int GetSiblingIndex()
-        {
-            return m_parent == null ? 0 : m_parent.m_children.IndexOf(this);
-        }
-
-        public void SetSiblingIndex(int index)
-        {
-            if (m_parent == null)
-                return;
-            m_parent.m_children.Remove(this);
-            m_parent.m_children.Insert(Mathf.Clamp(index, 0, m_parent.m_children.Count), this);
-        }
-
-        public void SetAsFirstSibling()
-        {
-            SetSiblingIndex(0);
-        }
-
-        public void SetAsLastSibling()
-        {
-            SetSiblingIndex(int.MaxValue);
-        }
-
-        /// <summary>Finds a child by name, or by a path of names ("a/b/c").</summary>
-        public Transform Find(string name)
+        /// <summary>Finds a child by name, or by a path of names ("a/b/c"), for GameObject.Find.</summary>
+        internal Transform FindPath(string name)
         {
             if (name == null)
                 return null;
@@ -349,16 +255,10 @@ namespace UnityEngine
             return t;
         }
 
-        /// <summary>The old name of Find.</summary>
-        public Transform FindChild(string name)
+        static bool IsUnder(Transform t, Transform ancestor)
         {
-            return Find(name);
-        }
-
-        public bool IsChildOf(Transform parent)
-        {
-            for (Transform t = this; t != null; t = t.m_parent)
-                if (ReferenceEquals(t, parent))
+            for (; t != null; t = t.m_parent)
+                if (ReferenceEquals(t, ancestor))
                     return true;
             return false;
         }
@@ -366,7 +266,7 @@ namespace UnityEngine
         public void DetachChildren()
         {
             foreach (Transform child in m_children.ToArray())
-                child.SetParent(null, true);
+                child.SetParent(null);
         }
 
         public IEnumerator GetEnumerator()
@@ -411,26 +311,6 @@ namespace UnityEngine
         static Vector3 Div(Vector3 a, Vector3 b)
         {
             return new Vector3(b.x == 0f ? 0f : a.x / b.x, b.y == 0f ? 0f : a.y / b.y, b.z == 0f ? 0f : a.z / b.z);
-        }
-
-        static Quaternion FromToRotation(Vector3 from, Vector3 to)
-        {
-            float fromLen = Mathf.Sqrt(from.x * from.x + from.y * from.y + from.z * from.z);
-            float toLen = Mathf.Sqrt(to.x * to.x + to.y * to.y + to.z * to.z);
-            if (fromLen == 0f || toLen == 0f)
-                return new Quaternion(0f, 0f, 0f, 1f);
-            Vector3 f = new Vector3(from.x / fromLen, from.y / fromLen, from.z / fromLen);
-            Vector3 t = new Vector3(to.x / toLen, to.y / toLen, to.z / toLen);
-            float dot = f.x * t.x + f.y * t.y + f.z * t.z;
-            Vector3 axis = new Vector3(f.y * t.z - f.z * t.y, f.z * t.x - f.x * t.z, f.x * t.y - f.y * t.x);
-            if (dot < -0.999999f)
-            {
-                axis = Mathf.Abs(f.x) < 0.9f ? new Vector3(0f, -f.z, f.y) : new Vector3(-f.z, 0f, f.x);
-                return AngleAxis(180f, axis);
-            }
-            Quaternion q = new Quaternion(axis.x, axis.y, axis.z, 1f + dot);
-            float n = Mathf.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
-            return new Quaternion(q.x / n, q.y / n, q.z / n, q.w / n);
         }
     }
 }

@@ -1,0 +1,47 @@
+// Stand-in for the game engine (a host program, not rebuilt): written from the game's callers.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+    /// <summary>
+    /// Makes an engine asset from a file, as the engine imports files: images (.png, .jpg) become a Texture2D,
+    /// text and binary files (.txt, .bytes, .json, .xml, .csv, ...) a TextAsset. Other files make nothing here.
+    /// </summary>
+    internal static class AssetFiles
+    {
+        static readonly string[] ImageExtensions = { ".png", ".jpg", ".jpeg" };
+        static readonly string[] TextExtensions = { ".txt", ".bytes", ".json", ".xml", ".csv", ".html", ".htm", ".yaml", ".fnt" };
+
+        /// <summary>The asset the file makes, if it is of the asked type; null otherwise.</summary>
+        internal static Object Make(string fileName, Func<byte[]> read, Type type)
+        {
+            string ext = Path.GetExtension(fileName).ToLowerInvariant();
+            Object made = null;
+            if (Array.IndexOf(ImageExtensions, ext) >= 0)
+            {
+                if (!type.IsAssignableFrom(typeof(Texture2D)))
+                    return null;
+                Texture2D texture = new Texture2D(2, 2, TextureFormat.ARGB32, false);
+                texture.LoadImage(read());
+                made = texture;
+            }
+            else if (Array.IndexOf(TextExtensions, ext) >= 0)
+            {
+                if (!type.IsAssignableFrom(typeof(TextAsset)))
+                    return null;
+                made = new TextAsset(read());
+            }
+            if (made != null)
+                made.name = Path.GetFileNameWithoutExtension(fileName);
+            return made;
+        }
+
+        /// <summary>True if the file (given without its folder) is the asset named, with or without its extension.</summary>
+        internal static bool IsNamed(string file, string name)
+        {
+            return string.Equals(file, name, StringComparison.OrdinalIgnoreCase)
+                || string.Equals(Path.ChangeExtension(file, null), name, StringComparison.OrdinalIgnoreCase);
+        }
+    }
+}

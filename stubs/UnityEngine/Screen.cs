@@ -1,0 +1,25 @@
+// Stand-in for the game engine (a host program, not rebuilt): written from the game's callers.
+
+namespace UnityEngine
+{
+    /// <summary>The screen: its size is the host's (Engine.SetScreenSize), the rest keeps what the game sets.</summary>
+    public static class Screen
+    {
+        public static int width { get; internal set; } = Engine.IntSetting("GAME_SCREEN_WIDTH", 1024);
+
+        public static int height { get; internal set; } = Engine.IntSetting("GAME_SCREEN_HEIGHT", 768);
+
+        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Unknown;
+
+        /// <summary>Seconds before the screen dims, or one of SleepTimeout's values.</summary>
+        public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
+
+        public static bool lockCursor { get; set; }
+    }
+
+    public sealed class SleepTimeout
+    {
+        public const int NeverSleep = -1;
+        public const int SystemSetting = -2;
+    }
+}
