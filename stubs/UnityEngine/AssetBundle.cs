@@ -90,6 +90,12 @@ namespace UnityEngine
             return null;
         }
 
+        /// <summary>The pack's main asset: the one named as the pack, if there is one.</summary>
+        public Object mainAsset
+        {
+            get { return Load(name); }
+        }
+
         public bool Contains(string name)
         {
             return name != null && FindFile(name) != null;

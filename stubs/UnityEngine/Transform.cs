@@ -169,6 +169,11 @@ namespace UnityEngine
             rotation = q * rotation;
         }
 
+        public void LookAt(Transform target)
+        {
+            LookAt(target.position);
+        }
+
         public void LookAt(Vector3 worldPosition)
         {
             Vector3 dir = worldPosition - position;

@@ -1,0 +1,52 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Tests that step the engine stand-in's frames share its static state, so they run one at a time.</summary>
+    [Collection("Engine")]
+    public class EngineTests
+    {
+        [Fact]
+        public void PlayListPlaysItsClipsBackToBackThroughItsCoroutine()
+        {
+            GameObject go = new GameObject("playlist");
+            PlayList playList = go.AddComponent<PlayList>();
+            AnimationClip first = new AnimationClip("first", 0.5f);
+            AnimationClip second = new AnimationClip("second", 0.75f);
+            first.wrapMode = WrapMode.Loop;
+            playList.animationList = new List<AnimationClip> { first, second };
+            try
+            {
+                Animation animation = go.GetComponent<Animation>();
+                Assert.NotNull(animation);
+                Assert.Null(animation.clip);
+
+                Engine.Step(0.25f); // t = 0.25: Start plays the first clip and waits its length
+                Assert.Same(first, animation.clip);
+                Assert.True(animation.IsPlaying("first"));
+                Assert.Equal(WrapMode.Clamp, first.wrapMode);
+                Assert.Equal(WrapMode.Clamp, second.wrapMode);
+
+                Engine.Step(0.25f); // t = 0.5
+                Assert.Same(first, animation.clip);
+
+                Engine.Step(0.25f); // t = 0.75: the first clip's 0.5 s are over
+                Assert.Same(second, animation.clip);
+                Assert.True(animation.IsPlaying("second"));
+
+                Engine.Step(0.25f);
+                Engine.Step(0.25f); // t = 1.25
+                Assert.Same(second, animation.clip);
+
+                Engine.Step(0.25f); // t = 1.5: the second clip's 0.75 s are over, the list starts again
+                Assert.Same(first, animation.clip);
+            }
+            finally
+            {
+                Object.DestroyImmediate(go);
+            }
+        }
+    }
+}
