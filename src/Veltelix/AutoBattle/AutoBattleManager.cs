@@ -125,7 +125,7 @@ public class AutoBattleManager : MonoBehaviour
 			}
 		});
 		m_thread.Name = "Process Auto Battles";
-		m_thread.Priority = ThreadPriority.Normal;
+		m_thread.Priority = System.Threading.ThreadPriority.Normal;
 		m_thread.IsBackground = true;
 		m_thread.Start();
 		// m_isRun is set only after Start, so a quick run could clear it before this line and
