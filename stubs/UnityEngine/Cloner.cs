@@ -12,49 +12,52 @@ namespace UnityEngine
     /// (public or [SerializeField]) are copied, the engine's own parts copy all they hold, and references to
     /// objects inside the copied hierarchy are pointed at their copies.
     /// </summary>
-    internal static class Cloner
+    internal sealed class Cloner
     {
         const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         const int MaxDepth = 7;
+
+        /// <summary>Each original engine object of the copy, and its copy.</summary>
+        readonly Dictionary<object, object> m_map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
 
         internal static Object Clone(Object original, Vector3? position, Quaternion? rotation)
         {
             if (!original)
                 throw new ArgumentException("The Object you want to instantiate is null.");
+            Cloner cloner = new Cloner();
             GameObject go = original as GameObject;
             Component comp = original as Component;
             if (go == null && comp != null)
                 go = comp.gameObject;
             if (go != null)
             {
-                Dictionary<Object, Object> map = new Dictionary<Object, Object>(ReferenceComparer.Instance);
                 List<KeyValuePair<Component, Component>> pairs = new List<KeyValuePair<Component, Component>>();
-                GameObject copy = CopyObject(go, map, pairs);
+                GameObject copy = cloner.CopyObject(go, pairs);
                 copy.name = go.name + "(Clone)";
                 foreach (KeyValuePair<Component, Component> p in pairs)
-                    CopyComponent(p.Key, p.Value, map);
+                    cloner.CopyComponent(p.Key, p.Value);
                 Place(go.transform, copy.transform, position, rotation);
                 foreach (KeyValuePair<Component, Component> p in pairs)
                     if (!p.Value.m_destroyed)
                         Engine.OnComponentAdded(p.Value);
-                return comp != null ? map[comp] : copy;
+                return comp != null ? (Object)cloner.m_map[comp] : copy;
             }
-            Object clone = CopyAsset(original);
+            Object clone = cloner.CopyAsset(original);
             clone.name = original.name + "(Clone)";
             if (clone is ScriptableObject)
                 ScriptableObject.Created((ScriptableObject)clone);
             return clone;
         }
 
-        static GameObject CopyObject(GameObject src, Dictionary<Object, Object> map, List<KeyValuePair<Component, Component>> pairs)
+        GameObject CopyObject(GameObject src, List<KeyValuePair<Component, Component>> pairs)
         {
             GameObject dst = new GameObject(src.name);
             dst.tag = src.tag;
             dst.layer = src.layer;
             dst.hideFlags = src.hideFlags;
             dst.m_activeSelf = src.m_activeSelf;
-            map[src] = dst;
-            map[src.transform] = dst.transform;
+            m_map[src] = dst;
+            m_map[src.transform] = dst.transform;
             pairs.Add(new KeyValuePair<Component, Component>(src.transform, dst.transform));
             foreach (Component c in src.m_components)
             {
@@ -62,14 +65,14 @@ namespace UnityEngine
                     continue;
                 Component d = (Component)Activator.CreateInstance(c.GetType(), true);
                 dst.AttachComponent(d);
-                map[c] = d;
+                m_map[c] = d;
                 pairs.Add(new KeyValuePair<Component, Component>(c, d));
             }
             foreach (Transform child in src.transform.m_children)
             {
                 if (child.gameObject.m_destroyed)
                     continue;
-                GameObject childCopy = CopyObject(child.gameObject, map, pairs);
+                GameObject childCopy = CopyObject(child.gameObject, pairs);
                 childCopy.transform.m_parent = dst.transform;
                 dst.transform.m_children.Add(childCopy.transform);
             }
@@ -91,7 +94,7 @@ namespace UnityEngine
                 dst.rotation = rotation.Value;
         }
 
-        static void CopyComponent(Component src, Component dst, Dictionary<Object, Object> map)
+        void CopyComponent(Component src, Component dst)
         {
             Transform t = src as Transform;
             if (t != null)
@@ -106,11 +109,11 @@ namespace UnityEngine
             if (b != null)
                 ((Behaviour)dst).m_enabled = b.m_enabled;
             dst.hideFlags = src.hideFlags;
-            CopyFields(src, dst, src.GetType(), map, 0);
+            CopyFields(src, dst, src.GetType(), 0);
         }
 
-        /// <summary>Copies the fields each class declares, up to the engine's base classes.</summary>
-        static void CopyFields(object src, object dst, Type type, Dictionary<Object, Object> map, int depth)
+        /// <summary>Copies the fields each class declares, up to the engine's base classes: all of the engine's parts, the serialized ones of scripts.</summary>
+        void CopyFields(object src, object dst, Type type, int depth)
         {
             for (Type t = type; t != null && t != typeof(object) && !IsCoreType(t); t = t.BaseType)
             {
@@ -120,13 +123,9 @@ namespace UnityEngine
                     if (f.IsLiteral)
                         continue;
                     if (engineType)
-                    {
-                        f.SetValue(dst, CopyHeld(f.GetValue(src), map));
-                        continue;
-                    }
-                    if (!IsSerialized(f))
-                        continue;
-                    f.SetValue(dst, CopySerialized(f.GetValue(src), f.FieldType, map, depth));
+                        f.SetValue(dst, CopyHeld(f.GetValue(src)));
+                    else if (IsSerialized(f))
+                        f.SetValue(dst, CopySerialized(f.GetValue(src), depth));
                 }
             }
         }
@@ -156,18 +155,18 @@ namespace UnityEngine
                 return IsSerializableType(t.GetGenericArguments()[0]);
             if (t.Assembly == typeof(Object).Assembly && t.IsValueType)
                 return true;
-            return t.IsDefined(typeof(SerializableAttribute), false) && !t.IsAbstract && !t.IsInterface && !typeof(Delegate).IsAssignableFrom(t)
-                && !t.IsGenericTypeDefinition && !typeof(IDictionary).IsAssignableFrom(t);
+            return t.IsDefined(typeof(SerializableAttribute), false) && !t.IsAbstract && !t.IsInterface
+                && !typeof(Delegate).IsAssignableFrom(t) && !t.IsGenericTypeDefinition && !typeof(IDictionary).IsAssignableFrom(t);
         }
 
-        /// <summary>A script's serialized value: objects inside the copy are remapped, lists and serializable classes copied.</summary>
-        static object CopySerialized(object value, Type declared, Dictionary<Object, Object> map, int depth)
+        /// <summary>A script's serialized value: objects inside the copy are remapped, arrays, lists and serializable classes copied.</summary>
+        object CopySerialized(object value, int depth)
         {
             if (value == null)
                 return null;
             Object o = value as Object;
             if (!ReferenceEquals(o, null))
-                return Remap(o, map);
+                return Remap(o);
             Type type = value.GetType();
             if (type.IsPrimitive || type.IsEnum || value is string)
                 return value;
@@ -176,58 +175,75 @@ namespace UnityEngine
             Array array = value as Array;
             if (array != null)
             {
-                Type element = type.GetElementType();
-                Array copy = Array.CreateInstance(element, array.Length);
+                Array copy = Array.CreateInstance(type.GetElementType(), array.Length);
                 for (int i = 0; i < array.Length; i++)
-                    copy.SetValue(CopySerialized(array.GetValue(i), element, map, depth + 1), i);
+                    copy.SetValue(CopySerialized(array.GetValue(i), depth + 1), i);
                 return copy;
             }
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
             {
-                Type element = type.GetGenericArguments()[0];
                 IList list = (IList)Activator.CreateInstance(type);
                 foreach (object item in (IList)value)
-                    list.Add(CopySerialized(item, element, map, depth + 1));
+                    list.Add(CopySerialized(item, depth + 1));
                 return list;
             }
             if (type.Assembly == typeof(Object).Assembly && type.IsValueType)
                 return value;
             object made = New(type);
-            CopyFields(value, made, type, map, depth + 1);
+            CopyFields(value, made, type, depth + 1);
             return made;
         }
 
-        /// <summary>A value an engine part holds: objects are remapped, arrays and lists copied, the rest kept.</summary>
-        static object CopyHeld(object value, Dictionary<Object, Object> map)
+        /// <summary>
+        /// A value an engine part holds: objects are remapped, arrays and lists copied, and the engine's own data
+        /// (its classes that are not objects) copied once each, so that what refers back to the original refers
+        /// to the copy. Values of other kinds are kept.
+        /// </summary>
+        object CopyHeld(object value)
         {
             if (value == null)
                 return null;
             Object o = value as Object;
             if (!ReferenceEquals(o, null))
-                return Remap(o, map);
+                return Remap(o);
+            Type type = value.GetType();
+            if (type.IsValueType || value is string || value is Delegate)
+                return value;
+            object done;
+            if (m_map.TryGetValue(value, out done))
+                return done;
             Array array = value as Array;
             if (array != null)
             {
                 Array copy = (Array)array.Clone();
+                m_map[value] = copy;
                 for (int i = 0; i < copy.Length; i++)
-                    copy.SetValue(CopyHeld(copy.GetValue(i), map), i);
+                    copy.SetValue(CopyHeld(copy.GetValue(i)), i);
                 return copy;
             }
-            Type type = value.GetType();
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
             {
                 IList list = (IList)Activator.CreateInstance(type);
+                m_map[value] = list;
                 foreach (object item in (IList)value)
-                    list.Add(CopyHeld(item, map));
+                    list.Add(CopyHeld(item));
                 return list;
             }
-            return value;
+            if (type.Assembly != typeof(Object).Assembly)
+                return value;
+            object made = RuntimeHelpers.GetUninitializedObject(type);
+            m_map[value] = made;
+            for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(Fields))
+                    if (!f.IsLiteral)
+                        f.SetValue(made, CopyHeld(f.GetValue(value)));
+            return made;
         }
 
-        static Object Remap(Object o, Dictionary<Object, Object> map)
+        Object Remap(Object o)
         {
-            Object mapped;
-            return map.TryGetValue(o, out mapped) ? mapped : o;
+            object mapped;
+            return m_map.TryGetValue(o, out mapped) ? (Object)mapped : o;
         }
 
         static object New(Type type)
@@ -237,8 +253,8 @@ namespace UnityEngine
             return Activator.CreateInstance(type, true);
         }
 
-        /// <summary>A copy of an object outside the scene (a ScriptableObject, a material, a mesh...).</summary>
-        static Object CopyAsset(Object original)
+        /// <summary>A copy of an object outside the scene: a ScriptableObject's serialized fields, all an engine asset (material, mesh, ...) holds.</summary>
+        Object CopyAsset(Object original)
         {
             Type type = original.GetType();
             Object copy;
@@ -250,29 +266,15 @@ namespace UnityEngine
                 copy.m_instanceId = Object.s_nextInstanceId++;
                 Engine.Register(copy);
             }
+            m_map[original] = copy;
             if (original is ScriptableObject)
-                CopyFields(original, copy, type, new Dictionary<Object, Object>(ReferenceComparer.Instance), 0);
+                CopyFields(original, copy, type, 0);
             else
                 for (Type t = type; t != null && t != typeof(Object); t = t.BaseType)
                     foreach (FieldInfo f in t.GetFields(Fields))
-                        if (!f.IsLiteral && !f.IsStatic)
-                            f.SetValue(copy, CopyHeld(f.GetValue(original), new Dictionary<Object, Object>(ReferenceComparer.Instance)));
+                        if (!f.IsLiteral)
+                            f.SetValue(copy, CopyHeld(f.GetValue(original)));
             return copy;
-        }
-
-        sealed class ReferenceComparer : IEqualityComparer<Object>
-        {
-            internal static readonly ReferenceComparer Instance = new ReferenceComparer();
-
-            public bool Equals(Object x, Object y)
-            {
-                return ReferenceEquals(x, y);
-            }
-
-            public int GetHashCode(Object o)
-            {
-                return RuntimeHelpers.GetHashCode(o);
-            }
         }
     }
 }

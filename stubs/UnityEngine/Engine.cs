@@ -2,14 +2,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 
 namespace UnityEngine
 {
     /// <summary>
     /// The host's handle on the engine stand-in: it steps frames (Step), loads scenes through a hook the host
     /// sets (SceneLoader), and holds the folders the engine's data calls use. It keeps every live object of the
-    /// scene and runs the scripts' messages, coroutines, delayed calls and destruction in the engine's order.
+    /// scene and runs the scripts' messages, coroutines and destruction in the engine's order.
     /// </summary>
     public static class Engine
     {
@@ -20,9 +19,6 @@ namespace UnityEngine
 
         /// <summary>Called by Application.LoadLevel / LoadLevelAdditive (and their async forms) with the scene's name; the host builds the scene's objects in it.</summary>
         public static Action<string> SceneLoader;
-
-        /// <summary>The scenes of the build, in order: their index is the level number (Application.loadedLevel, LoadLevel(int)).</summary>
-        public static readonly List<string> Scenes = new List<string>();
 
         /// <summary>Application.persistentDataPath (PlayerPrefs live here too): env GAME_PERSISTENT_DATA_PATH, else a folder under the system temp folder.</summary>
         public static string PersistentDataPath = Setting("GAME_PERSISTENT_DATA_PATH", "persistent");
@@ -183,33 +179,6 @@ namespace UnityEngine
             }
         }
 
-        internal static Type FindType(string className)
-        {
-            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                Type t = a.GetType(className, false);
-                if (t != null)
-                    return t;
-            }
-            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                Type[] types;
-                try
-                {
-                    types = a.GetTypes();
-                }
-                catch (ReflectionTypeLoadException e)
-                {
-                    types = e.Types;
-                }
-                foreach (Type t in types)
-                    if (t != null && t.Name == className && typeof(Component).IsAssignableFrom(t))
-                        return t;
-            }
-            Debug.LogError("Can't add component '" + className + "' because such a class doesn't exist!");
-            return null;
-        }
-
         // --- life of scripts ------------------------------------------------------------------
 
         /// <summary>A component was added to an object: a script gets Awake and OnEnable if the object is active.</summary>
@@ -290,7 +259,7 @@ namespace UnityEngine
             return new List<MonoBehaviour>(s_behaviours);
         }
 
-        /// <summary>Sends a message to every live script of active objects (OnApplicationPause, OnLevelWasLoaded, ...).</summary>
+        /// <summary>Sends a message to every live script of active objects (OnApplicationPause, OnApplicationFocus, OnApplicationQuit).</summary>
         internal static void SendToAll(string message, object value)
         {
             foreach (MonoBehaviour mb in LiveBehaviours())
@@ -423,9 +392,6 @@ namespace UnityEngine
 
         static readonly List<PendingLoad> s_pendingLoads = new List<PendingLoad>();
 
-        internal static string s_loadedLevelName = "";
-        internal static int s_loadedLevel = -1;
-
         /// <summary>Queues a scene load; it happens at the end of the frame, as the engine does it.</summary>
         internal static AsyncOperation QueueLoad(string name, bool additive)
         {
@@ -457,15 +423,7 @@ namespace UnityEngine
                         Debug.LogException(e);
                     }
                 }
-                int index = Scenes.IndexOf(load.name);
-                if (!load.additive)
-                {
-                    s_loadedLevelName = load.name;
-                    s_loadedLevel = index;
-                    Time.OnLevelLoaded();
-                }
                 load.operation.Complete();
-                SendToAll("OnLevelWasLoaded", index);
             }
         }
 

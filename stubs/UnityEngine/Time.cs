@@ -6,70 +6,49 @@ namespace UnityEngine
     /// <summary>The engine's clocks: game time advanced by Engine.Step, and the real time since start.</summary>
     public static class Time
     {
+        /// <summary>The longest frame game time takes, as the engine caps it.</summary>
+        const float MaximumDeltaTime = 1f / 3f;
+
+        /// <summary>Game seconds of a fixed step (FixedUpdate, WaitForFixedUpdate).</summary>
+        const float FixedDeltaTime = 0.02f;
+
         static readonly Stopwatch s_realTime = Stopwatch.StartNew();
         static float s_time;
         static float s_deltaTime;
-        static float s_unscaledTime;
         static float s_unscaledDeltaTime;
-        static float s_smoothDeltaTime;
-        static float s_levelLoadTime;
         static float s_fixedTime;
         static float s_fixedAccumulator;
         static bool s_inFixedStep;
         static float s_timeScale = 1f;
 
+        /// <summary>Game seconds since start (in FixedUpdate, the fixed clock).</summary>
         public static float time
         {
             get { return s_inFixedStep ? s_fixedTime : s_time; }
         }
 
+        /// <summary>Game seconds of this frame (in FixedUpdate, of the fixed step).</summary>
         public static float deltaTime
         {
-            get { return s_inFixedStep ? fixedDeltaTime : s_deltaTime; }
+            get { return s_inFixedStep ? FixedDeltaTime : s_deltaTime; }
         }
 
-        public static float unscaledTime
-        {
-            get { return s_unscaledTime; }
-        }
-
+        /// <summary>Seconds of this frame before timeScale.</summary>
         public static float unscaledDeltaTime
         {
             get { return s_unscaledDeltaTime; }
         }
 
-        public static float smoothDeltaTime
-        {
-            get { return s_smoothDeltaTime; }
-        }
-
-        public static float fixedTime
-        {
-            get { return s_fixedTime; }
-        }
-
-        public static float fixedDeltaTime = 0.02f;
-
-        public static float maximumDeltaTime = 1f / 3f;
-
+        /// <summary>How fast game time runs against real time; 0 stops it.</summary>
         public static float timeScale
         {
             get { return s_timeScale; }
             set { s_timeScale = value < 0f ? 0f : value; }
         }
 
-        public static float timeSinceLevelLoad
-        {
-            get { return s_time - s_levelLoadTime; }
-        }
-
         public static int frameCount { get; private set; }
 
-        public static int renderedFrameCount
-        {
-            get { return frameCount; }
-        }
-
+        /// <summary>Real seconds since the engine started, from the machine's clock (it runs within a frame too).</summary>
         public static float realtimeSinceStartup
         {
             get { return (float)s_realTime.Elapsed.TotalSeconds; }
@@ -80,10 +59,8 @@ namespace UnityEngine
             if (unscaledDelta < 0f)
                 unscaledDelta = 0f;
             s_unscaledDeltaTime = unscaledDelta;
-            s_unscaledTime += unscaledDelta;
-            s_deltaTime = (unscaledDelta > maximumDeltaTime ? maximumDeltaTime : unscaledDelta) * s_timeScale;
+            s_deltaTime = (unscaledDelta > MaximumDeltaTime ? MaximumDeltaTime : unscaledDelta) * s_timeScale;
             s_time += s_deltaTime;
-            s_smoothDeltaTime = frameCount == 0 ? s_deltaTime : s_smoothDeltaTime + (s_deltaTime - s_smoothDeltaTime) * 0.2f;
             s_fixedAccumulator += s_deltaTime;
             frameCount++;
         }
@@ -91,10 +68,10 @@ namespace UnityEngine
         /// <summary>True while another fixed step fits in the game time passed; Time then reads the fixed clock.</summary>
         internal static bool BeginFixedStep()
         {
-            if (fixedDeltaTime <= 0f || s_fixedAccumulator < fixedDeltaTime)
+            if (s_fixedAccumulator < FixedDeltaTime)
                 return false;
-            s_fixedAccumulator -= fixedDeltaTime;
-            s_fixedTime += fixedDeltaTime;
+            s_fixedAccumulator -= FixedDeltaTime;
+            s_fixedTime += FixedDeltaTime;
             s_inFixedStep = true;
             return true;
         }
@@ -102,11 +79,6 @@ namespace UnityEngine
         internal static void EndFixedStep()
         {
             s_inFixedStep = false;
-        }
-
-        internal static void OnLevelLoaded()
-        {
-            s_levelLoadTime = s_time;
         }
     }
 }
