@@ -4,13 +4,11 @@ using System;
 namespace UnityEngine
 {
     /// <summary>A non-public field the engine serializes (Instantiate copies it).</summary>
-    [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute
     {
     }
 
     /// <summary>A serialized field the editor's inspector doesn't show.</summary>
-    [AttributeUsage(AttributeTargets.Field)]
     public sealed class HideInInspector : Attribute
     {
     }
