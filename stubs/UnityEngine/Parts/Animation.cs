@@ -114,6 +114,7 @@ namespace UnityEngine
             {
                 if (states[i].name == state.name)
                 {
+                    states[i].m_removed = true;
                     states[i] = state;
                     return;
                 }
@@ -123,12 +124,22 @@ namespace UnityEngine
 
         public void RemoveClip(AnimationClip clip)
         {
-            States.RemoveAll(s => s.clip == clip);
+            RemoveStates(s => s.clip == clip);
         }
 
         public void RemoveClip(string clipName)
         {
-            States.RemoveAll(s => s.name == clipName);
+            RemoveStates(s => s.name == clipName);
+        }
+
+        void RemoveStates(System.Predicate<AnimationState> which)
+        {
+            List<AnimationState> states = States;
+            foreach (AnimationState s in states.FindAll(which))
+            {
+                s.m_removed = true;
+                states.Remove(s);
+            }
         }
 
         public AnimationClip GetClip(string name)
@@ -188,18 +199,13 @@ namespace UnityEngine
             return true;
         }
 
-        public void CrossFade(string animation)
-        {
-            CrossFade(animation, 0.3f, PlayMode.StopSameLayer);
-        }
-
         public void CrossFade(string animation, float fadeLength)
         {
             CrossFade(animation, fadeLength, PlayMode.StopSameLayer);
         }
 
         /// <summary>Fades the state in over fadeLength seconds while the others of its layer (or all) fade out and stop.</summary>
-        public void CrossFade(string animation, float fadeLength, PlayMode mode)
+        void CrossFade(string animation, float fadeLength, PlayMode mode)
         {
             AnimationState target = Find(animation, "cross-faded");
             if (target == null)

@@ -90,6 +90,17 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The number of keys.</summary>
+        public int length
+        {
+            get { return m_keys.Length; }
+        }
+
+        public Keyframe this[int index]
+        {
+            get { return m_keys[index]; }
+        }
+
         /// <summary>Adds a key in time order; answers its index, or -1 if a key already stands at that time.</summary>
         public int AddKey(Keyframe key)
         {

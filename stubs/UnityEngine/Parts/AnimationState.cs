@@ -15,6 +15,7 @@ namespace UnityEngine
         internal float m_fadeSpeed;
         internal bool m_stopWhenFaded;
         internal bool m_justStarted;
+        internal bool m_removed;
 
         internal AnimationState(Animation animation, AnimationClip clip, string name, float start, float length)
         {
@@ -32,6 +33,12 @@ namespace UnityEngine
             AnimationState s = (AnimationState)MemberwiseClone();
             s.m_animation = animation;
             return s;
+        }
+
+        /// <summary>True while the state is still on a live Animation.</summary>
+        public static implicit operator bool(AnimationState state)
+        {
+            return !ReferenceEquals(state, null) && !state.m_removed && state.m_animation;
         }
 
         public AnimationClip clip { get; private set; }

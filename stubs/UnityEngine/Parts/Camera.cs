@@ -248,10 +248,10 @@ namespace UnityEngine
         }
 
         /// <summary>The camera rendering now (inside its OnPreRender / OnPostRender), else null.</summary>
-        public static Camera current { get; private set; }
+        internal static Camera current { get; private set; }
 
         /// <summary>The enabled cameras of active objects.</summary>
-        public static Camera[] allCameras
+        internal static Camera[] allCameras
         {
             get
             {

@@ -98,7 +98,7 @@ namespace UnityEngine
             this.name = name;
         }
 
-        public string name { get; set; }
+        internal string name { get; set; }
 
         public static implicit operator GUIStyle(string name)
         {

@@ -121,10 +121,10 @@ namespace UnityEngine
             m_subMeshes[submesh] = triangles == null ? new int[0] : (int[])triangles.Clone();
         }
 
-        public Bounds bounds
+        /// <summary>The box around the vertices, in the mesh's own space.</summary>
+        internal Bounds bounds
         {
             get { return m_bounds; }
-            set { m_bounds = value; }
         }
 
         public void Clear()

@@ -28,6 +28,9 @@ namespace UnityEngine
         /// <summary>Seconds each particle lives.</summary>
         public float startLifetime { get; set; } = 5f;
 
+        /// <summary>Rotation of new particles, in radians.</summary>
+        public float startRotation { get; set; }
+
         /// <summary>Particles emitted per second.</summary>
         public float emissionRate { get; set; } = 10f;
 

@@ -23,16 +23,6 @@ namespace UnityEngine
             set { SetSlot(0, value, false); }
         }
 
-        public Material[] sharedMaterials
-        {
-            get { return (Material[])m_materials.Clone(); }
-            set
-            {
-                m_materials = value == null ? new Material[0] : (Material[])value.Clone();
-                m_ownsMaterial = new bool[m_materials.Length];
-            }
-        }
-
         /// <summary>This renderer's own first material (copied from the shared one on first use).</summary>
         public Material material
         {

@@ -8,16 +8,6 @@ namespace UnityEngine
     {
         readonly byte[] m_bytes;
 
-        public TextAsset()
-            : this(new byte[0])
-        {
-        }
-
-        public TextAsset(string text)
-            : this(Encoding.UTF8.GetBytes(text ?? ""))
-        {
-        }
-
         /// <summary>The engine's form: an asset made from a file's bytes.</summary>
         public TextAsset(byte[] bytes)
         {
