@@ -1,8 +1,8 @@
 using Veltelix.BattleLogic;
 using Audio;
 using SharedTypes;
-using Eo;
 using Veltelix.Battle;
+using BattleType = Veltelix.Battle.BattleType;
 using UnityEngine;
 using EtherGUI;
 

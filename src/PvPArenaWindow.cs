@@ -4,13 +4,10 @@ using System.Collections.Generic;
 
 using UnityEngine;
 using Veltelix.Common;
-using Events;
 using Logic;
-using SharedConsts;
+using static SharedConsts;
 using SharedTypes;
-using UserData;
-using UserStats;
-using Utils;
+using static UserData;
 
 /// <summary>
 /// Arena screen with four modes (battle, local, global and friends' leaderboards), kept current by
@@ -382,7 +379,7 @@ public class PvPArenaWindow : UIWindow
                     clientId = GameCore.clientId,
                     playerName = Stats.PlayerName,
                     scores = this.arenaInfo.playerGlobalPoints,
-                    army = UnitCollection.GetDeck(),
+                    army = UserData.UnitCollection.GetDeck(),
                     avatar = Stats.Avatar,
                 });
 
@@ -480,7 +477,7 @@ public class PvPArenaWindow : UIWindow
                     clientId = GameCore.clientId,
                     playerName = Stats.PlayerName,
                 }));
-            _playerArmyRating.localize(0, RatingProcessor.calcEffect(UnitCollection.GetDeck()));
+            _playerArmyRating.localize(0, RatingProcessor.calcEffect(UserData.UnitCollection.GetDeck()));
             this._playerArmyNode.traverseTree();
             this._playerArmyNode.propagateColor();
         }
