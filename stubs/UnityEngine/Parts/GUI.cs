@@ -57,10 +57,16 @@ namespace UnityEngine
 
         public static int hotControl { get; set; }
 
-        /// <summary>A new id for a control in this pass.</summary>
+        /// <summary>The next id of this pass: a control asking in the same order each pass gets the same id.</summary>
         public static int GetControlID(int hint, FocusType focus)
         {
             return s_nextControlID++;
+        }
+
+        /// <summary>A new GUI pass: ids count from the start again.</summary>
+        internal static void BeginPass()
+        {
+            s_nextControlID = 1;
         }
     }
 

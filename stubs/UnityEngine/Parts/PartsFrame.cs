@@ -19,6 +19,7 @@ namespace UnityEngine
         internal static void Render()
         {
             GUI.s_controls.Clear();
+            GUIUtility.BeginPass();
             Camera.RenderAll();
         }
     }
