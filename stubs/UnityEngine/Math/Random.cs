@@ -1,4 +1,4 @@
-// Stand-in for the engine's Random (UnityEngine.Random, a global seeded generator), written from the game's callers.
+// Stand-in for the engine's Random (UnityEngine.Random, one generator shared by all callers), written from the game's callers.
 namespace UnityEngine
 {
     public static class Random
