@@ -19,7 +19,6 @@ namespace UnityEngine
         public static float Min(float a, float b) { return a < b ? a : b; }
         public static int Min(int a, int b) { return a < b ? a : b; }
         public static float Max(float a, float b) { return a > b ? a : b; }
-
         public static int Max(int a, int b) { return a > b ? a : b; }
 
         // Largest of the values; 0 when there are none.
@@ -32,6 +31,7 @@ namespace UnityEngine
                 m = Max(m, values[i]);
             return m;
         }
+
         public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
         public static int RoundToInt(float f) { return (int)Math.Round(f, MidpointRounding.ToEven); }
         public static int FloorToInt(float f) { return (int)Math.Floor(f); }
