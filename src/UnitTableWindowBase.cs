@@ -1,5 +1,4 @@
 using Ether.Events;
-using Eo;
 using Veltelix.Battle;
 using Veltelix.BattleLogic;
 using Veltelix.Common;
@@ -9,7 +8,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UserData;
 using Event = UIForm.Event;
 
 /// <summary>
@@ -937,7 +935,7 @@ public abstract class UnitTableWindowBase : UIWindow
             bounds.Encapsulate(vector2);
             if (outerBounds.Contains(bounds.min) && outerBounds.Contains(bounds.max) && !fusionCreatureSlot.unitInstance.WasViewed)
             {
-                UnitCollection.MarkAsViewed(fusionCreatureSlot.unitInstance.CollectionId);
+                UserData.UnitCollection.MarkAsViewed(fusionCreatureSlot.unitInstance.CollectionId);
             }
         }
     }

@@ -1,18 +1,14 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Ether.Network;
 using EtherGUI;
-using Valteren.Main;
 using UnityEngine;
 using System.Collections.Generic;
-using IFacebook;
 using EVDEFEN.Kontagent;
 using Veltelix.Common;
 using Testing;
 using Social;
 using Ether.Events;
-using ValterenCommandsGUI;
 namespace Logic
 {
 	/// <summary>

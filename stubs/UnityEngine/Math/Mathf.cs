@@ -19,6 +19,7 @@ namespace UnityEngine
         public static float Min(float a, float b) { return a < b ? a : b; }
         public static int Min(int a, int b) { return a < b ? a : b; }
         public static float Max(float a, float b) { return a > b ? a : b; }
+        public static int Max(int a, int b) { return a > b ? a : b; }
 
         // Largest of the values; 0 when there are none.
         public static float Max(params float[] values)
@@ -30,7 +31,7 @@ namespace UnityEngine
                 m = Max(m, values[i]);
             return m;
         }
-        public static int Max(int a, int b) { return a > b ? a : b; }
+
         public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
         public static int RoundToInt(float f) { return (int)Math.Round(f, MidpointRounding.ToEven); }
         public static int FloorToInt(float f) { return (int)Math.Floor(f); }
@@ -46,6 +47,12 @@ namespace UnityEngine
         {
             float delta = Repeat(target - current, 360f);
             return delta > 180f ? delta - 360f : delta;
+        }
+
+        // Moves current towards target by at most maxDelta, without passing it.
+        public static float MoveTowards(float current, float target, float maxDelta)
+        {
+            return Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
         }
 
         public static float LerpAngle(float a, float b, float t) { return a + DeltaAngle(a, b) * Clamp01(t); }
