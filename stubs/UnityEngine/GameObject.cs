@@ -233,10 +233,28 @@ namespace UnityEngine
 
         // --- messages and lookup --------------------------------------------------------------
 
-        /// <summary>Calls the named method on every script of the object (if it is active); with RequireReceiver, an error is logged when none has it.</summary>
+        public void SendMessage(string methodName)
+        {
+            SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
+        }
+
+        public void SendMessage(string methodName, object value)
+        {
+            SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
+        }
+
         public void SendMessage(string methodName, SendMessageOptions options)
         {
-            bool received = Messages.Send(this, methodName, null);
+            SendMessage(methodName, null, options);
+        }
+
+        /// <summary>
+        /// Calls the named method (taking the value, or nothing) on every script of the object, if it is active; with
+        /// RequireReceiver, an error is logged when none has it.
+        /// </summary>
+        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        {
+            bool received = Messages.Send(this, methodName, value);
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!", this);
         }

@@ -100,6 +100,11 @@ namespace UnityEngine
             return m_parent == null ? p : m_parent.TransformPoint(p);
         }
 
+        public Vector3 TransformPoint(float x, float y, float z)
+        {
+            return TransformPoint(new Vector3(x, y, z));
+        }
+
         public Vector3 InverseTransformPoint(Vector3 position)
         {
             Vector3 p = m_parent == null ? position : m_parent.InverseTransformPoint(position);
