@@ -2,14 +2,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 
 namespace UnityEngine
 {
     /// <summary>
     /// The host's handle on the engine stand-in: it steps frames (Step), loads scenes through a hook the host
     /// sets (SceneLoader), and holds the folders the engine's data calls use. It keeps every live object of the
-    /// scene and runs the scripts' messages, coroutines, delayed calls and destruction in the engine's order.
+    /// scene and runs the scripts' messages, coroutines and destruction in the engine's order.
     /// </summary>
     public static class Engine
     {
@@ -20,9 +19,6 @@ namespace UnityEngine
 
         /// <summary>Called by Application.LoadLevel / LoadLevelAdditive (and their async forms) with the scene's name; the host builds the scene's objects in it.</summary>
         public static Action<string> SceneLoader;
-
-        /// <summary>The scenes of the build, in order: their index is the level number (Application.loadedLevel, LoadLevel(int)).</summary>
-        public static readonly List<string> Scenes = new List<string>();
 
         /// <summary>Application.persistentDataPath (PlayerPrefs live here too): env GAME_PERSISTENT_DATA_PATH, else a folder under the system temp folder.</summary>
         public static string PersistentDataPath = Setting("GAME_PERSISTENT_DATA_PATH", "persistent");
@@ -67,6 +63,61 @@ namespace UnityEngine
 
         /// <summary>Every address Application.OpenURL was given.</summary>
         public static readonly List<string> OpenedUrls = new List<string>();
+
+        /// <summary>SystemInfo.graphicsDeviceName/Vendor/PixelFillrate: the stand-in draws nothing, so by default it is the engine's "Null Device" of unknown (-1) fill rate.</summary>
+        public static string GraphicsDeviceName = "Null Device";
+        public static string GraphicsDeviceVendor = "";
+        public static int GraphicsPixelFillrate = -1;
+
+        internal static int IntSetting(string variable, int fallback)
+        {
+            int value;
+            return int.TryParse(Environment.GetEnvironmentVariable(variable), out value) ? value : fallback;
+        }
+
+        /// <summary>Screen.width and Screen.height (at start: env GAME_SCREEN_WIDTH / GAME_SCREEN_HEIGHT, else 1024 x 768).</summary>
+        public static void SetScreenSize(int width, int height)
+        {
+            Screen.width = width;
+            Screen.height = height;
+        }
+
+        /// <summary>Puts an asset where Resources.Load / LoadAll find it under the path ("ui/windows/main"), before the files of ResourcesPath.</summary>
+        public static void AddResource(string path, Object asset)
+        {
+            Resources.s_added[path.Replace('\\', '/').Trim('/')] = asset;
+        }
+
+        // --- input the host gives -------------------------------------------------------------
+
+        /// <summary>Holds a key down (true) or lets it go (false): Input.GetKey, and GetKeyDown/GetKeyUp in the next frame.</summary>
+        public static void SetKey(KeyCode key, bool pressed)
+        {
+            Input.SetKey(key, pressed);
+        }
+
+        /// <summary>Holds a mouse button (0 left, 1 right, 2 middle) down or lets it go.</summary>
+        public static void SetMouseButton(int button, bool pressed)
+        {
+            Input.SetMouseButton(button, pressed);
+        }
+
+        public static void SetMousePosition(Vector3 position)
+        {
+            Input.mousePosition = position;
+        }
+
+        /// <summary>The value Input.GetAxis gives for the axis ("Mouse X", "Mouse Y", "Mouse ScrollWheel", ...).</summary>
+        public static void SetAxis(string axisName, float value)
+        {
+            Input.SetAxis(axisName, value);
+        }
+
+        /// <summary>The fingers on the screen (Input.touches, Input.touchCount).</summary>
+        public static void SetTouches(params Touch[] touches)
+        {
+            Input.SetTouches(touches);
+        }
 
         /// <summary>Set by Application.Quit; the host stops stepping when it sees it.</summary>
         public static bool QuitRequested { get; private set; }
@@ -126,33 +177,6 @@ namespace UnityEngine
                 if (w.TryGetTarget(out o) && !o.m_destroyed && type.IsInstanceOfType(o))
                     yield return o;
             }
-        }
-
-        internal static Type FindType(string className)
-        {
-            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                Type t = a.GetType(className, false);
-                if (t != null)
-                    return t;
-            }
-            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                Type[] types;
-                try
-                {
-                    types = a.GetTypes();
-                }
-                catch (ReflectionTypeLoadException e)
-                {
-                    types = e.Types;
-                }
-                foreach (Type t in types)
-                    if (t != null && t.Name == className && typeof(Component).IsAssignableFrom(t))
-                        return t;
-            }
-            Debug.LogError("Can't add component '" + className + "' because such a class doesn't exist!");
-            return null;
         }
 
         // --- life of scripts ------------------------------------------------------------------
@@ -235,7 +259,7 @@ namespace UnityEngine
             return new List<MonoBehaviour>(s_behaviours);
         }
 
-        /// <summary>Sends a message to every live script of active objects (OnApplicationPause, OnLevelWasLoaded, ...).</summary>
+        /// <summary>Sends a message to every live script of active objects (OnApplicationPause, OnApplicationFocus, OnApplicationQuit).</summary>
         internal static void SendToAll(string message, object value)
         {
             foreach (MonoBehaviour mb in LiveBehaviours())
@@ -278,7 +302,7 @@ namespace UnityEngine
                     go.transform.parent.m_children.Remove(go.transform);
                 foreach (Transform t in all)
                 {
-                    t.gameObject.DestroyObject();
+                    t.gameObject.MarkDestroyed();
                     s_gameObjects.Remove(t.gameObject);
                 }
                 return;
@@ -299,7 +323,7 @@ namespace UnityEngine
                 }
                 comp.m_gameObject.m_components.Remove(comp);
             }
-            obj.DestroyObject();
+            obj.MarkDestroyed();
         }
 
         static void EndBehaviour(MonoBehaviour mb)
@@ -307,11 +331,9 @@ namespace UnityEngine
             if (mb.m_destroyed)
                 return;
             StopCoroutines(mb, x => true);
-            CancelInvokes(mb, null);
             if (mb.m_awoken)
                 Messages.Call(mb, "OnDestroy");
             StopCoroutines(mb, x => true);
-            CancelInvokes(mb, null);
         }
 
         static void RunPendingDestroys()
@@ -359,56 +381,6 @@ namespace UnityEngine
                     c.Resume();
         }
 
-        // --- delayed calls --------------------------------------------------------------------
-
-        sealed class PendingInvoke
-        {
-            public MonoBehaviour target;
-            public string method;
-            public float time;
-            public float repeatRate;
-        }
-
-        static readonly List<PendingInvoke> s_invokes = new List<PendingInvoke>();
-
-        internal static void AddInvoke(MonoBehaviour target, string method, float delay, float repeatRate)
-        {
-            s_invokes.Add(new PendingInvoke { target = target, method = method, time = Time.time + delay, repeatRate = repeatRate });
-        }
-
-        internal static void CancelInvokes(MonoBehaviour target, string method)
-        {
-            s_invokes.RemoveAll(i => ReferenceEquals(i.target, target) && (method == null || i.method == method));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour target, string method)
-        {
-            return s_invokes.Exists(i => ReferenceEquals(i.target, target) && (method == null || i.method == method));
-        }
-
-        static void RunInvokes()
-        {
-            float now = Time.time;
-            foreach (PendingInvoke i in s_invokes.ToArray())
-            {
-                if (i.time > now || !s_invokes.Contains(i))
-                    continue;
-                if (i.target.m_destroyed)
-                {
-                    s_invokes.Remove(i);
-                    continue;
-                }
-                if (i.repeatRate > 0f)
-                    i.time += i.repeatRate;
-                else
-                    s_invokes.Remove(i);
-                if (Messages.Has(i.target.GetType(), i.method))
-                    Messages.Call(i.target, i.method);
-                else
-                    Debug.LogError("Trying to Invoke method: " + i.target.GetType().Name + "." + i.method + " couldn't be called.", i.target);
-            }
-        }
-
         // --- scenes ---------------------------------------------------------------------------
 
         sealed class PendingLoad
@@ -419,9 +391,6 @@ namespace UnityEngine
         }
 
         static readonly List<PendingLoad> s_pendingLoads = new List<PendingLoad>();
-
-        internal static string s_loadedLevelName = "";
-        internal static int s_loadedLevel = -1;
 
         /// <summary>Queues a scene load; it happens at the end of the frame, as the engine does it.</summary>
         internal static AsyncOperation QueueLoad(string name, bool additive)
@@ -454,15 +423,7 @@ namespace UnityEngine
                         Debug.LogException(e);
                     }
                 }
-                int index = Scenes.IndexOf(load.name);
-                if (!load.additive)
-                {
-                    s_loadedLevelName = load.name;
-                    s_loadedLevel = index;
-                    Time.OnLevelLoaded();
-                }
                 load.operation.Complete();
-                SendToAll("OnLevelWasLoaded", index);
             }
         }
 
@@ -475,8 +436,9 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Steps one frame of the given seconds (before Time.timeScale): Start for new scripts, FixedUpdate for each
-        /// fixed step that fits, Update, due Invokes, coroutines, LateUpdate, end-of-frame coroutines, due Destroys,
+        /// Steps one frame of the given seconds (before Time.timeScale, at most Time.maximumDeltaTime): Start for new
+        /// scripts, FixedUpdate for each fixed step that fits, Update, coroutines, the engine's parts (animations,
+        /// particles, sounds), LateUpdate, rendering and OnGUI (Event.current), end-of-frame coroutines, due Destroys,
         /// then queued scene loads.
         /// </summary>
         public static void Step(float deltaTime)
@@ -505,8 +467,6 @@ namespace UnityEngine
                 if (mb.m_started && !mb.m_destroyed && mb.isActiveAndEnabled)
                     Messages.Call(mb, "Update");
 
-            RunInvokes();
-
             int frame = Time.frameCount;
             float now = Time.time;
             StepCoroutines(c =>
@@ -514,14 +474,23 @@ namespace UnityEngine
                 || (c.m_wait == Coroutine.Wait.Seconds && frame >= c.m_resumeFrame && now >= c.m_resumeTime)
                 || (c.m_wait == Coroutine.Wait.Async && c.m_async.IsDone));
 
+            PartsFrame.Step();
+
             foreach (MonoBehaviour mb in LiveBehaviours())
                 if (mb.m_started && !mb.m_destroyed && mb.isActiveAndEnabled)
                     Messages.Call(mb, "LateUpdate");
+
+            PartsFrame.Render();
+
+            foreach (MonoBehaviour mb in LiveBehaviours())
+                if (mb.m_started && !mb.m_destroyed && mb.isActiveAndEnabled)
+                    Messages.Call(mb, "OnGUI");
 
             StepCoroutines(c => c.m_wait == Coroutine.Wait.EndOfFrame);
 
             RunPendingDestroys();
             RunPendingLoads();
+            Input.EndFrame();
         }
 
         /// <summary>Tells every script the application went to the background (true) or came back (false): OnApplicationPause.</summary>
@@ -542,6 +511,7 @@ namespace UnityEngine
                 return;
             QuitRequested = true;
             SendToAll("OnApplicationQuit", null);
+            PlayerPrefs.Save();
         }
     }
 }
