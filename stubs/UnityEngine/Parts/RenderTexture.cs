@@ -26,6 +26,8 @@ namespace UnityEngine
         readonly int m_depth;
         readonly RenderTextureFormat m_format;
         int m_antiAliasing = 1;
+        bool m_created;
+        Color m_fill;
         Color[] m_pixels;
 
         public RenderTexture(int width, int height, int depth)
@@ -60,14 +62,13 @@ namespace UnityEngine
         /// <summary>Makes the texture's memory; answers whether it is there.</summary>
         public bool Create()
         {
-            if (m_pixels == null)
-                m_pixels = new Color[m_width * m_height];
+            m_created = true;
             return true;
         }
 
         public bool IsCreated()
         {
-            return m_pixels != null;
+            return m_created;
         }
 
         /// <summary>A render texture from the pool of released ones of the same kind, or a new one.</summary>
@@ -93,10 +94,22 @@ namespace UnityEngine
                 s_freeTemporaries.Add(temp);
         }
 
-        /// <summary>Clears a rectangle of pixels to a color (a camera's render with a solid-color clear).</summary>
+        /// <summary>Clears a rectangle of pixels to a color (a camera's render with a solid-color clear). A clear of the whole texture is kept as one color.</summary>
         internal void Clear(int x, int y, int w, int h, Color color)
         {
             Create();
+            if (x <= 0 && y <= 0 && x + w >= m_width && y + h >= m_height)
+            {
+                m_fill = color;
+                m_pixels = null;
+                return;
+            }
+            if (m_pixels == null)
+            {
+                m_pixels = new Color[m_width * m_height];
+                for (int i = 0; i < m_pixels.Length; i++)
+                    m_pixels[i] = m_fill;
+            }
             for (int py = System.Math.Max(y, 0); py < System.Math.Min(y + h, m_height); py++)
                 for (int px = System.Math.Max(x, 0); px < System.Math.Min(x + w, m_width); px++)
                     m_pixels[py * m_width + px] = color;
@@ -104,10 +117,9 @@ namespace UnityEngine
 
         internal Color GetPixel(int x, int y)
         {
-            Create();
             if (x < 0 || y < 0 || x >= m_width || y >= m_height)
                 return new Color(0f, 0f, 0f, 0f);
-            return m_pixels[y * m_width + x];
+            return m_pixels == null ? m_fill : m_pixels[y * m_width + x];
         }
     }
 }
