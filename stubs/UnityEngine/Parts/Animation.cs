@@ -15,6 +15,7 @@ namespace UnityEngine
         List<QueuedPlay> m_queue = new List<QueuedPlay>();
         List<KeyValuePair<string, float>> m_lastSample = new List<KeyValuePair<string, float>>();
         int m_lastStepFrame = -1;
+        bool m_touched;
 
         struct QueuedPlay
         {
@@ -189,6 +190,7 @@ namespace UnityEngine
             AnimationState target = Find(animation, "played");
             if (target == null)
                 return false;
+            m_touched = true;
             foreach (AnimationState s in States)
                 if (s != target && (mode == PlayMode.StopAll || s.layer == target.layer))
                     s.Stop();
@@ -210,6 +212,7 @@ namespace UnityEngine
             AnimationState target = Find(animation, "cross-faded");
             if (target == null)
                 return;
+            m_touched = true;
             foreach (AnimationState s in States)
                 if (s != target && s.enabled && (mode == PlayMode.StopAll || s.layer == target.layer))
                     s.FadeTo(0f, fadeLength, true);
@@ -236,6 +239,7 @@ namespace UnityEngine
             AnimationState target = Find(animation, "queued");
             if (target == null)
                 return null;
+            m_touched = true;
             m_queue.Add(new QueuedPlay { name = animation, crossFade = crossFade, fadeLength = fadeLength });
             StartQueued();
             return target;
@@ -272,6 +276,7 @@ namespace UnityEngine
 
         public void Stop()
         {
+            m_touched = true;
             m_queue.Clear();
             foreach (AnimationState s in States)
                 s.Stop();
@@ -279,6 +284,7 @@ namespace UnityEngine
 
         public void Stop(string name)
         {
+            m_touched = true;
             AnimationState s = this[name];
             if (s != null)
                 s.Stop();
@@ -316,13 +322,17 @@ namespace UnityEngine
                 Debug.LogError("AnimationEvent '" + evt.functionName + "' on animation '" + evt.animationState.name + "' has no receiver! Are you missing a component?", this);
         }
 
-        /// <summary>One frame of this Animation: a newly live one plays its default clip if set to, then its states run.</summary>
+        /// <summary>
+        /// One frame of this Animation: one that came alive since the last frame plays its default clip if set to (unless
+        /// the scripts have played or stopped it since), then its states run.
+        /// </summary>
         void Step(float deltaTime, int previousFrame)
         {
             bool cameAlive = m_lastStepFrame != previousFrame;
             m_lastStepFrame = Time.frameCount;
-            if (cameAlive && playAutomatically && clip != null && !isPlaying)
+            if (cameAlive && !m_touched && playAutomatically && clip != null && !isPlaying)
                 Play();
+            m_touched = false;
             foreach (AnimationState s in States.ToArray())
             {
                 if (!s.enabled || !this || !gameObject.activeInHierarchy)

@@ -48,6 +48,7 @@ namespace UnityEngine
         bool m_playing;
         float m_time;
         int m_lastStepFrame = -1;
+        bool m_touched;
         List<float> m_oneShotsLeft = new List<float>();
 
         public AudioClip clip { get; set; }
@@ -79,6 +80,7 @@ namespace UnityEngine
 
         public void Play()
         {
+            m_touched = true;
             if (clip == null)
             {
                 m_playing = false;
@@ -91,6 +93,7 @@ namespace UnityEngine
 
         public void Stop()
         {
+            m_touched = true;
             m_playing = false;
             m_time = 0f;
         }
@@ -106,8 +109,9 @@ namespace UnityEngine
         {
             bool cameAlive = m_lastStepFrame != previousFrame;
             m_lastStepFrame = Time.frameCount;
-            if (cameAlive && playOnAwake && clip != null && !m_playing)
+            if (cameAlive && !m_touched && playOnAwake && clip != null && !m_playing)
                 Play();
+            m_touched = false;
             float advance = deltaTime * pitch;
             for (int i = m_oneShotsLeft.Count - 1; i >= 0; i--)
             {

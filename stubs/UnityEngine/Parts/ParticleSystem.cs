@@ -16,6 +16,7 @@ namespace UnityEngine
         float m_delayLeft;
         float m_emitDebt;
         int m_lastStepFrame = -1;
+        bool m_touched;
         List<float> m_ages = new List<float>();
 
         /// <summary>Seconds one run of the system lasts.</summary>
@@ -59,7 +60,10 @@ namespace UnityEngine
         public void Play()
         {
             foreach (ParticleSystem p in SelfAndChildren())
+            {
+                p.m_touched = true;
                 p.PlayOne();
+            }
         }
 
         void PlayOne()
@@ -84,6 +88,7 @@ namespace UnityEngine
         {
             foreach (ParticleSystem p in SelfAndChildren())
             {
+                p.m_touched = true;
                 p.m_playing = false;
                 p.m_paused = false;
                 p.m_emitting = false;
@@ -95,6 +100,7 @@ namespace UnityEngine
         {
             foreach (ParticleSystem p in SelfAndChildren())
             {
+                p.m_touched = true;
                 if (!p.m_playing)
                     continue;
                 p.m_playing = false;
@@ -113,8 +119,9 @@ namespace UnityEngine
         {
             bool cameAlive = m_lastStepFrame != previousFrame;
             m_lastStepFrame = Time.frameCount;
-            if (cameAlive && playOnAwake && !m_playing && !m_paused)
+            if (cameAlive && !m_touched && playOnAwake && !m_playing && !m_paused)
                 PlayOne();
+            m_touched = false;
             if (m_paused)
                 return;
             for (int i = m_ages.Count - 1; i >= 0; i--)
