@@ -1,7 +1,7 @@
 
 using UnityEngine;
 
-using Spark;
+using static Spark;
 
 using Common.Logger;
 using Common.Logger.Writers;
