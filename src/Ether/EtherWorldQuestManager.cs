@@ -9,6 +9,7 @@ using WorldGridSharedTypes;
 using GameCore;
 using Veltelix.Battle;
 using Logic;
+using EventData = Logic.EventObjectBase;
 
 namespace Ether
 {
@@ -21,6 +22,14 @@ namespace Ether
             public BattleEndType battleEndType;
             public int eventId;
             public DropItems teamBonus;
+            public BattleHero enemy;
+
+            public BattleResultEventData(BattleType battleType, BattleEndType battleEndType, BattleHero enemy)
+            {
+                this.battleType = battleType;
+                this.battleEndType = battleEndType;
+                this.enemy = enemy;
+            }
         }
 
         public class UserResourceEventData : EventData

@@ -1,0 +1,9 @@
+using Logic;
+
+namespace Ether.Events
+{
+    /// <summary>
+    /// A PvP attack was won.
+    /// </summary>
+    public class APVPAttackVictoryEventData : EventObjectBase { }
+}

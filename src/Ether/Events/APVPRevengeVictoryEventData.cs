@@ -1,0 +1,9 @@
+using Logic;
+
+namespace Ether.Events
+{
+    /// <summary>
+    /// A PvP revenge battle was won.
+    /// </summary>
+    public class APVPRevengeVictoryEventData : EventObjectBase { }
+}

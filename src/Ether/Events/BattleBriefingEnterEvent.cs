@@ -1,0 +1,9 @@
+using Logic;
+
+namespace Ether.Events
+{
+    /// <summary>
+    /// The battle briefing was opened.
+    /// </summary>
+    public class BattleBriefingEnterEvent : EventObjectBase { }
+}

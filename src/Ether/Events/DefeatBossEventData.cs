@@ -1,0 +1,12 @@
+using Logic;
+
+namespace Ether.Events
+{
+    /// <summary>
+    /// A boss was defeated.
+    /// </summary>
+    public class DefeatBossEventData : EventObjectBase
+    {
+        public BossData bossData;
+    }
+}

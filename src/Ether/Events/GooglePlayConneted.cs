@@ -1,0 +1,9 @@
+using Logic;
+
+namespace Ether.Events
+{
+    /// <summary>
+    /// The player connected Google Play.
+    /// </summary>
+    public class GooglePlayConneted : EventObjectBase { }
+}

@@ -1,0 +1,9 @@
+using Logic;
+
+namespace Ether.Events
+{
+    /// <summary>
+    /// The player completed the tutorial.
+    /// </summary>
+    public class TutorialCompleted : EventObjectBase { }
+}
