@@ -21,8 +21,8 @@ public class BoosterParam : GameParamBase
     [SerializeField] private float _ringIdleRotateDeviation;
     [SerializeField] private float _ringStopTime;
     /// <summary>
-    /// Model name by BoosterSkinType, so indexing by (int)skinType assumes the enum values run
-    /// from 0 with no gaps.
+    /// Resource path of the booster model by BoosterSkinType, so indexing by (int)skinType assumes
+    /// the enum values run from 0 with no gaps.
     /// </summary>
     [SerializeField] private string[] _iconPaths = new string[Enum.GetValues(typeof(SharedTypes.BoosterSkinType)).Length];
 
@@ -38,7 +38,7 @@ public class BoosterParam : GameParamBase
     /// </summary>
     public string GetIconPath(SharedTypes.BoosterSkinType skinType)
     {
-        return string.Format("prefabs/boosters/{0}", _iconPaths[(int)skinType]);
+        return _iconPaths[(int)skinType];
     }
 
     public override void tryValidate()
