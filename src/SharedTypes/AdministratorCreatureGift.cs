@@ -1,0 +1,13 @@
+using Spark;
+
+namespace SharedTypes
+{
+    /// <summary>
+    /// An administrator gave the player a creature.
+    /// </summary>
+    public class AdministratorCreatureGift
+    {
+        [Member(0)]
+        public CreatureGoods creature { get; set; }
+    }
+}

@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+using Spark;
+
+namespace SharedTypes
+{
+    /// <summary>
+    /// An administrator set creatures' levels: level by collection id.
+    /// </summary>
+    public class AdministratorSetLevel
+    {
+        public AdministratorSetLevel()
+        {
+            levelsTable = new Dictionary<int, int>();
+        }
+
+        [Member(0)]
+        public Dictionary<int, int> levelsTable { get; set; }
+    }
+}
