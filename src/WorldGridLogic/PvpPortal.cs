@@ -12,7 +12,7 @@ using Common.Logger;
 using Common.Logger.Writers;
 
 
-using Spark;
+using static Spark;
 
 namespace WorldGridLogic {
     /// <summary>
