@@ -1,5 +1,5 @@
 using MongoDB.Bson.Serialization.Attributes;
-using Spark;
+using static Spark;
 
 namespace SharedTypes
 {

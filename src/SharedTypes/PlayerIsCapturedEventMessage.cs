@@ -1,5 +1,3 @@
-using Spark;
-
 namespace SharedTypes
 {
     /// <summary>

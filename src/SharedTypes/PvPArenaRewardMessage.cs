@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Spark;
+using static Spark;
 
 namespace SharedTypes
 {

@@ -1,4 +1,4 @@
-using Spark;
+using static Spark;
 
 namespace SharedTypes
 {
