@@ -1,6 +1,6 @@
 using Logic;
 using SharedTypes;
-using SharedConsts;
+using static SharedConsts;
 
 namespace Ether.Events
 {
