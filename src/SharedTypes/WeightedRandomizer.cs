@@ -4,12 +4,13 @@ namespace SharedTypes
 {
     /// <summary>
     /// Picks one of the items it was given, each with a chance in proportion to its weight. Set
-    /// on an item already held replaces its weight; items keep the order they were first set in.
-    /// desc names the item for a reader of the calling code and takes no part in the pick.
+    /// on an item already held replaces its weight and name; items keep the order they were first
+    /// set in. desc names the item in logs and takes no part in the pick.
     /// </summary>
     public class WeightedRandomizer<T>
     {
         private readonly List<KeyValuePair<T, float>> m_data = new List<KeyValuePair<T, float>>();
+        private readonly List<string> m_names = new List<string>();
 
         public int Count
         {
@@ -31,10 +32,25 @@ namespace SharedTypes
                 if (EqualityComparer<T>.Default.Equals(m_data[i].Key, stuff))
                 {
                     m_data[i] = new KeyValuePair<T, float>(stuff, weight);
+                    m_names[i] = desc;
                     return;
                 }
             }
             m_data.Add(new KeyValuePair<T, float>(stuff, weight));
+            m_names.Add(desc);
+        }
+
+        /// <summary>
+        /// The desc the item was set with, for logs; null for an item not held.
+        /// </summary>
+        public string GetName(T stuff)
+        {
+            for (int i = 0; i < m_data.Count; i++)
+            {
+                if (EqualityComparer<T>.Default.Equals(m_data[i].Key, stuff))
+                    return m_names[i];
+            }
+            return null;
         }
 
         /// <summary>
