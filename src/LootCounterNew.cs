@@ -2,9 +2,8 @@ using System.Collections.Generic;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization.Attributes;
 using MongoDB.Bson.Serialization.IdGenerators;
-using Spark;
+using static Spark;
 using SharedTypes;
-using SharedExtentions;
 
 [BsonIgnoreExtraElements]
 #if SERVER_LOGIC

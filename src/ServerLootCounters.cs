@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization.Attributes;
-using Spark;
+using static Spark;
 using SharedTypes;
-using SharedExtentions;
 
 [BsonIgnoreExtraElements]
 #if SERVER_LOGIC

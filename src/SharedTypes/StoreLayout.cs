@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization.Attributes;
-using Spark;
-using SharedExtentions;
+using static Spark;
 
 namespace SharedTypes
 {

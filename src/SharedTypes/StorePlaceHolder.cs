@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization.Attributes;
-using Spark;
-using SharedExtentions;
+using static Spark;
 
 namespace SharedTypes
 {

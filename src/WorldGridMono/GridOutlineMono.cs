@@ -1,8 +1,7 @@
-using Eocamp.MetagameLocation;
 
 using UnityEngine;
 
-using Spark;
+using static Spark;
 
 using Common.Logger;
 using Common.Logger.Writers;
