@@ -117,7 +117,7 @@ namespace UnityEngine
             s_logCallback = handler;
         }
 
-        /// <summary>Writes a log entry to the console and hands it to the registered callback.</summary>
+        /// <summary>Writes a log entry to the console and hands it to the registered callback (with the caller's stack where none is given).</summary>
         internal static void Emit(string condition, string stackTrace, LogType type)
         {
             TextWriter w = type == LogType.Log ? Console.Out : Console.Error;
@@ -126,7 +126,7 @@ namespace UnityEngine
                 w.WriteLine(stackTrace);
             LogCallback callback = s_logCallback;
             if (callback != null)
-                callback(condition, stackTrace, type);
+                callback(condition, stackTrace ?? Environment.StackTrace, type);
         }
     }
 }

@@ -87,7 +87,7 @@ namespace UnityEngine
             catch (Exception e)
             {
                 more = false;
-                Debug.LogException(e, m_owner);
+                Debug.LogException(e);
             }
             finally
             {

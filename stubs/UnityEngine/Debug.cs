@@ -11,11 +11,6 @@ namespace UnityEngine
             Write(LogType.Log, message);
         }
 
-        public static void Log(object message, Object context)
-        {
-            Write(LogType.Log, message);
-        }
-
         public static void LogWarning(object message)
         {
             Write(LogType.Warning, message);
@@ -38,11 +33,6 @@ namespace UnityEngine
 
         public static void LogException(Exception exception)
         {
-            LogException(exception, null);
-        }
-
-        public static void LogException(Exception exception, Object context)
-        {
             Application.Emit(exception.GetType().FullName + ": " + exception.Message, exception.StackTrace ?? "", LogType.Exception);
         }
 
@@ -55,7 +45,7 @@ namespace UnityEngine
 
         static void Write(LogType type, object message)
         {
-            Application.Emit(message == null ? "Null" : message.ToString(), Environment.StackTrace, type);
+            Application.Emit(message == null ? "Null" : message.ToString(), null, type);
         }
     }
 }

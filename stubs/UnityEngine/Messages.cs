@@ -119,7 +119,7 @@ namespace UnityEngine
             }
             catch (TargetInvocationException e)
             {
-                Debug.LogException(e.InnerException ?? e, target);
+                Debug.LogException(e.InnerException ?? e);
                 return;
             }
             IEnumerator routine = result as IEnumerator;
