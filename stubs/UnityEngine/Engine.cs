@@ -436,7 +436,7 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Steps one frame of the given seconds (before Time.timeScale, at most Time.maximumDeltaTime): Start for new
+        /// Steps one frame of the given seconds (before Time.timeScale; game time takes at most 1/3 s of it, as the engine caps a frame): Start for new
         /// scripts, FixedUpdate for each fixed step that fits, Update, coroutines, the engine's parts (animations,
         /// particles, sounds), LateUpdate, rendering and OnGUI (Event.current), end-of-frame coroutines, due Destroys,
         /// then queued scene loads.
