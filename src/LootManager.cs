@@ -518,7 +518,7 @@ public class LootManager : MonoBehaviour
         // The value rises by flyingTextUp over flyingTextTime after the delay. Each update
         // re-faces MainCamera.
         iTween.MoveAdd(flyingText, iTween.Hash("y", flyingTextUp, "time", flyingTextTime, "delay", delay, "easetype", flyingTextEaseType,
-            "onstart", "FadeFlyingText", "onstarttarget", gameObject, "onstartparams", flyingText,
+            "onstart", "_fadeFlyingText", "onstarttarget", gameObject, "onstartparams", flyingText,
             "onupdate", (Action<object>)((x) =>
             {
                 if (MetagameGui.MainCamera != null)
