@@ -1,7 +1,8 @@
 using System.Collections.Generic;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization.Attributes;
-using Spark;
+using static Spark;
+using SharedExtentions;
 
 namespace SharedTypes
 {
