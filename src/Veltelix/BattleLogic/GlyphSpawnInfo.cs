@@ -5,9 +5,10 @@ using UnityEngine;
 namespace Veltelix.BattleLogic
 {
 	/// <summary>
-	/// Serialized by protobuf-net member number and by Unity; the numbers must stay fixed.
+	/// Serialized by protobuf-net member number and by Unity; the numbers must stay fixed. It has no
+	/// parameterless constructor, so protobuf-net builds it without one.
 	/// </summary>
-	[ProtoContract]
+	[ProtoContract(SkipConstructor = true)]
 	[Serializable]
 	public class GlyphSpawnInfo
 	{
