@@ -158,7 +158,8 @@ public class CellHP : MonoBehaviour
 
         public void Step(float deltaTime)
         {
-            Value = Mathf.MoveTowards(Value, Target, m_speed * deltaTime);
+            float step = m_speed * deltaTime;
+            Value = Target > Value ? Mathf.Min(Value + step, Target) : Mathf.Max(Value - step, Target);
             if (Value == Target)
                 IsAnimating = false;
         }

@@ -3,8 +3,7 @@ using Veltelix.Common;
 
 /// <summary>
 /// Loading screen shown while a scene loads: a hint text picked at random from the configured text
-/// keys, and a progress bar that moves towards full while the named level loads and fills once it
-/// is the loaded level.
+/// keys, and a progress bar that moves towards full until the loaded scene hides the window.
 /// </summary>
 public class LoadingWindow : UIWindow
 {
@@ -16,7 +15,7 @@ public class LoadingWindow : UIWindow
 	/// </summary>
 	[SerializeField] private float _progressTime = 2f;
 
-	private string _levelName;
+	private bool _loading;
 	private float _progress;
 
 	public void randomizeHint()
@@ -29,26 +28,24 @@ public class LoadingWindow : UIWindow
 
 	public void StartProgress(string levelName)
 	{
-		_levelName = levelName;
+		Debug.Log("Loading level " + levelName);
+		_loading = true;
 		_progress = 0f;
 		_applyProgress();
 	}
 
 	protected override void onWindowUpdate()
 	{
-		if (string.IsNullOrEmpty(_levelName))
+		if (!_loading)
 			return;
 
-		if (Application.loadedLevelName == _levelName)
-		{
-			_progress = 1f;
-			_levelName = null;
-		}
-		else
-		{
-			_progress += (1f - _progress) * Mathf.Clamp01(Time.deltaTime / _progressTime);
-		}
+		_progress += (1f - _progress) * Mathf.Clamp01(Time.deltaTime / _progressTime);
 		_applyProgress();
+	}
+
+	protected override void onWindowHide()
+	{
+		_loading = false;
 	}
 
 	private void _applyProgress()
