@@ -2052,7 +2052,7 @@ public class ArenaMain : MonoBehaviour
         }
 
         // Same indexing rule as in UseAbility_Coroutine: slot 0 is the main action, then one slot
-        // per non-empty additional action, in order.
+        // per additional action, in order, as AbilityTargets.Get builds them.
         int targetsIndex = 0;
         AbilityResult abilityResult = AbilityProcessor.Process(caster, abilityData,
                                                                abilityLevel, resultModifier,
@@ -2062,7 +2062,7 @@ public class ArenaMain : MonoBehaviour
         foreach (AdditionAbilityAction additional in abilityData.AdditionalActions)
         {
             if (additional.Actions.Count == 0)
-                continue;
+            { targetsIndex++; continue; }
 
             this.StartCoroutine(this.ProcessAdditionalActions(AbilityType.Hero, additional.Delay, caster,
                                                               abilityLevel, resultModifier, abilityData.HitEffectId,
@@ -2321,8 +2321,7 @@ public class ArenaMain : MonoBehaviour
                 caster.AbilityPlaying = true;
 
                 // Index 0 of targetsByAction belongs to the main ability. Each additional action
-                // with actions takes the next index, so the order must match
-                // AbilityData.AdditionalActions.
+                // takes the next index, so the order must match AbilityData.AdditionalActions.
                 int targetsIndex = 0;
                 // The target list is taken before processing, so units killed by the main action
                 // are still listed. Each one is rechecked for IsEmpty or IsDead below.
@@ -2367,7 +2366,7 @@ public class ArenaMain : MonoBehaviour
                     caster.SendEvent(new UnitEvent.AutoAbility(UnitEventSide.Self, processedTargets));
                 }
 
-                int actionsToPlay = abilityData.AdditionalActions.Count;
+                int actionsToPlay = abilityData.AdditionalActions.Count(a => a.Actions.Count != 0);
 
                 // With no additional actions, no callback will ever clear AbilityPlaying, so it is
                 // cleared here straight away.
@@ -2377,15 +2376,14 @@ public class ArenaMain : MonoBehaviour
                 foreach (AdditionAbilityAction additional in abilityData.AdditionalActions)
                 {
                     if (additional.Actions.Count == 0)
-                        continue;
+                    { targetsIndex++; continue; }
 
                     // hack, coroutines do not evaluated otherwise :(
                     Action infraCb = () =>
                     {
                         // Counts down the additional actions still pending. AbilityPlaying clears
-                        // only when the last one reports back. Skipped entries with no actions are
-                        // never counted down, so the flag then stays set until another path clears
-                        // it.
+                        // only when the last one reports back; entries with no actions are not
+                        // counted.
                         actionsToPlay--;
                         if (actionsToPlay == 0)
                             caster.AbilityPlaying = false;
