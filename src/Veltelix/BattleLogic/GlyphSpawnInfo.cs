@@ -5,10 +5,9 @@ using UnityEngine;
 namespace Veltelix.BattleLogic
 {
 	/// <summary>
-	/// Serialized by protobuf-net member number and by Unity; the numbers must stay fixed. It has no
-	/// parameterless constructor, so protobuf-net builds it without one.
+	/// Serialized by protobuf-net member number and by Unity; the numbers must stay fixed.
 	/// </summary>
-	[ProtoContract(SkipConstructor = true)]
+	[ProtoContract]
 	[Serializable]
 	public class GlyphSpawnInfo
 	{

@@ -251,7 +251,7 @@ namespace UnityEngine
         internal static Camera current { get; private set; }
 
         /// <summary>The enabled cameras of active objects.</summary>
-        internal static Camera[] allCameras
+        public static Camera[] allCameras
         {
             get
             {
