@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.Text;
 using Veltelix.BattleLogic;
 using MongoDB.Bson.Serialization.Attributes;
-using Spark;
+using static Spark;
 using Veltelix.Common;
 using System.Linq;
 using JsonFx.Json;
