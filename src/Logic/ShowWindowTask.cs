@@ -1,0 +1,49 @@
+using System;
+
+namespace Logic
+{
+  /// <summary>
+  /// Shows a window and lives as long as it is open: the window removes the task when it has
+  /// hidden. It waits while its window is busy, and, unless made to ignore it, until the scene is
+  /// in the Normal state.
+  /// </summary>
+  public class ShowWindowTask : LogicTask
+  {
+    private static readonly Common.Logger.Logger _log = Common.Logger.Logger.get(typeof(ShowWindowTask));
+
+    protected UIWindow _windowInstance;
+
+    private bool _ignoreSceneState;
+
+    public ShowWindowTask(UIWindow window, bool ignoreSceneState = false)
+    {
+      _windowInstance = window;
+      _ignoreSceneState = ignoreSceneState;
+    }
+
+    public override bool canHandle()
+    {
+      if (!base.canHandle()) return false;
+      if (!_ignoreSceneState && GameCore.Session.sceneState != SceneState.Normal) return false;
+      return _windowInstance == null || _windowInstance.isIdle();
+    }
+
+    public override bool handleTask()
+    {
+      if (_windowInstance == null)
+      {
+        _log.Error("_windowInstance is null, removing the task...");
+        return true;
+      }
+
+      _windowInstance.show(UIWindow.WindowMode.Animated, this);
+      isExecuting = true;
+      return false;
+    }
+
+    public override string getDebug()
+    {
+      return base.getDebug() + ", window: " + (_windowInstance != null ? _windowInstance.GetType().Name : "null");
+    }
+  }
+}
