@@ -673,7 +673,7 @@ public partial class GameCore : MonoBehaviour
      *  Called prior to initiate game restart 
      *    Resets game data, closes the connection
      **/
-    public static void PreRestart( bool resetData = true, eu.outerspace.DataSync.DataSync.ResetMode resetMode = eu.outerspace.DataSync.DataSync.ResetMode.Default )
+    public static void PreRestart( bool resetData = true, DataSync.ResetMode resetMode = DataSync.ResetMode.Default )
     {
         // Inbox counters are read before the reset wipes them. They are restored only for
         // LoadCheckpointOrCreateNew, and only if a working copy exists again after the reset.
@@ -691,7 +691,7 @@ public partial class GameCore : MonoBehaviour
             UserData.Stats.StashPlayerName();
             DataSync.ResetAll(resetMode);
             
-            if ( resetMode == eu.outerspace.DataSync.DataSync.ResetMode.LoadCheckpointOrCreateNew && DataSync.UserStats.HasWorkingCopy && inboxCounters != null )
+            if ( resetMode == DataSync.ResetMode.LoadCheckpointOrCreateNew && DataSync.UserStats.HasWorkingCopy && inboxCounters != null )
             {
                 UserData.Stats.InboxCounters = inboxCounters;
             }

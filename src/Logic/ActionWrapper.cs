@@ -35,8 +35,8 @@ namespace Logic
         }
         public ActionBase Action
         {
-            get { return m_type == ActionType.none || m_serialized == null ? null : GetGenericWrapper().Deserialize(m_serialized) as ActionBase; }
-            set { if (m_type != ActionType.none) { m_serialized = GetGenericWrapper().Serialize(value); } }
+            get { return m_type == ActionType.invalid || m_serialized == null ? null : GetGenericWrapper().Deserialize(m_serialized) as ActionBase; }
+            set { if (m_type != ActionType.invalid) { m_serialized = GetGenericWrapper().Serialize(value); } }
         }
 
         public ActionWrapper GetCopy()

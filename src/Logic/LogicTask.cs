@@ -91,9 +91,13 @@ namespace Logic
     }
 
     /// <summary>
-    /// One step of the task; true when it is finished and can be removed.
+    /// One step of the task; true when it is finished and can be removed. The base step is
+    /// finished once the task has been removed or has timed out, so overrides stop there.
     /// </summary>
-    public abstract bool handleTask();
+    public virtual bool handleTask()
+    {
+      return isRemoving || timedOut;
+    }
 
     /// <summary>
     /// Marks the task removed and hands it to its manager, which drops it on its next pass. A task

@@ -15,10 +15,16 @@ namespace Logic
 
     private bool _ignoreSceneState;
 
-    public ShowWindowTask(UIWindow window, bool ignoreSceneState = false)
+    private Action _onShow;
+
+    /// <summary>
+    /// onShow runs just before the window shows, to fill it.
+    /// </summary>
+    public ShowWindowTask(UIWindow window, bool ignoreSceneState = false, Action onShow = null)
     {
       _windowInstance = window;
       _ignoreSceneState = ignoreSceneState;
+      _onShow = onShow;
     }
 
     public override bool canHandle()
@@ -36,6 +42,7 @@ namespace Logic
         return true;
       }
 
+      if (_onShow != null) _onShow();
       _windowInstance.show(UIWindow.WindowMode.Animated, this);
       isExecuting = true;
       return false;

@@ -96,7 +96,7 @@ namespace Logic {
               || (  s_requestTask.state == State.Success
                  && s_requestTask.receivedTimeStamp + CACHE_TIMEOUT < Time.realtimeSinceStartup)) {
                 s_requestTask = new SocialRequestSuccessfulInvitesTask();
-                LogicTaskManager tm = GameCore.Session.TaskManager;
+                TaskManager tm = GameCore.Session.TaskManager;
                 tm.addTask(s_requestTask);
             }
             return s_requestTask;

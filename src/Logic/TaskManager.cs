@@ -134,7 +134,7 @@ namespace Logic
       return false;
     }
 
-    public bool hasTaskOfType<T,ignored>(bool findExecutingOnly) where T : class where ignored : class
+    public bool hasTaskOfType<T,ignored>(bool findExecutingOnly = false) where T : class where ignored : class
     {
       // Matches tasks of type T that are not also of type ignored. findExecutingOnly limits the
       // search to merged tasks and does not check isExecuting.

@@ -155,7 +155,7 @@ namespace Logic
 
 			// выдать пакет
 			
-			var ui = UserData.UnitCollection.Add(package.creatureGoods[0].unitId, package.creatureGoods[0].unitLvl, buyInTiers: true);
+			var ui = UserData.UnitCollection.Add(package.creatureGoods[0].unitId, package.creatureGoods[0].unitLvl);
 
 			// The completion flag is set before the save, so the local save includes it.
 			UserData.Stats.ShopTutorialCompleted = true;
@@ -190,7 +190,7 @@ namespace Logic
 		/// </summary>
 		static IEnumerator _boosterCT(UnitInstance ui)
 		{		
-			EtherGUI.LogicTasksWrap.queueMetagameUnitWindow(ui, hideVisualParts: false, completeAction: null, sacrificesOnScreen: true, animate: true);
+			EtherGUI.LogicTasksWrap.queueMetagameUnitWindow(ui, isAnimated: true);
 
 			yield return 0;
 					
