@@ -1,0 +1,29 @@
+using System.Linq;
+using Logic;
+using SharedTypes;
+
+/// <summary>
+/// Shows the server's news (the notification pages of the remote data) once a run, when news has
+/// come: the pages seen least often come first, each keeping its place in the news as the key its
+/// views are counted under.
+/// </summary>
+public static class InfoNotificationManager
+{
+    public static void onRemoteDataReceived(RemoteData remoteData)
+    {
+        if (GameCore.WhatsNewWasShowed || !DataSync.IsInit)
+            return;
+        if (remoteData == null || remoteData.notificationData == null || remoteData.notificationData.pages.Count == 0)
+            return;
+
+        var counters = UserData.Stats.whatsNewPageCounters;
+        var window = EoUIRoot.get<NotificationWindow>();
+        window.pages = remoteData.notificationData.pages
+            .Select((page, index) => new NotificationPageHolder { realIndex = index, page = page })
+            .OrderBy(holder => counters.ContainsKey(holder.realIndex) ? counters[holder.realIndex] : 0)
+            .ToList();
+
+        GameCore.WhatsNewWasShowed = true;
+        GameCore.Session.TaskManager.addTask(new ShowWindowTask(window));
+    }
+}
