@@ -74,7 +74,6 @@ public static class GameTutorial
     {
         CameraLocked = false;
         CurrentArenaState = ArenaState.NotStarted;
-        UserData.Stats.TutorialVersion = GetTutorialVersion();
     }
 
     /// <summary>

@@ -293,13 +293,13 @@ namespace Logic
 
             switch (sn_prefix)
             {
-                case SocialType.FacebookModel.Prefix:
+                case SocialType.SOC_PREFIX_FACEBOOK:
                     sh = new Social.FacebookSocialPlugin();
                     break;
-                case SocialType.GooglePlusModel.Prefix:
+                case SocialType.SOC_PREFIX_GOOGLE_PLAY:
                     sh = new Social.GooglePlaySocialPlugin();
                     break;
-                case SocialType.GameCenterModel.Prefix:
+                case SocialType.SOC_PREFIX_GAMECENTER:
                     break;
                 default:
                     break;
