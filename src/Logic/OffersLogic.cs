@@ -394,7 +394,7 @@ public static class OffersLogic
             return false;
         if (curMission.episode == null)
             return false;
-        if (curMission.episode.type != EpisodeType.EpisodeTypeNormal)
+        if (curMission.episode.type != GameEpisode.Type.Normal)
             return false;
 
         currEpisodeIndex = curMission.episodeIndex;
