@@ -341,7 +341,7 @@ public class SocialNetworksWindow : UIWindow
         switch (_type)
         {
             case TaskType.Add:
-                _task = new Logic.SocialNetworkLoginTask(prefix);
+                _task = new Logic.SocialNetworkLoginTask(prefix, Logic.SocialNetworkLoginTask.TaskType.Add);
                 break;
             case TaskType.Remove:
                 _task = new Logic.RemoveSocialNetworkTask(prefix, handlingMode); 

@@ -591,7 +591,7 @@ public class UnitWindow : UIForm
             {
                 onShare();
             }
-            else if (status == Social.NetworkStatus.IsNotLogged) // user should log in <=> status == NotLogged
+            else if (status == Social.NetworkStatus.Disconnected) // user should log in <=> status == NotLogged
             {
                 window.hide(WindowMode.Animated);
                 LogicTasksWrap.queueDialogMessageTask(

@@ -22,9 +22,9 @@ namespace Logic
                 return false;
             }
 
-            if(_type==AuthManager.Type.SilentOnly) 
+            if(_type==AuthManager.Type.AUTH_RESTORE) 
             {
-                if(EtherWorldCore.worldState == EtherWorldCore.EtherWorldState.None ||
+                if(EtherWorldCore.worldState == EtherWorldCore.EtherWorldState.NotInit ||
                    EoUIRoot.get<TransitionEffectWindow>().isActive())
                 {
                     return false;

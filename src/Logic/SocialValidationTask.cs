@@ -55,7 +55,7 @@ namespace Logic {
 				// Only runs once a running mission or a loaded lobby can show the warning dialog.
 				if(UserData.CurrentMission != null) //Mission
 				{
-					if(EtherWorldCore.worldState == EtherWorldCore.WorldState.Stopped)
+					if(EtherWorldCore.worldState == EtherWorldCore.EtherWorldState.NotInit)
 					{
 						return false;
 					}
