@@ -12,7 +12,6 @@ using Data;
 using Audio;
 using DebugUtils;
 using Ether;
-using eu.outerspace.Trade.CommunityTradeInterface;
 using Common;
 using Common.Logger;
 
@@ -342,10 +341,10 @@ public partial class GameCore : MonoBehaviour
 
         Type[] jitTypes = new Type[]
         {
-            typeof(Veltelix.Battle.Battle),
-            typeof(Veltelix.Battle.ArenaMain),
-            typeof(Veltelix.Battle.AnimPlayer),
-            typeof(Veltelix.Battle.CombatTextSpawner),
+            typeof(Battle),
+            typeof(ArenaMain),
+            typeof(AnimPlayer),
+            typeof(CombatTextSpawner),
             typeof(Veltelix.Battle.AnimSounds),
             typeof(Veltelix.Battle.AbilityProcessor),
             typeof(Veltelix.BattleLogic.AbilityAction),
@@ -387,7 +386,7 @@ public partial class GameCore : MonoBehaviour
         }
 
         // Must run before the bundle and UI loading started below.
-        Veltelix.Common.EnumExtensions.Init(); // must be called before LoadableElement data initialization
+        EnumExtensions.Init(); // must be called before LoadableElement data initialization
 
         var args = System.Environment.GetCommandLineArgs();
         if (args == null)
@@ -1180,7 +1179,7 @@ public partial class GameCore : MonoBehaviour
                     // The repick form is only shown or hidden during a battle. The three cases
                     // below act only outside a battle, so outside the matching state the flag
                     // changes without touching the UI.
-                    if ( Battle.State != Veltelix.BattleLogic.BattleState.Undefined )
+                    if ( Battle.State != Battle.StateType.Idle )
                     {
                         if (enabled)
                             EoUIRoot.uiFormManager.Show(Tag_UIForm.BattleBriefing_RepickEnemy);
@@ -1189,7 +1188,7 @@ public partial class GameCore : MonoBehaviour
                     }
                     break;
                 case SharedTypes.GameFeature.BlockRepick:
-                    if ( Battle.State == Veltelix.BattleLogic.BattleState.Undefined )
+                    if ( Battle.State == Battle.StateType.Idle )
                     {
                         if (enabled)
                             EoUIRoot.uiFormManager.Show(Tag_UIForm.Metagame_Joker);
@@ -1198,13 +1197,13 @@ public partial class GameCore : MonoBehaviour
                     }
                     break;
                 case SharedTypes.GameFeature.Leaderboards:
-                    if (Battle.State == Veltelix.BattleLogic.BattleState.Undefined)
+                    if (Battle.State == Battle.StateType.Idle)
                     {
                         EoUIRoot.uiFormManager.SetEnabled(Tag_UIForm.Metagame_Leaderboards, enabled);
                     }
                     break;
                 case SharedTypes.GameFeature.ExitToMap:
-                    if (Battle.State == Veltelix.BattleLogic.BattleState.Undefined)
+                    if (Battle.State == Battle.StateType.Idle)
                     {
                         EoUIRoot.uiFormManager.SetEnabled(Tag_UIForm.Metagame_ExitToMap, enabled);
                     }

@@ -23,7 +23,7 @@ namespace Logic
     public static void onVictory(uint enemyId)
     {
       if (arenaInfo == null || arenaInfo.enemyList == null || arenaInfo.enemyList.list == null) return;
-      arenaInfo.enemyList.list.RemoveAll(army => army != null && (uint)army.Id == enemyId);
+      arenaInfo.enemyList.list.RemoveAll(army => army != null && army.armyId == enemyId);
     }
 
     /// <summary>

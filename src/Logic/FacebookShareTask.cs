@@ -6,7 +6,7 @@ namespace Logic
   /// Shares a creature on Facebook and tells the caller how it went: Cancelled when Facebook is
   /// not logged in when the task runs (nothing was sent), else Shared or Failed by the answer.
   /// </summary>
-  public class FacebookShareTask : CommonTask
+  public class FacebookShareTask : LogicTask
   {
     public enum ResultType
     {
