@@ -134,7 +134,7 @@ namespace Logic
       return false;
     }
 
-    public bool hasTaskOfType<T,ignored>(bool findExecutingOnly) where T : class where ignored : class
+    public bool hasTaskOfType<T,ignored>(bool findExecutingOnly = false) where T : class where ignored : class
     {
       // Matches tasks of type T that are not also of type ignored. findExecutingOnly limits the
       // search to merged tasks and does not check isExecuting.
@@ -146,7 +146,7 @@ namespace Logic
       return ret;
     }
 
-    public bool hasTaskOfType<T>(bool findExecutingOnly = false) where T : class
+    public bool hasTaskOfType<T>(bool onlyCurrent = false) where T : class
     {
       bool ret = false;
       bool executing = false;
@@ -160,9 +160,9 @@ namespace Logic
         ret |= task as T != null;
       }
 
-      // With findExecutingOnly, a merged T must also be executing; pending tasks alone are not
+      // With onlyCurrent, a merged T must also be executing; pending tasks alone are not
       // enough.
-      return ret && (!findExecutingOnly ? true : executing);
+      return ret && (!onlyCurrent ? true : executing);
     }
 
 
