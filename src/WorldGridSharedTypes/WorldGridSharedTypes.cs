@@ -7,7 +7,17 @@ namespace WorldGridSharedTypes
 	/// Enumberation of event types
 	/// </summary>
 	public enum GameEventType {
-		ACTIVE_BLOCK_PLACE_ON_GRID		// Event to trigger when the player places a block on teh grid
+		ACTIVE_BLOCK_PLACE_ON_GRID,		// Event to trigger when the player places a block on teh grid
+		ACTIVE_BLOCK_CHANGE_VALUE,
+		ACTIVE_BLOCK_CHANGE_VISIBLE,
+		ACTIVE_BLOCK_PHANTOM_VISIBLE,
+		GRID_ITEM_ADDED,
+		ZONE_COMPLETE,
+		ZONE_CHANGED_TERRAIN,
+		ZONE_UPDATE_MATERIAL,
+		ZONING_COMPLETE,
+		CLICK_ON_WORLD_BLOCK,
+		CLICK_ON_ENCOUNTER
 	};
 	
    

@@ -1,0 +1,7 @@
+namespace WorldGridSharedTypes
+{
+	public enum EncounterType
+	{
+		PVP_PORTAL,
+	}
+}
