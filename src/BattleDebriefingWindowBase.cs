@@ -1,6 +1,7 @@
 using System;
 using Veltelix.Battle;
 using UnityEngine;
+using Common;
 using Logic;
 using LogicEvents = Ether.Events;
 
@@ -200,14 +201,14 @@ public abstract class BattleDebriefingWindowBase : UIWindow
 		{
 			// The avatar stays hidden until the load callback chooses between the loaded picture,
 			// the unit texture and the default widget.
-			_playerAvatar.setActiveRec(false);
+			_playerAvatar.ui_setActiveRec(false);
 			GameCore.Instance.GetComponent<Social.SocialNetworkApi>()
 				.LoadAvatar(battleResult.Agressor.Avatar, 0,
 				(p, data) => _onAvatarImageLoaded(_playerAvatar, _defaultAvatar, data, battleResult.Agressor.UnitAvatar));
 		}
 
-		oneButtonPanel.setActiveRec(mode == Mode.OneButton);
-		dialogPanel.setActiveRec(mode == Mode.Dialog);
+		oneButtonPanel.ui_setActiveRec(mode == Mode.OneButton);
+		dialogPanel.ui_setActiveRec(mode == Mode.Dialog);
 
 		EoUIRoot.get<ResourcesPanel>().show(
 			WindowMode.Animated);
@@ -215,7 +216,7 @@ public abstract class BattleDebriefingWindowBase : UIWindow
 
 	private void _createChest()
 	{
-		backgroundCollider.setActiveRec(false);
+		backgroundCollider.ui_setActiveRec(false);
 		playAnimation(EVT_CHEST, once: true);
 		arenaMain.ShowChest();
 	}
@@ -422,16 +423,16 @@ public abstract class BattleDebriefingWindowBase : UIWindow
 	/// </summary>
 	private void _onAvatarImageLoaded(UITexture widget, UIWidget defaultWidget, Texture2D textureData, string unitTexture)
 	{
-		widget.setActiveRec(true);
-		defaultWidget.setActiveRec(false);
+		widget.ui_setActiveRec(true);
+		defaultWidget.ui_setActiveRec(false);
 
 		// Check avatar
 		if (textureData == null)
 		{
 			if (string.IsNullOrEmpty(unitTexture))
 			{
-				widget.setActiveRec(false);
-				defaultWidget.setActiveRec(true);
+				widget.ui_setActiveRec(false);
+				defaultWidget.ui_setActiveRec(true);
 			}
 			else
 			{

@@ -3,6 +3,7 @@ using static Veltelix.Common.TextStorage;
 using Veltelix.Battle;
 using Ether;
 using UnityEngine;
+using Common;
 
 /// <summary>
 /// Defeat debriefing. In Dialog mode its next button either starts the next fight or sells a life.
@@ -180,10 +181,10 @@ public class BattleDebriefingWindowDefeat : BattleDebriefingWindowBase
 	private void SetFightAgainButton()
 	{
 		_nextBattleButtonLabel.text = s_next_fight_label;
-		_nextBattlePriceLabel.setActiveRec(false);
-		_buyHeartIcon.setActiveRec(false);
-		_nextBattlePriceEther.setActiveRec(false);
-		_nextBattlePriceHeart.setActiveRec(false);
+		_nextBattlePriceLabel.ui_setActiveRec(false);
+		_buyHeartIcon.ui_setActiveRec(false);
+		_nextBattlePriceEther.ui_setActiveRec(false);
+		_nextBattlePriceHeart.ui_setActiveRec(false);
 		_nextBattleButton.onAction = OnNextFight;
 	}
 
@@ -194,10 +195,10 @@ public class BattleDebriefingWindowDefeat : BattleDebriefingWindowBase
 		_nextBattlePriceLabel.text = EtherWorldEconomicsManager
 			.getReceipt(EtherWorldEconomicsManager.ItemType.LIFE)
 			.getFirstNonZeroValue().ToString();
-		_nextBattlePriceLabel.setActiveRec(true);
-		_buyHeartIcon.setActiveRec(true);
-		_nextBattlePriceEther.setActiveRec(true);
-		_nextBattlePriceHeart.setActiveRec(false);
+		_nextBattlePriceLabel.ui_setActiveRec(true);
+		_buyHeartIcon.ui_setActiveRec(true);
+		_nextBattlePriceEther.ui_setActiveRec(true);
+		_nextBattlePriceHeart.ui_setActiveRec(false);
 		_nextBattleButton.onAction = OnBuyHeart;
 	}
 

@@ -1,5 +1,6 @@
 using Veltelix.Battle;
 using UnityEngine;
+using Common;
 using LogicEvents = Ether.Events;
 using System;
 
@@ -207,9 +208,9 @@ public class BattleDebriefingWindowVictory : BattleDebriefingWindowBase
 
 	private void SetShareButtonActive(bool active)
 	{
-		_shareButtonPanel.setActiveRec(active);
-		_closeButtonPanel.setActiveRec(active);
-		okButton.gameObject.setActiveRec(!active);
+		_shareButtonPanel.ui_setActiveRec(active);
+		_closeButtonPanel.ui_setActiveRec(active);
+		okButton.gameObject.ui_setActiveRec(!active);
 	}
 
 	private void OnShareButtonClick()

@@ -165,7 +165,7 @@ public class BattleTopPanel : UIWindow
     /// </summary>
     private void _onAvatarLoaded(object param, Texture2D textureData, UITexture texture)
     {
-        if(windowState == WindowState.Hide)
+        if(windowState == WindowState.Idle)
         {
             // Уже ушли из экрана, не нужно ничего отображать
             return;

@@ -49,7 +49,7 @@ public class DataBundleVersionMismatchHandler : MonoBehaviour {
 		while (true)
 		{
 			var window = EoUIRoot.get<GameDataBundleLoadWindow>();
-			while (window.windowState != UIWindow.WindowState.Hide)
+			while (window.windowState != UIWindow.WindowState.Idle)
 				yield return null;
 
 			window.started = false;

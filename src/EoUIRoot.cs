@@ -282,7 +282,7 @@ public class EoUIRoot : MonoBehaviour
 	{
 		foreach (var pair in _instances)
 		{
-			if (pair.Value.windowState != UIWindow.WindowState.Inactive)
+			if (pair.Value.windowState != UIWindow.WindowState.Idle)
 			{
 				pair.Value.hide(UIWindow.WindowMode.NotAnimated);
 			}
@@ -297,7 +297,7 @@ public class EoUIRoot : MonoBehaviour
 			{
 				continue;
 			}
-			if (pair.Value.windowState != UIWindow.WindowState.Inactive)
+			if (pair.Value.windowState != UIWindow.WindowState.Idle)
 			{
 				pair.Value.hide(UIWindow.WindowMode.NotAnimated);
 			}
@@ -929,7 +929,7 @@ public class EoUIRoot : MonoBehaviour
 		}
 
 		DebugUtils.Info.LogTaskMemoryUsage("GameCore.showLoadingForm entering ");
-		GameCore.showLoadingForm("startup");
+		GameCore.showLoadingForm("startup", SceneMode.Undefined);
 		DebugUtils.Info.LogTaskMemoryUsage("GameCore.showLoadingForm passed ");
 
 		// uiRootIsReady is set only after one frame has passed since the loading form was shown.

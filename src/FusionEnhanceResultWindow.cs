@@ -45,7 +45,7 @@ public class FusionEnhanceResultWindow : UIWindow
 		this._stopTweens();
 		
 		_setExcellentEffectActive(false);
-		_animationCoroutine = StartCoroutineExt(_startAnimation());
+		_animationCoroutine = this.StartCoroutineExt(_startAnimation());
 	}
 	
 	protected override void onWindowHidden()

@@ -71,7 +71,7 @@ public class GoogleServicesMenu : UIWindow
             }
 
             _menu.alpha = (enabled ? 1 : 0);
-            _menu.ui_setActiveRec(enabled);
+            ui_setActiveRec(_menu, enabled);
             backgroundCollider.gameObject.SetActive(enabled);
             _menuEnabled = enabled;
         }
@@ -84,7 +84,7 @@ public class GoogleServicesMenu : UIWindow
 
             if (enabled)
             {
-                _menu.ui_setActiveRec();
+                ui_setActiveRec(_menu, true);
                 _menu.alpha = 0.0f;
                 _tween = TweenColor.Begin(_menu.gameObject, 0.15f,
                     new Color(1.0f, 1.0f, 1.0f, 1.0f));
@@ -96,7 +96,7 @@ public class GoogleServicesMenu : UIWindow
                     Color.clear);
 
                 EventDelegate.Add(_tween.onFinished, 
-                    (()=> {_menu.ui_setActiveRec(false); }), true);
+                    (()=> {ui_setActiveRec(_menu, false); }), true);
             }
 
             backgroundCollider.gameObject.SetActive(enabled);

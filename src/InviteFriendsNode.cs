@@ -1,4 +1,5 @@
 using UnityEngine;
+using Common;
 using System;
 using System.Linq;
 using Extensions;

@@ -18,7 +18,7 @@ class MaintenanceHandler : MonoBehaviour
 
 		UIMessageBox maintenanceInfo = EoUIRoot.get<UIMessageBox>();
 		// Waits until the shared message box is free so another message is not overwritten.
-		while (maintenanceInfo.windowState != UIWindow.WindowState.Hide)
+		while (maintenanceInfo.windowState != UIWindow.WindowState.Idle)
 			yield return null;
 
 		maintenanceInfo.setContent(Veltelix.Common.TextStorage.GetText("maintenance_key"), string.Empty, string.Empty,

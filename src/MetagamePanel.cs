@@ -536,7 +536,7 @@ public class MetagamePanel : UIWindow
 
         // The back button closes the chat first, then the corner menu, and only when neither is
         // open returns to the mission map.
-        this.bindInputEvent(InputEvent.HWButton, () =>
+        this.bindInputEvent(InputEvent.ButtonBack, () =>
         {
             ChatWindow chatWindow = EoUIRoot.get<ChatWindow>();
             CornerMenuWindow cornerMenu = EoUIRoot.get<CornerMenuWindow>();

@@ -5,6 +5,7 @@ using Veltelix.BattleLogic;
 using Veltelix.Common;
 using Ether.Events;
 using UnityEngine;
+using Common;
 using Logger = Common.Logger.Logger;
 
 /// <summary>

@@ -139,7 +139,7 @@ public class RegistrationWindow : UIWindow
         var errorWindow = EoUIRoot.get<UIMessageBox>();
         // Waits until the shared message box is hidden so a message already on it is not
         // overwritten.
-        while (errorWindow.windowState != UIWindow.WindowState.Hidden)
+        while (errorWindow.windowState != UIWindow.WindowState.Idle)
         {
             yield return null;
         }

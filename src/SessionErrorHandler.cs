@@ -34,7 +34,7 @@ public class SessionErrorHandler : MonoBehaviour
 		GameCore.PreRestart(false);
 
 		UIMessageBox restart = EoUIRoot.get<UIMessageBox>();
-		while (restart.windowState != UIWindow.WindowState.Hide)
+		while (restart.windowState != UIWindow.WindowState.Idle)
 			yield return null;
 
 		// The prompt comes back after each close until its button restarts the game and clears

@@ -715,7 +715,7 @@ public class UIForm : IgnoreTimeScale
 	/// <param name="method">A mintavétel kezdő és végpontjai</param>
 	protected void validateBySampling( UIWindow.ValidationMethod method )
 	{
-		if ( method == UIWindow.ValidationMethod.NeverValidate )
+		if ( method == UIWindow.ValidationMethod.None )
 			return;
 
 		switch ( method )

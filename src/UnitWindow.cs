@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using Extensions;
 using EtherGUI;
 using System;
 using Veltelix.Common;
@@ -9,6 +10,7 @@ using Veltelix.BattleLogic;
 using Logic;
 using Audio;
 using System.Collections.ObjectModel;
+using WindowMode = UIWindow.WindowMode;
 
 public class UnitWindow : UIForm
 {

@@ -66,6 +66,17 @@ namespace UnityEngine
             return m_gameObject.GetComponentsInChildren<T>(includeInactive);
         }
 
+        /// <summary>Sends the message to its object (see GameObject.SendMessage).</summary>
+        public void SendMessage(string methodName)
+        {
+            m_gameObject.SendMessage(methodName);
+        }
+
+        public void SendMessage(string methodName, object value)
+        {
+            m_gameObject.SendMessage(methodName, value);
+        }
+
         // --- the engine's parts of its object ---------------------------------------------------
 
         public Animation animation

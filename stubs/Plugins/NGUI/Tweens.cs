@@ -1,5 +1,5 @@
 // Stand-in for the UI kit's tweens and timing: IgnoreTimeScale (time that runs while the game is
-// paused), UITweener with TweenColor, TweenScale and TweenLabel (a value from "from" to "to" over
+// paused), UITweener with TweenColor, TweenScale, TweenPosition and TweenLabel (a value from "from" to "to" over
 // "duration" after "delay", calling onFinished at the end), SpringPosition (springs an object to a
 // position) and EventDelegate (a callback kept in a list).
 using System;
@@ -238,6 +238,31 @@ public class TweenScale : UITweener
     protected override void OnUpdate(float factor, bool isFinished)
     {
         transform.localScale = isFinished ? to : Vector3.Lerp(from, to, factor);
+    }
+}
+
+/// <summary>Tweens the object's local position.</summary>
+public class TweenPosition : UITweener
+{
+    public Vector3 from = Vector3.zero;
+    public Vector3 to = Vector3.zero;
+
+    public static TweenPosition Begin(GameObject go, float duration, Vector3 pos)
+    {
+        TweenPosition tween = Begin<TweenPosition>(go, duration);
+        tween.from = go.transform.localPosition;
+        tween.to = pos;
+        if (duration <= 0f)
+        {
+            go.transform.localPosition = pos;
+            tween.enabled = false;
+        }
+        return tween;
+    }
+
+    protected override void OnUpdate(float factor, bool isFinished)
+    {
+        transform.localPosition = isFinished ? to : Vector3.Lerp(from, to, factor);
     }
 }
 
