@@ -3,6 +3,7 @@ using static Veltelix.Common.TextStorage;
 using Veltelix.Battle;
 using Ether;
 using UnityEngine;
+using Veltelix.Common;
 using Common;
 
 /// <summary>

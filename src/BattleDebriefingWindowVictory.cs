@@ -1,5 +1,6 @@
 using Veltelix.Battle;
 using UnityEngine;
+using Veltelix.Common;
 using Common;
 using LogicEvents = Ether.Events;
 using System;

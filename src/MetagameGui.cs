@@ -234,7 +234,7 @@ public static class MetagameGui
     {
         if (_lootInstance != null)
         {
-            _lootInstance.start();
+            _lootInstance.start(false);
             _lootInstance = null;
         }
     }
@@ -274,7 +274,7 @@ public static class MetagameGui
 
     public static void onCreatureBought(UnitInstance unit)
     {
-        LogicTasksWrap.queueMetagameUnitWindow(unit, inInbox: false, meadow: null);
+        LogicTasksWrap.queueMetagameUnitWindow(unit);
     }
     #endregion
 
@@ -292,7 +292,7 @@ public static class MetagameGui
                 {
                     LogicTasksWrap.queueStoryDialogMessageTask(questInstance.Id,
                         StoryDialogMessageTask.Type.QuestStart,
-                        callback: delegate() {});
+                        onCloseCallback: delegate() {});
                     // Set before the briefing task is queued so the window shows this quest when
                     // it opens.
                     EoUIRoot.get<QuestProgressWindow>()._questInstance = questInstance;
@@ -568,7 +568,7 @@ public static class MetagameGui
     /// Offline or with an invalid session, a message is shown instead of the offer, and onSuccess
     /// is not used here.
     /// </summary>
-    public static void TransitionToEtherOffer(int etherCost, Action onSuccess)
+    public static void TransitionToEtherOffer(int etherCost, Action onSuccess = null)
     {
         if (RemoteWebService.IsOnline && GameCore.Session.IsValid)
         {

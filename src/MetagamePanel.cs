@@ -651,7 +651,7 @@ public class MetagamePanel : UIWindow
 
         // The repick cost is sent as a loot animation from the button.
         LootManager.Singleton.getLootInstance().add(UserData.Stats.BlockRepickCost).
-            setScreenPosition(scrPos).start();
+            setScreenPosition(scrPos).start(false);
 
         EoUIRoot.fireEvent(EoUIRoot.EVT_BLOCK_REPICK);
     }	

@@ -200,7 +200,7 @@ public class MissionMap : UIWindow
             layouts[i].transform.localPosition = Vector3.right * i * _episodeWidth;
         }
 
-        bindInputEvent(InputEvent.Minimize, () => GameCore.Instance.minimizeApp());
+        bindInputEvent(InputEvent.ButtonBack, () => GameCore.Instance.minimizeApp());
     }
     
     protected override void onWindowUpdate()
@@ -383,10 +383,10 @@ public class MissionMap : UIWindow
 
         foreach (var missionId in UserData.Stats.MissionIdToShowDialog)
         {
-            var mission = GameMission.Get(missionId);
-            if (mission!= null && mission.storyDialogAuto)
+            var dialogMission = GameMission.Get(missionId);
+            if (dialogMission!= null && dialogMission.storyDialogAuto)
             {
-                _showMissionDialog(mission);
+                _showMissionDialog(dialogMission);
             }
         }
         

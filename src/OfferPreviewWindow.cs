@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Veltelix.Common;
 
 /// <summary>
 /// Preview of a store placeholder offering one or two goods packages. A null second package selects

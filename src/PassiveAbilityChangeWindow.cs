@@ -223,7 +223,7 @@ public class PassiveAbilityChangeWindow : UIWindow {
         float boiler;
         if (bubblePlane.Raycast(bubbleRay, out boiler)) {
             TgTween.MoveTo(EtherWorldCore.getSphereObj().transform, bubbleRay.GetPoint(boiler), GameParamStorage.mgEffectsParam.mgAbilityWindowTransitionDuration,
-                0f, false, Space.World, GameParamStorage.mgEffectsParam.mgAbilityWindowTransitionCurve);
+                0f, false, Space.World, GameParamStorage.mgEffectsParam.mgAbilityWindowTransitionCurve, null, null);
         }
     }
 

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Veltelix.Common;
 
 /// <summary>
 /// Offer popup. Mode selects what the buy button does, and only Normal mode runs the countdown.

@@ -5,6 +5,7 @@ using SharedTypes;
 using UnityEngine;
 using Logic;
 using Extensions;
+using EtherGUI;
 
 /// <summary>
 /// Window task that waits while any GoodsUnpackTask is in the task manager, so the window does not
@@ -155,7 +156,7 @@ class SocialPanelWindow : UIWindow
 			{
 				onInvite();
 			}
-			else if(status == Social.NetworkStatus.NotAutorized)
+			else if(status == Social.NetworkStatus.Disconnected)
 			{
                 // When not authorized, a dialog offers to sign in; both choices close the dialog
                 // themselves.

@@ -210,6 +210,25 @@ public abstract class UnitTableWindowBase : UIWindow
         }
     }
 
+    /// <summary>
+    /// Shows on one slot the stat the grid is sorted by: attack or health, else the level.
+    /// </summary>
+    public void UpdateLabels(FusionCreatureSlot slot)
+    {
+        if (this.sortBy == new Comparison<UnitInstance>(this.sortByAttack))
+        {
+            this.SetAtkLabel(slot);
+        }
+        else if (this.sortBy == new Comparison<UnitInstance>(this.sortByHealth))
+        {
+            this.SetHPLabel(slot);
+        }
+        else
+        {
+            this.SetLvlLabel(slot);
+        }
+    }
+
     private bool _isActive(Transform t)
     {
         FusionCreatureSlot fusionCreatureSlot = t.GetComponent<FusionCreatureSlot>();
@@ -893,7 +912,7 @@ public abstract class UnitTableWindowBase : UIWindow
     public void show(ISelectLogic selectLogic, bool animated = false)
     {
         this._selectLogic = selectLogic;
-        this.show((!animated) ? UIWindow.WindowMode.NotAnimated : UIWindow.WindowMode.BoxAnimated, null);
+        this.show((!animated) ? UIWindow.WindowMode.NotAnimated : UIWindow.WindowMode.Animated, null);
     }
 
     private void SetFilterLabelText(string text)

@@ -31,6 +31,12 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The old form of its object's activeInHierarchy.</summary>
+        public bool active
+        {
+            get { return m_gameObject.active; }
+        }
+
         public bool CompareTag(string tag)
         {
             return m_gameObject.tag == tag;
