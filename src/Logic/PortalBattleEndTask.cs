@@ -41,8 +41,8 @@ namespace Logic
             set { _executing = value; }
         }
 
-        private ChestState _chest { get { return UserData.Battle.CurrentChest; } }
-        private bool _hasChest { get { return UserData.Battle.CurrentChest != null; } }
+        private ChestState _chest { get { return Battle.CurrentChest; } }
+        private bool _hasChest { get { return Battle.CurrentChest != null; } }
 
         public override bool canHandle() 
         {

@@ -46,8 +46,8 @@ namespace Logic
             set { _executing = value; }
         }
 
-        private ChestState _chest { get { return UserData.Battle.CurrentChest; } }
-        private bool _hasChest { get { return UserData.Battle.CurrentChest != null; } }
+        private ChestState _chest { get { return Battle.CurrentChest; } }
+        private bool _hasChest { get { return Battle.CurrentChest != null; } }
 
         public override bool canHandle() 
         {
@@ -80,7 +80,7 @@ namespace Logic
             // reads the current chest with no null check.
             if(_waitChest) 
             {
-                if(UserData.Battle.CurrentChest.resources.Count > 0 || UserData.Battle.CurrentChest.boosters.Count > 0)
+                if(Battle.CurrentChest.resources.Count > 0 || Battle.CurrentChest.boosters.Count > 0)
                 {
                     return false;
                 }
@@ -208,7 +208,7 @@ namespace Logic
                                     window.setDataOneButtonMode(_arenaMain, _battleResult, openChest);
                                 }));
                             }
-                            else if(UserData.Battle.FirstChest)
+                            else if(Battle.FirstChest)
                             {
                                 GameCore.Session.TaskManager.addTask(new ShowWindowTask(window, false, delegate
                                 {
