@@ -217,7 +217,7 @@ public abstract class BattleDebriefingWindowBase : UIWindow
 	private void _createChest()
 	{
 		backgroundCollider.ui_setActiveRec(false);
-		playAnimation(EVT_CHEST, once: true);
+		playAnimation(EVT_CHEST);
 		arenaMain.ShowChest();
 	}
 

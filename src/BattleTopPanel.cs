@@ -293,7 +293,7 @@ public class BattleTopPanel : UIWindow
         getEventListener(_raceTooltipButton).onClick += go => { 
             // The race bonus tooltip opens only during the briefing and is ignored once the fight
             // runs.
-            if(Battle.arenaMain.ArenaState == ArenaState.Briefing)
+            if(Battle.arenaMain.ArenaState == ArenaMain.StateType.WaitForStart)
                 EoUIRoot.get<BattleTopPanelTooltip>().show();
         };
     }

@@ -371,11 +371,11 @@ public class FusionHUD : UIWindow
 
         var window = EoUIRoot.get<ExcellentFusionDialog>();
         window.SetContent(
-            price: UnitProcessor.GetExcellentFusionCost(unitAfterNormalFusion.Level),
-            applyCallback: fusionConfirmedCallback,
-            cancelCallback: cancelCallback,
-            statsBefore: UnitProcessor.GetEnhanceOutput(_selection.baseUnit, _selection.addUnits).exp,
-            excellentFusionExp: UnitProcessor.GetExcellentFusionExp(unitAfterNormalFusion.Level));
+            UnitProcessor.GetExcellentFusionCost(unitAfterNormalFusion.Level),
+            fusionConfirmedCallback,
+            cancelCallback,
+            UnitProcessor.GetEnhanceOutput(_selection.baseUnit, _selection.addUnits).exp,
+            UnitProcessor.GetExcellentFusionExp(unitAfterNormalFusion.Level));
 
         window.show();
     }

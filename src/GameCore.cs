@@ -764,7 +764,7 @@ public partial class GameCore : MonoBehaviour
         StartCoroutine(LogoutAndRestart(false));
     }
 
-    public IEnumerator LogoutAndRestart(bool testClusterRedirect)
+    public IEnumerator LogoutAndRestart(bool testClusterRedirect = false)
     {
         // The base URL is the fallback if the client config cannot supply the load-test balancer
         // address.

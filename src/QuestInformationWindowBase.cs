@@ -113,7 +113,7 @@ public abstract class QuestInformationWindowBase : UIWindow
                 case QuestRewardType.CREATURE:
                     _rewardPanel.addUnitReward(UnitInstance.CreateNotForCollection(
                         reward.rewardValue, reward.param1,
-                        UnitVariation.Common, skipMultBonus: true)
+                        UnitVariation.Common)
                     );
                     isReward = true;
                     break;

@@ -267,7 +267,7 @@ public class ResourcesPanel : UIWindow
                                     int roundNumber)
   {
     // Outside briefing, slots before the current round are marked Used without animation.
-    if (Battle.arenaMain.ArenaState != ArenaMain.State.BRIEFING) {
+    if (Battle.arenaMain.ArenaState != ArenaMain.StateType.WaitForStart) {
       for (int i = 0; i < roundNumber; ++i) {
         _glyphQueuePanel.SetState (i, GlyphQueueSlot.State.Used, false);
       }
@@ -303,7 +303,7 @@ public class ResourcesPanel : UIWindow
         }
 
         _glyphQueuePanel.SetRace (info.RoundNumber - 1, info.Race, animate);
-        _glyphQueuePanel.SetState (info.RoundNumber - 1, info.Spawned ? GlyphQueueSlot.State.Used : GlyphQueueSlot.State.Ready, animate);
+        _glyphQueuePanel.SetState (info.RoundNumber - 1, info.Spawned ? GlyphQueueSlot.State.Used : GlyphQueueSlot.State.Active, animate);
 
         if (flash) {
           _glyphQueuePanel.PlayFlashEffect (info.RoundNumber - 1, animate);

@@ -100,7 +100,7 @@ public class RewardPanel : MonoBehaviour
 
 	public void addUnitReward(int unitId, int level)
 	{
-		addUnitReward(UnitInstance.CreateNotForCollection(unitId, level));
+		addUnitReward(UnitInstance.CreateNotForCollection(unitId, level, Veltelix.BattleLogic.UnitVariation.Common));
 	} // addUnitReward
 
 	// --------------------------------------------------------------------------------------------

@@ -5,7 +5,7 @@ public static class ShortName
     /// <summary>
     /// Null or empty names become a placeholder text before the length check.
     /// </summary>
-    public static string getNameShortcut(string longName)
+    public static string getNameShortcut(this string longName)
     {
         if (string.IsNullOrEmpty(longName))
             longName = "Null or empty";

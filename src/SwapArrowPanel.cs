@@ -193,7 +193,7 @@ public class SwapArrowPanel : MonoBehaviour
     {
         // None hides every arrow in the group. Otherwise the chosen arrow appears and the other
         // five fade out. A mode missing from the dictionary throws.
-        SwapArrowWidget show = mode == SwapArrowMode.None ? null : widgets[mode];
+        SwapArrowWidget show = mode == SwapArrowMode.Hide ? null : widgets[mode];
         if (show != null)
         {
             show.Appear();

@@ -92,7 +92,7 @@ public class SwapArrowPanel2 : MonoBehaviour
 
 		// Ignore the click while a unit is being dragged, so both paths never move the same unit
 		// at once.
-		if (m_arenaMain.DragController.State != ArenaDragController.StateType.Default)
+		if (m_arenaMain.DragController.State != ArenaDragController.DragAndDropState.Inactive)
 		{
 			return;
 		}

@@ -732,7 +732,7 @@ public class UnitWindowRoot : UIWindow
 			
 			if (_arenaMain != null)
 			{
-				if (_arenaMain.ArenaState == ArenaMain.StateType.Briefing)
+				if (_arenaMain.ArenaState == ArenaMain.StateType.WaitForStart)
 				{
 					_arenaMain.TweenCamController.ExecuteTask("Battle Unit Card.OnCloseInBriefing");
 				}

@@ -13,7 +13,7 @@ namespace Social
         /// Cache hits invoke the callback synchronously, misses invoke it later from a coroutine.
         /// sex is passed along but not read.
         /// </summary>
-        public void LoadAvatar(string url, int sex, loadAvatarDelegate callback, object param)
+        public void LoadAvatar(string url, int sex, loadAvatarDelegate callback, object param = null)
         {
             if(!string.IsNullOrEmpty(url) && SocialDataCache._avatarsCached.ContainsKey(url))
             {

@@ -46,6 +46,8 @@ namespace EVDEFEN.Kontagent
 
         public void OnGoogleQuestButton() { SendButton("GoogleQuestButtom"); }
 
+        public void OnAutobuildingButton() { SendButton("AutobuildingButton"); }
+
         public void OnEventInviteShow() { SendButton("EventInviteShow"); }
 
         public void OnAuthErrorWindow() { SendButton("AuthErrorWindow"); }
