@@ -1,0 +1,481 @@
+// Stand-in for the game's server (not the game's real server): see Server.cs.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Security.Cryptography;
+using SharedTypes;
+
+namespace GameServer
+{
+    /// <summary>
+    /// The methods of the services, as the client's *ServiceProxy classes call them: the arguments in
+    /// the order the proxy writes them, the answer of the type it reads.
+    /// </summary>
+    public class Services
+    {
+        // The social network prefixes of SharedTypes.SocialType.
+        const string Facebook = "fb", Guest = "guest";
+        static readonly string[] s_prefixes = { Facebook, "gc", "gpgs", Guest, "ingame" };
+
+        // PlayerWebEventData's members.
+        const ushort EventInboxId = 1, EventSender = 2, EventReceiver = 3;
+
+        readonly Server _server;
+        /// <summary>The last challenge given to each client, until it answers it.</summary>
+        readonly Dictionary<uint, byte[]> _challenges = new Dictionary<uint, byte[]>();
+
+        /// <summary>The settings handed to each client at login.</summary>
+        public static gmtool.ClientConfig ClientConfig = new gmtool.ClientConfig();
+
+        Services(Server server)
+        {
+            _server = server;
+        }
+
+        State State { get { return _server.State; } }
+
+        public static int Now()
+        {
+            return (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        }
+
+        public static byte[] RandomBytes(int count)
+        {
+            return RandomNumberGenerator.GetBytes(count);
+        }
+
+        public static void Register(Server server)
+        {
+            Services s = new Services(server);
+
+            server.Add("AuthService/Reg", s.Reg, false);
+            server.Add("AuthService/GetMergedKeys", s.GetMergedKeys, false);
+            server.Add("AuthService/AuthRequest", s.AuthRequest, false);
+            server.Add("AuthService/AuthChallangeResponse", s.AuthChallangeResponse, false);
+
+            server.Add("Info/CheckOK", c => Reply.Ok(), false);
+            server.Add("Info/GetServerInfo", c => Reply.Ok("Game server stand-in " + server.Settings.ServerVersion + " at " + server.Address + ", " + s.State.Players.Count + " players"), false);
+            server.Add("Info/GetServerVersion", c => Reply.Ok(server.Settings.ServerVersion), false);
+            server.Add("Info/GetServerAddress", c => Reply.Ok(server.Address), false);
+            server.Add("Benchmark/Ping", c => Reply.Ok(Now().ToString()), false);
+
+            server.Add("ClientConfigService/GetClientConfig", c => Reply.Ok(ClientConfig));
+            server.Add("GameDataBundleService/getGameDataBundleDescriptor", s.GetGameDataBundleDescriptor, false);
+
+            server.Add("DataSync/Ping", c => Reply.Ok());
+            server.Add("DataSync/GetUserStats", c => s.GetSync(c, "UserStats"));
+            server.Add("DataSync/GetUnitCollection", c => s.GetSync(c, "UnitCollection"));
+            server.Add("DataSync/CommitUserStats", c => s.CommitSync(c, "UserStats"));
+            server.Add("DataSync/CommitUnitCollection", c => s.CommitSync(c, "UnitCollection"));
+
+            server.Add("EventManager/syncInboxCounters", s.SyncInboxCounters);
+            server.Add("EventManager/getStoredEvents", s.GetStoredEvents);
+            server.Add("EventManager/postClientEvents", s.PostClientEvents);
+
+            // Server time, in Unix seconds: ItemMall's as a double, the others' as an int.
+            server.Add("ItemMallService/GetServerTime", c => Reply.Ok((double)Now()));
+            server.Add("OffersService/GetServerTime", c => Reply.Ok(Now()), false);
+            server.Add("RateUsService/GetServerTime", c => Reply.Ok(Now()));
+            server.Add("GameEventsService/GetCurrentTime", c => Reply.Ok(Now()));
+            server.Add("OffersService/GetInactivityTime", s.GetInactivityTime);
+
+            // Content handed out by revision: the document set for it, and whether a revision is its.
+            s.Content("ItemMallService/GetStoreLayout", null);
+            s.Content("OffersService/GetOfferBundle", "OffersService/ValidateOffer");
+            s.Content("RateUsService/GetRateUs", "RateUsService/ValidateRateUs");
+            s.Content("RemoteDataService/GetRemoteData", "RemoteDataService/ValidateRevision");
+            s.Content("GameEventsService/GetGameEventsData", "GameEventsService/ValidateEventsRevision");
+            s.Content("GoogleQuestsRewardsService/GetGoogleQuestsRewards", "GoogleQuestsRewardsService/ValidateRevision");
+            s.Content("FBRewardsService/GetFBRewards", "FBRewardsService/ValidateRevision");
+            s.Content("LeaderboardsService/GetLeagueData", "LeaderboardsService/ValidateLeagueDataRevision");
+            s.Content("GameCoefficientsService/GetGameCoefficients", "GameCoefficientsService/ValidateGameCoefficientsRevision");
+            server.Add("GameCoefficientsService/ValidateGameCoefficients",
+                c => s.Validate(c, "GameCoefficientsService/GetGameCoefficients", c.Arg<RevisionData>().revision));
+
+            // Lists the server was given (leaderboards, armies to fight): the first are paged by skip and count.
+            server.Add("LeaderboardsService/GetLocalRecords", c => s.Page(c, "LeaderboardsService/GetLocalRecords"));
+            server.Add("LeaderboardsService/GetGlobalRecords", c => s.Page(c, "LeaderboardsService/GetGlobalRecords"));
+            server.Add("LeaderboardsService/GetFriendRecords", c => s.Document("LeaderboardsService/GetFriendRecords"));
+            server.Add("PvPManager/GetSetForApvp", c => s.Document("PvPManager/GetSetForApvp"));
+            server.Add("PvPManager/GetStreamedSetForApvp", c => s.Document("PvPManager/GetStreamedSetForApvp"));
+            server.Add("PvPManager/onSearchEnemyForAsyncPvp", c => s.Document("PvPManager/onSearchEnemyForAsyncPvp"));
+            server.Add("PvPManager/onGetPvPArenaInfo", c => s.Document("PvPManager/onGetPvPArenaInfo"));
+            server.Add("PvPManager/onSpawnBossInvader", c => s.Document("PvPManager/onSpawnBossInvader"));
+
+            server.Add("SocialService/Merge", s.Merge, false);
+            server.Add("SocialService/GetMergeBundle", s.GetMergeBundle);
+            server.Add("SocialService/AddSocialNetwork", s.AddSocialNetwork);
+            server.Add("SocialService/RemoveSocialNetwork", s.RemoveSocialNetwork);
+            server.Add("SocialService/AddFriend", s.AddFriend);
+            server.Add("SocialService/RemoveFriend", s.RemoveFriend);
+            server.Add("SocialService/DeclineInvite", s.DeclineInvite);
+            server.Add("SocialService/UpdateFriendList", s.UpdateFriendList);
+            server.Add("SocialService/AddInvitedFriends", s.AddInvitedFriends);
+            server.Add("SocialService/getUserInvites", s.GetUserInvites);
+            server.Add("SocialService/uploadImage", c => Reply.Ok(server.KeepImage(c.Arg<byte[]>())));
+        }
+
+        #region Auth
+
+        Reply Reg(Call c)
+        {
+            string prefix = c.Arg<string>();
+            string socialId = c.Arg<string>();
+            string name = c.Arg<string>();
+            string avatar = c.Arg<string>();
+            bool restart = c.Arg<bool>();
+
+            if (Array.IndexOf(s_prefixes, prefix) < 0)
+                return Reply.Status(SharedConsts.ServerResponseCodes.BadPrefix);
+
+            // A social id already known logs in to its account again, unless the player restarts:
+            // then the id moves to a new account.
+            bool social = prefix != Guest && !string.IsNullOrEmpty(socialId);
+            Player known = social ? State.FindSocial(prefix, socialId) : null;
+            if (known != null && !restart)
+                return Reply.Ok(KeyOf(Follow(known)));
+            if (known != null)
+                known.Social.Remove(prefix);
+
+            Player player = new Player
+            {
+                ClientId = ++State.LastClientId,
+                Key = RandomBytes(32),
+                Name = name,
+                Avatar = avatar,
+                LastSeen = Now(),
+            };
+            // Players are split between the two test groups as they come.
+            player.Group = player.ClientId % 2 == 1 ? SharedConsts.ABTestGroup.A : SharedConsts.ABTestGroup.B;
+            if (social)
+                player.Social[prefix] = socialId;
+            State.Players.Add(player);
+            return Reply.Ok(KeyOf(player));
+        }
+
+        static PlayerKey KeyOf(Player player)
+        {
+            return new PlayerKey { clientId = player.ClientId, key = player.Key };
+        }
+
+        Player Follow(Player player)
+        {
+            while (player != null && player.MergedInto != 0)
+                player = State.Find(player.MergedInto);
+            return player;
+        }
+
+        Reply GetMergedKeys(Call c)
+        {
+            Player player = State.Find(c.Arg<uint>());
+            if (player == null)
+                return Reply.Status(SharedConsts.ServerResponseCodes.UnknownClientId);
+            if (player.MergedInto == 0)
+                return Reply.Status(SharedConsts.ServerResponseCodes.NoData);
+            return Reply.Ok(KeyOf(Follow(player)));
+        }
+
+        Reply AuthRequest(Call c)
+        {
+            uint clientId = c.Arg<uint>();
+            Player player = State.Find(clientId);
+            if (player == null)
+                return Reply.Status(SharedConsts.ServerResponseCodes.UnknownClientId);
+            if (player.MergedInto != 0)
+                return Reply.Status(SharedConsts.ServerResponseCodes.Merged);
+
+            byte[] challenge = RandomBytes(16);
+            _challenges[clientId] = challenge;
+            return Reply.Ok(new AuthResponse
+            {
+                Challange = challenge,
+                WebServerAddrs = _server.Address,
+                ChatServerAddrs = _server.Settings.ChatAddress,
+                ClientConfig = ClientConfig,
+                CDNServerAddrs = _server.CdnAddress,
+                ABinfo = new ABGroupInfo { group = player.Group },
+                clientIP = c.From == null ? string.Empty : c.From.Address.ToString(),
+            });
+        }
+
+        /// <summary>The client answers the challenge with its hash under the account key: then a session opens.</summary>
+        Reply AuthChallangeResponse(Call c)
+        {
+            uint clientId = c.Arg<uint>();
+            byte[] answer = c.Arg<byte[]>();
+            Player player = State.Find(clientId);
+            if (player == null)
+                return Reply.Status(SharedConsts.ServerResponseCodes.UnknownClientId);
+
+            byte[] challenge;
+            if (!_challenges.TryGetValue(clientId, out challenge))
+                return Reply.Status(SharedConsts.ServerResponseCodes.WrongChallangeResponse);
+            _challenges.Remove(clientId);
+            if (!Integrity.cmpHash(answer, new Integrity.Hash { Key = player.Key }.calculateHash(challenge)))
+                return Reply.Status(SharedConsts.ServerResponseCodes.WrongChallangeResponse);
+
+            Session session = _server.OpenSession(clientId);
+            return Reply.Ok(new SessionData { IdString = session.Id, Key = session.Key });
+        }
+
+        #endregion
+
+        Reply GetGameDataBundleDescriptor(Call c)
+        {
+            if (!Directory.Exists(_server.Settings.DataFolder))
+                return Reply.Status(SharedConsts.ServerResponseCodes.NoData);
+            return Reply.Ok(new AssetBundleData { version = _server.Settings.DataBundleVersion, CDNServer = _server.CdnAddress });
+        }
+
+        #region Data sync
+
+        Reply GetSync(Call c, string name)
+        {
+            byte[] data;
+            if (!c.Player.Sync.TryGetValue(name, out data))
+                return Reply.Status(SharedConsts.ServerResponseCodes.NoData);
+            return Reply.Raw(data);
+        }
+
+        /// <summary>
+        /// A commit is taken when it was made on the revision the server has (0 before the first one);
+        /// the server keeps it under the next revision, as the client counts it. Any other is refused
+        /// (false), and the client then fetches the server's copy.
+        /// </summary>
+        Reply CommitSync(Call c, string name)
+        {
+            byte[] data = c.Arg<byte[]>();
+            byte[] stored;
+            int revision = c.Player.Sync.TryGetValue(name, out stored) ? SyncBlob.GetRevision(stored) : 0;
+            if (data == null || SyncBlob.GetRevision(data) != revision)
+                return Reply.Ok(false);
+            c.Player.Sync[name] = SyncBlob.WithRevision(data, revision + 1);
+            return Reply.Ok(true);
+        }
+
+        #endregion
+
+        #region Events
+
+        Reply SyncInboxCounters(Call c)
+        {
+            return Reply.Ok(new InboxCounters { Received = c.Player.Delivered, Sent = c.Player.Sent });
+        }
+
+        Reply GetStoredEvents(Call c)
+        {
+            uint lastReceived = c.Arg<uint>();
+            if (lastReceived > c.Player.LastInboxId)
+                return Reply.Status(SharedConsts.ServerResponseCodes.LogicError);
+            List<byte[]> events = c.Player.Inbox.FindAll(e => SyncBlob.GetUInt(e, EventInboxId) > lastReceived);
+            if (events.Count == 0)
+                return Reply.Status(SharedConsts.ServerResponseCodes.NoData);
+            c.Player.Delivered = Math.Max(c.Player.Delivered, SyncBlob.GetUInt(events[events.Count - 1], EventInboxId));
+            return Reply.Raw(SyncBlob.JoinList(events));
+        }
+
+        /// <summary>
+        /// Each event goes to its receiver's inbox. Events to the server (receiver 0), such as an order to
+        /// validate, are kept unanswered: the stand-in has no billing.
+        /// </summary>
+        Reply PostClientEvents(Call c)
+        {
+            List<byte[]> events = SyncBlob.SplitList(c.RawArg()) ?? new List<byte[]>();
+            uint lastPosted = c.Arg<uint>();
+            if (lastPosted != c.Player.Sent)
+                return Reply.Status(SharedConsts.ServerResponseCodes.LogicError);
+            foreach (byte[] e in events)
+            {
+                uint receiverId = SyncBlob.GetUInt(e, EventReceiver);
+                Player receiver = receiverId == 0 ? null : State.Find(receiverId);
+                if (receiver != null)
+                {
+                    byte[] delivered = SyncBlob.WithUInt(e, EventSender, c.Player.ClientId);
+                    receiver.Inbox.Add(SyncBlob.WithUInt(delivered, EventInboxId, ++receiver.LastInboxId));
+                }
+                c.Player.Sent++;
+            }
+            return Reply.Ok();
+        }
+
+        #endregion
+
+        Reply GetInactivityTime(Call c)
+        {
+            Player hero = State.Find(c.Arg<uint>());
+            if (hero == null)
+                return Reply.Status(SharedConsts.ServerResponseCodes.UnknownClientId);
+            return Reply.Ok(Now() - hero.LastSeen);
+        }
+
+        #region Content
+
+        void Content(string get, string validate)
+        {
+            _server.Add(get, c => Document(get));
+            if (validate != null)
+                _server.Add(validate, c => Validate(c, get, c.Arg<int>()));
+        }
+
+        Reply Document(string name)
+        {
+            Document document;
+            if (!State.Documents.TryGetValue(name, out document))
+                return Reply.Status(SharedConsts.ServerResponseCodes.NoData);
+            return Reply.Raw(document.Bytes);
+        }
+
+        Reply Validate(Call c, string name, int revision)
+        {
+            Document document;
+            return Reply.Ok(State.Documents.TryGetValue(name, out document) && document.Revision == revision);
+        }
+
+        Reply Page(Call c, string name)
+        {
+            int skip = c.Arg<int>();
+            int count = c.Arg<int>();
+            Document document;
+            if (!State.Documents.TryGetValue(name, out document))
+                return Reply.Status(SharedConsts.ServerResponseCodes.NoData);
+            return Reply.Raw(SyncBlob.PageList(document.Bytes, skip, count));
+        }
+
+        #endregion
+
+        #region Social
+
+        Reply Merge(Call c)
+        {
+            Player mine = State.Find(c.Arg<uint>());
+            string prefix = c.Arg<string>();
+            string socialId = c.Arg<string>();
+            c.Arg<string>();
+            bool mineIsChosen = c.Arg<bool>();
+            Player other = State.FindSocial(prefix, socialId);
+            if (mine == null || other == null)
+                return Reply.Status(SharedConsts.ServerResponseCodes.UnknownClientId);
+            if (other == mine)
+                return Reply.Ok();
+
+            // The account not chosen is merged into the chosen one, which keeps the social id.
+            Player kept = mineIsChosen ? mine : other;
+            Player dropped = mineIsChosen ? other : mine;
+            dropped.Social.Remove(prefix);
+            kept.Social[prefix] = socialId;
+            dropped.MergedInto = kept.ClientId;
+            return Reply.Ok();
+        }
+
+        Reply GetMergeBundle(Call c)
+        {
+            string prefix = c.Arg<string>();
+            string socialId = c.Arg<string>();
+            if (State.FindSocial(prefix, socialId) == null)
+                return Reply.Status(SharedConsts.ServerResponseCodes.NoData);
+            return Reply.Ok(new MergeBundle());
+        }
+
+        Reply AddSocialNetwork(Call c)
+        {
+            string prefix = c.Arg<string>();
+            string socialId = c.Arg<string>();
+            c.Arg<string>();
+            if (Array.IndexOf(s_prefixes, prefix) < 0)
+                return Reply.Status(SharedConsts.ServerResponseCodes.BadPrefix);
+            Player owner = State.FindSocial(prefix, socialId);
+            if (owner != null && owner != c.Player)
+                return Reply.Status(SharedConsts.ServerResponseCodes.UsedSocial);
+            string bound;
+            if (c.Player.Social.TryGetValue(prefix, out bound) && bound != socialId)
+                return Reply.Status(SharedConsts.ServerResponseCodes.LogicError);
+            c.Player.Social[prefix] = socialId;
+            return Reply.Ok();
+        }
+
+        Reply RemoveSocialNetwork(Call c)
+        {
+            c.Player.Social.Remove(c.Arg<string>());
+            return Reply.Ok();
+        }
+
+        /// <summary>A friend request; two players who asked each other are friends.</summary>
+        Reply AddFriend(Call c)
+        {
+            c.Arg<string>();
+            Player friend = State.Find(c.Arg<uint>());
+            if (friend == null || friend == c.Player)
+                return Reply.Status(SharedConsts.ServerResponseCodes.UnknownClientId);
+            MakeFriends(c.Player, friend);
+            return Reply.Ok();
+        }
+
+        static void MakeFriends(Player player, Player friend)
+        {
+            if (player.Friends.Contains(friend.ClientId))
+                return;
+            if (player.FriendRequests.Remove(friend.ClientId))
+            {
+                player.Friends.Add(friend.ClientId);
+                friend.Friends.Add(player.ClientId);
+            }
+            else if (!friend.FriendRequests.Contains(player.ClientId))
+            {
+                friend.FriendRequests.Add(player.ClientId);
+            }
+        }
+
+        Reply RemoveFriend(Call c)
+        {
+            uint friendId = c.Arg<uint>();
+            c.Player.Friends.Remove(friendId);
+            Player friend = State.Find(friendId);
+            if (friend != null)
+                friend.Friends.Remove(c.Player.ClientId);
+            return Reply.Ok();
+        }
+
+        Reply DeclineInvite(Call c)
+        {
+            c.Player.FriendRequests.Remove(c.Arg<uint>());
+            return Reply.Ok();
+        }
+
+        /// <summary>The player's friends on a social network who play too become friends in the game.</summary>
+        Reply UpdateFriendList(Call c)
+        {
+            string prefix = c.Arg<string>();
+            List<string> socialIds = c.Arg<List<string>>() ?? new List<string>();
+            foreach (string socialId in socialIds)
+            {
+                Player friend = State.FindSocial(prefix, socialId);
+                if (friend != null && friend != c.Player && !c.Player.Friends.Contains(friend.ClientId))
+                {
+                    c.Player.Friends.Add(friend.ClientId);
+                    friend.Friends.Add(c.Player.ClientId);
+                }
+            }
+            return Reply.Ok();
+        }
+
+        Reply AddInvitedFriends(Call c)
+        {
+            foreach (string socialId in c.Arg<List<string>>() ?? new List<string>())
+                if (!c.Player.InvitedSocialIds.Contains(socialId))
+                    c.Player.InvitedSocialIds.Add(socialId);
+            return Reply.Ok();
+        }
+
+        /// <summary>How many of the friends the player invited on Facebook have come to play.</summary>
+        Reply GetUserInvites(Call c)
+        {
+            int count = 0;
+            foreach (string socialId in c.Player.InvitedSocialIds)
+                if (State.FindSocial(Facebook, socialId) != null)
+                    count++;
+            return Reply.Ok(count);
+        }
+
+        #endregion
+    }
+}
