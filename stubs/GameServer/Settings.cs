@@ -18,7 +18,7 @@ namespace GameServer
         public string ServerVersion = "1";
 
         /// <summary>The folder of the game data bundle the server hands out (the files that the client's data loaders read).</summary>
-        public string DataFolder = "data";
+        public string DataFolder = "data/GameData";
 
         /// <summary>The version of that bundle; the client downloads it when it is newer than the one it has.</summary>
         public int DataBundleVersion = 2;
