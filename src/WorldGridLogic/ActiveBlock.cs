@@ -43,6 +43,10 @@ namespace WorldGridLogic
 				m_queue.Insert(0, item);
 				OnFirstChanged(false);
 			}
+			else if (addAt == QueueAddType.NEXT && m_queue.Count > 0)
+			{
+				m_queue.Insert(1, item);
+			}
 			else
 			{
 				m_queue.Add(item);

@@ -6,6 +6,8 @@ namespace WorldGridLogic
 	public enum QueueAddType
 	{
 		FIRST,
+		// Right after the active item, which stays active.
+		NEXT,
 		LAST,
 	}
 }

@@ -1,4 +1,4 @@
-namespace WorldGridSharedTypes
+namespace WorldGridLogic
 {
 	public enum EncounterType
 	{
