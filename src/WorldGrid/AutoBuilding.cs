@@ -543,9 +543,10 @@ namespace WorldGrid
                 foreach (var atomPos in item.atomPos)
                 {
                     // Atom coordinates are twice the block grid; an odd X belongs to the block to
-                    // the right. For example, atom (5, 4) maps to block (3, 2).
+                    // the right. For example, atom (5, 4) maps to block (3, 2), and atom (-3, 4)
+                    // to block (-1, 2), since -3 / 2 already rounds up.
                     GridItemPos wPos = new GridItemPos(atomPos.X / 2, atomPos.Y / 2);
-                    if (atomPos.X % 2 != 0)
+                    if (atomPos.X % 2 == 1)
                     {
                         wPos += GridItemPos.Right;
                     }
