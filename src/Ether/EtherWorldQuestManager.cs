@@ -50,7 +50,19 @@ namespace Ether
             public int newBlocksCnt;
         }
 
-        public class BlockPlacedEventData : EventData { }
+        public class BlockPlacedEventData : EventData
+        {
+            public GridItemType itemType;
+            public int x;
+            public int y;
+
+            public BlockPlacedEventData(GridItemType itemType, int x, int y)
+            {
+                this.itemType = itemType;
+                this.x = x;
+                this.y = y;
+            }
+        }
 
         public class BlockRecycledEventData : EventData { }
 
