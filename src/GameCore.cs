@@ -12,7 +12,6 @@ using Data;
 using Audio;
 using DebugUtils;
 using Ether;
-using eu.outerspace.Trade.CommunityTradeInterface;
 using Common;
 using Common.Logger;
 
@@ -314,9 +313,9 @@ public partial class GameCore : MonoBehaviour
         gameObject.AddComponent<RemoteWebService>();
 
         var gameDataLoaderAsync = Logic.GameDataManager.instance.checkServerVersionAndLoad();
-        // Polls each frame. Any result other than Wait, including a failed load, lets startup
+        // Polls each frame. Any result other than None, including a failed load, lets startup
         // continue.
-        while (gameDataLoaderAsync.result == Logic.GameDataManager.LoadResult.Wait)
+        while (gameDataLoaderAsync.result == Logic.GameDataManager.UpdateAndLoadResult.ResultType.None)
             yield return 0;
         
         Social.FacebookSocialPlugin.FBInitForAdsAndPublishInstall();
@@ -342,10 +341,10 @@ public partial class GameCore : MonoBehaviour
 
         Type[] jitTypes = new Type[]
         {
-            typeof(Veltelix.Battle.Battle),
-            typeof(Veltelix.Battle.ArenaMain),
-            typeof(Veltelix.Battle.AnimPlayer),
-            typeof(Veltelix.Battle.CombatTextSpawner),
+            typeof(Battle),
+            typeof(ArenaMain),
+            typeof(AnimPlayer),
+            typeof(CombatTextSpawner),
             typeof(Veltelix.Battle.AnimSounds),
             typeof(Veltelix.Battle.AbilityProcessor),
             typeof(Veltelix.BattleLogic.AbilityAction),
@@ -387,7 +386,7 @@ public partial class GameCore : MonoBehaviour
         }
 
         // Must run before the bundle and UI loading started below.
-        Veltelix.Common.EnumExtensions.Init(); // must be called before LoadableElement data initialization
+        EnumExtensions.Init(); // must be called before LoadableElement data initialization
 
         var args = System.Environment.GetCommandLineArgs();
         if (args == null)
@@ -673,7 +672,7 @@ public partial class GameCore : MonoBehaviour
      *  Called prior to initiate game restart 
      *    Resets game data, closes the connection
      **/
-    public static void PreRestart( bool resetData = true, eu.outerspace.DataSync.DataSync.ResetMode resetMode = eu.outerspace.DataSync.DataSync.ResetMode.Default )
+    public static void PreRestart( bool resetData = true, DataSync.ResetMode resetMode = DataSync.ResetMode.Default )
     {
         // Inbox counters are read before the reset wipes them. They are restored only for
         // LoadCheckpointOrCreateNew, and only if a working copy exists again after the reset.
@@ -691,7 +690,7 @@ public partial class GameCore : MonoBehaviour
             UserData.Stats.StashPlayerName();
             DataSync.ResetAll(resetMode);
             
-            if ( resetMode == eu.outerspace.DataSync.DataSync.ResetMode.LoadCheckpointOrCreateNew && DataSync.UserStats.HasWorkingCopy && inboxCounters != null )
+            if ( resetMode == DataSync.ResetMode.LoadCheckpointOrCreateNew && DataSync.UserStats.HasWorkingCopy && inboxCounters != null )
             {
                 UserData.Stats.InboxCounters = inboxCounters;
             }
@@ -1180,7 +1179,7 @@ public partial class GameCore : MonoBehaviour
                     // The repick form is only shown or hidden during a battle. The three cases
                     // below act only outside a battle, so outside the matching state the flag
                     // changes without touching the UI.
-                    if ( Battle.State != Veltelix.BattleLogic.BattleState.Undefined )
+                    if ( Battle.State != Battle.StateType.Idle )
                     {
                         if (enabled)
                             EoUIRoot.uiFormManager.Show(Tag_UIForm.BattleBriefing_RepickEnemy);
@@ -1189,7 +1188,7 @@ public partial class GameCore : MonoBehaviour
                     }
                     break;
                 case SharedTypes.GameFeature.BlockRepick:
-                    if ( Battle.State == Veltelix.BattleLogic.BattleState.Undefined )
+                    if ( Battle.State == Battle.StateType.Idle )
                     {
                         if (enabled)
                             EoUIRoot.uiFormManager.Show(Tag_UIForm.Metagame_Joker);
@@ -1198,13 +1197,13 @@ public partial class GameCore : MonoBehaviour
                     }
                     break;
                 case SharedTypes.GameFeature.Leaderboards:
-                    if (Battle.State == Veltelix.BattleLogic.BattleState.Undefined)
+                    if (Battle.State == Battle.StateType.Idle)
                     {
                         EoUIRoot.uiFormManager.SetEnabled(Tag_UIForm.Metagame_Leaderboards, enabled);
                     }
                     break;
                 case SharedTypes.GameFeature.ExitToMap:
-                    if (Battle.State == Veltelix.BattleLogic.BattleState.Undefined)
+                    if (Battle.State == Battle.StateType.Idle)
                     {
                         EoUIRoot.uiFormManager.SetEnabled(Tag_UIForm.Metagame_ExitToMap, enabled);
                     }
