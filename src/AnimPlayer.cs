@@ -275,7 +275,7 @@ public class AnimPlayer : MonoBehaviour
     {
         if (m_referenceName != string.Empty)
         {
-            var refGO = DataLoader.LoadUnit(m_referenceName);
+            var refGO = DataLoader.LoadUnit(m_referenceName) as GameObject;
             if (refGO != null)
                 m_reference = refGO.GetComponent<AnimPlayer>();
         }

@@ -11,6 +11,7 @@ using Audio;
 using Ether;
 using System.Collections.Generic;
 using Debug = UnityEngine.Debug;
+using Extensions;
 
 /// <summary>
 /// Pre-battle briefing window: shows expected rewards and streak progress and wires the repick,

@@ -200,14 +200,14 @@ public abstract class BattleDebriefingWindowBase : UIWindow
 		{
 			// The avatar stays hidden until the load callback chooses between the loaded picture,
 			// the unit texture and the default widget.
-			_playerAvatar.setActiveRec(false);
+			ui_setActiveRec(_playerAvatar, false);
 			GameCore.Instance.GetComponent<Social.SocialNetworkApi>()
 				.LoadAvatar(battleResult.Agressor.Avatar, 0,
 				(p, data) => _onAvatarImageLoaded(_playerAvatar, _defaultAvatar, data, battleResult.Agressor.UnitAvatar));
 		}
 
-		oneButtonPanel.setActiveRec(mode == Mode.OneButton);
-		dialogPanel.setActiveRec(mode == Mode.Dialog);
+		ui_setActiveRec(oneButtonPanel, mode == Mode.OneButton);
+		ui_setActiveRec(dialogPanel, mode == Mode.Dialog);
 
 		EoUIRoot.get<ResourcesPanel>().show(
 			WindowMode.Animated);
@@ -215,7 +215,7 @@ public abstract class BattleDebriefingWindowBase : UIWindow
 
 	private void _createChest()
 	{
-		backgroundCollider.setActiveRec(false);
+		ui_setActiveRec(backgroundCollider, false);
 		playAnimation(EVT_CHEST, once: true);
 		arenaMain.ShowChest();
 	}
@@ -422,16 +422,16 @@ public abstract class BattleDebriefingWindowBase : UIWindow
 	/// </summary>
 	private void _onAvatarImageLoaded(UITexture widget, UIWidget defaultWidget, Texture2D textureData, string unitTexture)
 	{
-		widget.setActiveRec(true);
-		defaultWidget.setActiveRec(false);
+		ui_setActiveRec(widget, true);
+		ui_setActiveRec(defaultWidget, false);
 
 		// Check avatar
 		if (textureData == null)
 		{
 			if (string.IsNullOrEmpty(unitTexture))
 			{
-				widget.setActiveRec(false);
-				defaultWidget.setActiveRec(true);
+				ui_setActiveRec(widget, false);
+				ui_setActiveRec(defaultWidget, true);
 			}
 			else
 			{

@@ -1,5 +1,6 @@
 using System;
 using static Veltelix.Common.TextStorage;
+using Veltelix.Common;
 using Veltelix.Battle;
 using Ether;
 using UnityEngine;
@@ -180,10 +181,10 @@ public class BattleDebriefingWindowDefeat : BattleDebriefingWindowBase
 	private void SetFightAgainButton()
 	{
 		_nextBattleButtonLabel.text = s_next_fight_label;
-		_nextBattlePriceLabel.setActiveRec(false);
-		_buyHeartIcon.setActiveRec(false);
-		_nextBattlePriceEther.setActiveRec(false);
-		_nextBattlePriceHeart.setActiveRec(false);
+		ui_setActiveRec(_nextBattlePriceLabel, false);
+		ui_setActiveRec(_buyHeartIcon, false);
+		ui_setActiveRec(_nextBattlePriceEther, false);
+		ui_setActiveRec(_nextBattlePriceHeart, false);
 		_nextBattleButton.onAction = OnNextFight;
 	}
 
@@ -194,10 +195,10 @@ public class BattleDebriefingWindowDefeat : BattleDebriefingWindowBase
 		_nextBattlePriceLabel.text = EtherWorldEconomicsManager
 			.getReceipt(EtherWorldEconomicsManager.ItemType.LIFE)
 			.getFirstNonZeroValue().ToString();
-		_nextBattlePriceLabel.setActiveRec(true);
-		_buyHeartIcon.setActiveRec(true);
-		_nextBattlePriceEther.setActiveRec(true);
-		_nextBattlePriceHeart.setActiveRec(false);
+		ui_setActiveRec(_nextBattlePriceLabel, true);
+		ui_setActiveRec(_buyHeartIcon, true);
+		ui_setActiveRec(_nextBattlePriceEther, true);
+		ui_setActiveRec(_nextBattlePriceHeart, false);
 		_nextBattleButton.onAction = OnBuyHeart;
 	}
 

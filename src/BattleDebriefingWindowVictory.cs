@@ -1,3 +1,4 @@
+using Veltelix.Common;
 using Veltelix.Battle;
 using UnityEngine;
 using LogicEvents = Ether.Events;
@@ -207,9 +208,9 @@ public class BattleDebriefingWindowVictory : BattleDebriefingWindowBase
 
 	private void SetShareButtonActive(bool active)
 	{
-		_shareButtonPanel.setActiveRec(active);
-		_closeButtonPanel.setActiveRec(active);
-		okButton.gameObject.setActiveRec(!active);
+		ui_setActiveRec(_shareButtonPanel, active);
+		ui_setActiveRec(_closeButtonPanel, active);
+		ui_setActiveRec(okButton.gameObject, !active);
 	}
 
 	private void OnShareButtonClick()

@@ -203,7 +203,7 @@ public class ChestData : IStorageData
 				Debug.LogError("Booster with id " + m_boosterId + " not exist");
 				return new List<Instance>();
 			}
-			if (Booster.Type != StoreItemType.Unit)
+			if (Booster.Type != StoreItemData.ItemType.Unit)
 			{
 				Debug.LogError("Booster type must be set to Unit");
 				return null;

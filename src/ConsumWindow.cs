@@ -155,7 +155,7 @@ class ConsumWindow : UIWindow
             {
                 m_goodsPackage.UpdateCrystalsCost(evt.quantity, GameMission.GetOrder(UserData.Stats.MaxUnlockedMainMissionId));
 
-                if (m_goodsPackage.crystalGoods.Count > 0 && Battle.State != GameState.UI)
+                if (m_goodsPackage.crystalGoods.Count > 0 && Battle.State != Battle.StateType.Idle)
                     Kontagent.BattleLog.OnCrystalBought(m_cost, UserData.Stats.allDaysCrystals);
             }
             

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 
-public class ObjectPool : MonoBehaviour
+public partial class ObjectPool : MonoBehaviour
 {
     public static ObjectPool instance;
     public GameObject[] objectPrefabs;

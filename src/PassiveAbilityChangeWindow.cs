@@ -183,7 +183,7 @@ public class PassiveAbilityChangeWindow : UIWindow {
 
         yield return new WaitForSeconds(GameParamStorage.mgEffectsParam.mgAbilityWindowChangeLayerDelay);
 
-        EtherWorldCore.getSphereObj().gameObject.setLayerRecursively(LootManager.SECOND_LAYER);
+        Common.GoHelper.setLayerRecursively(EtherWorldCore.getSphereObj().gameObject, LootManager.SECOND_LAYER);
     }
 
     private IEnumerator _hideWorldCoroutine() {
@@ -222,7 +222,7 @@ public class PassiveAbilityChangeWindow : UIWindow {
         float boiler;
         if (bubblePlane.Raycast(bubbleRay, out boiler)) {
             TgTween.MoveTo(EtherWorldCore.getSphereObj().transform, bubbleRay.GetPoint(boiler), GameParamStorage.mgEffectsParam.mgAbilityWindowTransitionDuration,
-                0f, false, Space.World, GameParamStorage.mgEffectsParam.mgAbilityWindowTransitionCurve);
+                0f, false, Space.World, GameParamStorage.mgEffectsParam.mgAbilityWindowTransitionCurve, null, null);
         }
     }
 

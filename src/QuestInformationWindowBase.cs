@@ -6,6 +6,7 @@ using Veltelix.BattleLogic;
 using Ether;
 using Logic;
 using Veltelix.Common;
+using Extensions;
 
 /// <summary>
 /// Shared quest window; informationType picks briefing pages, status, debriefing or boss hint.

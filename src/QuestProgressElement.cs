@@ -1,5 +1,6 @@
 using UnityEngine;
 using Veltelix.Common;
+using Extensions;
 
 public class QuestProgressElement : UIForm
 {

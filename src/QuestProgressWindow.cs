@@ -4,6 +4,7 @@ using UnityEngine;
 
 using Common;
 using Ether;
+using Extensions;
 
 /// <summary>
 /// Summary window for a quest's goals and ether reward; shown content comes from _questInstance.

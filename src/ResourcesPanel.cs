@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using Veltelix.BattleLogic;
 using SharedTypes;
 using UnityEngine;
+using Extensions;
 
 
 public class ResourcesPanel : UIWindow

@@ -4,7 +4,7 @@ using Veltelix.Common;
 /// <summary>
 /// Caches the last shown parts so the localized string is rebuilt only when a shown part changes.
 /// </summary>
-public class TimeChecker
+public partial class TimeChecker
 {
 	private int _lastw = 0;
 	private int _lastd = 0;

@@ -6,7 +6,6 @@ using Audio;
 using Common;
 using Logic;
 using Common.Logger;
-using GUI;
 using Veltelix.BattleLogic;
 
 [RequireComponent(typeof (RenderQueueSetter))]

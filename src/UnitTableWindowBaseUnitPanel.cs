@@ -1,5 +1,6 @@
 using Audio;
 using UnityEngine;
+using Extensions;
 
 /// <summary>
 /// Shows the chosen base creature and previews the level, stats and experience it would gain if the

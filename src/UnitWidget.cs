@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Veltelix.Battle;
 
 using UnityEngine;
+using Extensions;
 
 /// <summary>
 /// Unit card that fades in and out through alpha.

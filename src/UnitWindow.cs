@@ -9,6 +9,7 @@ using Veltelix.BattleLogic;
 using Logic;
 using Audio;
 using System.Collections.ObjectModel;
+using Extensions;
 
 public class UnitWindow : UIForm
 {

@@ -1194,7 +1194,7 @@ public static class UserData
 		}
 	}
 
-	public static DebriefingData GetCurrentDebriefingData(bool quitMission)
+	public static DebriefingData GetCurrentDebriefingData(bool quitMission = false)
 	{
 		SettingType setting = CurrentSetting;
 		int largestZoneSize = CurrentMissionData.LargestZoneSize;

@@ -257,7 +257,7 @@ public class Weather : MonoBehaviour
 				
 			if (_ambientSoundOn)
 			{
-				if (tod.ambientSound != SoundsEnum.Invalid)
+				if (tod.ambientSound != MgSound.UNKNOWN)
 					_ambientSoundController.playSound(GameConst.GetSound(tod.ambientSound), SoundInstance.TaskType.LoopWithFading, 0, false);
 				else
 					_ambientSoundController.stopSound(false);

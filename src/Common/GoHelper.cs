@@ -60,12 +60,12 @@ public static class GoHelper
         }
     }
 
-    public static void ui_setActiveRec(GameObject go, bool active)
+    public static void ui_setActiveRec(this GameObject go, bool active)
     {
         ui_setActiveRec(go.transform, active);
     }
 
-    public static void ui_setActiveRec(Component component, bool active)
+    public static void ui_setActiveRec(this Component component, bool active)
     {
         ui_setActiveRec(component.transform, active);
     }
@@ -83,12 +83,12 @@ public static class GoHelper
             });
     }
 
-    public static void iterateThroughChilds<T>(Component root, Action<T> action) where T : Component
+    public static void iterateThroughChilds<T>(this Component root, Action<T> action) where T : Component
     {
         iterateThroughChilds(root, (Predicate<T>)null, action);
     }
 
-    public static void iterateThroughChilds<T>(GameObject root, Action<T> action) where T : Component
+    public static void iterateThroughChilds<T>(this GameObject root, Action<T> action) where T : Component
     {
         iterateThroughChilds(root, (Predicate<T>)null, action);
     }
@@ -97,7 +97,7 @@ public static class GoHelper
     /// A null root does nothing. With no predicate, every component of type T is visited; with one,
     /// only the components it accepts. A null action visits nothing.
     /// </summary>
-    public static void iterateThroughChilds<T>(Component root, Predicate<T> predicate, Action<T> action) where T : Component
+    public static void iterateThroughChilds<T>(this Component root, Predicate<T> predicate, Action<T> action) where T : Component
     {
         if (root == null)
             return;
@@ -105,7 +105,7 @@ public static class GoHelper
         _iterate(root.transform, predicate, action);
     }
 
-    public static void iterateThroughChilds<T>(GameObject root, Predicate<T> predicate, Action<T> action) where T : Component
+    public static void iterateThroughChilds<T>(this GameObject root, Predicate<T> predicate, Action<T> action) where T : Component
     {
         if (root == null)
             return;
@@ -219,7 +219,7 @@ public static class GoHelper
         checkRootAndSetActiveRecursively(comp.gameObject, active);
     }
 
-    public static void setLayerRecursively(GameObject go, int layer)
+    public static void setLayerRecursively(this GameObject go, int layer)
     {
         // The root gets the layer as well as every descendant.
         iterateThroughChilds<Transform>(
@@ -270,7 +270,7 @@ public static class GoHelper
 
     // WARNING: при первой же необходимости использовать кроме метагейма - клонировать и использовать (например EtherWorldCore.GAMETYPE_TAG)
     // НЕ ДЕЛАЙТЕ ТАК!! НЕ УДАЛЯЙТЕ
-    public static void tagForMetagame(GameObject go, bool isTagged)
+    public static void tagForMetagame(this GameObject go, bool isTagged = true)
     {
         if (go != null)
             go.tag = isTagged ? EtherWorldCore.METAGAME_TAG : String.Empty;

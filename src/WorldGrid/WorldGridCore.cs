@@ -1394,7 +1394,7 @@ namespace WorldGrid {
 			                GameParamStorage.mgEffectsParam.collapseDelayBeforeStarting + GameParamStorage.mgEffectsParam.collapseDelay * order, 
 			                false, 
 			                Space.Self, 
-			                GameParamStorage.mgEffectsParam.collapseEaseCurve,
+			                GameParamStorage.mgEffectsParam.collapseEaseCurve, null, null,
 			                onComplete: onCollapseEnd);
         }
 

@@ -61,4 +61,10 @@ namespace UnityEngine
             menuItem = itemName;
         }
     }
+
+    /// <summary>The base of the attributes that tell the editor's inspector how to show a serialized field.</summary>
+    [AttributeUsage(AttributeTargets.Field, Inherited = true)]
+    public abstract class PropertyAttribute : Attribute
+    {
+    }
 }

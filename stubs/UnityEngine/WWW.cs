@@ -121,6 +121,12 @@ namespace UnityEngine
             get { return m_done ? m_error : null; }
         }
 
+        /// <summary>The downloaded bytes; empty until done.</summary>
+        public byte[] bytes
+        {
+            get { return m_done && m_bytes != null ? m_bytes : new byte[0]; }
+        }
+
         /// <summary>The bytes read as UTF-8 text; empty until done.</summary>
         public string text
         {

@@ -495,7 +495,7 @@ namespace Veltelix.Battle
             return list;
         }
 
-        public static BattleHero CreateFromArmyDescription_old(ArmyDescription army, UnitSide side, int mana)
+        public static BattleHero CreateFromArmyDescription_old(ArmyDescription army, UnitSide side)
         {
             BattleHero hero = new BattleHero(army.armyName, side, army.fbid, null);
 
