@@ -1027,7 +1027,7 @@ public partial class GameCore : MonoBehaviour
 
         // The id is supplied as a callback so analytics reads the current clientId, which changes
         // after a merge or restart.
-        Kontagent.Start(Kontagent.SendMethod.TcpSocket, () => { return GameCore.clientId; });
+        Kontagent.Start(Kontagent.SendMethod.KSM_PLATFORM_ONLY, () => { return GameCore.clientId; });
     }
 
     static public void initBilling()

@@ -374,7 +374,7 @@ public class GameMission : IStorageData
     /// </summary>
     public int episodeIndex {
         get {
-            if(episode.type != GameEpisode.Type.Main)
+            if(episode.type != GameEpisode.Type.Normal)
                 return -1;
 
             return GameParamStorage.gameEpisodes.IndexOf(episode);
@@ -414,7 +414,7 @@ public class GameMission : IStorageData
             if (nextMissionsInEpisode.Count > 0)
                 return nextMissionsInEpisode[0];
 
-            if (episode.type == GameEpisode.Type.Main)
+            if (episode.type == GameEpisode.Type.Normal)
             {
                 ReadOnlyCollection<GameEpisode> gameEpisodes = GameParamStorage.gameEpisodes;
                 
@@ -440,7 +440,7 @@ public class GameMission : IStorageData
             if (list.Count > 0)
                 return list;
 
-            if (episode.type == GameEpisode.Type.Main)
+            if (episode.type == GameEpisode.Type.Normal)
             {
                 ReadOnlyCollection<GameEpisode> gameEpisodes = GameParamStorage.gameEpisodes;
                 
@@ -473,7 +473,7 @@ public class GameMission : IStorageData
             if (previous != null) 
                 return previous;
 
-            if (episode.type == GameEpisode.Type.Main)
+            if (episode.type == GameEpisode.Type.Normal)
             {
                 ReadOnlyCollection<GameEpisode> gameEpisodes = GameParamStorage.gameEpisodes;
                 

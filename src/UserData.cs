@@ -10,6 +10,7 @@ using SharedTypes;
 using WorldGrid;
 using WorldGridLogic;
 using WorldGridSharedTypes;
+using Logic;
 using Logger = Common.Logger.Logger;
 
 
@@ -365,23 +366,23 @@ public static class UserData
         // Stats must be loaded before this, since it is read without a null check.
         Stats.Init();
 
-        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.PVP_ARENA_REWARD_MESSAGE] += OnPvPArenaReward;
-        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.ORDER_VALIDATION_MESSAGE] += OnOrderValidated;
-        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.IOS_RESTORE_PURCHASE_MESSAGE] += OnIosRestore;
-        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.ADMINSTRATION_GOODS_GIFT] += OnAdminGoods;
-        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.ADMINSTRATION_RESOURCE_CHANGE]  += OnResourceChange;
-        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.ADMINSTRATION_CREATURE_GIFT] += OnAdminCreature;
-        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.ADMINSTRATION_TUTORIAL_FIX] += OnAdminTutorialFix;
-        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.ADMINSTRATION_RESTART] += OnAdminRestart;
-        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.ADMINISTRATION_MISSION_SYNC] += OnAdminMission;
-        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.ADMINSTRATION_SET_LEVEL] += OnAdminSetLevel;
-        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.FRIENDS_INVITE_EVENTS] += OnFriendInvite;
-        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.FRIENDS_UPDATE_EVENT] += OnFriendUpdateEvent;
-        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.FRIENDS_GIFT_EVENT] += OnFriendGift;
-		EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.ADMINSTRATION_CHEATER_STATUS_CHANGED] += OnCheaterStatusChanged;
-        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.ADMINSTRATION_CHANGE_PASSIVE_ABILITY] += OnChangePassiveAbility;
-        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.ADMINSTRATION_REMOVE_CREATURE] += OnRemovePassiveAbility;
-        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.ADMISTRATION_CHANGE_TEST_STATUS_MESSAGE] += OnSetStatusMessage;
+        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.PVP_ARENA_REWARD] += OnPvPArenaReward;
+        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.ORDER_VALIDATION_RESPONSE] += OnOrderValidated;
+        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.IOS_RESTORE_RESPONSE] += OnIosRestore;
+        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.ADMIN_GOODS] += OnAdminGoods;
+        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.RESOURCE_CHANGE]  += OnResourceChange;
+        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.ADMIN_CREATURE_GIFT] += OnAdminCreature;
+        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.ADMIN_TUTORIAL_FIX] += OnAdminTutorialFix;
+        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.ADMIN_RESTART] += OnAdminRestart;
+        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.ADMIN_UNLOCK_MISSION] += OnAdminMission;
+        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.ADMIN_SET_LEVEL] += OnAdminSetLevel;
+        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.FRIEND_INVITE] += OnFriendInvite;
+        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.FRIEND_UPDATE] += OnFriendUpdateEvent;
+        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.FRIEND_GIFT] += OnFriendGift;
+		EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.CHANGE_CHEATER_STATUS] += OnCheaterStatusChanged;
+        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.CHANGE_PASSIVE_ABILITY] += OnChangePassiveAbility;
+        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.REMOVE_CREATURE] += OnRemovePassiveAbility;
+        EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.SET_TEST_STATUS] += OnSetStatusMessage;
         
         // The flag is set last, so Update does nothing until every handler is registered.
         IsInit = true;

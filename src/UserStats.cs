@@ -2033,7 +2033,7 @@ public class UserStats : IVersioned, IDataSyncData, ICallbacks
                     {
                         CompletedEpisodes.Add(currentMission._episodeId);
                     }
-                    if (currentMission.episode.type == GameEpisode.EpisodeType.MAIN)
+                    if (currentMission.episode.type == GameEpisode.Type.Normal)
                     {
                         foreach (GameMission gmMission in currentMission.nextMissionsInEpisode)
                         {

@@ -157,7 +157,7 @@ namespace Common
                 {
                     Index = Text.IndexOf('$', SpaceIndex);
                     if (Index >= 0)
-                        return Convert.ToInt32(Text.Substring(Index + 1, Text.Length - Index - 1));
+                        return System.Convert.ToInt32(Text.Substring(Index + 1, Text.Length - Index - 1));
 
                     return -1;
                 }
@@ -165,7 +165,7 @@ namespace Common
             
             Index = theFormatString.IndexOf('$', Index);
             if (Index >= 0)
-                return Convert.ToInt32(theFormatString.Substring(Index + 1, theFormatString.Length - Index - 1));
+                return System.Convert.ToInt32(theFormatString.Substring(Index + 1, theFormatString.Length - Index - 1));
             
             return -1;
         }

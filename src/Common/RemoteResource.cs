@@ -352,7 +352,7 @@ namespace Common
 			{
 				// Missing or non-numeric header throws and marks the resource failed with size
 				// left unchanged.
-				_content_length = Convert.ToInt32(response.headers["Content-Length"]);
+				_content_length = System.Convert.ToInt32(response.headers["Content-Length"]);
 				_get_size_finished = true;
 			}
 			catch

@@ -1156,7 +1156,7 @@ namespace Data
 					{
 						if (item.checkPosition(positionType))
 						{
-							ret.Set(item, item.rate, String.Empty);
+							ret.Set(item, (float)item.rate, String.Empty);
 						}
 					}
 				}

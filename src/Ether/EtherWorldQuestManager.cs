@@ -43,6 +43,12 @@ namespace Ether
             public UserResource resourceType;
             public int incrAmount;
             public GeneralUserStats.Param param;
+
+            public IncrResourceEventData(UserResource resourceType, int incrAmount)
+            {
+                this.resourceType = resourceType;
+                this.incrAmount = incrAmount;
+            }
         }
 
         public class BlocksChangedEvenData : EventData
@@ -63,6 +69,12 @@ namespace Ether
         {
             public int locationSize;
             public bool quit;
+
+            public LocationCompleteEventData(int locationSize, bool quit)
+            {
+                this.locationSize = locationSize;
+                this.quit = quit;
+            }
         }
 
         public class UnitObtainedEventData : EventData

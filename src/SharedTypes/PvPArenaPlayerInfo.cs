@@ -45,6 +45,13 @@ namespace SharedTypes
         public EnemyList enemyList { get; set; }
 
         /// <summary>
+        /// The division of the league the player is matched in, counted from 0.
+        /// </summary>
+        [Member(7)]
+        [BsonElement("playerDivisionId")]
+        public int playerDivisionId { get; set; }
+
+        /// <summary>
         /// The armies the player may attack in this pick; revision tells the server which list the
         /// client has.
         /// </summary>

@@ -105,6 +105,12 @@ namespace UnityEngine
                 m_oneShotsLeft.Add(clip.length);
         }
 
+        /// <summary>A one-shot at a scale of the source's volume; as nothing is heard, the scale changes nothing.</summary>
+        public void PlayOneShot(AudioClip clip, float volumeScale)
+        {
+            PlayOneShot(clip);
+        }
+
         void Step(float deltaTime, int previousFrame)
         {
             bool cameAlive = m_lastStepFrame != previousFrame;
