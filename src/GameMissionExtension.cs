@@ -18,7 +18,7 @@ public static class GameMissionExtension
             return false;
         }
 
-        if (currMission.episode.type != GameMissionEpisode.Type.STORYLINE)
+        if (currMission.episode.type != GameEpisode.Type.Normal)
         {
             return false;
         }

@@ -62,7 +62,7 @@ namespace Veltelix.Battle
                 new UnitLogic(StorageBase<UnitData>.Instance.GetRandomId(), 21,
                     UnitVariation.Common)
             );
-            AutoBattle.GetWinner(mock0HeroLogic, mock1HeroLogic);
+            BattleLogic.AutoBattle.GetWinner(mock0HeroLogic, mock1HeroLogic);
             BattleViewContainer.Mock = mock;
         }
 

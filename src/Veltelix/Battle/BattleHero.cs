@@ -479,11 +479,11 @@ namespace Veltelix.Battle
                         continue;
                     }
                     UnitVariation variation = UnitVariation.Common;
-                    // Variations apply only when the army has a boss unit: Variation3 for the boss
-                    // and Variation2 for its escorts. Otherwise every unit is Common.
+                    // Variations apply only when the army has a boss unit: Boss for the boss
+                    // and Minion for its escorts. Otherwise every unit is Common.
                     if (hasBossUnit)
                     {
-                        variation = unit.IsBossUnit ? UnitVariation.Variation3 : UnitVariation.Variation2;
+                        variation = unit.IsBossUnit ? UnitVariation.Boss : UnitVariation.Minion;
                     }
                     UnitInstance unitInstance = UnitInstance.CreateNotForCollection(unit.Id, unit.Level, variation);
                     hero.AddUnit(unitInstance, (UnitPos)i);
@@ -495,7 +495,7 @@ namespace Veltelix.Battle
             return list;
         }
 
-        public static BattleHero CreateFromArmyDescription_old(ArmyDescription army, UnitSide side, int mana)
+        public static BattleHero CreateFromArmyDescription_old(ArmyDescription army, UnitSide side)
         {
             BattleHero hero = new BattleHero(army.armyName, side, army.fbid, null);
 
@@ -531,9 +531,9 @@ namespace Veltelix.Battle
             int effect = mission.bossReferenceEffect;
             string name = Veltelix.Common.TextStorage.GetText("battle_briefing_boss_agressor");
 
-            // Daily missions generate their army from the unit-drop reference mission. Passive
+            // Event missions generate their army from the unit-drop reference mission. Passive
             // abilities always come from the mission itself.
-            GameMission gameSetMission = mission.episode.type == GameMissionEpisode.Type.Daily ? mission.unitDropReferenceMission : mission;
+            GameMission gameSetMission = mission.episode.type == GameEpisode.Type.Event ? mission.unitDropReferenceMission : mission;
             List<UnitInstance> army = ArmyGenerator.createGeneratorForMission(gameSetMission).getArmyInstByEffect(effect);
             PassiveAbilityGenerator gen = mission.actualPassiveAbilityGenerator;
             SettingType setting = mission.setting;

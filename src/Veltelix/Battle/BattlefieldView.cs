@@ -62,15 +62,15 @@ namespace Veltelix.Battle
             var swapAnimator = unit.Behaviour.SwapEffect;
             if (swapAnimator != null)
             {
-                // Single when moving into an empty cell or onto a dead unit, Front when pushing a
+                // Line when moving into an empty cell or onto a dead unit, Front when pushing a
                 // live unit out of the way.
-                SwapEffect.Mode animMode = (newCell.IsEmpty == true || newCell.Unit.IsDead == true) ? SwapEffect.Mode.Single : SwapEffect.Mode.Front;
+                SwapEffect.Mode animMode = (newCell.IsEmpty == true || newCell.Unit.IsDead == true) ? SwapEffect.Mode.Line : SwapEffect.Mode.Front;
                 if ((unit.Position == UnitPos.Left && newCell.Position == UnitPos.Right) ||
                     (unit.Position == UnitPos.Right && newCell.Position == UnitPos.Left))
                 {
                     // A move straight from Left to Right or back overrides the choice above:
-                    // Single only when this unit is the last one alive on its side.
-                    animMode = (m_battlefield.GetAliveUnits(unit.Side).Count == 1) ? SwapEffect.Mode.Single : SwapEffect.Mode.Front;   // for defender only!
+                    // Line only when this unit is the last one alive on its side.
+                    animMode = (m_battlefield.GetAliveUnits(unit.Side).Count == 1) ? SwapEffect.Mode.Line : SwapEffect.Mode.Front;   // for defender only!
                 }
 
                 swapAnimator.Play(animMode, unit.Side, unit.Position, newCell.Position,

@@ -194,7 +194,7 @@ namespace Veltelix.Battle
                 0,
                 false,
                 m_fadeOutEaseType,
-                complete: () =>
+                onComplete: () =>
                 {
                     // Make all the renderers invisible
                     foreach (MeshRenderer renderer in m_renderers)

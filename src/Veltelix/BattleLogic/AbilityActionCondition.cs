@@ -84,7 +84,7 @@ namespace Veltelix.BattleLogic
 		{
 			switch (m_type1)
 			{
-			case ActionConditionType1.None:
+			case ActionConditionType1.Always:
 				return true;
 
 				case ActionConditionType1.IfCaster:

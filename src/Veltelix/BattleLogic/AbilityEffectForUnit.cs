@@ -52,7 +52,7 @@ namespace Veltelix.BattleLogic
 			this.m_caster = caster;
 			this.m_target = target;
 			this.m_abilityType = abilityType;
-			if (this.m_abilityType == AbilityType.AutoAttack) {
+			if (this.m_abilityType == AbilityType.Auto) {
 				// Adds 0.5 before the int cast to round half up; e.g. AttackBase 30 with bonus
 				// 0.25 gives 7.5, stored as 8.
 				this.m_damageRawBonus += (int)(caster.AttackBase * caster.AutoAttackDamageBonus + 0.5f);
@@ -167,13 +167,13 @@ namespace Veltelix.BattleLogic
 						this.m_damage = new Damage (this.m_caster, this.m_target, abilityType);
 					}
 					Damage damage = this.m_damage;
-					UnitElement index = UnitElement.Unknown;
-					// The base result goes in the Unknown slot; only the extra part from the
+					UnitElement index = UnitElement.Normal;
+					// The base result goes in the Normal slot; only the extra part from the
 					// element modifier goes in the caster's element slot.
 					damage [index] += result;
 					// Elemental scaling applies only to ability types switched on in
 					// UnitElementTable.
-					if (UnitElementTable.AutoAttack && abilityType == AbilityType.AutoAttack || ((UnitElementTable.SpecialAttack && abilityType == AbilityType.Special) || (UnitElementTable.PassiveAbility && abilityType == AbilityType.Passive))) {
+					if (UnitElementTable.AutoAttack && abilityType == AbilityType.Auto || ((UnitElementTable.SpecialAttack && abilityType == AbilityType.Special) || (UnitElementTable.PassiveAbility && abilityType == AbilityType.Passive))) {
 						Damage elementalDamage = this.m_damage;
 						index = casterElement;
 						// Stores just the difference; e.g. result 100 with modifier 1.5 adds 50
@@ -218,9 +218,9 @@ namespace Veltelix.BattleLogic
 						this.m_trueDamage = new Damage (this.m_caster, this.m_target, abilityType);
 					}
 					Damage trueDamage = this.m_trueDamage;
-					UnitElement trueIndex = UnitElement.Unknown;
+					UnitElement trueIndex = UnitElement.Normal;
 					trueDamage [trueIndex] += result2;
-					if (UnitElementTable.AutoAttack && abilityType == AbilityType.AutoAttack || ((UnitElementTable.SpecialAttack && abilityType == AbilityType.Special) || (UnitElementTable.PassiveAbility && abilityType == AbilityType.Passive))) {
+					if (UnitElementTable.AutoAttack && abilityType == AbilityType.Auto || ((UnitElementTable.SpecialAttack && abilityType == AbilityType.Special) || (UnitElementTable.PassiveAbility && abilityType == AbilityType.Passive))) {
 						Damage elementalTrueDamage = this.m_trueDamage;
 						trueIndex = casterElement;
 						elementalTrueDamage [trueIndex] += result2 * damageMultiplierPre2 - result2;
@@ -269,9 +269,9 @@ namespace Veltelix.BattleLogic
 				// 100 at x1.2 with defence 10 gives 110.
 				this.m_damage.Multiply (this.m_damageMultiplier);
 				Damage damage = this.m_damage;
-				damage [UnitElement.Unknown] += (float)this.m_damageRawBonus;
+				damage [UnitElement.Normal] += (float)this.m_damageRawBonus;
 				// Negative totals become zero by multiplying, which clears every element slot, not
-				// just Unknown.
+				// just Normal.
 				if (this.m_damage.Total < 0f) {
 					this.m_damage.Multiply (0f);
 				}
@@ -279,7 +279,7 @@ namespace Veltelix.BattleLogic
 			if (this.m_evaluatedActions.Contains (ActionType.TrueDamage)) {
 				this.m_trueDamage.Multiply (this.m_damageMultiplier);
 				Damage trueDamage = this.m_trueDamage;
-				trueDamage [UnitElement.Unknown] += (float)this.m_damageRawBonus;
+				trueDamage [UnitElement.Normal] += (float)this.m_damageRawBonus;
 				if (this.m_trueDamage.Total < 0f) {
 					this.m_trueDamage.Multiply (0f);
 				}
@@ -316,7 +316,7 @@ namespace Veltelix.BattleLogic
 				// The reflected amount comes from the drop in rounded totals, so the two sides add
 				// up to the original integer total; e.g. 101 at 30 percent keeps 71 and reflects
 				// 30.
-				reflectedDamage [UnitElement.Unknown] += (float)(damagePrev - this.m_damage.TotalInt);
+				reflectedDamage [UnitElement.Normal] += (float)(damagePrev - this.m_damage.TotalInt);
 			}
 			if (this.m_trueDamage != null) {
 				int damagePrev2 = this.m_trueDamage.TotalInt;
@@ -325,7 +325,7 @@ namespace Veltelix.BattleLogic
 					reflectedEffect.m_trueDamage = new Damage (this.m_target, this.m_caster, this.m_abilityType);
 				}
 				Damage reflectedTrueDamage = reflectedEffect.m_trueDamage;
-				reflectedTrueDamage [UnitElement.Unknown] += (float)(damagePrev2 - this.m_trueDamage.TotalInt);
+				reflectedTrueDamage [UnitElement.Normal] += (float)(damagePrev2 - this.m_trueDamage.TotalInt);
 			}
 			return true;
 		}

@@ -103,11 +103,11 @@ namespace Veltelix.BattleLogic
                         continue;
                     }
                     UnitVariation variation = UnitVariation.Common;
-                    // Variations Boss and BossMinion apply only in an army that contains a boss
+                    // Variations Boss and Minion apply only in an army that contains a boss
                     // unit. Otherwise every unit is Common.
                     if (isArmyWithBossUnit)
                     {
-                        variation = unit.IsBossUnit ? UnitVariation.Boss : UnitVariation.BossMinion;
+                        variation = unit.IsBossUnit ? UnitVariation.Boss : UnitVariation.Minion;
                     }
                     units[b] = new UnitLogic(unit.Id, unit.Level, variation);
                 }

@@ -46,8 +46,8 @@ namespace Veltelix.BattleLogic
 				return false;
 			}
 
-			// Manual buffs never count down and always report themselves as still alive.
-			if( TickType == BuffTickType.Manual )
+			// Buffs of tick type None never count down and always report themselves as still alive.
+			if( TickType == BuffTickType.None )
 				return true;
 
 			// A false return means the buff has run out; a duration of 0 runs out on its first

@@ -11,7 +11,7 @@ namespace Veltelix.BattleLogic
 			Target = target;
 
 			if( caster != null )
-				Charged = caster.Charge != UnitChargeState.None && abilityType == AbilityType.Special;
+				Charged = caster.Charge != UnitChargeState.NotAvailable && abilityType == AbilityType.Special;
 		}
 
 		public IUnit Caster { get; private set; }

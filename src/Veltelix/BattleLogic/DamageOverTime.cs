@@ -39,8 +39,8 @@ namespace Veltelix.BattleLogic
         protected override void OnTick(IUnit unit)
         {
             // With a null caster the damage comes from no unit.
-            Damage damage = new Damage(unit: unit, caster: null, 
-                                       ability: AbilityType.Auto);
+            Damage damage = new Damage(target: unit, caster: null, 
+                                       abilityType: AbilityType.Auto);
             damage[UnitElement.Normal] = m_value;
             unit.Damage(damage);
         }

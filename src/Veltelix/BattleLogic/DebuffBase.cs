@@ -80,8 +80,8 @@ namespace Veltelix.BattleLogic
                 return false;
             }
 
-            // NoTic debuffs never count down, so only an explicit Remove ends them.
-            if (TickType == DebuffTickType.NoTic)
+            // Debuffs of tick type None never count down, so only an explicit Remove ends them.
+            if (TickType == DebuffTickType.None)
             {
                 return true;
             }

@@ -47,8 +47,8 @@ namespace Veltelix.BattleLogic
         protected override void OnTick(IUnit unit)
         {
             // No caster, so the heal is credited to no unit.
-            HealInfo healInfo = new HealInfo(unit: unit, caster: null, 
-                                                 ability: AbilityType.Auto);
+            HealInfo healInfo = new HealInfo(target: unit, caster: null, 
+                                                 abilityType: AbilityType.Auto);
             healInfo.Value = m_value;
             unit.Heal(healInfo);
         }

@@ -3,7 +3,7 @@ using UnityEngine;
 namespace Veltelix.BattleLogic
 {
     /// <summary>
-    /// Counts down at the end of the stunned unit's own side's turn, which m_side chooses.
+    /// Counts down at the end of the stunned unit's own side's turn.
     /// </summary>
     public class Stun : DebuffBase
     {
@@ -21,8 +21,8 @@ namespace Veltelix.BattleLogic
         {
             get
             {
-                // Every side other than the Agressor counts down on EnemyUnitsTurnEnd.
-                return m_side == UnitSide.Agressor ? DebuffTickType.PlayerUnitsTurnEnd : DebuffTickType.EnemyUnitsTurnEnd;
+                // RoundSystem ticks PlayerTurnEnd on each side's units at the end of that side's turn.
+                return DebuffTickType.PlayerTurnEnd;
             }
         }
 

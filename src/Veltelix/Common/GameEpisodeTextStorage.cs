@@ -234,7 +234,7 @@ namespace Veltelix.Common
 		{
 			// The label uses the 1-based position in the episode list rather than the id, e.g. the
 			// third item gives "episode 03".
-			var datas = GameEpisode.Instance.Items;
+			var datas = GameEpisodeStorage.Instance.Items;
 			for(var i=0; i<datas.Count; ++i)
 			{
 				if (datas[i].Id == key)

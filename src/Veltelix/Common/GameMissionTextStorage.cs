@@ -333,7 +333,7 @@ namespace Veltelix.Common
 
 		private string GetDescriptionString(int key)
 		{
-			var datas = GameMission.Instance.Items;
+			var datas = GameMissionStorage.Instance.Items;
 			foreach(var data in datas)
 			{
 				if (data.Id == key)
