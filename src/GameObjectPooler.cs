@@ -3,14 +3,24 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// The pooler of the metagame's objects under the name its users call it by: the object pool that
-/// EtherWorldCore makes from the metagame data's prefab.
+/// The pooler of the game's objects under the name its users call it by: the object pool that
+/// EtherWorldCore makes from the metagame data's prefab. Where none has been made yet (a battle
+/// before any location, or data without the prefab), a bare one is made on first use.
 /// </summary>
 public static class GameObjectPooler
 {
     public static ObjectPool instance
     {
-        get { return ObjectPool.instance; }
+        get
+        {
+            if (ObjectPool.instance == null)
+            {
+                var go = new GameObject("GameObjectPooler");
+                Object.DontDestroyOnLoad(go);
+                go.AddComponent<ObjectPool>().Initialize();
+            }
+            return ObjectPool.instance;
+        }
     }
 }
 
