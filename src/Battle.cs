@@ -763,7 +763,7 @@ public static class Battle
 
             if ( CurrentChest == null )
             {
-                UserData.Stats.PvPIntervalType = MathMisc.checkChance( UserData.CurrentMission.pvpStrongIntervalChance ) ? SharedTypes.PvPIntervalType.Strong : SharedTypes.PvPIntervalType.Normal;
+                UserData.Stats.PvPIntervalType = MathMisc.checkChance( UserData.CurrentMission.pvpStrongIntervalChance ) ? SharedTypes.PvPIntervalType.Strong : SharedTypes.PvPIntervalType.Weak;
             }
             else
             {
@@ -924,7 +924,7 @@ public static class Battle
 
             if (CurrentChest == null)
             {
-                UserData.Stats.PvPIntervalType = MathMisc.checkChance(UserData.CurrentMission.pvpStrongIntervalChance) ? SharedTypes.PvPIntervalType.Strong : SharedTypes.PvPIntervalType.Normal;
+                UserData.Stats.PvPIntervalType = MathMisc.checkChance(UserData.CurrentMission.pvpStrongIntervalChance) ? SharedTypes.PvPIntervalType.Strong : SharedTypes.PvPIntervalType.Weak;
             }
             else
             {
