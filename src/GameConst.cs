@@ -69,11 +69,11 @@ public static class GameConst
 
     /// <summary>
     /// Picks one prefab for the given object kind at random, weighting each entry by its
-    /// spawnChance. NONE, unknown kinds and kinds with no entries log an error and return null.
+    /// spawnChance. UNKNOWN, unknown kinds and kinds with no entries log an error and return null.
     /// </summary>
     public static GameObject GetAnyPrefab(MGObject name)
     {
-        if (name == MGObject.NONE)
+        if (name == MGObject.UNKNOWN)
         {
             Debug.LogError("Invalid name");
             return null;
@@ -332,7 +332,7 @@ public static class GameConst
 
         foreach (MGObject type in System.Enum.GetValues(typeof(MGObject)))
         {
-            if (type == MGObject.NONE)
+            if (type == MGObject.UNKNOWN)
             {
                 continue;
             }

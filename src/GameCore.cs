@@ -764,7 +764,7 @@ public partial class GameCore : MonoBehaviour
         StartCoroutine(LogoutAndRestart(false));
     }
 
-    public IEnumerator LogoutAndRestart(bool testClusterRedirect)
+    public IEnumerator LogoutAndRestart(bool testClusterRedirect = false)
     {
         // The base URL is the fallback if the client config cannot supply the load-test balancer
         // address.
@@ -1237,7 +1237,7 @@ public partial class GameCore : MonoBehaviour
         PlayerPrefs.SetInt("RunLogicBot", 0);
     }
 
-    internal static void showLoadingForm(string levelName, SceneMode mode)
+    internal static void showLoadingForm(string levelName, SceneMode mode = SceneMode.Undefined)
     {
         _loadingForm = EoUIRoot.get<LoadingWindow>();
         // Hints are changed only for lobby or undefined scenes. Other modes keep the previous

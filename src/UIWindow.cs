@@ -405,7 +405,7 @@ public abstract class UIWindow : UIForm
                     case WindowMode.NotAnimated: 
                         traverseTree();
                         onWindowShow();
-                        if (onShowSound != MgSound.Undefined)
+                        if (onShowSound != MgSound.UNKNOWN)
                         {
                             SoundManager.Singleton.PlaySoundOneShot(onShowSound);
                         }
@@ -477,7 +477,7 @@ public abstract class UIWindow : UIForm
                     windowLock++;
 
                 onWindowHide();
-                if (onHideSound != MgSound.Undefined)
+                if (onHideSound != MgSound.UNKNOWN)
                 {
                     SoundManager.Singleton.PlaySoundOneShot(onHideSound);
                 }

@@ -21,7 +21,6 @@ namespace Ether
             public BattleType battleType;
             public BattleEndType battleEndType;
             public int eventId;
-            public DropItems teamBonus;
             public BattleHero enemy;
 
             public BattleResultEventData(BattleType battleType, BattleEndType battleEndType, BattleHero enemy)
@@ -42,7 +41,6 @@ namespace Ether
         {
             public UserResource resourceType;
             public int incrAmount;
-            public GeneralUserStats.Param param;
 
             public IncrResourceEventData(UserResource resourceType, int incrAmount)
             {
@@ -206,10 +204,10 @@ namespace Ether
             switch (data.battleType)
             {
                 case BattleType.Boss:
-                    _onEvent(QuestGoalType.DEFEAT_ENEMIES, new List<int>() { INVALID_QUEST_ID }, new List<int>() { GOAL_CONDITION_NONE }, 1, data);
+                    _onEvent(QuestGoalType.WIN_BOSS, new List<int>() { INVALID_QUEST_ID }, new List<int>() { GOAL_CONDITION_NONE }, 1, data);
                     break;
                 case BattleType.PvP:
-                    _onEvent(QuestGoalType.DEFEAT_HUMAN, new List<int>() { INVALID_QUEST_ID }, new List<int>() { GOAL_CONDITION_NONE }, 1, data);
+                    _onEvent(QuestGoalType.WIN_PVP_BATTLE, new List<int>() { INVALID_QUEST_ID }, new List<int>() { GOAL_CONDITION_NONE }, 1, data);
                     break;
             }
         }
@@ -232,7 +230,7 @@ namespace Ether
             switch (data.resourceType)
             {
                 case UserResource.GOLD:
-                    _onEvent(QuestGoalType.RECEIVE_GOLD, new List<int>() { GOAL_CONDITION_NONE }, new List<int>() { GOAL_CONDITION_NONE }, data.incrAmount, data);
+                    _onEvent(QuestGoalType.GAIN_GOLD, new List<int>() { GOAL_CONDITION_NONE }, new List<int>() { GOAL_CONDITION_NONE }, data.incrAmount, data);
                     break;
             }
         }
@@ -258,13 +256,13 @@ namespace Ether
         {
             // Leaving a location by quitting does not count as completing it.
             if (!data.quit)
-                _onEvent(QuestGoalType.COMPLETE_LOCATION, new List<int>() { GOAL_CONDITION_NONE }, new List<int>() { data.locationSize }, 1, data);
+                _onEvent(QuestGoalType.COMPLETE_MISSION, new List<int>() { GOAL_CONDITION_NONE }, new List<int>() { data.locationSize }, 1, data);
         }
 
         //-----------------------------------------------------------
         static void _onUnitObtained(Events.UnitObtainedEventData data)
         {
-            _onEvent(QuestGoalType.OBTAIN_UNIT, new List<int>() { data.unitInstance.UnitId }, new List<int>() { GOAL_CONDITION_NONE }, 1, data);
+            _onEvent(QuestGoalType.FIND_CREATURE, new List<int>() { data.unitInstance.UnitId }, new List<int>() { GOAL_CONDITION_NONE }, 1, data);
         }
 
         //-----------------------------------------------------------
@@ -451,7 +449,7 @@ namespace Ether
                     // types fall through without effect.
                     switch (goal.goalType)
                     {
-                        case QuestGoalType.COMPLETE_LOCATION:
+                        case QuestGoalType.COMPLETE_MISSION:
                             break;
                         case QuestGoalType.COMPLETE_ZONE:
                             int desiredSize;
@@ -467,11 +465,9 @@ namespace Ether
                             if (zone != null)
                                 return true;
                             break;
-                        case QuestGoalType.DEFEAT_EVENT:
+                        case QuestGoalType.WIN_BOSS:
                             break;
-                        case QuestGoalType.DEFEAT_ENEMIES:
-                            break;
-                        case QuestGoalType.DEFEAT_HUMAN:
+                        case QuestGoalType.WIN_PVP_BATTLE:
                             break;
                         case QuestGoalType.PLACE_BLOCK:
                             break;
@@ -483,9 +479,9 @@ namespace Ether
                             break;
                         case QuestGoalType.RECYCLE_BLOCK:
                             break;
-                        case QuestGoalType.RECEIVE_GOLD:
+                        case QuestGoalType.GAIN_GOLD:
                             break;
-                        case QuestGoalType.OBTAIN_UNIT:
+                        case QuestGoalType.FIND_CREATURE:
                             break;
                         default:
                             break;

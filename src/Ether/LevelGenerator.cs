@@ -70,7 +70,7 @@ namespace Ether {
 		}
 
 		private static bool _isRaceNativeForSetting(UnitRace race, SettingType setting) {
-			return race == UnitRace.Vital && setting == SettingType.VITAL || race == UnitRace.None && setting == SettingType.CHAOT || race == UnitRace.Kinet && setting == SettingType.KINET;
+			return race == UnitRace.Vital && setting == SettingType.VITAL || race == UnitRace.Chaot && setting == SettingType.CHAOT || race == UnitRace.Kinet && setting == SettingType.KINET;
 		}
 
 		public static int getLocationMaxSize() {

@@ -73,6 +73,14 @@ namespace EVDEFEN.Kontagent
         }
 
         /// <summary>
+        /// The arena's server picked a new set of opponents since the player's last pick.
+        /// </summary>
+        public void OnArenaOpponentGenerated()
+        {
+            SendEvent("ArenaOpponentGenerated", GetCommonData().AddArenaBasket().Get());
+        }
+
+        /// <summary>
         /// cost is what the crystals cost in the currency of their package; allDaysCrystals counts
         /// every crystal bought so far.
         /// </summary>

@@ -44,6 +44,8 @@ namespace EVDEFEN.Kontagent
 
         public void OnSocialButton() { SendButton("SocialButton"); }
 
+        public void OnAutobuildingButton() { SendButton("AutobuildingButton"); }
+
         public void OnGoogleQuestButton() { SendButton("GoogleQuestButtom"); }
 
         public void OnEventInviteShow() { SendButton("EventInviteShow"); }
@@ -51,6 +53,8 @@ namespace EVDEFEN.Kontagent
         public void OnAuthErrorWindow() { SendButton("AuthErrorWindow"); }
 
         public void OnAuthWindowTryAgain() { SendButton("AuthErrorWindowTryAgain"); }
+
+        public void OnAuthWindowRelogin() { SendButton("AuthErrorWindowRelogin"); }
 
         public void OnVersionMismatchWindowShow() { SendButton("OutToDateScreen"); }
 
