@@ -1,9 +1,10 @@
 using System;
 using static Veltelix.Common.TextStorage;
-using Veltelix.Common;
 using Veltelix.Battle;
 using Ether;
 using UnityEngine;
+using Veltelix.Common;
+using Common;
 
 /// <summary>
 /// Defeat debriefing. In Dialog mode its next button either starts the next fight or sells a life.
@@ -181,10 +182,10 @@ public class BattleDebriefingWindowDefeat : BattleDebriefingWindowBase
 	private void SetFightAgainButton()
 	{
 		_nextBattleButtonLabel.text = s_next_fight_label;
-		ui_setActiveRec(_nextBattlePriceLabel, false);
-		ui_setActiveRec(_buyHeartIcon, false);
-		ui_setActiveRec(_nextBattlePriceEther, false);
-		ui_setActiveRec(_nextBattlePriceHeart, false);
+		_nextBattlePriceLabel.ui_setActiveRec(false);
+		_buyHeartIcon.ui_setActiveRec(false);
+		_nextBattlePriceEther.ui_setActiveRec(false);
+		_nextBattlePriceHeart.ui_setActiveRec(false);
 		_nextBattleButton.onAction = OnNextFight;
 	}
 
@@ -195,10 +196,10 @@ public class BattleDebriefingWindowDefeat : BattleDebriefingWindowBase
 		_nextBattlePriceLabel.text = EtherWorldEconomicsManager
 			.getReceipt(EtherWorldEconomicsManager.ItemType.LIFE)
 			.getFirstNonZeroValue().ToString();
-		ui_setActiveRec(_nextBattlePriceLabel, true);
-		ui_setActiveRec(_buyHeartIcon, true);
-		ui_setActiveRec(_nextBattlePriceEther, true);
-		ui_setActiveRec(_nextBattlePriceHeart, false);
+		_nextBattlePriceLabel.ui_setActiveRec(true);
+		_buyHeartIcon.ui_setActiveRec(true);
+		_nextBattlePriceEther.ui_setActiveRec(true);
+		_nextBattlePriceHeart.ui_setActiveRec(false);
 		_nextBattleButton.onAction = OnBuyHeart;
 	}
 

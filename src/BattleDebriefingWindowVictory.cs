@@ -1,6 +1,7 @@
-using Veltelix.Common;
 using Veltelix.Battle;
 using UnityEngine;
+using Veltelix.Common;
+using Common;
 using LogicEvents = Ether.Events;
 using System;
 
@@ -208,9 +209,9 @@ public class BattleDebriefingWindowVictory : BattleDebriefingWindowBase
 
 	private void SetShareButtonActive(bool active)
 	{
-		ui_setActiveRec(_shareButtonPanel, active);
-		ui_setActiveRec(_closeButtonPanel, active);
-		ui_setActiveRec(okButton.gameObject, !active);
+		_shareButtonPanel.ui_setActiveRec(active);
+		_closeButtonPanel.ui_setActiveRec(active);
+		okButton.gameObject.ui_setActiveRec(!active);
 	}
 
 	private void OnShareButtonClick()
