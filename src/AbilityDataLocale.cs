@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Veltelix.Common;
+using Veltelix.BattleLogic;
 
 public static class AbilityDataLocale
 {

@@ -20,10 +20,12 @@ public class AbilityPanel : UIWindow
 	private UIButtonSwitch _etherlordsHandButton;
 
 	private ArenaMain _arena;
+	private bool _playerTurn;
 
 	public void show(ArenaMain arena)
 	{
 		_arena = arena;
+		_playerTurn = false;
 		show(WindowMode.Animated);
 		updateUnits();
 	}
@@ -43,10 +45,19 @@ public class AbilityPanel : UIWindow
 	}
 
 	/// <summary>
-	/// Puts each slot on the player's unit at its position; a slot is enabled while that unit can
-	/// cast: alive, not stunned, and the hero has the mana.
+	/// Puts each slot on the player's unit at its position; a slot is enabled in the player's turn
+	/// while that unit can cast: alive, not stunned, and the hero has the mana.
 	/// </summary>
 	public void updateUnits()
+	{
+		updateAllSlots(!_playerTurn);
+	}
+
+	/// <summary>
+	/// As updateUnits, but with disabled set no slot takes a tap: the arena calls it every frame
+	/// outside the player's turn, so a tap then queues no action into the other side's turn.
+	/// </summary>
+	public void updateAllSlots(bool disabled)
 	{
 		if (_arena == null || _arena.Agressor == null)
 			return;
@@ -56,8 +67,39 @@ public class AbilityPanel : UIWindow
 		{
 			Unit unit = hero.GetUnit((UnitPos)i);
 			_slots[i].set(unit);
-			_slots[i].isEnabled = unit != null && !unit.IsDead && !unit.HasCondition(UnitCondition.Stun)
+			_slots[i].isEnabled = !disabled && unit != null && !unit.IsDead && !unit.HasCondition(UnitCondition.Stun)
 			                      && hero.Mana >= BattleSettings.Mana.AbilityCost;
+		}
+	}
+
+	/// <summary>
+	/// The slots open when the player's turn begins and close when it ends.
+	/// </summary>
+	public void onRoundSystemStateChanged(RoundState state)
+	{
+		_playerTurn = state == RoundState.PlayerTurn;
+		updateUnits();
+	}
+
+	/// <summary>
+	/// Once the battle is over no slot and not the etherlord's hand takes a tap.
+	/// </summary>
+	public void onBattleFinished()
+	{
+		_playerTurn = false;
+		updateUnits();
+		SetEtherlordsHandEnabled(false);
+	}
+
+	/// <summary>
+	/// Acts as a tap on the slot that shows unit, if that slot takes taps now.
+	/// </summary>
+	public void emulateClick(Unit unit)
+	{
+		foreach (AbilitySlot slot in _slots)
+		{
+			if (slot.unit == unit && slot.isEnabled)
+				_onSlotPress(slot);
 		}
 	}
 

@@ -42,7 +42,7 @@ public class ArenaDragController : MonoBehaviour
                 return false;
             }
 
-            if (m_arenaMain.ArenaState != ArenaMain.StateType.DeckBuilding && m_arenaMain.ArenaState != ArenaMain.StateType.Run)
+            if (m_arenaMain.ArenaState != ArenaMain.StateType.WaitForStart && m_arenaMain.ArenaState != ArenaMain.StateType.Run)
                 return false;
             return true;
         }
@@ -334,7 +334,7 @@ public class ArenaDragController : MonoBehaviour
             return;
         }
 
-        if (unit.Side == BattleSide.Left)
+        if (unit.Side == UnitSide.Agressor)
         {
             // A unit only moves within its own side and only while alive. Any other drop cancels
             // the drag and just clears highlights.
@@ -385,8 +385,8 @@ public class ArenaDragController : MonoBehaviour
 
         // Only friendly cells other than the source cell get highlighted, and only during
         // deck-building.
-        if (m_arenaMain.ArenaState == ArenaMain.StateType.DeckBuilding &&
-            m_dragAndDropCell.Side == BattleSide.Left &&
+        if (m_arenaMain.ArenaState == ArenaMain.StateType.WaitForStart &&
+            m_dragAndDropCell.Side == UnitSide.Agressor &&
             m_dragAndDropCell.Side == cell.Side &&
             m_dragAndDropCell.Position != cell.Position)
         {
@@ -425,8 +425,8 @@ public class ArenaDragController : MonoBehaviour
         // This covers the case where the pointer was already over a target cell when the hold
         // turned into a drag, because no enter event fires for it.
         if (m_mouseOverCell != null &&
-            m_arenaMain.ArenaState == ArenaMain.StateType.DeckBuilding &&
-            m_mouseOverCell.Side == BattleSide.Left &&
+            m_arenaMain.ArenaState == ArenaMain.StateType.WaitForStart &&
+            m_mouseOverCell.Side == UnitSide.Agressor &&
             m_mouseOverCell.Side == m_dragAndDropCell.Side &&
             m_mouseOverCell.Position != m_dragAndDropCell.Position)
         {

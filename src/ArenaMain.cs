@@ -164,7 +164,7 @@ public class ArenaMain : MonoBehaviour
 
         // A battle in WaitForStart is a real session battle. Any other state means the scene was
         // opened directly, which turns on debug mode and the debug GUI.
-        if (GameCore.Battle.State == GameCore.Battle.StateType.WaitForStart)
+        if (Battle.State == Battle.StateType.WaitForStart)
         {
             debugBattle = false;
             Battle.StartBoard(InitBoard);
@@ -240,7 +240,7 @@ public class ArenaMain : MonoBehaviour
                 }
             }
 
-            GameCore.CameraController.BattleCamera = m_camera.camera;
+            CameraController.BattleCamera = m_camera.camera;
 
             // Debug battles have no other listener in the scene, so one is added to the camera.
             if (debugBattle && m_camera.GetComponent<AudioListener>() == null)
@@ -263,7 +263,7 @@ public class ArenaMain : MonoBehaviour
             }
         }
 
-        if (m_camera.CameraForScene != EoCamera.CameraType.Battle)
+        if (m_camera.CameraForScene != EoCamera.Scene.ARENA)
         {
             Debug.LogWarning("Battle camera for " + m_camera.CameraForScene.ToString() + " scene");
         }
@@ -453,15 +453,15 @@ public class ArenaMain : MonoBehaviour
         if (m_agressor != null && m_swapArrowPanel != null)
         {
             // A slot's arrow is hidden only when both slots it could swap with are empty. For
-            // example, Left shows Change if Left or Center holds a unit.
+            // example, Left shows Good if Left or Center holds a unit.
             SwapArrowMode modeLeft = (m_agressor.GetUnit(UnitPos.Left) == null && m_agressor.GetUnit(UnitPos.Center) == null) ?
-                                      SwapArrowMode.None : SwapArrowMode.Change;
+                                      SwapArrowMode.Hide : SwapArrowMode.Good;
 
             SwapArrowMode modeCenter = (m_agressor.GetUnit(UnitPos.Left) == null && m_agressor.GetUnit(UnitPos.Right) == null) ?
-                                      SwapArrowMode.None : SwapArrowMode.Change;
+                                      SwapArrowMode.Hide : SwapArrowMode.Good;
 
             SwapArrowMode modeRight = (m_agressor.GetUnit(UnitPos.Center) == null && m_agressor.GetUnit(UnitPos.Right) == null) ?
-                                       SwapArrowMode.None : SwapArrowMode.Change;
+                                       SwapArrowMode.Hide : SwapArrowMode.Good;
 
             m_swapArrowPanel.Show(modeLeft, modeCenter, modeRight);
             m_swapArrowPanel.ClickEnabled = true;
@@ -486,9 +486,9 @@ public class ArenaMain : MonoBehaviour
                 cellList[i].Glyph.View.HideEffect();
         }
 
-        // Boss chests roll in and all others rise.
-        ChestBehaviour.StartMode mode = (Battle.Type != BattleType.Boss) ? ChestBehaviour.StartMode.Raise :
-                                                                           ChestBehaviour.StartMode.Roll;
+        // Boss chests start as the chest does by default (FallAndOpen) and all others fall.
+        ChestBehaviour.StartMode mode = (Battle.Type != BattleType.Boss) ? ChestBehaviour.StartMode.Fall :
+                                                                           ChestBehaviour.StartMode.FallAndOpen;
 
         m_chestController = ChestBehaviour.createChest(Vector3.zero, 
                                                        Vector3.zero, 
@@ -555,7 +555,7 @@ public class ArenaMain : MonoBehaviour
 
         yield return new WaitForSeconds(1.0f);
 
-        chestAttacker.UseAutoAbility();
+        chestAttacker.UseAutoAbility(AnimationCallbacks.INVALID_ID);
 
         // The explosion starts at the point where the attack animation may be interrupted, which
         // is roughly the hit.
@@ -851,7 +851,7 @@ public class ArenaMain : MonoBehaviour
 
         // Without the async loader, render data is made and shown at once and onComplete runs
         // synchronously. Otherwise it runs after the preload coroutine.
-        if (!GameCore.CharacterPool.USE_ASYNC_LOADER)
+        if (!CharacterPool.USE_ASYNC_LOADER)
         {
             InitUnitsRenderData(hero, unitSide);
             ShowUnits(unitSide);
@@ -959,8 +959,8 @@ public class ArenaMain : MonoBehaviour
         {
             string prefabToPreload = unit.UnitData.Prefab;
 
-            yield return StartCoroutine(GameCore.EtherWorldCore.CharsPool.AsyncPreloadCreature(prefabToPreload));
-            GameCore.EtherWorldCore.CharsPool.TouchAnimations(prefabToPreload);
+            yield return StartCoroutine(EtherWorldCore.CharsPool.AsyncPreloadCreature(prefabToPreload));
+            EtherWorldCore.CharsPool.TouchAnimations(prefabToPreload);
 
             // One frame is yielded per unit so the loading screen can update between creature
             // preloads.
@@ -972,11 +972,11 @@ public class ArenaMain : MonoBehaviour
 
         // Ability effects are preloaded only when the effects pool exists. The callback runs
         // either way.
-        if (GameCore.EtherWorldCore.AbilityEffectsPool != null)
+        if (EtherWorldCore.AbilityEffectsPool != null)
         {
             foreach (String e in effectList)
             {
-                yield return GameCore.EtherWorldCore.AbilityEffectsPool.AsyncPreloadAbility(e);
+                yield return EtherWorldCore.AbilityEffectsPool.AsyncPreloadAbility(e);
             }
         }
         if (callback != null)
@@ -1031,7 +1031,7 @@ public class ArenaMain : MonoBehaviour
         {
             BattleEffect.Instantiate(BattleSettings.AbilityAppearEffect,
                                      Vector3.zero,
-                                     AbilityProcessor.GlobalEffectRot[(int)UnitSide.Defender]);
+                                     AbilityProcessor.GlobalEffectRot[(int)UnitSide.Defender], Vector3.one);
         }
 
         // Dragging is disabled for the whole start sequence. NextBattle turns it back on.
@@ -1479,8 +1479,8 @@ public class ArenaMain : MonoBehaviour
             m_battlefield.View.DisappearAndDispose(UnitSide.Defender,
                 () =>
                 {
-                    if (GameCore.CharacterPool.USE_ASYNC_LOADER == false)
-                        GameCore.EtherWorldCore.AbilityEffectsPool.EvictLoadedObjects(false);
+                    if (CharacterPool.USE_ASYNC_LOADER == false)
+                        EtherWorldCore.AbilityEffectsPool.EvictLoadedObjects(false);
                 },
                 () => 
             {
@@ -1995,7 +1995,7 @@ public class ArenaMain : MonoBehaviour
                                                                             false);
 
             unit = new Unit(unitInstance, UnitSide.Agressor, UnitPos.Center);
-            CellLogic cell = new CellLogic(UnitSide.Agressor, UnitPos.Center);
+            CellLogic cell = new CellLogic(UnitSide.Agressor, UnitPos.Center, null);
             cell.SetUnit(unit);
         }
 
@@ -2155,7 +2155,7 @@ public class ArenaMain : MonoBehaviour
 
                     if (effectObject != null)
                     {
-                        effectTarget.Behaviour.EffectAnchor.Add(effectObject);
+                        effectTarget.Behaviour.EffectAnchor.Add(effectObject, EffectAnchorType.Bottom, true);
                     }
                 }
             }

@@ -763,7 +763,7 @@ public static class Battle
 
             if ( CurrentChest == null )
             {
-                UserData.Stats.PvPIntervalType = MathMisc.checkChance( UserData.CurrentMission.pvpStrongIntervalChance ) ? SharedTypes.PvPIntervalType.Strong : SharedTypes.PvPIntervalType.Normal;
+                UserData.Stats.PvPIntervalType = MathMisc.checkChance( UserData.CurrentMission.pvpStrongIntervalChance ) ? SharedTypes.PvPIntervalType.Strong : SharedTypes.PvPIntervalType.Weak;
             }
             else
             {
@@ -924,7 +924,7 @@ public static class Battle
 
             if (CurrentChest == null)
             {
-                UserData.Stats.PvPIntervalType = MathMisc.checkChance(UserData.CurrentMission.pvpStrongIntervalChance) ? SharedTypes.PvPIntervalType.Strong : SharedTypes.PvPIntervalType.Normal;
+                UserData.Stats.PvPIntervalType = MathMisc.checkChance(UserData.CurrentMission.pvpStrongIntervalChance) ? SharedTypes.PvPIntervalType.Strong : SharedTypes.PvPIntervalType.Weak;
             }
             else
             {
@@ -1258,11 +1258,11 @@ public static class Battle
             m_glyphSpawnQueueByArmyId.Remove(m_lastEnemyId);
             m_glyphSpawnQueueByArmyId[defender.Id] = arenaMain.RoundSystem.ChangeGlyphSpawnQueue();
             m_lastEnemyId = defender.Id;
-            panel.setGlyphQueueContent(m_glyphSpawnQueueByArmyId[defender.Id].AsReadOnly());
+            panel.setGlyphQueueContent(m_glyphSpawnQueueByArmyId[defender.Id].AsReadOnly(), arenaMain.RoundSystem.RoundNumber);
         }
         else
         {
-            panel.setGlyphQueueContent(m_glyphSpawnQueueByArmyId[m_lastEnemyId].AsReadOnly());
+            panel.setGlyphQueueContent(m_glyphSpawnQueueByArmyId[m_lastEnemyId].AsReadOnly(), arenaMain.RoundSystem.RoundNumber);
         }
     }
 

@@ -264,7 +264,7 @@ public class BattleBriefing : UIWindow
 			{
 				// Base gold is the victory reward, or 0 when there is none; dungeon battles add
 				// every GOLD entry of the dungeon reward.
-				int goldReward = Battle.VictoryReward ? Battle.VictoryReward.Gold : 0;
+				int goldReward = Battle.VictoryReward != null ? Battle.VictoryReward.Gold : 0;
 				if (Battle.Type == Veltelix.Battle.BattleType.Dungeon)
 				{
 					foreach (ChestData.RewardResource.Instance resource in Battle.dungeonReward)

@@ -19,7 +19,7 @@ public class BattleRewardParam : GameParamBase
 	private bool _flawlessVictoryAgression = true;
 	
     [ProtoMember(5), SerializeField]
-    private LinearTableFunction _streakToGoldReward = new LinearTableFunction(stepCountName : "Streak", valueName : "Gold");	
+    private LinearTableFunction _streakToGoldReward = new LinearTableFunction(paramName : "Streak", valueName : "Gold");	
 
 	public override void tryValidate()
 	{

@@ -54,7 +54,7 @@ public class GlyphQueuePanel : UIForm
 	public void Reset()
 		{
 			foreach ( GlyphQueueSlot slot in m_slots )
-				slot.SetState(GlyphQueueSlot.State.None, true);
+				slot.SetState(GlyphQueueSlot.State.None, true, false);
 		} // reset
 	
 	public void SetRace( int index, UnitRace race, bool delayed )

@@ -848,8 +848,8 @@ public class UnitBehaviour : MonoBehaviour
                 }
                 case Veltelix.Battle.UnitEventType.Death:
                 {
-                    // Death events whose reason is anything but death are ignored.
-                    if ((int)evt.Param == (int)UnitCloseReason.Death)
+                    // Only the unit's own death (side Self) counts; deaths it only sees are ignored.
+                    if ((int)evt.Param == (int)Veltelix.Battle.UnitEventSide.Self)
                         OnDeath();
                     break;
                 }

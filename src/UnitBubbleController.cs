@@ -140,7 +140,7 @@ public class UnitBubbleController : MonoBehaviour
 						canTriggerOffer = false;
 					}
 
-					var soundType = (poolType == UnitDrop.Pool.PoolType.Rare || poolType == UnitDrop.Pool.PoolType.Rare_Predefined) ? MgSound.UNIT_BUBBLE_RECEIVED_RARITY : MgSound.UNIT_BUBBLE_RECEIVED;
+					var soundType = (poolType == UnitDrop.Pool.PoolType.Rare || poolType == UnitDrop.Pool.PoolType.Rare_Predefined) ? MgSound.RARE_CRYSTAL_CLICK : MgSound.COMMON_CRYSTAL_CLICK;
 					SoundManager.Singleton.PlaySoundOneShot(soundType);
 					
 					_playAnim(BOOM_POSTFIX);

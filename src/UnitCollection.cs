@@ -547,7 +547,7 @@ public class UnitCollection : IVersioned, IDataSyncData
         DoAutoDeckbuilding();
 
         // Listeners get a clone, so changes they make do not touch the stored unit.
-        GameCore.Session.globalEventSystem.dispatch(new UnitObtainedEventData(unit.Clone()), true);
+        GameCore.Session.globalEventSystem.dispatch(new UnitObtainedEventData { unitInstance = unit.Clone() }, true);
 
         RecalculateMaxEffect();
         RecalculateMaxCreatureLevel();

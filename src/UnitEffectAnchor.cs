@@ -82,10 +82,10 @@ public class UnitEffectAnchor : MonoBehaviour
 		
 		if (m_center != null)
 		{
-			m_folders[(int)EffectAnchorType.AboveTarget].position = m_center.position + new Vector3(0, relativeUnitHeight, 0); 
-			m_folders[(int)EffectAnchorType.Target].position      = m_center.position; 
+			m_folders[(int)EffectAnchorType.Top].position = m_center.position + new Vector3(0, relativeUnitHeight, 0); 
+			m_folders[(int)EffectAnchorType.Center].position      = m_center.position; 
 			// Pinned just above world height zero rather than following the center's height.
-			m_folders[(int)EffectAnchorType.UnderTarget].position = new Vector3(m_center.position.x, 0.01f, m_center.position.z);
+			m_folders[(int)EffectAnchorType.Bottom].position = new Vector3(m_center.position.x, 0.01f, m_center.position.z);
 		}
 		
 		if (m_recieverPoint != null)
@@ -95,9 +95,9 @@ public class UnitEffectAnchor : MonoBehaviour
 		
 		// Copies only the position, so effects in these folders move with the unit but keep their
 		// own scale.
-		m_ignoreScaleFolders[(int)EffectAnchorType.AboveTarget].position = m_folders[(int)EffectAnchorType.AboveTarget].position; 
-		m_ignoreScaleFolders[(int)EffectAnchorType.Target].position      = m_folders[(int)EffectAnchorType.Target].position; 
-		m_ignoreScaleFolders[(int)EffectAnchorType.UnderTarget].position = m_folders[(int)EffectAnchorType.UnderTarget].position;
+		m_ignoreScaleFolders[(int)EffectAnchorType.Top].position = m_folders[(int)EffectAnchorType.Top].position; 
+		m_ignoreScaleFolders[(int)EffectAnchorType.Center].position      = m_folders[(int)EffectAnchorType.Center].position; 
+		m_ignoreScaleFolders[(int)EffectAnchorType.Bottom].position = m_folders[(int)EffectAnchorType.Bottom].position;
 		m_ignoreScaleFolders[(int)EffectAnchorType.RecieverPoint].position = m_folders[(int)EffectAnchorType.RecieverPoint].position;
 		
 		foreach (Transform folder in m_folders)

@@ -106,7 +106,7 @@ public class UnitPreviewInstance : UIForm {
 				if (!animPlayer) {
 						_log.Error("Can't find an animation player");
 				} else {
-						UnitAnim anim = animPlayer     .HasAnim(AnimName.Idle_fusion)? UnitAnim.idle_fusion: UnitAnim.idle_stand;
+						UnitAnim anim = animPlayer     .HasAnim(AnimName.Idle_fusion)? UnitAnim.Idle_fusion: UnitAnim.Idle;
 						animPlayer.Play(anim,true);
 				}
 

@@ -254,16 +254,16 @@ namespace SharedTypes
 		}
 		
 		/// <summary>
-		/// Returns the Invasion mission from the configured game episodes whose bossReferenceEffect
-		/// is nearest to effect. On a tie the first one in storage order wins, and -1 means no such
-		/// mission exists.
+		/// Returns the mission of a normal episode among the configured game episodes whose
+		/// bossReferenceEffect is nearest to effect. On a tie the first one in storage order wins, and
+		/// -1 means no such mission exists.
 		/// </summary>
 		public static int getMissionIdForEffect(int effect)
 		{
 			GameMission resultMissionData = null;
 			foreach (GameMission missionData in StorageBase<GameMission>.Instance.Items)
 			{
-				if (missionData.episode.type != BattleTerrainType.Invasion)
+				if (missionData.episode.type != GameEpisode.Type.Normal)
 				{
 					continue;
 				}

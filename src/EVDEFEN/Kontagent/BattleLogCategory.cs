@@ -73,6 +73,14 @@ namespace EVDEFEN.Kontagent
         }
 
         /// <summary>
+        /// The arena handed out a new opponent; the battle's fields show it.
+        /// </summary>
+        public void OnArenaOpponentGenerated()
+        {
+            SendEvent("ArenaOpponentGenerated", GetCommonData().Get());
+        }
+
+        /// <summary>
         /// cost is what the crystals cost in the currency of their package; allDaysCrystals counts
         /// every crystal bought so far.
         /// </summary>

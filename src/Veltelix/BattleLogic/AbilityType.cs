@@ -18,6 +18,12 @@ namespace Veltelix.BattleLogic
         /// <summary>
         /// Паспортная.
         /// </summary>
-        Passive = 2
+        Passive = 2,
+
+        /// <summary>
+        /// The etherlord's hand: cast by the arena from a unit that stands for the hero, so none
+        /// of the auto, special or passive rules apply to it.
+        /// </summary>
+        Hero = 3
     }
 }

@@ -6,7 +6,7 @@ namespace UnityEngine
     /// <summary>
     /// A particle effect. Nothing is drawn: with the engine's frames the system waits its start delay, runs its
     /// duration (again and again if it loops), emits emissionRate particles a second while emission is on, and each
-    /// particle lives startLifetime seconds. Play, Stop, Pause and Clear act on the systems under it too, unless told to act on this one alone.
+    /// particle lives startLifetime seconds. Play, Stop, Pause and Clear act on the systems under it too.
     /// </summary>
     public sealed class ParticleSystem : Component
     {
@@ -52,21 +52,14 @@ namespace UnityEngine
             get { return !m_playing && !m_paused; }
         }
 
-        List<ParticleSystem> SelfAndChildren(bool withChildren = true)
+        List<ParticleSystem> SelfAndChildren()
         {
-            if (!withChildren)
-                return new List<ParticleSystem> { this };
             return new List<ParticleSystem>(GetComponentsInChildren<ParticleSystem>(true));
         }
 
         public void Play()
         {
-            Play(true);
-        }
-
-        public void Play(bool withChildren)
-        {
-            foreach (ParticleSystem p in SelfAndChildren(withChildren))
+            foreach (ParticleSystem p in SelfAndChildren())
             {
                 p.m_touched = true;
                 p.PlayOne();
@@ -93,12 +86,7 @@ namespace UnityEngine
         /// <summary>Stops emitting; the particles out there live their lives out.</summary>
         public void Stop()
         {
-            Stop(true);
-        }
-
-        public void Stop(bool withChildren)
-        {
-            foreach (ParticleSystem p in SelfAndChildren(withChildren))
+            foreach (ParticleSystem p in SelfAndChildren())
             {
                 p.m_touched = true;
                 p.m_playing = false;
@@ -110,12 +98,7 @@ namespace UnityEngine
 
         public void Pause()
         {
-            Pause(true);
-        }
-
-        public void Pause(bool withChildren)
-        {
-            foreach (ParticleSystem p in SelfAndChildren(withChildren))
+            foreach (ParticleSystem p in SelfAndChildren())
             {
                 p.m_touched = true;
                 if (!p.m_playing)
@@ -128,12 +111,7 @@ namespace UnityEngine
         /// <summary>Removes every particle.</summary>
         public void Clear()
         {
-            Clear(true);
-        }
-
-        public void Clear(bool withChildren)
-        {
-            foreach (ParticleSystem p in SelfAndChildren(withChildren))
+            foreach (ParticleSystem p in SelfAndChildren())
                 p.m_ages.Clear();
         }
 

@@ -9,10 +9,17 @@ namespace UnityEngine
     {
         internal Collider m_collider;
         internal float m_distance;
+        internal Vector3 m_point;
 
         public Collider collider
         {
             get { return m_collider; }
+        }
+
+        /// <summary>Where the ray entered the collider, in world space.</summary>
+        public Vector3 point
+        {
+            get { return m_point; }
         }
     }
 
@@ -33,6 +40,7 @@ namespace UnityEngine
                 return false;
             hitInfo.m_collider = this;
             hitInfo.m_distance = d;
+            hitInfo.m_point = ray.GetPoint(d);
             return true;
         }
     }

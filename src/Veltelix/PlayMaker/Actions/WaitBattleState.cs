@@ -44,7 +44,7 @@ namespace Veltelix.PlayMaker.Actions
             // Briefing and BattleEnd also wait for their show and unit loading coroutines, so the
             // step fires after the screens have settled.
             bool stateReached =
-                (state == Veltelix.PlayMaker.Actions.WaitBattleState.State.Briefing && arenaMain.ArenaState == ArenaMain.StateType.PreInit && arenaMain.Initialized && !arenaMain.ShowBriefingCoroutinePlaying && !arenaMain.AsyncLoadUnitsCoroutinePlaying)
+                (state == Veltelix.PlayMaker.Actions.WaitBattleState.State.Briefing && arenaMain.ArenaState == ArenaMain.StateType.WaitForStart && arenaMain.Initialized && !arenaMain.ShowBriefingCoroutinePlaying && !arenaMain.AsyncLoadUnitsCoroutinePlaying)
                 || (state == Veltelix.PlayMaker.Actions.WaitBattleState.State.InBattle && arenaMain.ArenaState == ArenaMain.StateType.Run)
                 || (state == Veltelix.PlayMaker.Actions.WaitBattleState.State.BattleEnd && arenaMain.ArenaState == ArenaMain.StateType.End && !arenaMain.ShowDebriefingCoroutinePlaying && !arenaMain.AsyncLoadUnitsCoroutinePlaying);
             if (!stateReached)
