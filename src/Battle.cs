@@ -1258,11 +1258,11 @@ public static class Battle
             m_glyphSpawnQueueByArmyId.Remove(m_lastEnemyId);
             m_glyphSpawnQueueByArmyId[defender.Id] = arenaMain.RoundSystem.ChangeGlyphSpawnQueue();
             m_lastEnemyId = defender.Id;
-            panel.setGlyphQueueContent(m_glyphSpawnQueueByArmyId[defender.Id].AsReadOnly());
+            panel.setGlyphQueueContent(m_glyphSpawnQueueByArmyId[defender.Id].AsReadOnly(), arenaMain.RoundSystem.RoundNumber);
         }
         else
         {
-            panel.setGlyphQueueContent(m_glyphSpawnQueueByArmyId[m_lastEnemyId].AsReadOnly());
+            panel.setGlyphQueueContent(m_glyphSpawnQueueByArmyId[m_lastEnemyId].AsReadOnly(), arenaMain.RoundSystem.RoundNumber);
         }
     }
 
