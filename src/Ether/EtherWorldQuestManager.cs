@@ -21,6 +21,7 @@ namespace Ether
             public BattleType battleType;
             public BattleEndType battleEndType;
             public int eventId;
+            public DropItems teamBonus;
             public BattleHero enemy;
 
             public BattleResultEventData(BattleType battleType, BattleEndType battleEndType, BattleHero enemy)
@@ -41,6 +42,7 @@ namespace Ether
         {
             public UserResource resourceType;
             public int incrAmount;
+            public GeneralUserStats.Param param;
 
             public IncrResourceEventData(UserResource resourceType, int incrAmount)
             {

@@ -44,8 +44,6 @@ namespace EVDEFEN.Kontagent
 
         public void OnSocialButton() { SendButton("SocialButton"); }
 
-        public void OnAutobuildingButton() { SendButton("AutobuildingButton"); }
-
         public void OnGoogleQuestButton() { SendButton("GoogleQuestButtom"); }
 
         public void OnAutobuildingButton() { SendButton("AutobuildingButton"); }
