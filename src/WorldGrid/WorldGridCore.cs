@@ -829,12 +829,12 @@ namespace WorldGrid {
             effect.transform.position = go.transform.position;
             float duration = GameParamStorage.mgEffectsParam.autoBuildBlockDuration;
             TgTween.MoveTo(go.transform, posAfter, duration, 0f, false, Space.Self,
-                GameParamStorage.mgEffectsParam.autoBuildMoveEaseCurve);
+                GameParamStorage.mgEffectsParam.autoBuildMoveEaseCurve, null, null);
             TgTween.ScaleTo(go.transform, Vector3.one, duration, 0f, false,
                 GameParamStorage.mgEffectsParam.autoBuildScaleEaseCurve);
 
             TgTween.MoveTo(effect.transform, posAfter, duration, 0f, false, Space.Self,
-                GameParamStorage.mgEffectsParam.autoBuildMoveEaseCurve);
+                GameParamStorage.mgEffectsParam.autoBuildMoveEaseCurve, null, null);
             TgTween.ScaleTo(effect.transform, Vector3.one, duration, 0f, false,
                 GameParamStorage.mgEffectsParam.autoBuildScaleEaseCurve);
         }

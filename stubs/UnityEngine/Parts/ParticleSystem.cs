@@ -6,7 +6,7 @@ namespace UnityEngine
     /// <summary>
     /// A particle effect. Nothing is drawn: with the engine's frames the system waits its start delay, runs its
     /// duration (again and again if it loops), emits emissionRate particles a second while emission is on, and each
-    /// particle lives startLifetime seconds. Play, Stop, Pause and Clear act on the systems under it too.
+    /// particle lives startLifetime seconds. Play, Stop, Pause and Clear act on the systems under it too, unless told to act on this one alone.
     /// </summary>
     public sealed class ParticleSystem : Component
     {
@@ -52,14 +52,21 @@ namespace UnityEngine
             get { return !m_playing && !m_paused; }
         }
 
-        List<ParticleSystem> SelfAndChildren()
+        List<ParticleSystem> SelfAndChildren(bool withChildren = true)
         {
+            if (!withChildren)
+                return new List<ParticleSystem> { this };
             return new List<ParticleSystem>(GetComponentsInChildren<ParticleSystem>(true));
         }
 
         public void Play()
         {
-            foreach (ParticleSystem p in SelfAndChildren())
+            Play(true);
+        }
+
+        public void Play(bool withChildren)
+        {
+            foreach (ParticleSystem p in SelfAndChildren(withChildren))
             {
                 p.m_touched = true;
                 p.PlayOne();
@@ -86,7 +93,12 @@ namespace UnityEngine
         /// <summary>Stops emitting; the particles out there live their lives out.</summary>
         public void Stop()
         {
-            foreach (ParticleSystem p in SelfAndChildren())
+            Stop(true);
+        }
+
+        public void Stop(bool withChildren)
+        {
+            foreach (ParticleSystem p in SelfAndChildren(withChildren))
             {
                 p.m_touched = true;
                 p.m_playing = false;
@@ -98,7 +110,12 @@ namespace UnityEngine
 
         public void Pause()
         {
-            foreach (ParticleSystem p in SelfAndChildren())
+            Pause(true);
+        }
+
+        public void Pause(bool withChildren)
+        {
+            foreach (ParticleSystem p in SelfAndChildren(withChildren))
             {
                 p.m_touched = true;
                 if (!p.m_playing)
@@ -111,7 +128,12 @@ namespace UnityEngine
         /// <summary>Removes every particle.</summary>
         public void Clear()
         {
-            foreach (ParticleSystem p in SelfAndChildren())
+            Clear(true);
+        }
+
+        public void Clear(bool withChildren)
+        {
+            foreach (ParticleSystem p in SelfAndChildren(withChildren))
                 p.m_ages.Clear();
         }
 
