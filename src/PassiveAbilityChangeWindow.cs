@@ -184,7 +184,7 @@ public class PassiveAbilityChangeWindow : UIWindow {
 
         yield return new WaitForSeconds(GameParamStorage.mgEffectsParam.mgAbilityWindowChangeLayerDelay);
 
-        EtherWorldCore.getSphereObj().gameObject.setLayerRecursively(LootManager.SECOND_LAYER);
+        Common.GoHelper.setLayerRecursively(EtherWorldCore.getSphereObj().gameObject, LootManager.SECOND_LAYER);
     }
 
     private IEnumerator _hideWorldCoroutine() {

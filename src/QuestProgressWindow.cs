@@ -5,6 +5,7 @@ using Extensions;
 
 using Common;
 using Ether;
+using Extensions;
 
 /// <summary>
 /// Summary window for a quest's goals and ether reward; shown content comes from _questInstance.

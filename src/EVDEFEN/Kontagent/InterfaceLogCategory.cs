@@ -54,6 +54,8 @@ namespace EVDEFEN.Kontagent
 
         public void OnAuthWindowTryAgain() { SendButton("AuthErrorWindowTryAgain"); }
 
+        public void OnAuthWindowRelogin() { SendButton("AuthErrorWindowRelogin"); }
+
         public void OnVersionMismatchWindowShow() { SendButton("OutToDateScreen"); }
 
         public void OnVersionMismatchWindowOK() { SendButton("OutToDateScreenOK"); }

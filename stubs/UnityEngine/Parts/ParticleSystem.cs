@@ -6,7 +6,7 @@ namespace UnityEngine
     /// <summary>
     /// A particle effect. Nothing is drawn: with the engine's frames the system waits its start delay, runs its
     /// duration (again and again if it loops), emits emissionRate particles a second while emission is on, and each
-    /// particle lives startLifetime seconds. Play, Stop, Pause and Clear act on the systems under it too.
+    /// particle lives startLifetime seconds. Play, Stop, Pause and Clear act on the systems under it too, unless told to act on this one alone.
     /// </summary>
     public sealed class ParticleSystem : Component
     {
@@ -52,15 +52,11 @@ namespace UnityEngine
             get { return !m_playing && !m_paused; }
         }
 
-        List<ParticleSystem> SelfAndChildren()
+        List<ParticleSystem> SelfAndChildren(bool withChildren = true)
         {
+            if (!withChildren)
+                return new List<ParticleSystem> { this };
             return new List<ParticleSystem>(GetComponentsInChildren<ParticleSystem>(true));
-        }
-
-        /// <summary>This system alone, or with the systems under it.</summary>
-        List<ParticleSystem> Systems(bool withChildren)
-        {
-            return withChildren ? SelfAndChildren() : new List<ParticleSystem> { this };
         }
 
         public void Play()
@@ -70,7 +66,7 @@ namespace UnityEngine
 
         public void Play(bool withChildren)
         {
-            foreach (ParticleSystem p in Systems(withChildren))
+            foreach (ParticleSystem p in SelfAndChildren(withChildren))
             {
                 p.m_touched = true;
                 p.PlayOne();
@@ -102,7 +98,7 @@ namespace UnityEngine
 
         public void Stop(bool withChildren)
         {
-            foreach (ParticleSystem p in Systems(withChildren))
+            foreach (ParticleSystem p in SelfAndChildren(withChildren))
             {
                 p.m_touched = true;
                 p.m_playing = false;
@@ -114,7 +110,12 @@ namespace UnityEngine
 
         public void Pause()
         {
-            foreach (ParticleSystem p in SelfAndChildren())
+            Pause(true);
+        }
+
+        public void Pause(bool withChildren)
+        {
+            foreach (ParticleSystem p in SelfAndChildren(withChildren))
             {
                 p.m_touched = true;
                 if (!p.m_playing)
@@ -132,7 +133,7 @@ namespace UnityEngine
 
         public void Clear(bool withChildren)
         {
-            foreach (ParticleSystem p in Systems(withChildren))
+            foreach (ParticleSystem p in SelfAndChildren(withChildren))
                 p.m_ages.Clear();
         }
 
