@@ -22,6 +22,8 @@ public class EoUIRoot : MonoBehaviour
 	public const int UI_SECOND_LAYER = 11;
 	public const int UI_LAYER_PLUS_ONE = 16;
 	public const int UI_LAYER_PLUS_TWO = 17;
+	/// <summary>The layer of the metagame's menu area (MetagamePanel): drawn by the UI camera.</summary>
+	public const int LAYER_MENUAREA = UI_LAYER;
 	public const string UI_SCENE_NAME = "UI";
 	public const string UI_SCENE_MERGED_NAME = "UI_merged";
 	public static UIWindow topWindow;

@@ -3,6 +3,7 @@ using Common;
 using System;
 using System.Linq;
 using Extensions;
+using Veltelix.Common;
 
 /// <summary>
 /// Reward row whose button is hidden, claimable or shown as accepted, depending on the invite count

@@ -74,7 +74,7 @@ public class InviteRewardList : ScrollableList<InviteRewardData, InviteFriendsNo
                 return;
             }
 
-            if (networkStatus == Social.NetworkStatus.NotConnectProblem)
+            if (networkStatus == Social.NetworkStatus.Disconnected)
             {
                 EtherGUI.LogicTasksWrap.queueDialogMessageTask(Veltelix.Common.TextStorage.GetText("need_to_log_into_facebook"),
                                                                 Veltelix.Common.TextStorage.GetText("Sign_key"),

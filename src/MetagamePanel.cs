@@ -145,7 +145,7 @@ public class MetagamePanel : UIWindow
     }
     #endregion
 
-    public override int layer
+    public int layer
     {
         get
         {

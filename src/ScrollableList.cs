@@ -88,7 +88,7 @@ using UnityEngine;
         {
             foreach (var node in nodes)
                 node.onHeightChanged = null;
-            _nodePooler.returnToPool(nodes);
+            foreach (var node in nodes) _nodePooler.returnToPool(node);
         }
 
         /// <summary>

@@ -79,7 +79,7 @@ public class StoreSlot : UIForm
 
 	protected override void onAwake()
 	{
-		UIEventListener eventListener = UIForm.getEventListener(this.m_buyButton);
+		UIEventListener eventListener = base.getEventListener(this.m_buyButton);
 		eventListener.onClick = (UIEventListener.VoidDelegate)Delegate.Combine(eventListener.onClick, new UIEventListener.VoidDelegate(delegate(GameObject button)
 		{
 			this._onClick();

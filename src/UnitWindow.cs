@@ -29,6 +29,7 @@ public class UnitWindow : UIForm
         Battle,
         FusionSelection,
         Fusion,
+        BetweenWavesShop,
     }
 
     static readonly Common.Logger.Logger _log = Common.Logger.Logger.get(typeof (UnitWindow));

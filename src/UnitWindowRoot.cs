@@ -537,7 +537,7 @@ public class UnitWindowRoot : UIWindow
 			// A card counts as new when the tutorial is completed and its unit id is not yet in
 			// the discovered set, which highlights the share button.
 			bool isNew = UserData.Stats.TutorialCompleted && !(UserData.Stats.DiscoveredUnits.Contains(window.unitInstance.UnitId));
-			window.SetShareButton(isNew ? UnitWindow.ShareButtonMode.HighLighted : UnitWindow.ShareButtonMode.On);
+			window.SetShareButton(isNew ? UnitWindow.ShareButtonMode.Bottom : UnitWindow.ShareButtonMode.Left);
 		}
 		window.SetSellButtonEnabled(false);
 

@@ -36,7 +36,7 @@ public class VersionMismatchHandler : MonoBehaviour
         var versionError = EoUIRoot.get<UIMessageBox>();
 
         // The shared message box may be in use, so wait until it closes before taking it over.
-        while (versionError.windowState != UIWindow.WindowState.Closed)
+        while (versionError.windowState != UIWindow.WindowState.Idle)
             yield return null;
 
         string messageContent;

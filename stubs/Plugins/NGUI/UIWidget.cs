@@ -19,10 +19,15 @@ public class UIWidget : MonoBehaviour
         BottomRight,
     }
 
-    /// <summary>Ties one edge of the widget to the object "target", offset by "absolute" pixels.</summary>
+    /// <summary>
+    /// Ties one edge of the widget to the object "target", offset by "absolute" pixels. On a target
+    /// that is a widget, "relative" says where along the target the edge goes (0 its left or bottom
+    /// edge, 1 its right or top edge); any other target is taken at its position.
+    /// </summary>
     public class AnchorPoint
     {
         public Transform target;
+        public float relative = 0.5f;
         public int absolute;
     }
 
@@ -295,13 +300,13 @@ public class UIWidget : MonoBehaviour
         float left = d.x, bottom = d.y, right = d.z, top = d.w;
         Transform parent = transform.parent;
         if (leftAnchor.target != null)
-            left = LocalOf(leftAnchor.target, parent).x + leftAnchor.absolute;
+            left = AnchorOf(leftAnchor, parent, true).x + leftAnchor.absolute;
         if (rightAnchor.target != null)
-            right = LocalOf(rightAnchor.target, parent).x + rightAnchor.absolute;
+            right = AnchorOf(rightAnchor, parent, true).x + rightAnchor.absolute;
         if (bottomAnchor.target != null)
-            bottom = LocalOf(bottomAnchor.target, parent).y + bottomAnchor.absolute;
+            bottom = AnchorOf(bottomAnchor, parent, false).y + bottomAnchor.absolute;
         if (topAnchor.target != null)
-            top = LocalOf(topAnchor.target, parent).y + topAnchor.absolute;
+            top = AnchorOf(topAnchor, parent, false).y + topAnchor.absolute;
         if (leftAnchor.target == null && rightAnchor.target == null && bottomAnchor.target == null && topAnchor.target == null)
             return;
         Vector3 position = transform.localPosition;
@@ -340,6 +345,20 @@ public class UIWidget : MonoBehaviour
     private static Vector3 LocalOf(Transform target, Transform space)
     {
         return space != null ? space.InverseTransformPoint(target.position) : target.position;
+    }
+
+    /// <summary>The point of the anchor's target that an edge goes to, in the space "space".</summary>
+    private static Vector3 AnchorOf(AnchorPoint anchor, Transform space, bool horizontal)
+    {
+        UIWidget widget = anchor.target.GetComponent<UIWidget>();
+        if (widget == null)
+            return LocalOf(anchor.target, space);
+        Vector4 d = widget.drawingDimensions;
+        Vector3 local = horizontal
+            ? new Vector3(d.x + (d.z - d.x) * anchor.relative, (d.y + d.w) * 0.5f, 0f)
+            : new Vector3((d.x + d.z) * 0.5f, d.y + (d.w - d.y) * anchor.relative, 0f);
+        Vector3 world = anchor.target.TransformPoint(local);
+        return space != null ? space.InverseTransformPoint(world) : world;
     }
 
     protected virtual void OnInit()
