@@ -42,6 +42,29 @@ public class FriendList : ScrollableList<FriendListData, InGameFriendNode>
     }
 
     /// <summary>
+    /// A gift was sent: every shown row takes the gift limits afresh, since the daily cap can
+    /// disable the other friends' gift buttons too.
+    /// </summary>
+    public void onGiftSent()
+    {
+        foreach (InGameFriendNode node in activeNodes)
+            node.updateSentGiftButtonState();
+    }
+
+    /// <summary>
+    /// Removes the friend of a row: from the player's friends and from the list, whose rows close
+    /// up over the gap.
+    /// </summary>
+    public void removeFriend(LinkedListNode<FriendListData> link)
+    {
+        FriendInfo friend = link.Value.friendInfo;
+        GameCore.Session.SocialManager.RemoveFriend(friend.friend_Id);
+        _friends.Remove(friend);
+        dataList.remove(link);
+        updateList(0, true);
+    }
+
+    /// <summary>
     /// Case is ignored, and an empty search keeps every friend.
     /// </summary>
     void _fill()
