@@ -764,7 +764,7 @@ public partial class GameCore : MonoBehaviour
         StartCoroutine(LogoutAndRestart(false));
     }
 
-    public IEnumerator LogoutAndRestart(bool testClusterRedirect)
+    public IEnumerator LogoutAndRestart(bool testClusterRedirect = false)
     {
         // The base URL is the fallback if the client config cannot supply the load-test balancer
         // address.
@@ -1027,7 +1027,7 @@ public partial class GameCore : MonoBehaviour
 
         // The id is supplied as a callback so analytics reads the current clientId, which changes
         // after a merge or restart.
-        Kontagent.Start(Kontagent.SendMethod.TcpSocket, () => { return GameCore.clientId; });
+        Kontagent.Start(Kontagent.SendMethod.KSM_PLATFORM_ONLY, () => { return GameCore.clientId; });
     }
 
     static public void initBilling()
@@ -1237,7 +1237,7 @@ public partial class GameCore : MonoBehaviour
         PlayerPrefs.SetInt("RunLogicBot", 0);
     }
 
-    internal static void showLoadingForm(string levelName, SceneMode mode)
+    internal static void showLoadingForm(string levelName, SceneMode mode = SceneMode.Undefined)
     {
         _loadingForm = EoUIRoot.get<LoadingWindow>();
         // Hints are changed only for lobby or undefined scenes. Other modes keep the previous

@@ -1,153 +1,111 @@
 using System.Collections;
 using System.Collections.Generic;
-
 using UnityEngine;
 
 /// <summary>
-/// Keeps idle copies of prefabs to hand out again instead of making new ones. A prefab gets a
-/// pool once instantiate is asked for it; copies of prefabs without a pool are made and
-/// destroyed as usual.
+/// The pooler of the game's objects under the name its users call it by: the object pool that
+/// EtherWorldCore makes from the metagame data's prefab. Where none has been made yet (a battle
+/// before any location, or data without the prefab), a bare one is made on first use.
 /// </summary>
-public class GameObjectPooler : MonoBehaviour
+public static class GameObjectPooler
 {
-    private static GameObjectPooler _instance;
-
-    public static GameObjectPooler instance
+    public static ObjectPool instance
     {
         get
         {
-            if (_instance == null)
+            if (ObjectPool.instance == null)
             {
                 var go = new GameObject("GameObjectPooler");
-                DontDestroyOnLoad(go);
-                _instance = go.AddComponent<GameObjectPooler>();
+                Object.DontDestroyOnLoad(go);
+                go.AddComponent<ObjectPool>().Initialize();
             }
-            return _instance;
+            return ObjectPool.instance;
         }
     }
+}
 
-    private class Pool
-    {
-        public readonly Stack<GameObject> idle = new Stack<GameObject>();
-        public int toWarmUp;
-    }
-
-    private readonly Dictionary<GameObject, Pool> _pools = new Dictionary<GameObject, Pool>();
-    // Each pooled copy, with the prefab it was made from.
-    private readonly Dictionary<GameObject, GameObject> _prefabOf = new Dictionary<GameObject, GameObject>();
-
+/// <summary>
+/// What the pool's users ask of it: pools filled ahead for the prefabs a location needs, warmed up
+/// once before play, instances taken at a place, and given back at once or after a delay.
+/// </summary>
+public partial class ObjectPool
+{
     public bool hasEntryFor(GameObject prefab)
     {
-        return prefab != null && _pools.ContainsKey(prefab);
+        return nameToIndexDict.ContainsKey(prefab.name);
     }
 
     /// <summary>
-    /// Opens a pool for the prefab that warmupAll fills with count copies.
+    /// Adds count idle instances of the prefab to its pool, making the pool when there is none.
     /// </summary>
     public void instantiate(GameObject prefab, int count)
     {
-        if (prefab == null)
+        int index;
+        if (!nameToIndexDict.TryGetValue(prefab.name, out index))
         {
-            return;
+            index = pooledObjects.Count;
+            nameToIndexDict[prefab.name] = index;
+            pooledObjects.Add(new LinkedList<GameObject>());
         }
-        Pool pool;
-        if (!_pools.TryGetValue(prefab, out pool))
+
+        for (int i = 0; i < count; ++i)
         {
-            pool = new Pool();
-            _pools.Add(prefab, pool);
+            GameObject newObj = Instantiate(prefab) as GameObject;
+            newObj.name = prefab.name;
+            objIdPresenceInPools.Add(newObj.GetInstanceID(), index);
+            newObj.transform.parent = containerObject.transform;
+            DontDestroyOnLoad(newObj);
+            PoolObject(newObj);
         }
-        pool.toWarmUp += count;
     }
 
     /// <summary>
-    /// Makes the copies asked for, one prefab a frame.
+    /// Brings every idle object alive for one frame, a pool at a time, so its scripts and
+    /// materials are set up before play rather than on first use.
     /// </summary>
     public IEnumerator warmupAll()
     {
-        foreach (var pair in new List<KeyValuePair<GameObject, Pool>>(_pools))
+        foreach (LinkedList<GameObject> pool in pooledObjects)
         {
-            for (; pair.Value.toWarmUp > 0; pair.Value.toWarmUp--)
-            {
-                GameObject go = create(pair.Key, transform.position);
-                go.SetActive(false);
-                go.transform.parent = transform;
-                pair.Value.idle.Push(go);
-            }
+            if (pool.Count == 0)
+                continue;
+            foreach (GameObject go in pool)
+                go.SetActiveRecursively(true);
             yield return null;
+            foreach (GameObject go in pool)
+                go.SetActiveRecursively(false);
         }
     }
 
     public GameObject getInstance(GameObject prefab)
     {
-        return prefab == null ? null : getInstance(prefab, prefab.transform.position);
+        return GetObjectForType(prefab);
     }
 
     public GameObject getInstance(GameObject prefab, Vector3 position)
     {
-        if (prefab == null)
-        {
-            return null;
-        }
-        Pool pool;
-        if (!_pools.TryGetValue(prefab, out pool))
-        {
-            return (GameObject)Instantiate(prefab, position, prefab.transform.rotation);
-        }
-
-        GameObject go = null;
-        while (go == null && pool.idle.Count > 0)
-        {
-            go = pool.idle.Pop();
-        }
-        if (go == null)
-        {
-            go = create(prefab, position);
-        }
-        go.transform.parent = null;
-        go.transform.position = position;
-        go.transform.rotation = prefab.transform.rotation;
-        go.transform.localScale = prefab.transform.localScale;
-        go.SetActive(true);
-        return go;
+        GameObject obj = GetObjectForType(prefab);
+        obj.transform.position = position;
+        return obj;
     }
 
+    /// <summary>
+    /// An instance of the pool goes back to it; any other object is destroyed.
+    /// </summary>
     public void returnInstanceOrDestroy(GameObject go)
     {
-        if (go == null)
-        {
-            return;
-        }
-        GameObject prefab;
-        if (!_prefabOf.TryGetValue(go, out prefab))
-        {
-            Destroy(go);
-            return;
-        }
-        go.SetActive(false);
-        go.transform.parent = transform;
-        _pools[prefab].idle.Push(go);
+        PoolObject(go);
     }
 
     public void returnInstanceOrDestroy(GameObject go, float delay)
     {
-        if (delay <= 0)
-        {
-            returnInstanceOrDestroy(go);
-            return;
-        }
-        StartCoroutine(returnLater(go, delay));
+        StartCoroutine(_returnAfter(go, delay));
     }
 
-    private IEnumerator returnLater(GameObject go, float delay)
+    private IEnumerator _returnAfter(GameObject go, float delay)
     {
         yield return new WaitForSeconds(delay);
-        returnInstanceOrDestroy(go);
-    }
-
-    private GameObject create(GameObject prefab, Vector3 position)
-    {
-        var go = (GameObject)Instantiate(prefab, position, prefab.transform.rotation);
-        _prefabOf.Add(go, prefab);
-        return go;
+        if (go != null)
+            PoolObject(go);
     }
 }

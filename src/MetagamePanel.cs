@@ -536,7 +536,7 @@ public class MetagamePanel : UIWindow
 
         // The back button closes the chat first, then the corner menu, and only when neither is
         // open returns to the mission map.
-        this.bindInputEvent(InputEvent.HWButton, () =>
+        this.bindInputEvent(InputEvent.ButtonBack, () =>
         {
             ChatWindow chatWindow = EoUIRoot.get<ChatWindow>();
             CornerMenuWindow cornerMenu = EoUIRoot.get<CornerMenuWindow>();
@@ -651,7 +651,7 @@ public class MetagamePanel : UIWindow
 
         // The repick cost is sent as a loot animation from the button.
         LootManager.Singleton.getLootInstance().add(UserData.Stats.BlockRepickCost).
-            setScreenPosition(scrPos).start();
+            setScreenPosition(scrPos).start(false);
 
         EoUIRoot.fireEvent(EoUIRoot.EVT_BLOCK_REPICK);
     }	

@@ -5,6 +5,7 @@ using Veltelix.BattleLogic;
 using Veltelix.Common;
 using Ether.Events;
 using UnityEngine;
+using Common;
 using Logger = Common.Logger.Logger;
 
 /// <summary>
@@ -183,7 +184,7 @@ public class PassiveAbilityChangeWindow : UIWindow {
 
         yield return new WaitForSeconds(GameParamStorage.mgEffectsParam.mgAbilityWindowChangeLayerDelay);
 
-        EtherWorldCore.getSphereObj().gameObject.setLayerRecursively(LootManager.SECOND_LAYER);
+        Common.GoHelper.setLayerRecursively(EtherWorldCore.getSphereObj().gameObject, LootManager.SECOND_LAYER);
     }
 
     private IEnumerator _hideWorldCoroutine() {
@@ -222,7 +223,7 @@ public class PassiveAbilityChangeWindow : UIWindow {
         float boiler;
         if (bubblePlane.Raycast(bubbleRay, out boiler)) {
             TgTween.MoveTo(EtherWorldCore.getSphereObj().transform, bubbleRay.GetPoint(boiler), GameParamStorage.mgEffectsParam.mgAbilityWindowTransitionDuration,
-                0f, false, Space.World, GameParamStorage.mgEffectsParam.mgAbilityWindowTransitionCurve);
+                0f, false, Space.World, GameParamStorage.mgEffectsParam.mgAbilityWindowTransitionCurve, null, null);
         }
     }
 

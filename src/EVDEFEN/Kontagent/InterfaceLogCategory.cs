@@ -46,11 +46,15 @@ namespace EVDEFEN.Kontagent
 
         public void OnGoogleQuestButton() { SendButton("GoogleQuestButtom"); }
 
+        public void OnAutobuildingButton() { SendButton("AutobuildingButton"); }
+
         public void OnEventInviteShow() { SendButton("EventInviteShow"); }
 
         public void OnAuthErrorWindow() { SendButton("AuthErrorWindow"); }
 
         public void OnAuthWindowTryAgain() { SendButton("AuthErrorWindowTryAgain"); }
+
+        public void OnAuthWindowRelogin() { SendButton("AuthErrorWindowRelogin"); }
 
         public void OnVersionMismatchWindowShow() { SendButton("OutToDateScreen"); }
 
