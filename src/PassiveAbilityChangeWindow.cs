@@ -5,6 +5,7 @@ using Veltelix.BattleLogic;
 using Veltelix.Common;
 using Ether.Events;
 using UnityEngine;
+using Common;
 using Logger = Common.Logger.Logger;
 
 /// <summary>
@@ -222,7 +223,7 @@ public class PassiveAbilityChangeWindow : UIWindow {
         float boiler;
         if (bubblePlane.Raycast(bubbleRay, out boiler)) {
             TgTween.MoveTo(EtherWorldCore.getSphereObj().transform, bubbleRay.GetPoint(boiler), GameParamStorage.mgEffectsParam.mgAbilityWindowTransitionDuration,
-                0f, false, Space.World, GameParamStorage.mgEffectsParam.mgAbilityWindowTransitionCurve);
+                0f, false, Space.World, GameParamStorage.mgEffectsParam.mgAbilityWindowTransitionCurve, null, null);
         }
     }
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using Extensions;
 
 using Common;
 using Veltelix.BattleLogic;
@@ -112,7 +113,7 @@ public abstract class QuestInformationWindowBase : UIWindow
                 case QuestRewardType.CREATURE:
                     _rewardPanel.addUnitReward(UnitInstance.CreateNotForCollection(
                         reward.rewardValue, reward.param1,
-                        UnitVariation.Common, skipMultBonus: true)
+                        UnitVariation.Common)
                     );
                     isReward = true;
                     break;
