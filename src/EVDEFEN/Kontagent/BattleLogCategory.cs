@@ -73,11 +73,11 @@ namespace EVDEFEN.Kontagent
         }
 
         /// <summary>
-        /// The arena handed out a new opponent; the battle's fields show it.
+        /// The arena's server picked a new set of opponents since the player's last pick.
         /// </summary>
         public void OnArenaOpponentGenerated()
         {
-            SendEvent("ArenaOpponentGenerated", GetCommonData().Get());
+            SendEvent("ArenaOpponentGenerated", GetCommonData().AddArenaBasket().Get());
         }
 
         /// <summary>

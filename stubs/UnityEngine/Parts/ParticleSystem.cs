@@ -57,20 +57,9 @@ namespace UnityEngine
             return new List<ParticleSystem>(GetComponentsInChildren<ParticleSystem>(true));
         }
 
-        /// <summary>This system alone, or with the systems under it.</summary>
-        List<ParticleSystem> Systems(bool withChildren)
-        {
-            return withChildren ? SelfAndChildren() : new List<ParticleSystem> { this };
-        }
-
         public void Play()
         {
-            Play(true);
-        }
-
-        public void Play(bool withChildren)
-        {
-            foreach (ParticleSystem p in Systems(withChildren))
+            foreach (ParticleSystem p in SelfAndChildren())
             {
                 p.m_touched = true;
                 p.PlayOne();
@@ -97,12 +86,7 @@ namespace UnityEngine
         /// <summary>Stops emitting; the particles out there live their lives out.</summary>
         public void Stop()
         {
-            Stop(true);
-        }
-
-        public void Stop(bool withChildren)
-        {
-            foreach (ParticleSystem p in Systems(withChildren))
+            foreach (ParticleSystem p in SelfAndChildren())
             {
                 p.m_touched = true;
                 p.m_playing = false;
@@ -127,12 +111,7 @@ namespace UnityEngine
         /// <summary>Removes every particle.</summary>
         public void Clear()
         {
-            Clear(true);
-        }
-
-        public void Clear(bool withChildren)
-        {
-            foreach (ParticleSystem p in Systems(withChildren))
+            foreach (ParticleSystem p in SelfAndChildren())
                 p.m_ages.Clear();
         }
 
