@@ -211,7 +211,7 @@ public class GoodsUnpackSlot : UIForm {
 		DestroyUnitBubble();
 		m_unitBubble = Instantiate(MetagameData.data.getUnitBubble()) as UnitBubbleController;
 		m_unitBubble.init(
-			UnitInstance.CreateNotForCollection(creatureGoods.unitId, creatureGoods.unitLvl),
+			UnitInstance.CreateNotForCollection(creatureGoods.unitId, creatureGoods.unitLvl, Veltelix.BattleLogic.UnitVariation.Common),
 			null
 			);
 

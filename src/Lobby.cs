@@ -267,7 +267,7 @@ public class Lobby : MonoBehaviour {
   private void Update() {
     // DUMB: force battle end, battle end logic below relies on replay data being available (durty)
     if (UserData.CurrentMission == null && Battle.State == Battle.StateType.WaitForEnd) {
-      Battle.End();
+      Battle.End(null);
     }
   }
 

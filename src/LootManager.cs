@@ -565,7 +565,7 @@ public class LootManager : MonoBehaviour
     private static Transform GetBubbleCameraTransform()
     {
         // During a battle the arena's bubble camera is used. Otherwise the metagame one is used.
-        if (Battle.State != Battle.BattleStates.NONE && Battle.arenaMain != null)
+        if (Battle.State != Battle.StateType.Idle && Battle.arenaMain != null)
         {
             return Battle.arenaMain.EoCamera.UnitBubbleCamera.transform;
         }
@@ -934,7 +934,7 @@ public class LootManager : MonoBehaviour
 
     public static void screenPointsToWorldPos(Transform transform, List<Vector3> list, Plane? plane = null)
     {
-        if (Battle.State != Battle.BattleStates.NONE && Battle.arenaMain != null && Battle.arenaMain.EoCamera != null)
+        if (Battle.State != Battle.StateType.Idle && Battle.arenaMain != null && Battle.arenaMain.EoCamera != null)
         {
             // In battle, points are projected onto a plane through the origin that faces the
             // battle camera.

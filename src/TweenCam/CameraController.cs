@@ -414,7 +414,7 @@ namespace TweenCam
                 else
                 {
                     TgTween.MoveTo(cameraController.m_camera.transform, m_waypoint.transform.position, m_time, 0f, m_ignoreTimeScale, Space.World,
-                        easyType: m_easyType, moveForwardCurve: new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 0f)), moveUpCurve: new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 0f)), onComplete: () =>
+                        easeTypeCurve: m_easyType, moveForwardCurve: new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 0f)), moveUpCurve: new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 0f)), onComplete: () =>
                         {
                             m_done = true;
                         });
