@@ -142,7 +142,7 @@ public class AchievmentsManager{
 		{
 			UserData.Stats.UserAchievmentsStorage.FacebookConnected = true;
 			UnityEngine.Debug.LogError(EtherWorldCore.worldState);
-			if (UnitData.AreAdditionalUnitsUnlocked() && (EtherWorldCore.worldState != default(global::WorldState) || Lobby.lobbyIsLoaded))
+			if (UnitData.AreAdditionalUnitsUnlocked() && (EtherWorldCore.worldState != default(EtherWorldCore.EtherWorldState) || Lobby.lobbyIsLoaded))
 			{
 				FacebookRewardWindow.Enqueue();
 			}

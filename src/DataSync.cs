@@ -97,8 +97,8 @@ public class DataSync : MonoBehaviour
 		UserStats = new Base<UserStats>("stats.bin");
 		UnitCollection = new Base<UnitCollection>("collection.bin");
 
-		m_data.Add(UserStats);
-		m_data.Add(UnitCollection);
+		m_data.Add((IDataSync)UserStats);
+		m_data.Add((IDataSync)UnitCollection);
 
 		StartCoroutine(AutoSaveLoop());
 		// Enabled stays false until Init, so Update and Commit return early even though the save

@@ -124,7 +124,7 @@ namespace Logic
 				// roll over to later zones. Example: 30 blocks over 3 zones asks 10, then 20/2 if
 				// the first zone took 10.
 				int parts = blocksToUse / numOfZones;
-				AutoBuilding.Result res = autoBuilder.Next(AutoBuilding.AutoBuildType.BlocksToUse, parts);
+				AutoBuilding.Result res = autoBuilder.Next(AutoBuilding.AutoBuildType.BlocksToUse, parts, int.MaxValue, true);
 
 				// Decremented before the null check so a zone with no result still ends the loop.
 				numOfZones--;

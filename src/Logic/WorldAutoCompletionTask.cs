@@ -141,7 +141,7 @@ namespace Logic
         }
         
         private WorldGrid.AutoBuilding.AutoBuildType getZoneBuildType() {
-            return ( Zone.First == _zone ) ? WorldGrid.AutoBuilding.AutoBuildType.FIRST_ZONE : WorldGrid.AutoBuilding.AutoBuildType.SECOND_ZONE;
+            return ( Zone.First == _zone ) ? WorldGrid.AutoBuilding.AutoBuildType.ZoneSize : WorldGrid.AutoBuilding.AutoBuildType.BlocksToUse;
         }
         
         /// <summary>

@@ -4,7 +4,8 @@ using static Spark;
 namespace SharedTypes
 {
     /// <summary>
-    /// A reward for inviting count friends through Facebook; the player takes each one once.
+    /// A reward, the goods goodsId, for inviting count friends through Facebook; the player takes
+    /// each one once.
     /// </summary>
     [BsonIgnoreExtraElements]
     public class FBInvitesReward
@@ -23,5 +24,12 @@ namespace SharedTypes
         [Member(2)]
         [BsonElement("imageLinkId")]
         public string imageLinkId { get; set; }
+
+        /// <summary>
+        /// The goods package granted with the reward.
+        /// </summary>
+        [Member(3)]
+        [BsonElement("goodsId")]
+        public int goodsId { get; set; }
     }
 }

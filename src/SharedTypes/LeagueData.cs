@@ -5,7 +5,8 @@ using static Spark;
 namespace SharedTypes
 {
     /// <summary>
-    /// The arena's leagues, with the arena banner's image and tooltip by language key.
+    /// The arena's leagues, with the arena banner's image and tooltip, and the timer and status
+    /// texts of the leaderboard and the enemy list, each by language key.
     /// </summary>
     [BsonIgnoreExtraElements]
     public class LeagueData : IVersioned
@@ -14,6 +15,10 @@ namespace SharedTypes
         {
             leagues = new List<LeagueInfo>();
             arenaBannerTooltip = new Dictionary<string, string>();
+            leaderboardTooltip = new Dictionary<string, string>();
+            leaderboardTimerTooltip = new Dictionary<string, string>();
+            enemyListTooltip = new Dictionary<string, string>();
+            allEnemiesDefeatedTooltip = new Dictionary<string, string>();
         }
 
         [Member(0)]
@@ -35,5 +40,21 @@ namespace SharedTypes
         [Member(4)]
         [BsonElement("ts")]
         public long Ts { get; set; }
+
+        [Member(5)]
+        [BsonElement("leaderboardTooltip")]
+        public Dictionary<string, string> leaderboardTooltip { get; set; }
+
+        [Member(6)]
+        [BsonElement("leaderboardTimerTooltip")]
+        public Dictionary<string, string> leaderboardTimerTooltip { get; set; }
+
+        [Member(7)]
+        [BsonElement("enemyListTooltip")]
+        public Dictionary<string, string> enemyListTooltip { get; set; }
+
+        [Member(8)]
+        [BsonElement("allEnemiesDefeatedTooltip")]
+        public Dictionary<string, string> allEnemiesDefeatedTooltip { get; set; }
     }
 }

@@ -6,7 +6,8 @@ namespace SharedTypes
 {
     /// <summary>
     /// A special offer as the server configures it: the slot it shows in, the missions it is
-    /// open for, how often and how many times it may be taken, and its texts by language key.
+    /// open for, how often and how many times it may be taken, its texts by language key, the
+    /// goods it sells and its image.
     /// </summary>
     [BsonIgnoreExtraElements]
     public class OfferPackage
@@ -73,5 +74,16 @@ namespace SharedTypes
         [Member(10)]
         [BsonElement("platforms")]
         public SupportedPlatform platforms { get; set; }
+
+        /// <summary>
+        /// The goods package the offer sells.
+        /// </summary>
+        [Member(11)]
+        [BsonElement("goodsId")]
+        public int goodsId { get; set; }
+
+        [Member(12)]
+        [BsonElement("imageLinkId")]
+        public string imageLinkId { get; set; }
     }
 }

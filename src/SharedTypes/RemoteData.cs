@@ -4,8 +4,8 @@ using static Spark;
 namespace SharedTypes
 {
     /// <summary>
-    /// Everything the server configures for the shop, offers and events, fetched as one piece
-    /// under one revision; any part may be null when the server has none.
+    /// Everything the server configures for the shop, offers, events and news, fetched as one
+    /// piece under one revision; any part may be null when the server has none.
     /// </summary>
     [BsonIgnoreExtraElements]
     public class RemoteData : IVersioned
@@ -49,5 +49,9 @@ namespace SharedTypes
         [Member(9)]
         [BsonElement("fbRewards")]
         public FBRewards fbRewards { get; set; }
+
+        [Member(10)]
+        [BsonElement("notificationData")]
+        public NotificationData notificationData { get; set; }
     }
 }
