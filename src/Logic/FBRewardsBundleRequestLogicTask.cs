@@ -120,8 +120,9 @@ namespace Logic
   }
 
   /// <summary>
-  /// Takes an invite reward the player has earned: its goods are granted as a purchase from the
-  /// invite-reward source, and the reward is marked accepted.
+  /// Takes a Facebook reward the player has earned, for invites or for connecting the account:
+  /// its goods are granted as a purchase from the invite-reward source, and the reward is marked
+  /// accepted.
   /// </summary>
   public class FBRewardAcceptLogicTask : PurchaseLogicBaseTask
   {
@@ -134,6 +135,19 @@ namespace Logic
       // Only a reward the player's invites reach, and not yet taken, is granted.
       if (bundleRequest == null || bundleRequest.successfulInvitesCount < reward.count ||
           UserData.Stats.acceptedFbInviteRewards.Contains(reward.id))
+      {
+        state = State.Failure;
+      }
+    }
+
+    /// <summary>
+    /// The reward for connecting Facebook, earned without invites; granted once.
+    /// </summary>
+    public FBRewardAcceptLogicTask(FBInvitesReward connectReward)
+      : base(connectReward.goodsId, 1)
+    {
+      reward = connectReward;
+      if (UserData.Stats.acceptedFbInviteRewards.Contains(connectReward.id))
       {
         state = State.Failure;
       }

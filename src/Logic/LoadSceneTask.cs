@@ -7,8 +7,8 @@ namespace Logic
   /// <summary>
   /// Loads a scene and holds the session in the Loading state until it is there, then sets the
   /// session to the task's scene mode and the Normal state. A PreloadScene load adds the scene to
-  /// the current one and keeps its objects, inactive, as the battle scene that
-  /// ManageBattleSceneObjects shows and hides.
+  /// the current one, which keeps its mode, and keeps its objects, inactive, as the battle scene
+  /// that ManageBattleSceneObjects shows and hides.
   /// </summary>
   public class LoadSceneTask : LogicTask
   {
@@ -105,7 +105,8 @@ namespace Logic
       }
       _state = State.Loaded;
       _log.Debug("Scene {0} loaded", _sceneName);
-      GameCore.Session.setSceneMode(_mode);
+      // A preloaded scene joins the current one, whose mode stays.
+      if (_mode != SceneMode.PreloadScene) GameCore.Session.setSceneMode(_mode);
       GameCore.Session.setSceneState(SceneState.Normal);
       if (_hideLoading) EoUIRoot.get<LoadingWindow>().hide(UIWindow.WindowMode.NotAnimated);
     }

@@ -30,6 +30,11 @@ namespace Logic
 
     private UnitWindowRoot _window { get { return _windowInstance as UnitWindowRoot; } }
 
+    /// <summary>
+    /// Runs when the task ends, that is when its card has closed.
+    /// </summary>
+    public Action onClose { get; set; }
+
     private ShowUnitWindowTask(Location location)
       : base(EoUIRoot.get<UnitWindowRoot>())
     {
@@ -123,6 +128,12 @@ namespace Logic
       if (_window.isIdle()) return true;
       isExecuting = true;
       return false;
+    }
+
+    public override void removeTask()
+    {
+      base.removeTask();
+      if (onClose != null) onClose();
     }
   }
 }
