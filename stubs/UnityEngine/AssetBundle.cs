@@ -82,12 +82,9 @@ namespace UnityEngine
                 }
         }
 
-        string FindFile(string name)
+        bool IsNamed(string file, string name)
         {
-            foreach (string file in m_files.Keys)
-                if (AssetFiles.IsNamed(file, name) || AssetFiles.IsNamed(Path.GetFileName(file), name))
-                    return file;
-            return null;
+            return AssetFiles.IsNamed(file, name) || AssetFiles.IsNamed(Path.GetFileName(file), name);
         }
 
         /// <summary>The pack's main asset: the one named as the pack, if there is one.</summary>
@@ -98,7 +95,11 @@ namespace UnityEngine
 
         public bool Contains(string name)
         {
-            return name != null && FindFile(name) != null;
+            if (name != null)
+                foreach (string file in m_files.Keys)
+                    if (IsNamed(file, name))
+                        return true;
+            return false;
         }
 
         public Object Load(string name)
@@ -106,10 +107,18 @@ namespace UnityEngine
             return Load(name, typeof(Object));
         }
 
+        /// <summary>The first asset of the type among the files of the name; the assets it refers to come from this pack too.</summary>
         public Object Load(string name, Type type)
         {
-            string file = name == null ? null : FindFile(name);
-            return file == null ? null : LoadFile(file, type);
+            if (name != null)
+                foreach (string file in m_files.Keys)
+                    if (IsNamed(file, name))
+                    {
+                        Object asset = LoadFile(file, type);
+                        if (asset != null)
+                            return asset;
+                    }
+            return null;
         }
 
         Object LoadFile(string file, Type type)
@@ -117,7 +126,7 @@ namespace UnityEngine
             Object asset;
             if (!m_loaded.TryGetValue(file, out asset) || !asset)
             {
-                asset = AssetFiles.Make(file, () => m_files[file], typeof(Object));
+                asset = AssetFiles.Make(file, () => m_files[file], type, Load);
                 if (asset == null)
                     return null;
                 m_loaded[file] = asset;

@@ -6,15 +6,16 @@ namespace UnityEngine
 {
     /// <summary>
     /// Makes an engine asset from a file, as the engine imports files: images (.png, .jpg) become a Texture2D,
-    /// text and binary files (.txt, .bytes, .json, .xml, .csv, ...) a TextAsset. Other files make nothing here.
+    /// text and binary files (.txt, .bytes, .json, .xml, .csv, ...) a TextAsset, .asset files the ScriptableObject they
+    /// hold (SerializedAsset). Other files make nothing here.
     /// </summary>
     internal static class AssetFiles
     {
         static readonly string[] ImageExtensions = { ".png", ".jpg", ".jpeg" };
         static readonly string[] TextExtensions = { ".txt", ".bytes", ".json", ".xml", ".csv", ".html", ".htm", ".yaml", ".fnt" };
 
-        /// <summary>The asset the file makes, if it is of the asked type; null otherwise.</summary>
-        internal static Object Make(string fileName, Func<byte[]> read, Type type)
+        /// <summary>The asset the file makes, if it is of the asked type; null otherwise. resolve(path, type) gives the assets an .asset file refers to.</summary>
+        internal static Object Make(string fileName, Func<byte[]> read, Type type, Func<string, Type, Object> resolve)
         {
             string ext = Path.GetExtension(fileName).ToLowerInvariant();
             Object made = null;
@@ -32,6 +33,8 @@ namespace UnityEngine
                     return null;
                 made = new TextAsset(read());
             }
+            else if (ext == ".asset")
+                made = SerializedAsset.Make(fileName, Path.GetFileNameWithoutExtension(fileName), read(), type, resolve);
             if (made != null)
                 made.name = Path.GetFileNameWithoutExtension(fileName);
             return made;

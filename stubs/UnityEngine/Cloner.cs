@@ -15,7 +15,7 @@ namespace UnityEngine
     internal sealed class Cloner
     {
         const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-        const int MaxDepth = 7;
+        internal const int MaxDepth = 7;
 
         /// <summary>Each original engine object of the copy, and its copy.</summary>
         readonly Dictionary<object, object> m_map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
@@ -130,13 +130,13 @@ namespace UnityEngine
             }
         }
 
-        static bool IsCoreType(Type t)
+        internal static bool IsCoreType(Type t)
         {
             return t == typeof(Object) || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour)
                 || t == typeof(ScriptableObject) || t == typeof(Transform);
         }
 
-        static bool IsSerialized(FieldInfo f)
+        internal static bool IsSerialized(FieldInfo f)
         {
             if (f.IsStatic || f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false))
                 return false;
@@ -145,7 +145,7 @@ namespace UnityEngine
             return IsSerializableType(f.FieldType);
         }
 
-        static bool IsSerializableType(Type t)
+        internal static bool IsSerializableType(Type t)
         {
             if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t))
                 return true;
@@ -246,7 +246,7 @@ namespace UnityEngine
             return m_map.TryGetValue(o, out mapped) ? (Object)mapped : o;
         }
 
-        static object New(Type type)
+        internal static object New(Type type)
         {
             if (type.IsValueType || type.GetConstructor(Fields & ~BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null) == null)
                 return RuntimeHelpers.GetUninitializedObject(type);

@@ -84,23 +84,40 @@ namespace UnityEngine
             return new List<Object>(Engine.SceneObjects(type, true)).ToArray();
         }
 
-        /// <summary>Forgets the assets loaded from files; the next Load reads the file again.</summary>
+        /// <summary>Forgets the assets loaded from files that nothing holds any more; the next Load of those reads the file again.</summary>
         public static AsyncOperation UnloadUnusedAssets()
         {
-            s_loaded.Clear();
+            Dictionary<string, WeakReference<Object>> held = LetGo();
             GC.Collect();
+            GC.WaitForPendingFinalizers();
+            foreach (KeyValuePair<string, WeakReference<Object>> a in held)
+            {
+                Object asset;
+                if (a.Value.TryGetTarget(out asset) && asset)
+                    s_loaded[a.Key] = asset;
+            }
             AsyncOperation op = new AsyncOperation();
             op.Complete();
             return op;
         }
 
-        /// <summary>One object per file, as the engine keeps one per asset.</summary>
+        /// <summary>Empties the list of loaded assets, giving back a weak hold on each.</summary>
+        static Dictionary<string, WeakReference<Object>> LetGo()
+        {
+            Dictionary<string, WeakReference<Object>> held = new Dictionary<string, WeakReference<Object>>();
+            foreach (KeyValuePair<string, Object> a in s_loaded)
+                held[a.Key] = new WeakReference<Object>(a.Value);
+            s_loaded.Clear();
+            return held;
+        }
+
+        /// <summary>One object per file, as the engine keeps one per asset; a file whose asset is not of the type makes nothing.</summary>
         static Object FromFile(string file, Type type)
         {
             Object asset;
             if (s_loaded.TryGetValue(file, out asset) && asset)
                 return type.IsInstanceOfType(asset) ? asset : null;
-            asset = AssetFiles.Make(file, () => File.ReadAllBytes(file), typeof(Object));
+            asset = AssetFiles.Make(file, () => File.ReadAllBytes(file), type, Load);
             if (asset == null)
                 return null;
             s_loaded[file] = asset;

@@ -1,6 +1,9 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
@@ -46,6 +49,34 @@ namespace Game.Tests
             finally
             {
                 Object.DestroyImmediate(go);
+            }
+        }
+
+        [Fact]
+        public void NetConfigTakesItsServersFromTheLocalConfigAssetOverTheShippedOne()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "engine-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(folder, "config"));
+            File.WriteAllText(Path.Combine(folder, "config", "netConfig.asset"),
+                "{ \"script\": \"NetConfig\", \"m_work\": { \"m_address\": \"shipped.example:1\" } }");
+            File.WriteAllText(Path.Combine(folder, "config", "localNetConfig.asset"),
+                "{ \"script\": \"NetConfig\", \"m_work\": { \"m_address\": \"127.0.0.1:8082\", \"m_backupAddress\": [ \"127.0.0.1:8083\" ], \"m_remoteLog\": false } }");
+            string resources = Engine.ResourcesPath;
+            Engine.ResourcesPath = folder;
+            try
+            {
+                NetConfig config = NetConfig.Instance;
+                Assert.True(config.IsLocal);
+                Assert.Equal("127.0.0.1:8082", config.Work.Address);
+                Assert.Equal(new[] { "127.0.0.1:8083" }, config.Work.BackupAddress);
+                Assert.False(config.Work.RemoteLog);
+                // A server the file doesn't name keeps the class's own setting.
+                Assert.Equal("stable.game.example:8082", config.Stable.Address);
+            }
+            finally
+            {
+                Engine.ResourcesPath = resources;
+                Directory.Delete(folder, true);
             }
         }
     }
