@@ -1,11 +1,13 @@
 using System.Collections.Generic;
 using UnityEngine;
+using Extensions;
 
 using Common;
 using Veltelix.BattleLogic;
 using Ether;
 using Logic;
 using Veltelix.Common;
+using Extensions;
 
 /// <summary>
 /// Shared quest window; informationType picks briefing pages, status, debriefing or boss hint.
@@ -112,7 +114,7 @@ public abstract class QuestInformationWindowBase : UIWindow
                 case QuestRewardType.CREATURE:
                     _rewardPanel.addUnitReward(UnitInstance.CreateNotForCollection(
                         reward.rewardValue, reward.param1,
-                        UnitVariation.Common, skipMultBonus: true)
+                        UnitVariation.Common)
                     );
                     isReward = true;
                     break;

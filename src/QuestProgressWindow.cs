@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Extensions;
 
 using Common;
 using Ether;
+using Extensions;
 
 /// <summary>
 /// Summary window for a quest's goals and ether reward; shown content comes from _questInstance.

@@ -31,6 +31,12 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The old form of its object's activeInHierarchy.</summary>
+        public bool active
+        {
+            get { return m_gameObject.active; }
+        }
+
         public bool CompareTag(string tag)
         {
             return m_gameObject.tag == tag;
@@ -64,6 +70,17 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             return m_gameObject.GetComponentsInChildren<T>(includeInactive);
+        }
+
+        /// <summary>Sends the message to its object (see GameObject.SendMessage).</summary>
+        public void SendMessage(string methodName)
+        {
+            m_gameObject.SendMessage(methodName);
+        }
+
+        public void SendMessage(string methodName, object value)
+        {
+            m_gameObject.SendMessage(methodName, value);
         }
 
         // --- the engine's parts of its object ---------------------------------------------------

@@ -44,13 +44,19 @@ namespace EVDEFEN.Kontagent
 
         public void OnSocialButton() { SendButton("SocialButton"); }
 
+        public void OnAutobuildingButton() { SendButton("AutobuildingButton"); }
+
         public void OnGoogleQuestButton() { SendButton("GoogleQuestButtom"); }
+
+        public void OnAutobuildingButton() { SendButton("AutobuildingButton"); }
 
         public void OnEventInviteShow() { SendButton("EventInviteShow"); }
 
         public void OnAuthErrorWindow() { SendButton("AuthErrorWindow"); }
 
         public void OnAuthWindowTryAgain() { SendButton("AuthErrorWindowTryAgain"); }
+
+        public void OnAuthWindowRelogin() { SendButton("AuthErrorWindowRelogin"); }
 
         public void OnVersionMismatchWindowShow() { SendButton("OutToDateScreen"); }
 
