@@ -79,6 +79,9 @@ namespace UnityEngine
 
         // --- scenes ---------------------------------------------------------------------------
 
+        /// <summary>The scene LoadLevel loaded last (once it is loaded); scenes added to it don't change it.</summary>
+        public static string loadedLevelName { get; internal set; } = "";
+
         /// <summary>Destroys the objects not kept by DontDestroyOnLoad, then has Engine.SceneLoader build the scene (at the end of the frame).</summary>
         public static void LoadLevel(string name)
         {

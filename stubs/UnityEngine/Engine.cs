@@ -69,6 +69,10 @@ namespace UnityEngine
         public static string GraphicsDeviceVendor = "";
         public static int GraphicsPixelFillrate = -1;
 
+        /// <summary>The names of the 32 layers (LayerMask.NameToLayer): the engine's own in 0-7, the host names the project's in 8-31.</summary>
+        public static readonly string[] LayerNames = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", null, null, null,
+            null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null };
+
         internal static int IntSetting(string variable, int fallback)
         {
             int value;
@@ -423,6 +427,8 @@ namespace UnityEngine
                         Debug.LogException(e);
                     }
                 }
+                if (!load.additive)
+                    Application.loadedLevelName = load.name;
                 load.operation.Complete();
             }
         }

@@ -35,6 +35,13 @@ namespace UnityEngine
             Values[key] = value;
         }
 
+        /// <summary>The value kept under the key, or defaultValue where none is.</summary>
+        public static int GetInt(string key, int defaultValue)
+        {
+            int value;
+            return Values.TryGetValue(key, out value) ? value : defaultValue;
+        }
+
         public static bool HasKey(string key)
         {
             return Values.ContainsKey(key);

@@ -10,6 +10,12 @@ namespace UnityEngine
     {
         static string s_deviceId;
 
+        /// <summary>The name the machine goes by.</summary>
+        public static string deviceName
+        {
+            get { return Environment.MachineName; }
+        }
+
         public static string deviceModel
         {
             get { return Environment.MachineName; }

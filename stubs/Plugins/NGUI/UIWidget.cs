@@ -19,10 +19,14 @@ public class UIWidget : MonoBehaviour
         BottomRight,
     }
 
-    /// <summary>Ties one edge of the widget to the object "target", offset by "absolute" pixels.</summary>
+    /// <summary>
+    /// Ties one edge of the widget to the object "target", offset by "absolute" pixels. Where the target is a widget,
+    /// the edge goes "relative" of the way across it: 0 its left (bottom) side, 1 its right (top) side.
+    /// </summary>
     public class AnchorPoint
     {
         public Transform target;
+        public float relative;
         public int absolute;
     }
 
@@ -288,20 +292,20 @@ public class UIWidget : MonoBehaviour
         box.size = new Vector3(d.z - d.x, d.w - d.y, box.size.z);
     }
 
-    /// <summary>Moves the edges that have an anchor target onto that target's position, plus the offset.</summary>
+    /// <summary>Moves the edges that have an anchor target onto that target (its point or its widget's sides), plus the offset.</summary>
     public void UpdateAnchors()
     {
         Vector4 d = drawingDimensions;
         float left = d.x, bottom = d.y, right = d.z, top = d.w;
         Transform parent = transform.parent;
         if (leftAnchor.target != null)
-            left = LocalOf(leftAnchor.target, parent).x + leftAnchor.absolute;
+            left = AnchorOf(leftAnchor, parent).x + leftAnchor.absolute;
         if (rightAnchor.target != null)
-            right = LocalOf(rightAnchor.target, parent).x + rightAnchor.absolute;
+            right = AnchorOf(rightAnchor, parent).x + rightAnchor.absolute;
         if (bottomAnchor.target != null)
-            bottom = LocalOf(bottomAnchor.target, parent).y + bottomAnchor.absolute;
+            bottom = AnchorOf(bottomAnchor, parent).y + bottomAnchor.absolute;
         if (topAnchor.target != null)
-            top = LocalOf(topAnchor.target, parent).y + topAnchor.absolute;
+            top = AnchorOf(topAnchor, parent).y + topAnchor.absolute;
         if (leftAnchor.target == null && rightAnchor.target == null && bottomAnchor.target == null && topAnchor.target == null)
             return;
         Vector3 position = transform.localPosition;
@@ -337,9 +341,17 @@ public class UIWidget : MonoBehaviour
     {
     }
 
-    private static Vector3 LocalOf(Transform target, Transform space)
+    /// <summary>The point of the anchor's target, in the space: on a widget, "relative" of the way from its left-bottom corner to its right-top one.</summary>
+    private static Vector3 AnchorOf(AnchorPoint anchor, Transform space)
     {
-        return space != null ? space.InverseTransformPoint(target.position) : target.position;
+        UIWidget widget = anchor.target.GetComponent<UIWidget>();
+        Vector3 point = anchor.target.position;
+        if (widget != null)
+        {
+            Vector4 d = widget.drawingDimensions;
+            point = anchor.target.TransformPoint(new Vector3(d.x + (d.z - d.x) * anchor.relative, d.y + (d.w - d.y) * anchor.relative, 0f));
+        }
+        return space != null ? space.InverseTransformPoint(point) : point;
     }
 
     protected virtual void OnInit()

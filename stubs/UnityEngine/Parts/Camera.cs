@@ -295,12 +295,13 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// The frame's rendering, for the engine's frame step: the draws of the last frame are let go and every enabled
+        /// The frame's rendering, for the engine's frame step: the draws and gizmos of the last frame are let go and every enabled
         /// camera renders, the lowest depth first.
         /// </summary>
         internal static void RenderAll()
         {
             Graphics.s_draws.Clear();
+            Gizmos.s_wireCubes.Clear();
             List<Camera> cameras = new List<Camera>(allCameras);
             cameras.Sort((a, b) => a.depth.CompareTo(b.depth));
             foreach (Camera c in cameras)

@@ -27,6 +27,26 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>The editor's outlines of scripts' data. Nothing is drawn: each wire cube is kept, with the colour in force, in the list of this frame's gizmos.</summary>
+    public static class Gizmos
+    {
+        internal struct WireCube
+        {
+            public Vector3 center;
+            public Vector3 size;
+            public Color color;
+        }
+
+        internal static readonly List<WireCube> s_wireCubes = new List<WireCube>();
+
+        public static Color color { get; set; } = Color.white;
+
+        public static void DrawWireCube(Vector3 center, Vector3 size)
+        {
+            s_wireCubes.Add(new WireCube { center = center, size = size, color = color });
+        }
+    }
+
     /// <summary>The low-level drawing state: a matrix and a stack to save it on.</summary>
     public static class GL
     {

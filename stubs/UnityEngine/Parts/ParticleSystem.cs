@@ -57,9 +57,20 @@ namespace UnityEngine
             return new List<ParticleSystem>(GetComponentsInChildren<ParticleSystem>(true));
         }
 
+        /// <summary>This system alone, or with the systems under it.</summary>
+        List<ParticleSystem> Systems(bool withChildren)
+        {
+            return withChildren ? SelfAndChildren() : new List<ParticleSystem> { this };
+        }
+
         public void Play()
         {
-            foreach (ParticleSystem p in SelfAndChildren())
+            Play(true);
+        }
+
+        public void Play(bool withChildren)
+        {
+            foreach (ParticleSystem p in Systems(withChildren))
             {
                 p.m_touched = true;
                 p.PlayOne();
@@ -86,7 +97,12 @@ namespace UnityEngine
         /// <summary>Stops emitting; the particles out there live their lives out.</summary>
         public void Stop()
         {
-            foreach (ParticleSystem p in SelfAndChildren())
+            Stop(true);
+        }
+
+        public void Stop(bool withChildren)
+        {
+            foreach (ParticleSystem p in Systems(withChildren))
             {
                 p.m_touched = true;
                 p.m_playing = false;
@@ -98,7 +114,12 @@ namespace UnityEngine
 
         public void Pause()
         {
-            foreach (ParticleSystem p in SelfAndChildren())
+            Pause(true);
+        }
+
+        public void Pause(bool withChildren)
+        {
+            foreach (ParticleSystem p in Systems(withChildren))
             {
                 p.m_touched = true;
                 if (!p.m_playing)
@@ -111,7 +132,12 @@ namespace UnityEngine
         /// <summary>Removes every particle.</summary>
         public void Clear()
         {
-            foreach (ParticleSystem p in SelfAndChildren())
+            Clear(true);
+        }
+
+        public void Clear(bool withChildren)
+        {
+            foreach (ParticleSystem p in Systems(withChildren))
                 p.m_ages.Clear();
         }
 
