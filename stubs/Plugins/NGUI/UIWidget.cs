@@ -20,13 +20,14 @@ public class UIWidget : MonoBehaviour
     }
 
     /// <summary>
-    /// Ties one edge of the widget to the object "target", offset by "absolute" pixels. Where the target is a widget,
-    /// the edge goes "relative" of the way across it: 0 its left (bottom) side, 1 its right (top) side.
+    /// Ties one edge of the widget to the object "target", offset by "absolute" pixels. On a target
+    /// that is a widget, "relative" says where along the target the edge goes (0 its left or bottom
+    /// edge, 1 its right or top edge); any other target is taken at its position.
     /// </summary>
     public class AnchorPoint
     {
         public Transform target;
-        public float relative;
+        public float relative = 0.5f;
         public int absolute;
     }
 
@@ -292,20 +293,20 @@ public class UIWidget : MonoBehaviour
         box.size = new Vector3(d.z - d.x, d.w - d.y, box.size.z);
     }
 
-    /// <summary>Moves the edges that have an anchor target onto that target (its point or its widget's sides), plus the offset.</summary>
+    /// <summary>Moves the edges that have an anchor target onto that target's position, plus the offset.</summary>
     public void UpdateAnchors()
     {
         Vector4 d = drawingDimensions;
         float left = d.x, bottom = d.y, right = d.z, top = d.w;
         Transform parent = transform.parent;
         if (leftAnchor.target != null)
-            left = AnchorOf(leftAnchor, parent).x + leftAnchor.absolute;
+            left = AnchorOf(leftAnchor, parent, true).x + leftAnchor.absolute;
         if (rightAnchor.target != null)
-            right = AnchorOf(rightAnchor, parent).x + rightAnchor.absolute;
+            right = AnchorOf(rightAnchor, parent, true).x + rightAnchor.absolute;
         if (bottomAnchor.target != null)
-            bottom = AnchorOf(bottomAnchor, parent).y + bottomAnchor.absolute;
+            bottom = AnchorOf(bottomAnchor, parent, false).y + bottomAnchor.absolute;
         if (topAnchor.target != null)
-            top = AnchorOf(topAnchor, parent).y + topAnchor.absolute;
+            top = AnchorOf(topAnchor, parent, false).y + topAnchor.absolute;
         if (leftAnchor.target == null && rightAnchor.target == null && bottomAnchor.target == null && topAnchor.target == null)
             return;
         Vector3 position = transform.localPosition;
@@ -341,17 +342,23 @@ public class UIWidget : MonoBehaviour
     {
     }
 
-    /// <summary>The point of the anchor's target, in the space: on a widget, "relative" of the way from its left-bottom corner to its right-top one.</summary>
-    private static Vector3 AnchorOf(AnchorPoint anchor, Transform space)
+    private static Vector3 LocalOf(Transform target, Transform space)
+    {
+        return space != null ? space.InverseTransformPoint(target.position) : target.position;
+    }
+
+    /// <summary>The point of the anchor's target that an edge goes to, in the space "space".</summary>
+    private static Vector3 AnchorOf(AnchorPoint anchor, Transform space, bool horizontal)
     {
         UIWidget widget = anchor.target.GetComponent<UIWidget>();
-        Vector3 point = anchor.target.position;
-        if (widget != null)
-        {
-            Vector4 d = widget.drawingDimensions;
-            point = anchor.target.TransformPoint(new Vector3(d.x + (d.z - d.x) * anchor.relative, d.y + (d.w - d.y) * anchor.relative, 0f));
-        }
-        return space != null ? space.InverseTransformPoint(point) : point;
+        if (widget == null)
+            return LocalOf(anchor.target, space);
+        Vector4 d = widget.drawingDimensions;
+        Vector3 local = horizontal
+            ? new Vector3(d.x + (d.z - d.x) * anchor.relative, (d.y + d.w) * 0.5f, 0f)
+            : new Vector3((d.x + d.z) * 0.5f, d.y + (d.w - d.y) * anchor.relative, 0f);
+        Vector3 world = anchor.target.TransformPoint(local);
+        return space != null ? space.InverseTransformPoint(world) : world;
     }
 
     protected virtual void OnInit()
