@@ -258,7 +258,7 @@ public class UnitWindow : UIForm
         _setRace(unitInstance);
         _setLvl(unitInstance.Level, unitInstance.MaxLevel, unitInstance.IsEther);
 
-        if (this.unitInBattle != null && Battle.arenaMain != null && Battle.State != Veltelix.Battle.BattleState.Undefined)
+        if (this.unitInBattle != null && Battle.arenaMain != null && Battle.State != Battle.StateType.Idle)
         {
             // In battle the label shows the live attack with its base part rebuilt after the
             // auto-attack bonus, rounded to nearest by adding 0.5 before the int cast; e.g. Attack

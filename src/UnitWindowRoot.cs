@@ -535,9 +535,9 @@ public class UnitWindowRoot : UIWindow
 		else
 		{
 			// A card counts as new when the tutorial is completed and its unit id is not yet in
-			// the discovered set, which highlights the share button.
+			// the discovered set, which puts the share button at the bottom.
 			bool isNew = UserData.Stats.TutorialCompleted && !(UserData.Stats.DiscoveredUnits.Contains(window.unitInstance.UnitId));
-			window.SetShareButton(isNew ? UnitWindow.ShareButtonMode.HighLighted : UnitWindow.ShareButtonMode.On);
+			window.SetShareButton(isNew ? UnitWindow.ShareButtonMode.Bottom : UnitWindow.ShareButtonMode.Left);
 		}
 		window.SetSellButtonEnabled(false);
 
@@ -561,7 +561,7 @@ public class UnitWindowRoot : UIWindow
 		
 		_setWindowAtIndex(unit.Rarity, _centralIdx);
 		_activeWindows[_centralIdx].unitInstance = unit;
-		_activeWindows[_centralIdx].currentLocation = onUnitSold == null ? UnitWindow.ShowLocation.Metagame : UnitWindow.ShowLocation.BetweenWavesShop;
+		_activeWindows[_centralIdx].currentLocation = onUnitSold == null ? UnitWindow.ShowLocation.Metagame : UnitWindow.ShowLocation.LayoutScene;
 		_currentLocation = _activeWindows[_centralIdx].currentLocation;
 		_activeWindows[_centralIdx]._onUnitSold = onUnitSold;
 		ui_setActiveRec(_activeWindows[_centralIdx], true);
@@ -585,7 +585,7 @@ public class UnitWindowRoot : UIWindow
 			UnitInstance info = UserData.UnitCollection.GetUnitCopy(prevId);
 			_setWindowAtIndex(info.Rarity, _leftIdx);
 			_activeWindows[_leftIdx].unitInstance = info;
-			_activeWindows[_leftIdx].currentLocation = onUnitSold == null ? UnitWindow.ShowLocation.Metagame : UnitWindow.ShowLocation.BetweenWavesShop;
+			_activeWindows[_leftIdx].currentLocation = onUnitSold == null ? UnitWindow.ShowLocation.Metagame : UnitWindow.ShowLocation.LayoutScene;
 			// _currentLocation is overwritten for each slot; all three receive the same value, so
 			// the final result equals the central one.
 			_currentLocation = _activeWindows[_leftIdx].currentLocation;
@@ -596,7 +596,7 @@ public class UnitWindowRoot : UIWindow
 			info = UserData.UnitCollection.GetUnitCopy(nextId);
 			_setWindowAtIndex(info.Rarity, _rightIdx);
 			_activeWindows[_rightIdx].unitInstance = info;
-			_activeWindows[_rightIdx].currentLocation = onUnitSold == null ? UnitWindow.ShowLocation.Metagame : UnitWindow.ShowLocation.BetweenWavesShop;
+			_activeWindows[_rightIdx].currentLocation = onUnitSold == null ? UnitWindow.ShowLocation.Metagame : UnitWindow.ShowLocation.LayoutScene;
 			_currentLocation = _activeWindows[_rightIdx].currentLocation;
 			_activeWindows[_rightIdx]._onUnitSold = onUnitSold;
 			ui_setActiveRec(_activeWindows[_rightIdx], true);

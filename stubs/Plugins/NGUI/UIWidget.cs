@@ -19,11 +19,16 @@ public class UIWidget : MonoBehaviour
         BottomRight,
     }
 
-    /// <summary>Ties one edge of the widget to the object "target", offset by "absolute" pixels.</summary>
+    /// <summary>
+    /// Ties one edge of the widget to the object "target", offset by "absolute" pixels. Where the
+    /// target is a widget, "relative" says where across it the edge sits: 0 at its left (bottom)
+    /// edge, 1 at its right (top) edge; any other target is a point.
+    /// </summary>
     public class AnchorPoint
     {
         public Transform target;
         public int absolute;
+        public float relative;
     }
 
     public AnchorPoint leftAnchor = new AnchorPoint();
@@ -295,13 +300,13 @@ public class UIWidget : MonoBehaviour
         float left = d.x, bottom = d.y, right = d.z, top = d.w;
         Transform parent = transform.parent;
         if (leftAnchor.target != null)
-            left = LocalOf(leftAnchor.target, parent).x + leftAnchor.absolute;
+            left = LocalOf(leftAnchor, parent).x + leftAnchor.absolute;
         if (rightAnchor.target != null)
-            right = LocalOf(rightAnchor.target, parent).x + rightAnchor.absolute;
+            right = LocalOf(rightAnchor, parent).x + rightAnchor.absolute;
         if (bottomAnchor.target != null)
-            bottom = LocalOf(bottomAnchor.target, parent).y + bottomAnchor.absolute;
+            bottom = LocalOf(bottomAnchor, parent).y + bottomAnchor.absolute;
         if (topAnchor.target != null)
-            top = LocalOf(topAnchor.target, parent).y + topAnchor.absolute;
+            top = LocalOf(topAnchor, parent).y + topAnchor.absolute;
         if (leftAnchor.target == null && rightAnchor.target == null && bottomAnchor.target == null && topAnchor.target == null)
             return;
         Vector3 position = transform.localPosition;
@@ -335,6 +340,18 @@ public class UIWidget : MonoBehaviour
     /// <summary>Adds the widget's geometry to the buffers: a plain widget has none.</summary>
     public virtual void OnFill(BetterList<Vector3> verts, BetterList<Vector2> uvs, BetterList<Vector2> uvs2, BetterList<Color32> cols)
     {
+    }
+
+    /// <summary>The point of the anchor's target at its relative place across a target widget.</summary>
+    private static Vector3 LocalOf(AnchorPoint anchor, Transform space)
+    {
+        UIWidget widget = anchor.target.GetComponent<UIWidget>();
+        if (widget == null)
+            return LocalOf(anchor.target, space);
+        Vector4 d = widget.drawingDimensions;
+        Vector3 local = new Vector3(Mathf.Lerp(d.x, d.z, anchor.relative), Mathf.Lerp(d.y, d.w, anchor.relative), 0f);
+        Vector3 world = anchor.target.TransformPoint(local);
+        return space != null ? space.InverseTransformPoint(world) : world;
     }
 
     private static Vector3 LocalOf(Transform target, Transform space)
