@@ -1,0 +1,156 @@
+using System.Collections.Generic;
+using System.Reflection;
+using Ether;
+using Logic;
+using SharedTypes;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    // The game's own tasks as the session runs them: queued with addTask, stepped once a frame by
+    // proceedTasks, with the engine stepping between frames.
+    public class LogicTaskTests
+    {
+        private static TaskManager NewSession()
+        {
+            var session = new LogicSession(null);
+            typeof(GameCore).GetField("_session", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, session);
+            return session.TaskManager;
+        }
+
+        // A battle entered from the lobby: EtherWorldCore queues the arena's preload and the start
+        // of the battle; once the arena scene is there, its objects show and the ArenaMain that
+        // runs the battle is made on them, while the lobby keeps its scene mode.
+        [Fact]
+        public void Battle_StartsOnThePreloadedArena_AndTheLobbyKeepsItsSceneMode()
+        {
+            var tasks = NewSession();
+            GameObject ground = null;
+            Engine.SceneLoader = name => { if (name == "arena") ground = new GameObject("arena ground"); };
+            try
+            {
+                tasks.addTask(new LoadSceneTask("arena", SceneMode.PreloadScene));
+                tasks.addTask(new StartBattleAfterPreloadTask("arena"));
+
+                tasks.proceedTasks();
+                Assert.Equal(SceneState.Loading, GameCore.Session.sceneState);
+                Assert.Null(Battle.arenaMain);
+
+                Engine.Step();
+                tasks.proceedTasks();
+
+                Assert.NotNull(ground);
+                Assert.True(ground.activeSelf);
+                Assert.NotNull(Battle.arenaMain);
+                Assert.Equal("arena", Battle.arenaMain.ArenaName);
+                Assert.Equal(SceneMode.Lobby, GameCore.Session.sceneMode);
+                Assert.Equal(SceneState.Normal, GameCore.Session.sceneState);
+            }
+            finally
+            {
+                Engine.SceneLoader = null;
+                if (Battle.arenaMain != null) Object.DestroyImmediate(Battle.arenaMain.gameObject);
+                Battle.arenaMain = null;
+                if (ground != null) Object.DestroyImmediate(ground);
+            }
+        }
+
+        // A social login that found its account tied to another player starts the merge; a server
+        // that refuses the merge bundle (here: online with no valid session, which
+        // RemoteWebService answers at once) ends it in onFail, with no merge asked for.
+        [Fact]
+        public void AccountMerge_RefusedByTheServer_EndsInOnFail()
+        {
+            var tasks = NewSession();
+            FieldInfo online = typeof(RemoteWebService).GetField("s_isOnline", BindingFlags.NonPublic | BindingFlags.Static);
+            online.SetValue(null, true);
+            try
+            {
+                var login = new SocialNetworkLoginTask("fb", SocialNetworkLoginTask.TaskType.Add);
+                login.User.sn_uid = "100200";
+                login.User.name = "Player";
+                int succeeded = 0, failed = 0;
+                var merge = new SocialRequestMergeBundleLogicTask(login, () => succeeded++, () => failed++, false);
+
+                tasks.addTask(merge);
+                tasks.proceedTasks();
+                Assert.Equal(SocialRequestMergeBundleLogicTask.State.Failure, merge.state);
+                Assert.Equal(SharedConsts.ServerResponseCodes.InvalidSessionId, merge.response);
+                Assert.Equal(0, failed);
+
+                tasks.proceedTasks();
+                Assert.Equal(1, failed);
+                Assert.Equal(0, succeeded);
+                Assert.True(merge.isRemoving);
+            }
+            finally
+            {
+                online.SetValue(null, false);
+            }
+        }
+    }
+
+    // What the server sends and the game saves, read back through Spark as the proxies and the
+    // local saves read it.
+    public class LogicWireTests
+    {
+        // The remote data (RemoteDataServiceProxy): the news pages InfoNotificationManager shows,
+        // the goods and picture of an offer (OfferRequestLogicTask), the goods of a Facebook
+        // reward; and the league texts of the arena's lists (ArenaPvPManager).
+        [Fact]
+        public void RemoteDataAndLeagues_RoundTripWithNewsOfferGoodsRewardGoodsAndLeagueTexts()
+        {
+            var page = new NotificationData.Page { imageLink = "news1" };
+            page.title["en"] = "News";
+            var sent = new RemoteData
+            {
+                Revision = 3,
+                notificationData = new NotificationData(),
+                offersBundle = new OfferBundle(),
+                fbRewards = new FBRewards { connectReward = new FBInvitesReward { id = 5, count = 0, imageLinkId = "fb", goodsId = 41 } },
+            };
+            sent.notificationData.pages.Add(page);
+            sent.offersBundle.offersList.Add(new OfferPackage { id = 7, goodsId = 12, imageLinkId = "offer7" });
+
+            var read = Spark.Deserialize<RemoteData>(Spark.Serialize(sent));
+
+            Assert.Equal(3, read.Revision);
+            Assert.Equal("News", read.notificationData.pages[0].title["en"]);
+            Assert.Equal("news1", read.notificationData.pages[0].imageLink);
+            Assert.Equal(12, read.offersBundle.offersList[0].goodsId);
+            Assert.Equal("offer7", read.offersBundle.offersList[0].imageLinkId);
+            Assert.Equal(41, read.fbRewards.connectReward.goodsId);
+            Assert.Equal("fb", read.fbRewards.connectReward.imageLinkId);
+
+            var league = new LeagueData { Revision = 2 };
+            league.leaderboardTooltip["en"] = "ends in {0}";
+            league.leaderboardTimerTooltip["en"] = "timer {0}";
+            league.enemyListTooltip["en"] = "enemies {0}";
+            league.allEnemiesDefeatedTooltip["en"] = "all down {0}";
+            var readLeague = Spark.Deserialize<LeagueData>(Spark.Serialize(league));
+            Assert.Equal(2, readLeague.Revision);
+            Assert.Equal("ends in {0}", readLeague.leaderboardTooltip["en"]);
+            Assert.Equal("timer {0}", readLeague.leaderboardTimerTooltip["en"]);
+            Assert.Equal("enemies {0}", readLeague.enemyListTooltip["en"]);
+            Assert.Equal("all down {0}", readLeague.allEnemiesDefeatedTooltip["en"]);
+        }
+
+        // The stack of blocks still to place is saved with the location (UserData) and rebuilt
+        // from each block's four quarters: each quarter comes back in its own place.
+        [Fact]
+        public void SavedBlock_KeepsEachQuarterInItsPlace()
+        {
+            var block = new Block(TerrainType.GLADE, TerrainType.LAKE, TerrainType.NONE, TerrainType.FOREST);
+
+            var read = Spark.Deserialize<Block>(Spark.Serialize(block));
+
+            Assert.Equal(TerrainType.GLADE, read.p00);
+            Assert.Equal(TerrainType.LAKE, read.p01);
+            Assert.Equal(TerrainType.NONE, read.p10);
+            Assert.Equal(TerrainType.FOREST, read.p11);
+            Assert.Equal(3, read.PartsCount);
+            Assert.False(read.isComplete);
+        }
+    }
+}
