@@ -89,6 +89,50 @@ namespace Game.Tests
                 online.SetValue(null, false);
             }
         }
+        // A pattern quest that starts lays its pattern on the island; the camera then moves until
+        // the newest pattern sits in the middle of the view.
+        [Fact]
+        public void PatternQuest_BringsTheNewestPatternToTheMiddleOfTheView()
+        {
+            var tasks = NewSession();
+            DataLoader.Run(false);
+            ScriptableObject.CreateInstance<GameParamStorage>();
+            PropertyInfo worldState = typeof(EtherWorldCore).GetProperty("worldState");
+            worldState.SetValue(null, EtherWorldCore.EtherWorldState.Building);
+            var cameraObject = new GameObject("world camera");
+            cameraObject.AddComponent<Camera>();
+            var eoCamera = cameraObject.AddComponent<EoCamera>();
+            eoCamera.CameraForScene = EoCamera.Scene.METAGAME;
+            cameraObject.AddComponent<EoCameraMetagameSpring>().enabled = false;
+            MetagameGui.MainCamera = eoCamera;
+            var patterns = UserData.CurrentPatternInfo;
+            patterns.Add(new UserData.PatternBlockInfo(1, -6, -6, TerrainType.LAKE, TerrainType.LAKE, TerrainType.LAKE, TerrainType.LAKE));
+            patterns.Add(new UserData.PatternBlockInfo(2, 3, 4, TerrainType.GLADE, TerrainType.GLADE, TerrainType.GLADE, TerrainType.GLADE));
+            patterns.Add(new UserData.PatternBlockInfo(2, 5, 4, TerrainType.GLADE, TerrainType.GLADE, TerrainType.GLADE, TerrainType.GLADE));
+            try
+            {
+                tasks.addTask(new ForusCameraOnPatternTask());
+                for (int frame = 0; frame < 300 && tasks.hasTaskOfType<ForusCameraOnPatternTask>(); frame++)
+                {
+                    tasks.proceedTasks();
+                    Engine.Step();
+                }
+
+                Assert.False(tasks.hasTaskOfType<ForusCameraOnPatternTask>());
+                // The camera follows its center once the world takes input again (no grid here).
+                eoCamera.UpdateTransform();
+                Vector3 middle = eoCamera.GetWorldPosAtScreenPos(new Vector2(0.5f, 0.5f));
+                Vector3 expected = WorldGridMono.GridManagerMono.GridPosToWorldPos(new WorldGridSharedTypes.GridItemPos(4, 4));
+                Assert.True(Vector3.Distance(expected, middle) < 0.01f, "view middle " + middle + ", pattern " + expected);
+            }
+            finally
+            {
+                patterns.Clear();
+                MetagameGui.MainCamera = null;
+                worldState.SetValue(null, EtherWorldCore.EtherWorldState.NotInit);
+                Object.DestroyImmediate(cameraObject);
+            }
+        }
     }
 
     // What the server sends and the game saves, read back through Spark as the proxies and the
