@@ -53,6 +53,33 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void DataLoaderFillsTheStoragesItsPathListNamesFromTheirAssetFiles()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "engine-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(folder, "Serialized"));
+            File.WriteAllText(Path.Combine(folder, "Serialized", "_assets_paths.txt"), "// the storages\nUnitStorage\n");
+            File.WriteAllText(Path.Combine(folder, "Serialized", "UnitStorage.asset"),
+                "{ \"script\": \"UnitStorage\", \"m_items\": [ { \"m_id\": 2, \"m_prefab\": \"Assassin_01\", \"m_attack\": 5, \"m_race\": \"Chaot\", \"m_abilities\": [ 1, -1 ] } ] }");
+            string resources = Engine.ResourcesPath;
+            Engine.ResourcesPath = folder;
+            try
+            {
+                DataLoader.Run(true);
+                UnitData unit = UnitData.Get(2);
+                Assert.Equal("Assassin_01", unit.Prefab);
+                Assert.Equal(5, unit.BaseAttack);
+                Assert.Equal(Veltelix.BattleLogic.UnitRace.Chaot, unit.Race);
+                Assert.Equal(1, unit.AutoAbility);
+                Assert.False(UnitData.Exist(1));
+            }
+            finally
+            {
+                Engine.ResourcesPath = resources;
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void NetConfigTakesItsServersFromTheLocalConfigAssetOverTheShippedOne()
         {
             string folder = Path.Combine(Path.GetTempPath(), "engine-tests-" + Guid.NewGuid().ToString("N"));
