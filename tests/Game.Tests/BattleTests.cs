@@ -143,6 +143,8 @@ namespace Game.Tests
         [Fact]
         public void PlaysBattleFromFirstRoundToVictoryOfTheStrongerSide()
         {
+            // The hit-chance rolls come from one seed, so the battle plays the same way each run.
+            BattleLogicConst.Random = new System.Random(7);
             Units(Unit(10, 10, 60), Unit(20, 2, 30));
             var battle = new AutoBattle(Hero(UnitSide.Agressor, 10, 10, 10), Hero(UnitSide.Defender, 20, 20, 20));
 
