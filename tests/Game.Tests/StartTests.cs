@@ -1,6 +1,3 @@
-// Pending: AuthServiceProxy, DataSyncProxy, RemoteWebService, GameCore and UserStats are held out of
-// the build today. Rename to StartTests.cs once they compile, with a reference from Game.Tests.csproj
-// to ../../stubs/GameServer/GameServer.csproj.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -17,6 +14,7 @@ public class StartTests : IDisposable
 {
     readonly GameServer.Server _server;
     readonly GameObject _web;
+    readonly NetConfig _config;
 
     public StartTests()
     {
@@ -28,7 +26,10 @@ public class StartTests : IDisposable
         // (the local net config asset) and the web service.
         typeof(GameCore).GetField("_session", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new Logic.LogicSession(null));
         typeof(GameCore).GetField("_configLoaded", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
-        NetConfig config = ScriptableObject.CreateInstance<NetConfig>();
+        // A config takes the place of one made before it only when it is named localNetConfig as it
+        // wakes; this one is named after, so the one an earlier test made is let go first.
+        typeof(NetConfig).GetField("s_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        NetConfig config = _config = ScriptableObject.CreateInstance<NetConfig>();
         config.name = "localNetConfig";
         typeof(NetConfig).GetField("m_work", BindingFlags.Instance | BindingFlags.NonPublic)
             .SetValue(config, new NetConfig.ServerConfig(_server.Address, new List<string>(), false));
@@ -40,6 +41,10 @@ public class StartTests : IDisposable
     public void Dispose()
     {
         UnityEngine.Object.DestroyImmediate(_web);
+        // The server address setting is let go, so that the next reader loads the config afresh.
+        UnityEngine.Object.DestroyImmediate(_config);
+        typeof(NetConfig).GetField("s_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        typeof(NetConfig).GetField("s_loaded", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
         _server.Stop();
     }
 
@@ -121,6 +126,9 @@ public class StartTests : IDisposable
         GameCore.Session.sessionData = session;
         Integrity.SessionHash.Key = session.Key;
 
+        DataLoader.Run(false);
+        ScriptableObject.CreateInstance<GameParamStorage>();
+        ScriptableObject.CreateInstance<GameMissionStorage>();
         UserStats stats = new UserStats();
         stats.PlayerName = "Tester";
         byte[] data = Spark.Serialize(stats);
