@@ -1,7 +1,7 @@
 // The host: it does the engine's part for the game's scripts, and no more. The engine's scene files
-// are not written out: each scene the game loads is named here by its root objects and the classes
-// of their scripts, as the scene files name them, and is built when the game loads it. The game's own
-// classes do the rest.
+// are not written out: each scene the game loads is built here, when the game loads it, from the
+// root objects and scripts that the game's code finds in it, with the fields its scene file sets.
+// Missing art is left blank. The game's own classes do the rest.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -9,31 +9,17 @@ using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
-using Object = UnityEngine.Object;
 
 public static class Program
 {
-    /// <summary>A root object of a scene: its name and its scripts, in order.</summary>
-    class SceneObject
-    {
-        public string name;
-        public string[] scripts;
-        /// <summary>Fills in the scripts' serialized fields, as the scene file holds them.</summary>
-        public Action<GameObject, Dictionary<string, Component>> wire;
-    }
-
-    /// <summary>The assemblies the scripts are in: the game's and the plug-ins'.</summary>
-    static readonly Assembly[] s_scripts = { Assembly.Load("Game"), Assembly.Load("Plugins") };
-
-    static readonly Dictionary<string, SceneObject[]> s_scenes = new Dictionary<string, SceneObject[]>
+    static readonly Dictionary<string, Action> s_scenes = new Dictionary<string, Action>
     {
         // The first scene: warm-up frames, then the "startup" scene.
-        { "kickstart", new[] { new SceneObject { name = "Kickstarter", scripts = new[] { "iPhoneKickstarter" } } } },
-        // GameCore with the BundleLoader it asks for, data sync and notifications, which it reaches through its object.
-        { "startup", new[] { new SceneObject { name = "GameCore", scripts = new[] { "BundleLoader", "DataSync", "NotificationsCore", "GameCore" } } } },
-        // The UI root: NGUI's root and the game's, its camera and the object the windows hang under.
-        { "UI", new[] { new SceneObject { name = "UIRoot", scripts = new[] { "UIRoot", "EoUIRoot" }, wire = WireUiRoot } } },
-        { "lobby", new[] { new SceneObject { name = "Lobby", scripts = new[] { "Lobby" } } } },
+        { "kickstart", () => Script<iPhoneKickstarter>(new GameObject("Kickstarter")) },
+        { "startup", StartupScene },
+        { EoUIRoot.UI_SCENE_NAME, UiScene },
+        { EoUIRoot.UI_SCENE_MERGED_NAME, WindowsScene },
+        { "lobby", LobbyScene },
     };
 
     public static int Main(string[] args)
@@ -46,6 +32,7 @@ public static class Program
         if (Environment.GetEnvironmentVariable("GAME_RESOURCES_PATH") == null)
             Engine.ResourcesPath = System.IO.Path.GetFullPath("data/Resources");
         PointServerAddress(address);
+        AddPrefabs();
         Console.WriteLine("Host: server " + address + ", resources " + Engine.ResourcesPath + ", at most " + frameLimit + " frames");
 
         LoadScene("kickstart");
@@ -75,92 +62,178 @@ public static class Program
     /// </summary>
     static void PointServerAddress(string address)
     {
-        Type netConfig = FindType("NetConfig");
-        if (netConfig == null)
-        {
-            Debug.LogError("Host: class NetConfig is not in the build");
-            return;
-        }
-        Type serverConfig = netConfig.GetNestedType("ServerConfig");
-        ScriptableObject config = (ScriptableObject)typeof(ScriptableObject).GetMethod("CreateInstance", Type.EmptyTypes)
-            .MakeGenericMethod(netConfig).Invoke(null, null);
+        NetConfig config = ScriptableObject.CreateInstance<NetConfig>();
         config.name = "localNetConfig";
         foreach (string field in new[] { "m_work", "m_stable", "m_prodLike", "m_prod" })
-            SetField(config, field, Activator.CreateInstance(serverConfig, address, new List<string>(), false));
+            SetField(config, field, new NetConfig.ServerConfig(address, new List<string>(), false));
         Engine.AddResource("config/localNetConfig", config);
+    }
+
+    /// <summary>The prefabs the game loads from its resources by path; kept across scene loads, as assets are.</summary>
+    static void AddPrefabs()
+    {
+        GameObject loadingScreen = Prefab("LoadingScreen");
+        Script<LoadingWindow>(loadingScreen);
+        Engine.AddResource(EoUIRoot.UI_LOADING_SCREEN_PATH, loadingScreen);
+    }
+
+    /// <summary>A prefab: an object outside the scene, so inactive, that Instantiate copies.</summary>
+    static GameObject Prefab(string name)
+    {
+        GameObject prefab = new GameObject(name);
+        prefab.SetActive(false);
+        UnityEngine.Object.DontDestroyOnLoad(prefab);
+        return prefab;
     }
 
     static void LoadScene(string scene)
     {
         Console.WriteLine("Host: loading scene " + scene);
-        SceneObject[] objects;
-        if (scene == "UI_merged")
-            objects = WindowsScene();
-        else if (!s_scenes.TryGetValue(scene, out objects))
-        {
-            Debug.LogError("Host: no scene " + scene);
-            return;
-        }
-        foreach (SceneObject o in objects)
-        {
-            // Made inactive, so that the scripts wake once their fields are filled, as when a scene is read.
-            GameObject go = new GameObject(o.name);
-            go.SetActive(false);
-            Dictionary<string, Component> scripts = new Dictionary<string, Component>();
-            foreach (string script in o.scripts)
-            {
-                Type type = FindType(script);
-                if (type == null)
-                    Debug.LogError("Host: scene " + scene + ": class " + script + " is not in the build");
-                else
-                    scripts[script] = go.AddComponent(type);
-            }
-            if (o.wire != null)
-                o.wire(go, scripts);
-            go.SetActive(true);
-        }
-    }
-
-    /// <summary>The merged windows scene: one root object for each window class of the game.</summary>
-    static SceneObject[] WindowsScene()
-    {
-        Type window = FindType("UIWindow");
-        List<SceneObject> objects = new List<SceneObject>();
-        if (window == null)
-            Debug.LogError("Host: scene UI_merged: class UIWindow is not in the build");
+        Action build;
+        if (s_scenes.TryGetValue(scene, out build))
+            build();
         else
-            foreach (Assembly a in s_scripts)
-                foreach (Type t in a.GetTypes())
-                    if (window.IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition)
-                        objects.Add(new SceneObject { name = t.Name, scripts = new[] { t.FullName } });
-        return objects.ToArray();
+            Debug.LogError("Host: no scene " + scene);
     }
 
-    static Type FindType(string name)
+    /// <summary>GameCore with the BundleLoader it asks for, and data sync and notifications, which it reaches through its object.</summary>
+    static void StartupScene()
     {
-        foreach (Assembly a in s_scripts)
+        GameObject core = Inactive("GameCore");
+        Script<BundleLoader>(core);
+        Script<DataSync>(core);
+        Script<NotificationsCore>(core);
+        Script<GameCore>(core);
+        core.SetActive(true);
+    }
+
+    /// <summary>
+    /// The UI root: NGUI's root and the game's, the UI camera under it and the object the windows hang
+    /// under. The windows and the game's references to them live on across the scenes the game loads
+    /// after it, so the root is kept across scene loads.
+    /// </summary>
+    static void UiScene()
+    {
+        GameObject root = Inactive("UIRoot");
+        root.layer = EoUIRoot.UI_LAYER;
+        UIRoot uiRoot = root.AddComponent<UIRoot>();
+        EoUIRoot eoUiRoot = root.AddComponent<EoUIRoot>();
+        GameObject camera = Child(root, "Camera");
+        camera.AddComponent<Camera>();
+        camera.AddComponent<UICamera>();
+        SetField(eoUiRoot, "_uiRoot", uiRoot);
+        SetField(eoUiRoot, "_windowRoot", Child(root, "Windows").transform);
+        Read(eoUiRoot, typeof(EoUIRoot), root, 0);
+        UnityEngine.Object.DontDestroyOnLoad(root);
+        root.SetActive(true);
+    }
+
+    /// <summary>The lobby: the script that starts it.</summary>
+    static void LobbyScene()
+    {
+        GameObject lobby = Inactive("Lobby");
+        Script<Lobby>(lobby);
+        lobby.SetActive(true);
+    }
+
+    /// <summary>The merged windows scene: a root object for each window class of the game.</summary>
+    static void WindowsScene()
+    {
+        foreach (Type t in typeof(UIWindow).Assembly.GetTypes())
+            if (typeof(UIWindow).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition)
+            {
+                GameObject window = Inactive(t.Name);
+                window.layer = EoUIRoot.UI_LAYER;
+                Read(window.AddComponent(t), t, window, 0);
+                window.SetActive(true);
+            }
+    }
+
+    /// <summary>A scene object made inactive, so that its scripts wake once their fields are set, as when a scene is read.</summary>
+    static GameObject Inactive(string name)
+    {
+        GameObject go = new GameObject(name);
+        go.SetActive(false);
+        return go;
+    }
+
+    /// <summary>Adds a game script to a scene object, with its serialized fields as a scene file sets them (Read).</summary>
+    static T Script<T>(GameObject go) where T : Component
+    {
+        T script = go.AddComponent<T>();
+        Read(script, typeof(T), go, 0);
+        return script;
+    }
+
+    /// <summary>How deep the blank objects that stand for a script's references go.</summary>
+    const int PlaceholderDepth = 3;
+
+    /// <summary>
+    /// Sets a game script's serialized fields (or a serializable class's) that its class leaves empty as the
+    /// engine reads them from a scene file: a string, list or array empty, a class made, and a reference to an
+    /// object of the scene a blank object under the script's own (art is not here), named as the field. The
+    /// fields the inspector hides are set by code, not in the scene, and are left as they are; so are references
+    /// to other windows.
+    /// </summary>
+    static void Read(object target, Type type, GameObject owner, int depth)
+    {
+        for (Type t = type; t != null && t.Assembly == typeof(GameCore).Assembly; t = t.BaseType)
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsDefined(typeof(HideInInspector), false)
+                    || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
+                    continue;
+                object value = f.GetValue(target);
+                if (value == null)
+                    f.SetValue(target, Placeholder(f.FieldType, f.Name, owner, depth));
+                else if (IsSerializableClass(f.FieldType) && depth < PlaceholderDepth)
+                    Read(value, f.FieldType, owner, depth + 1);
+            }
+    }
+
+    static object Placeholder(Type t, string name, GameObject owner, int depth)
+    {
+        if (t == typeof(string))
+            return "";
+        if (t.IsArray)
+            return Array.CreateInstance(t.GetElementType(), 0);
+        if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+            return Activator.CreateInstance(t);
+        if (depth >= PlaceholderDepth)
+            return null;
+        if (t == typeof(GameObject) || t == typeof(Transform))
         {
-            Type t = a.GetType(name);
-            if (t != null)
-                return t;
+            GameObject child = Child(owner, name);
+            return t == typeof(GameObject) ? (object)child : child.transform;
+        }
+        if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !typeof(UIWindow).IsAssignableFrom(t))
+        {
+            Component component = Child(owner, name).AddComponent(t);
+            Read(component, t, component.gameObject, depth + 1);
+            return component;
+        }
+        if (IsSerializableClass(t))
+        {
+            object made = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
+            Read(made, t, owner, depth + 1);
+            return made;
         }
         return null;
     }
 
-    static void WireUiRoot(GameObject root, Dictionary<string, Component> scripts)
+    static bool IsSerializableClass(Type t)
     {
-        GameObject camera = new GameObject("Camera");
-        camera.transform.parent = root.transform;
-        camera.AddComponent<Camera>();
-        GameObject windows = new GameObject("Windows");
-        windows.transform.parent = root.transform;
+        return t.IsClass && !typeof(UnityEngine.Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t) && !t.IsAbstract
+            && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(System.Collections.IEnumerable).IsAssignableFrom(t);
+    }
 
-        Component eo, uiRoot;
-        if (!scripts.TryGetValue("EoUIRoot", out eo))
-            return;
-        scripts.TryGetValue("UIRoot", out uiRoot);
-        SetField(eo, "_uiRoot", uiRoot);
-        SetField(eo, "_windowRoot", windows.transform);
+    static GameObject Child(GameObject parent, string name)
+    {
+        GameObject child = new GameObject(name);
+        child.layer = parent.layer;
+        child.transform.parent = parent.transform;
+        return child;
     }
 
     static void SetField(object target, string field, object value)

@@ -17,8 +17,11 @@ namespace GameServer
         /// <summary>The protocol version the server speaks; the client sends its own with each request.</summary>
         public string ServerVersion = "1";
 
-        /// <summary>The folder of the game data bundle the server hands out (the files that the client's data loaders read).</summary>
-        public string DataFolder = "data/GameData";
+        /// <summary>
+        /// The folder of the game data bundle the server hands out (the files that the client's data loaders read):
+        /// by default the game's built-in data, shipped with the code.
+        /// </summary>
+        public string DataFolder = "data/Resources";
 
         /// <summary>The version of that bundle; the client downloads it when it is newer than the one it has.</summary>
         public int DataBundleVersion = 2;

@@ -31,9 +31,17 @@ namespace UnityEngine
             Write(LogType.Error, message);
         }
 
+        /// <summary>The exception and the ones inside it (" ---> "), with the stack trace of the innermost.</summary>
         public static void LogException(Exception exception)
         {
-            Application.Emit(exception.GetType().FullName + ": " + exception.Message, exception.StackTrace ?? "", LogType.Exception);
+            string condition = exception.GetType().FullName + ": " + exception.Message;
+            string stackTrace = exception.StackTrace ?? "";
+            for (Exception inner = exception.InnerException; inner != null; inner = inner.InnerException)
+            {
+                condition += " ---> " + inner.GetType().FullName + ": " + inner.Message;
+                stackTrace = (inner.StackTrace ?? "") + Environment.NewLine + "   --- end of inner exception ---" + Environment.NewLine + stackTrace;
+            }
+            Application.Emit(condition, stackTrace, LogType.Exception);
         }
 
         /// <summary>Pauses the player in the editor (Engine.Paused); a player build goes on.</summary>
