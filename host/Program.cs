@@ -128,19 +128,26 @@ public static class Program
         root.SetActive(true);
     }
 
-    /// <summary>The lobby: the script that starts it.</summary>
+    /// <summary>The lobby: the script that starts it, with the prefabs of the creature and ability effect pools it makes.</summary>
     static void LobbyScene()
     {
         GameObject lobby = Inactive("Lobby");
-        Script<Lobby>(lobby);
+        GameObject charactersPool = Prefab("CharactersPool");
+        Script<CharacterPool>(charactersPool);
+        GameObject abilityEffectsPool = Prefab("AbilityEffectsPool");
+        Script<AbilityEffectsPool>(abilityEffectsPool);
+        Lobby script = lobby.AddComponent<Lobby>();
+        SetField(script, "_charactersPoolPrefab", charactersPool);
+        SetField(script, "_abilityEffectsPoolPrefab", abilityEffectsPool);
+        Read(script, typeof(Lobby), lobby, 0);
         lobby.SetActive(true);
     }
 
-    /// <summary>The merged windows scene: a root object for each window class of the game.</summary>
+    /// <summary>The merged windows scene: a root object for each window class of the game but the loading screen, which is a prefab.</summary>
     static void WindowsScene()
     {
         foreach (Type t in typeof(UIWindow).Assembly.GetTypes())
-            if (typeof(UIWindow).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition)
+            if (typeof(UIWindow).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition && t != typeof(LoadingWindow))
             {
                 GameObject window = Inactive(t.Name);
                 window.layer = EoUIRoot.UI_LAYER;

@@ -92,6 +92,8 @@ namespace Logic
 				socialPlugin.Auth();
 			}
 			
+			// The task waits for its coroutine now: the manager doesn't handle it again.
+			isExecuting = true;
 			GameCore.Instance.StartCoroutine( waitAndExecute() );
 			return false;
 		}
