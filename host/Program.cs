@@ -77,12 +77,11 @@ public static class Program
         Engine.AddResource(EoUIRoot.UI_LOADING_SCREEN_PATH, loadingScreen);
     }
 
-    /// <summary>A prefab: an object outside the scene, so inactive, that Instantiate copies.</summary>
+    /// <summary>A prefab: an object outside the scene that Instantiate copies into it.</summary>
     static GameObject Prefab(string name)
     {
         GameObject prefab = new GameObject(name);
-        prefab.SetActive(false);
-        UnityEngine.Object.DontDestroyOnLoad(prefab);
+        Engine.MakePrefab(prefab);
         return prefab;
     }
 
@@ -152,8 +151,45 @@ public static class Program
                 GameObject window = Inactive(t.Name);
                 window.layer = EoUIRoot.UI_LAYER;
                 Read(window.AddComponent(t), t, window, 0);
+                if (t == typeof(MissionMap))
+                    MissionMapLayouts(window);
                 window.SetActive(true);
             }
+    }
+
+    /// <summary>
+    /// The mission map's pages: a layout for each episode of the game data, whose content is the episode's map
+    /// prefab (UI/EpisodeMap/Layout_ID): its group folder first, one group, and a node for each of the
+    /// episode's missions.
+    /// </summary>
+    static void MissionMapLayouts(GameObject missionMap)
+    {
+        // The pages scroll in the map's scroll view, which centres the page it is moved to.
+        UIScrollView scrollView = (UIScrollView)typeof(MissionMap).GetField("_scrollView", BindingFlags.Instance | BindingFlags.NonPublic)
+            .GetValue(missionMap.GetComponent<MissionMap>());
+        scrollView.gameObject.AddComponent<UICenterOnChild2>();
+        foreach (GameEpisode episode in GameParamStorage.gameEpisodes)
+        {
+            string name = string.Format(MissionMapLayout.CONTENT_PREFAB, episode.Id);
+            Child(missionMap, name).AddComponent<MissionMapLayout>().episodeId = episode.Id;
+
+            GameObject map = Prefab(name);
+            GameObject folder = Child(map, "Groups");
+            folder.AddComponent<MissionMapGroupFolder>();
+            GameObject group = Child(folder, "Group");
+            MissionMapGroup mapGroup = group.AddComponent<MissionMapGroup>();
+            GameObject nodes = Child(group, "Nodes");
+            SetField(mapGroup, "_nodeParent", nodes.AddComponent<UIPanel>());
+            List<GameMission> missions = new List<GameMission> { episode.firstMission };
+            for (int i = 0; i < missions.Count; i++)
+            {
+                Child(nodes, "Node").AddComponent<MissionMapNode>().missionId = missions[i].Id;
+                foreach (GameMission next in missions[i].nextMissionsInEpisode)
+                    if (!missions.Contains(next))
+                        missions.Add(next);
+            }
+            Engine.AddResource(MissionMapLayout.CONTENT_PATH + name, map);
+        }
     }
 
     /// <summary>A scene object made inactive, so that its scripts wake once their fields are set, as when a scene is read.</summary>

@@ -86,6 +86,18 @@ namespace UnityEngine
             Screen.height = height;
         }
 
+        /// <summary>
+        /// Makes a root object an asset outside the scene, as a prefab is: the scripts on it and under it don't run,
+        /// scene loads leave it, and Instantiate makes a copy of it in the scene, active as the prefab is.
+        /// </summary>
+        public static void MakePrefab(GameObject go)
+        {
+            bool wasActive = go.activeInHierarchy;
+            go.m_prefab = true;
+            go.m_dontDestroyOnLoad = true;
+            OnHierarchyActiveChanged(go.transform, wasActive);
+        }
+
         /// <summary>Puts an asset where Resources.Load / LoadAll find it under the path ("ui/windows/main"), before the files of ResourcesPath.</summary>
         public static void AddResource(string path, Object asset)
         {

@@ -10,6 +10,8 @@ namespace UnityEngine
         internal readonly List<Component> m_components = new List<Component>();
         internal bool m_activeSelf = true;
         internal bool m_dontDestroyOnLoad;
+        /// <summary>An asset outside the scene (Engine.MakePrefab): it and the objects under it are not active in the scene.</summary>
+        internal bool m_prefab;
         string m_tag = "Untagged";
         readonly Transform m_transform;
 
@@ -57,7 +59,7 @@ namespace UnityEngine
             get
             {
                 for (Transform t = m_transform; t != null; t = t.m_parent)
-                    if (!t.gameObject.m_activeSelf)
+                    if (!t.gameObject.m_activeSelf || t.gameObject.m_prefab)
                         return false;
                 return true;
             }

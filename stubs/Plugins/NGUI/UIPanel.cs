@@ -399,7 +399,8 @@ public class UITextList : MonoBehaviour
 {
 }
 
-/// <summary>Scrolls the content of a panel: the content's transform moves and the panel's clipping follows it.</summary>
+/// <summary>Scrolls the content of a panel: the content's transform moves and the panel's clipping follows it. The panel is the one on its object.</summary>
+[RequireComponent(typeof(UIPanel))]
 public class UIScrollView : MonoBehaviour
 {
     public enum Movement
