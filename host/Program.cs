@@ -26,6 +26,9 @@ public static class Program
     {
         string address = "127.0.0.1:" + Setting("GAME_SERVER_PORT", 8082);
         int frameLimit = Setting("GAME_FRAME_LIMIT", 1800);
+        // The analytics service is the server stand-in's too.
+        if (Environment.GetEnvironmentVariable("GAME_ANALYTICS_URL") == null)
+            Environment.SetEnvironmentVariable("GAME_ANALYTICS_URL", "http://" + address + "/analytics/");
 
         Engine.SceneLoader = LoadScene;
         // The game's built-in resources are the data folder shipped beside the code.

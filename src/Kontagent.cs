@@ -28,8 +28,9 @@ public static class Kontagent {
     public static readonly AdditionalContentLog AdditionalContentLog = new AdditionalContentLog();
     public static readonly ViralityLogCategory ViralityLog = new ViralityLogCategory();
 
-    private const string BASE_API_STRING = "http://api.geo.kontagent.net/api/v1/";
-    private const string BASE_API_STRING_TEST = "http://test-server.kontagent.com/api/v1/";
+    // The setting GAME_ANALYTICS_URL, where it is set, points both at a stand-in on this machine.
+    private static readonly string BASE_API_STRING = Environment.GetEnvironmentVariable("GAME_ANALYTICS_URL") ?? "http://api.geo.kontagent.net/api/v1/";
+    private static readonly string BASE_API_STRING_TEST = Environment.GetEnvironmentVariable("GAME_ANALYTICS_URL") ?? "http://test-server.kontagent.com/api/v1/";
 
     private static string m_cachedPlatformRestApi;
     private static string m_cachedAllRestApi;

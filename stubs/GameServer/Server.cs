@@ -16,7 +16,8 @@ namespace GameServer
     /// then the client's session id, client id, protocol version and data bundle version. The answer
     /// is the Spark bytes of the result, its code in x-SRC, the server's version in x-SV and, for a
     /// call made in a session, the session hash of the body in x-DI. Under /cdn/ it is also the
-    /// bundle host: the game data bundle, and the images players uploaded.
+    /// bundle host: the game data bundle, and the images players uploaded; under /analytics/ it
+    /// keeps the analytics events the client sends.
     /// </summary>
     public class Server : IDisposable
     {
@@ -130,6 +131,8 @@ namespace GameServer
                 string path = context.Request.Url.AbsolutePath.Trim('/');
                 if (path.StartsWith("cdn/", StringComparison.OrdinalIgnoreCase))
                     AnswerCdn(context, path.Substring(4));
+                else if (path.StartsWith("analytics/", StringComparison.OrdinalIgnoreCase))
+                    KeepAnalytics(context, path.Substring(10));
                 else
                     AnswerCall(context, path);
             }
@@ -242,6 +245,22 @@ namespace GameServer
             string name = Guid.NewGuid().ToString("N") + ".png";
             _images[name] = image;
             return "http://" + Address + "/cdn/images/" + name;
+        }
+
+        /// <summary>The analytics events the client sent (API key/message type, then the query), in order.</summary>
+        public readonly List<string> AnalyticsEvents = new List<string>();
+
+        /// <summary>
+        /// The analytics service's stand-in, under /analytics/: it keeps each event the client sends
+        /// (KEY/TYPE/?query) and answers that it has it.
+        /// </summary>
+        void KeepAnalytics(HttpListenerContext context, string path)
+        {
+            string analyticsEvent = path + context.Request.Url.Query;
+            lock (_lock)
+                AnalyticsEvents.Add(analyticsEvent);
+            context.Response.StatusCode = 200;
+            Log("analytics/" + path);
         }
 
         /// <summary>

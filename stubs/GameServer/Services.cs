@@ -19,6 +19,8 @@ namespace GameServer
 
         // PlayerWebEventData's members.
         const ushort EventInboxId = 1, EventSender = 2, EventReceiver = 3;
+        // UserStats' member MaxUnlockedMainMissionId.
+        const ushort UserStatsMaxUnlockedMainMission = 49;
 
         readonly Server _server;
         /// <summary>The last challenge given to each client, until it answers it.</summary>
@@ -113,6 +115,33 @@ namespace GameServer
             server.Add("SocialService/AddInvitedFriends", s.AddInvitedFriends);
             server.Add("SocialService/getUserInvites", s.GetUserInvites);
             server.Add("SocialService/uploadImage", c => Reply.Ok(server.KeepImage(c.Arg<byte[]>())));
+            server.Add("SocialService/GetSocialData", s.GetSocialData);
+            server.Add("SocialService/getFriendLists", s.GetFriendLists);
+
+            s.LoadContent(server.Settings.ContentFolder);
+        }
+
+        /// <summary>The content the server hands out that a file of the content folder can hold, and its class.</summary>
+        static readonly Dictionary<string, Type> s_contentTypes = new Dictionary<string, Type>
+        {
+            { "RemoteDataService/GetRemoteData", typeof(RemoteData) },
+            { "GameCoefficientsService/GetGameCoefficients", typeof(GameCoefficients) },
+        };
+
+        /// <summary>
+        /// The content of the folder (SERVICE.METHOD.json, the object as JSON) that the server doesn't
+        /// hold yet, under the revision the object has.
+        /// </summary>
+        void LoadContent(string folder)
+        {
+            foreach (KeyValuePair<string, Type> content in s_contentTypes)
+            {
+                string file = Path.Combine(folder ?? string.Empty, content.Key.Replace('/', '.') + ".json");
+                if (State.Documents.ContainsKey(content.Key) || !File.Exists(file))
+                    continue;
+                IVersioned value = (IVersioned)Newtonsoft.Json.JsonConvert.DeserializeObject(File.ReadAllText(file), content.Value);
+                _server.SetDocument(content.Key, value.Revision, Spark.Serialize<object>(value));
+            }
         }
 
         #region Auth
@@ -464,6 +493,48 @@ namespace GameServer
                 if (!c.Player.InvitedSocialIds.Contains(socialId))
                     c.Player.InvitedSocialIds.Add(socialId);
             return Reply.Ok();
+        }
+
+        /// <summary>The player's accounts on the social networks, under the name the player registered.</summary>
+        Reply GetSocialData(Call c)
+        {
+            SocialAggregator data = new SocialAggregator();
+            string id;
+            if (c.Player.Social.TryGetValue(Facebook, out id))
+                data.fb = new FacebookData { id = id, name = c.Player.Name };
+            if (c.Player.Social.TryGetValue("gc", out id))
+                data.gc = new GameCenterData { id = id, name = c.Player.Name };
+            if (c.Player.Social.TryGetValue("gpgs", out id))
+                data.gpgs = new GameServicesData { id = id, name = c.Player.Name };
+            return Reply.Ok(data);
+        }
+
+        /// <summary>
+        /// The player's friends, with the furthest main mission each has unlocked (from the stats they
+        /// synced), and the friend requests the player sent that wait for an answer.
+        /// </summary>
+        Reply GetFriendLists(Call c)
+        {
+            FriendInfoLists lists = new FriendInfoLists();
+            foreach (uint friendId in c.Player.Friends)
+            {
+                Player friend = State.Find(friendId);
+                if (friend == null)
+                    continue;
+                byte[] stats;
+                friend.Sync.TryGetValue("UserStats", out stats);
+                lists.friendList.Add(new FriendInfo
+                {
+                    friend_Id = friend.ClientId,
+                    name = friend.Name,
+                    avatar = friend.Avatar,
+                    MaxUnlockedMissionId = stats == null ? 0 : (int)SyncBlob.GetUInt(stats, UserStatsMaxUnlockedMainMission),
+                });
+            }
+            foreach (Player other in State.Players)
+                if (other.FriendRequests.Contains(c.Player.ClientId))
+                    lists.PendingRequests.Add(new PendingRequestInfo { id = other.ClientId, name = other.Name });
+            return Reply.Ok(lists);
         }
 
         /// <summary>How many of the friends the player invited on Facebook have come to play.</summary>

@@ -6,8 +6,8 @@ namespace GameServer
 {
     /// <summary>
     /// What the server stand-in is told at start. FromEnvironment reads GAME_SERVER_PORT,
-    /// GAME_SERVER_VERSION, GAME_SERVER_DATA, GAME_DATA_BUNDLE_VERSION, GAME_SERVER_STATE and
-    /// GAME_CHAT_ADDRESS.
+    /// GAME_SERVER_VERSION, GAME_SERVER_DATA, GAME_DATA_BUNDLE_VERSION, GAME_SERVER_CONTENT,
+    /// GAME_SERVER_STATE and GAME_CHAT_ADDRESS.
     /// </summary>
     public class Settings
     {
@@ -26,6 +26,9 @@ namespace GameServer
         /// <summary>The version of that bundle; the client downloads it when it is newer than the one it has.</summary>
         public int DataBundleVersion = 2;
 
+        /// <summary>The folder of the content the server starts with (remote data, game coefficients), one JSON file each.</summary>
+        public string ContentFolder = "data/Server";
+
         /// <summary>The file the players are kept in between runs; null keeps them in memory only.</summary>
         public string StateFile;
 
@@ -39,6 +42,7 @@ namespace GameServer
             s.ServerVersion = Text("GAME_SERVER_VERSION", s.ServerVersion);
             s.DataFolder = Text("GAME_SERVER_DATA", s.DataFolder);
             s.DataBundleVersion = Int("GAME_DATA_BUNDLE_VERSION", s.DataBundleVersion);
+            s.ContentFolder = Text("GAME_SERVER_CONTENT", s.ContentFolder);
             s.StateFile = Text("GAME_SERVER_STATE", Path.Combine(Path.GetTempPath(), "GameServer", "state.bin"));
             s.ChatAddress = Text("GAME_CHAT_ADDRESS", s.ChatAddress);
             return s;
