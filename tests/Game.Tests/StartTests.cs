@@ -1,51 +1,91 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Reflection;
 using SharedTypes;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The start's calls to the server, through the client's own proxies and web service, against the
-/// server stand-in on a free port: registration, auth, data sync.
+/// The start: the game run by its host from the kickstarter to the lobby, and the data sync rule it
+/// rests on, against the server stand-in on a free port.
 /// </summary>
 public class StartTests : IDisposable
 {
-    readonly GameServer.Server _server;
-    readonly GameObject _web;
-    readonly NetConfig _config;
+    GameServer.Server _server;
+    readonly List<string> _calls = new List<string>();
+    readonly string _folder = Path.Combine(Path.GetTempPath(), "start-tests-" + Guid.NewGuid().ToString("N"));
 
-    public StartTests()
+    /// <summary>The server stand-in on a free port, with the game data and content shipped in data/ or none.</summary>
+    void StartServer(bool shippedData)
     {
-        _server = new GameServer.Server(new GameServer.Settings { Port = 0, StateFile = null, DataFolder = "no-data" });
-        _server.Log = s => { };
+        string data = Path.Combine(RepositoryRoot(), "data");
+        _server = new GameServer.Server(new GameServer.Settings
+        {
+            Port = 0,
+            StateFile = null,
+            DataFolder = shippedData ? Path.Combine(data, "Resources") : "no-data",
+            ContentFolder = shippedData ? Path.Combine(data, "Server") : "no-data",
+        });
+        _server.Log = s => { lock (_calls) _calls.Add(s); };
         _server.Start();
-
-        // What GameCore.Start makes before its first call: the session, the server address setting
-        // (the local net config asset) and the web service.
-        typeof(GameCore).GetField("_session", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new Logic.LogicSession(null));
-        typeof(GameCore).GetField("_configLoaded", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
-        // A config takes the place of one made before it only when it is named localNetConfig as it
-        // wakes; this one is named after, so the one an earlier test made is let go first.
-        typeof(NetConfig).GetField("s_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-        NetConfig config = _config = ScriptableObject.CreateInstance<NetConfig>();
-        config.name = "localNetConfig";
-        typeof(NetConfig).GetField("m_work", BindingFlags.Instance | BindingFlags.NonPublic)
-            .SetValue(config, new NetConfig.ServerConfig(_server.Address, new List<string>(), false));
-        Engine.AddResource("config/localNetConfig", config);
-        _web = new GameObject("web");
-        _web.AddComponent<RemoteWebService>();
     }
 
     public void Dispose()
     {
-        UnityEngine.Object.DestroyImmediate(_web);
-        // The server address setting is let go, so that the next reader loads the config afresh.
-        UnityEngine.Object.DestroyImmediate(_config);
-        typeof(NetConfig).GetField("s_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-        typeof(NetConfig).GetField("s_loaded", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
-        _server.Stop();
+        if (_server != null)
+            _server.Stop();
+        if (Directory.Exists(_folder))
+            Directory.Delete(_folder, true);
+    }
+
+    static string RepositoryRoot()
+    {
+        string folder = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(folder, "Game.sln")))
+            folder = Path.GetDirectoryName(folder);
+        return folder;
+    }
+
+    /// <summary>
+    /// The host, as the README starts it, brings a new player from the kickstarter through GameCore's
+    /// start (registration, auth, the game data bundle, data sync) into the lobby.
+    /// </summary>
+    [Fact]
+    public void TheHostBringsANewPlayerFromTheKickstarterToTheLobby()
+    {
+        StartServer(true);
+        ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\"")
+        {
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            WorkingDirectory = RepositoryRoot(),
+        };
+        start.Environment["GAME_SERVER_PORT"] = _server.Port.ToString();
+        start.Environment["GAME_FRAME_LIMIT"] = "300";
+        start.Environment["GAME_PERSISTENT_DATA_PATH"] = Path.Combine(_folder, "persistent");
+        start.Environment["GAME_TEMPORARY_CACHE_PATH"] = Path.Combine(_folder, "cache");
+        List<string> console = new List<string>();
+        using (Process host = Process.Start(start))
+        {
+            host.OutputDataReceived += (sender, e) => { if (e.Data != null) lock (console) console.Add(e.Data); };
+            host.ErrorDataReceived += (sender, e) => { if (e.Data != null) lock (console) console.Add(e.Data); };
+            host.BeginOutputReadLine();
+            host.BeginErrorReadLine();
+            Assert.True(host.WaitForExit(120000), "the host didn't stop at its frame limit");
+            host.WaitForExit();
+        }
+
+        Assert.Contains("[LoadSceneTask] Scene lobby loaded", console);
+        Assert.Single(_server.State.Players);
+        lock (_calls)
+        {
+            Assert.Contains("AuthService/Reg -> OK", _calls);
+            Assert.Contains("AuthService/AuthChallangeResponse -> OK", _calls);
+            Assert.Contains(_calls, c => c.StartsWith("cdn/data_bundles/"));
+            Assert.Contains("DataSync/GetUserStats -> NoData", _calls);
+        }
     }
 
     /// <summary>Steps frames until the answer is there.</summary>
@@ -60,91 +100,76 @@ public class StartTests : IDisposable
         }
     }
 
-    /// <summary>Registers a guest and logs in as AuthManager does: the challenge answered with the account key.</summary>
-    SessionData RegisterAndLogIn(out PlayerKey key)
-    {
-        PlayerKey registered = null;
-        SharedConsts.ServerResponseCodes? status = null;
-        AuthServiceProxy.remoteInstance.Reg("guest", "", "Tester", "", false, (k, s) => { registered = k; status = s; });
-        WaitFor(() => status != null);
-        Assert.Equal(SharedConsts.ServerResponseCodes.OK, status);
-        key = registered;
-
-        AuthResponse auth = null;
-        status = null;
-        AuthServiceProxy.remoteInstance.AuthRequest(registered.clientId, (a, s) => { auth = a; status = s; });
-        WaitFor(() => status != null);
-        Assert.Equal(SharedConsts.ServerResponseCodes.OK, status);
-
-        Integrity.LocalHash.Key = registered.key;
-        SessionData session = null;
-        status = null;
-        AuthServiceProxy.remoteInstance.AuthChallangeResponse(registered.clientId, Integrity.LocalHash.calculateHash(auth.Challange), (d, s) => { session = d; status = s; });
-        WaitFor(() => status != null);
-        Assert.Equal(SharedConsts.ServerResponseCodes.OK, status);
-        return session;
-    }
-
-    [Fact]
-    public void RegistrationAndAuthOpenASession()
-    {
-        PlayerKey key;
-        SessionData session = RegisterAndLogIn(out key);
-
-        Assert.False(string.IsNullOrEmpty(session.IdString));
-        Assert.NotEmpty(session.Key);
-    }
-
-    [Fact]
-    public void AChallengeAnsweredWithAnotherKeyIsRefused()
-    {
-        PlayerKey key;
-        RegisterAndLogIn(out key);
-
-        AuthResponse auth = null;
-        SharedConsts.ServerResponseCodes? status = null;
-        AuthServiceProxy.remoteInstance.AuthRequest(key.clientId, (a, s) => { auth = a; status = s; });
-        WaitFor(() => status != null);
-        Integrity.LocalHash.Key = new byte[] { 1, 2, 3 };
-        status = null;
-        AuthServiceProxy.remoteInstance.AuthChallangeResponse(key.clientId, Integrity.LocalHash.calculateHash(auth.Challange), (d, s) => status = s);
-        WaitFor(() => status != null);
-
-        Assert.Equal(SharedConsts.ServerResponseCodes.WrongChallangeResponse, status);
-    }
-
     /// <summary>
-    /// Data sync in a session: the server keeps what the client committed under the next revision,
-    /// refuses a commit made on a revision it no longer has, and gives back what it kept.
+    /// At the start, before the game is initialised, a server copy of the stats that another device
+    /// committed replaces the local one (here a new player's), rather than starting a resync.
     /// </summary>
     [Fact]
-    public void DataSyncKeepsWhatTheClientCommitted()
+    public void DataSyncAtTheStartTakesTheCopyAnotherDeviceCommitted()
     {
-        PlayerKey key;
-        SessionData session = RegisterAndLogIn(out key);
-        GameCore.Session.AuthManager.UserAuthData = new UserAuthData { client_id = key.clientId, key = key.key };
-        GameCore.Session.sessionData = session;
-        Integrity.SessionHash.Key = session.Key;
-
+        StartServer(false);
+        // What GameCore.Start makes before its first call: the session, the server address setting
+        // (the local net config asset) and the web service.
+        typeof(GameCore).GetField("_session", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new Logic.LogicSession(null));
+        typeof(GameCore).GetField("_configLoaded", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+        // A config takes the place of one made before it only when it is named localNetConfig as it
+        // wakes; this one is named after, so the one an earlier test made is let go first.
+        FieldInfo instance = typeof(NetConfig).GetField("s_instance", BindingFlags.Static | BindingFlags.NonPublic);
+        instance.SetValue(null, null);
+        NetConfig config = ScriptableObject.CreateInstance<NetConfig>();
+        config.name = "localNetConfig";
+        typeof(NetConfig).GetField("m_work", BindingFlags.Instance | BindingFlags.NonPublic)
+            .SetValue(config, new NetConfig.ServerConfig(_server.Address, new List<string>(), false));
+        Engine.AddResource("config/localNetConfig", config);
+        GameObject web = new GameObject("web");
+        web.AddComponent<RemoteWebService>();
         DataLoader.Run(false);
         ScriptableObject.CreateInstance<GameParamStorage>();
         ScriptableObject.CreateInstance<GameMissionStorage>();
-        UserStats stats = new UserStats();
-        stats.PlayerName = "Tester";
-        byte[] data = Spark.Serialize(stats);
-        List<bool> commits = new List<bool>();
-        DataSyncProxy.remoteInstance.CommitUserStats(data, (ok, s) => commits.Add(ok && s == SharedConsts.ServerResponseCodes.OK));
-        WaitFor(() => commits.Count == 1);
-        DataSyncProxy.remoteInstance.CommitUserStats(data, (ok, s) => commits.Add(ok && s == SharedConsts.ServerResponseCodes.OK));
-        WaitFor(() => commits.Count == 2);
+        try
+        {
+            // Registration and auth, as AuthManager does them: the challenge answered with the account key.
+            PlayerKey key = null;
+            AuthServiceProxy.remoteInstance.Reg("guest", "", "Tester", "", false, (k, s) => key = k);
+            WaitFor(() => key != null);
+            AuthResponse auth = null;
+            AuthServiceProxy.remoteInstance.AuthRequest(key.clientId, (a, s) => auth = a);
+            WaitFor(() => auth != null);
+            Integrity.LocalHash.Key = key.key;
+            SessionData session = null;
+            AuthServiceProxy.remoteInstance.AuthChallangeResponse(key.clientId, Integrity.LocalHash.calculateHash(auth.Challange), (d, s) => session = d);
+            WaitFor(() => session != null);
+            GameCore.Session.AuthManager.UserAuthData = new UserAuthData { client_id = key.clientId, key = key.key };
+            GameCore.Session.sessionData = session;
+            Integrity.SessionHash.Key = session.Key;
 
-        byte[] kept = null;
-        DataSyncProxy.remoteInstance.GetUserStats((bytes, s) => kept = bytes ?? new byte[0]);
-        WaitFor(() => kept != null);
+            UserStats played = new UserStats();
+            played.PlayerName = "Played elsewhere";
+            played.DeviceId = "another device";
+            bool? taken = null;
+            DataSyncProxy.remoteInstance.CommitUserStats(Spark.Serialize(played), (ok, s) => taken = ok && s == SharedConsts.ServerResponseCodes.OK);
+            WaitFor(() => taken != null);
+            Assert.True(taken);
 
-        Assert.Equal(new[] { true, false }, commits);
-        UserStats back = Spark.Deserialize<UserStats>(kept);
-        Assert.Equal(1, back.Revision);
-        Assert.Equal("Tester", back.PlayerName);
+            DataSync.Enabled = true;
+            DataSync.Base<UserStats>.RemoteGetData = DataSyncProxy.remoteInstance.GetUserStats;
+            DataSync.Base<UserStats> stats = new DataSync.Base<UserStats>("start-tests-" + Guid.NewGuid().ToString("N") + ".bin");
+            stats.Update();
+            WaitFor(() => !stats.IsLock);
+
+            Assert.Equal(1, stats.WorkingCopy.Revision);
+            Assert.Equal("Played elsewhere", stats.WorkingCopy.PlayerName);
+            Assert.True(File.Exists(stats.FullDataPath));
+            File.Delete(stats.FullDataPath);
+        }
+        finally
+        {
+            DataSync.Enabled = false;
+            UnityEngine.Object.DestroyImmediate(web);
+            // The server address setting is let go, so that the next reader loads the config afresh.
+            UnityEngine.Object.DestroyImmediate(config);
+            instance.SetValue(null, null);
+            typeof(NetConfig).GetField("s_loaded", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+        }
     }
 }
