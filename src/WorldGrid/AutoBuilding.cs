@@ -378,7 +378,8 @@ namespace WorldGrid
         /// <summary>
         /// If no zone can be completed, one random block is placed at an open edge and the search
         /// runs again with one block fewer. If it still fails, that block is removed, so a failed
-        /// call leaves the board as it was. On success the extra block is added to the result.
+        /// call leaves the board as it was. On success the extra block comes first in the result,
+        /// since the others were built beside it and are placed in the result's order.
         /// </summary>
         public Result Next(AutoBuildType type, int blocks, int size, bool exactSize)
         {
@@ -396,7 +397,7 @@ namespace WorldGrid
                     }
                     else
                     {
-                        result.blocks.Add(randomBlockRes.Value, m_zoneManager.GetBlockAt(randomBlockRes.Value.X, randomBlockRes.Value.Y));
+                        result = new Result(new[] { new KeyValuePair<GridItemPos, WorldBlock>(randomBlockRes.Value, m_zoneManager.GetBlockAt(randomBlockRes.Value.X, randomBlockRes.Value.Y)) }.Concat(result.blocks).ToDictionary(p => p.Key, p => p.Value));
                     }
                 }
             }

@@ -11,10 +11,10 @@ namespace WorldGridLogic
 	/// <summary>
 	/// Makes the blocks the player is given. Each block is drawn for one free cell beside the
 	/// island, so that it fits somewhere: the quarters that cell's neighbours ask for are kept,
-	/// the others get a terrain of the setting, and the block is turned at random.
-	/// No block generation parameter is set yet, so the draw is the plainest one the callers
-	/// fit: a cell that would complete zones is drawn once more for each such zone, and the
-	/// free quarters lean to the terrains placed least so far.
+	/// on a cell with a pattern hint the quarters the hint names too (a block there has to match
+	/// it, as a joker does), the others get a terrain of the setting, and the block is turned at
+	/// random. How much a cell that would complete zones and the terrains placed least so far
+	/// are favoured, the block generation parameters (GameParamStorage.mgBlockGenParam) say.
 	/// </summary>
 	public class WorldBlockGenerator
 	{
@@ -59,7 +59,8 @@ namespace WorldGridLogic
 			foreach (GridItemPos pos in positions.Keys)
 			{
 				WorldBlock wanted = getBlockAt(pos.X, pos.Y);
-				if (wanted != null && wanted.Parts.All(p => p.ZoneId != WorldBlockPart.CONFLICT_ID))
+				if (wanted != null && wanted.Parts.All(p => p.ZoneId != WorldBlockPart.CONFLICT_ID) &&
+					MetagameLocation.WorldGrid.PatternManager.FillInFromPattern(pos.X, pos.Y, wanted))
 				{
 					candidates.Add(new KeyValuePair<GridItemPos, WorldBlock>(pos, wanted));
 				}
@@ -84,7 +85,7 @@ namespace WorldGridLogic
 					List<ZoneInfoShort> zones;
 					if (oneStepPos != null && oneStepPos.TryGetValue(candidate.Key, out zones))
 					{
-						foreach (ZoneInfoShort zone in zones)
+						for (int i = 0; i < zones.Count * GameParamStorage.mgBlockGenParam.closingZoneWeight; i++)
 						{
 							weighted.Add(candidate);
 						}
@@ -158,7 +159,8 @@ namespace WorldGridLogic
 		}
 
 		/// <summary>
-		/// Each terrain weighs one more than the count it lags behind the most placed one.
+		/// Each terrain weighs one, plus the balance weight for each quarter it lags behind the
+		/// most placed one.
 		/// </summary>
 		private TerrainType DrawTerrain(List<TerrainType> terrains)
 		{
@@ -166,7 +168,7 @@ namespace WorldGridLogic
 			var weighted = new List<TerrainType>();
 			foreach (TerrainType terrain in terrains)
 			{
-				for (int i = 0; i <= mostUsed - UsedCount(terrain); i++)
+				for (int i = 0; i <= (mostUsed - UsedCount(terrain)) * GameParamStorage.mgBlockGenParam.terrainBalanceWeight; i++)
 				{
 					weighted.Add(terrain);
 				}

@@ -1,20 +1,93 @@
-using System.Collections;
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using Ether.Events;
 using SharedTypes;
+using UnityEngine;
+using WorldGrid;
 using WorldGridLogic;
 using WorldGridSharedTypes;
 using Xunit;
 
 namespace Game.Tests
 {
-    public class WorldTests
+    /// <summary>
+    /// The metagame island as the program joins it: EtherWorldCore's start hands the saved items
+    /// to MetagameLocation.Load and Init, which build the WorldGridCore; blocks are then placed on
+    /// it as MetagameLocation places the player's block (WorldGridCore.Add with cause Player) and
+    /// the blocks the game builds itself (MetagameLocation.AddWorldBlock). The game data is a
+    /// mission of the VITAL setting (forest, lake, glade) in asset files, loaded by the game's own
+    /// loaders.
+    /// </summary>
+    public class WorldTests : IDisposable
     {
         private const TerrainType F = TerrainType.FOREST;
         private const TerrainType L = TerrainType.LAKE;
         private const TerrainType G = TerrainType.GLADE;
+        private const TerrainType N = TerrainType.NONE;
 
-        private static WorldBlock Block(TerrainType p00, TerrainType p01, TerrainType p10, TerrainType p11)
+        private readonly string m_folder = Path.Combine(Path.GetTempPath(), "world-tests-" + Guid.NewGuid().ToString("N"));
+        private readonly string m_resources = Engine.ResourcesPath;
+        private readonly List<GameObject> m_objects = new List<GameObject>();
+        private readonly List<ZoneCompleteEventData> m_completed = new List<ZoneCompleteEventData>();
+        private readonly List<PatternBlockMatched> m_matched = new List<PatternBlockMatched>();
+
+        public WorldTests()
+        {
+            Directory.CreateDirectory(Path.Combine(m_folder, "Serialized"));
+            Directory.CreateDirectory(Path.Combine(m_folder, "bundled_resources", "packs"));
+            Asset("Serialized/_assets_paths.txt", "GameMissionStorage\nGameEpisodeStorage\nQuestStorage\nGameParamStorage\n");
+            Asset("Serialized/GameMissionStorage.asset",
+                "{ \"script\": \"GameMissionStorage\", \"m_items\": [ { \"_internalId\": 1, \"_episodeId\": 1, \"_setting\": \"VITAL\", \"_maxSize\": 40, \"_blockCost\": 1, \"_blockRepickCost\": 2 } ] }");
+            Asset("Serialized/GameEpisodeStorage.asset", "{ \"script\": \"GameEpisodeStorage\", \"m_items\": [ { \"_internalId\": 1 } ] }");
+            Asset("Serialized/QuestStorage.asset", "{ \"script\": \"QuestStorage\" }");
+            Asset("Serialized/GameParamStorage.asset", "{ \"script\": \"GameParamStorage\" }");
+            Asset("bundled_resources/packs/mg_vital_pack.asset",
+                "{ \"script\": \"MetagameData\", \"_terrains\": [ { \"terrain\": \"FOREST\" }, { \"terrain\": \"LAKE\" }, { \"terrain\": \"GLADE\" } ], " +
+                "\"_defenderPortalPrefab\": { \"prefabs\": [ \"world/portal\" ] } }");
+            var portal = new GameObject("Portal");
+            m_objects.Add(portal);
+            Engine.AddResource("world/portal", portal);
+            Engine.ResourcesPath = m_folder;
+            DataLoader.Run(true);
+            Data.MetagameData.clearDataReference();
+            Data.MetagameData.loadMgData(SettingType.VITAL);
+
+            typeof(GameCore).GetField("_session", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new Logic.LogicSession(null));
+            GameCore.Session.globalEventSystem.addListener<ZoneCompleteEventData>(m_completed.Add);
+            GameCore.Session.globalEventSystem.addListener<PatternBlockMatched>(m_matched.Add);
+            var stats = new DataSync.Base<UserStats>("stats.bin");
+            typeof(DataSync.Base<UserStats>).GetField("m_workingCopy", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(stats, new UserStats());
+            typeof(DataSync).GetProperty("UserStats").SetValue(null, stats);
+            UserData.Stats.CurrentMissionId = 1;
+
+            // The scene's world core (whose Start this test does in its stead) and weather.
+            var world = new GameObject("world");
+            world.AddComponent<EtherWorldCore>().enabled = false;
+            world.AddComponent<Weather>();
+            m_objects.Add(world);
+        }
+
+        public void Dispose()
+        {
+            MetagameLocation.Shutdown();
+            WorldBlockWaveController.instance.onWorldGridShutDown();
+            foreach (GameObject go in m_objects)
+            {
+                UnityEngine.Object.DestroyImmediate(go);
+            }
+            Engine.ResourcesPath = m_resources;
+            Directory.Delete(m_folder, true);
+        }
+
+        private void Asset(string path, string text)
+        {
+            File.WriteAllText(Path.Combine(m_folder, path), text);
+        }
+
+        private static WorldBlock B(TerrainType p00, TerrainType p01, TerrainType p10, TerrainType p11)
         {
             return new WorldBlock(p00, p01, p10, p11);
         }
@@ -24,307 +97,385 @@ namespace Game.Tests
             return new GridItemPos(x, y);
         }
 
-        private class Events
+        private static KeyValuePair<GridItemPos, IGridItem> At(int x, int y, IGridItem item)
         {
-            public readonly List<EventBase> completed = new List<EventBase>();
-            public readonly List<EventBase> materials = new List<EventBase>();
-            public readonly List<EventBase> reopened = new List<EventBase>();
+            return new KeyValuePair<GridItemPos, IGridItem>(P(x, y), item);
+        }
 
-            public Events(GridZoneManager zones)
+        /// <summary>
+        /// The location's start: the saved location holds the items, UserData hands them
+        /// (pattern hints first, then world blocks) to MetagameLocation, then the wave controller
+        /// starts.
+        /// </summary>
+        private static WorldGridCore Load(params KeyValuePair<GridItemPos, IGridItem>[] items)
+        {
+            MetagameLocation.Shutdown();
+            var location = new UserData.LocationData();
+            typeof(UserData).GetField("m_locationData", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, location);
+            foreach (var pair in items)
             {
-                zones.EventSystem.SetListener(GameEventType.ZONE_COMPLETE, completed.Add);
-                zones.EventSystem.SetListener(GameEventType.ZONE_UPDATE_MATERIAL, materials.Add);
-                zones.EventSystem.SetListener(GameEventType.ZONE_CHANGED_TERRAIN, reopened.Add);
+                var hint = pair.Value as PatternBlock;
+                var block = pair.Value as WorldBlock;
+                var portal = pair.Value as PvpPortal;
+                if (portal != null)
+                {
+                    location.Portals.Add(new UserData.PortalInfo(pair.Key.X, pair.Key.Y, portal.Army));
+                }
+                else if (hint != null)
+                {
+                    location.PatternBlockList.Add(new UserData.PatternBlockInfo(hint.PatternId, pair.Key.X, pair.Key.Y,
+                        hint.p00.Terrain, hint.p01.Terrain, hint.p10.Terrain, hint.p11.Terrain));
+                }
+                else
+                {
+                    location.BlocksList.Add(new UserData.WorldBlockInfo(pair.Key.X, pair.Key.Y,
+                        block.p00.Terrain, block.p01.Terrain, block.p10.Terrain, block.p11.Terrain));
+                }
             }
+
+            MetagameLocation.Load(SettingType.VITAL, items.ToList(), new List<IGridItem>());
+            MetagameLocation.Init();
+            WorldBlockWaveController.instance.onWorldGridInit();
+            return MetagameLocation.WorldGrid;
         }
 
-        // A forest corner shared by four blocks: the forest zone is closed by the fourth block.
-        private static KeyValuePair<GridItemPos, WorldBlock>[] ForestCorner()
+        /// <summary>
+        /// The player's block put down at a cell, as MetagameLocation places it, and the frame
+        /// after, in which the world core updates the location.
+        /// </summary>
+        private static bool Place(WorldGridCore grid, int x, int y, WorldBlock block)
         {
-            return new[]
-            {
-                new KeyValuePair<GridItemPos, WorldBlock>(P(0, 0), Block(F, L, L, L)),
-                new KeyValuePair<GridItemPos, WorldBlock>(P(-1, 0), Block(L, F, L, L)),
-                new KeyValuePair<GridItemPos, WorldBlock>(P(0, 1), Block(L, L, F, L)),
-                new KeyValuePair<GridItemPos, WorldBlock>(P(-1, 1), Block(L, L, L, F)),
-            };
+            bool placed = grid.Add(x, y, block, AddGridItemCause.Player);
+            Engine.Step();
+            MetagameLocation.Update();
+            return placed;
         }
 
-        // Places blocks as the grid core does: the zone manager must accept each one.
-        private static void Place(GridManager grid, GridZoneManager zones, GridItemPos pos, WorldBlock block)
+        private void DispatchEvents()
         {
-            Assert.True(zones.CanAddToPos(pos.X, pos.Y, block), "refused at " + pos);
-            Assert.True(grid.Add(pos.X, pos.Y, block));
-            zones.Add(pos.X, pos.Y, block, AddGridItemCause.Player);
+            GameCore.Session.globalEventSystem.update();
         }
 
-        [Fact]
-        public void PlacingBlocks_GrowsAvailablePositionsAroundThem_AndCompletesTheZoneTheyClose()
+        private static IEnumerable<GridItemPos> Sorted(IEnumerable<GridItemPos> positions)
         {
-            var grid = new GridManager();
-            var zones = new GridZoneManager();
-            var events = new Events(zones);
-            var corner = ForestCorner();
+            return positions.OrderBy(p => p.X).ThenBy(p => p.Y);
+        }
 
-            Place(grid, zones, corner[0].Key, corner[0].Value);
-            Assert.Equal(new[] { P(-1, 0), P(0, -1), P(0, 1), P(1, 0) }, grid.AvailablePositions.OrderBy(p => p.X).ThenBy(p => p.Y));
-            Assert.Equal(4, grid.NotAvailableNearWorld.Count);
+        // A forest corner that four blocks share: the fourth block closes the forest zone.
+        private static readonly KeyValuePair<GridItemPos, WorldBlock>[] ForestCorner =
+        {
+            new KeyValuePair<GridItemPos, WorldBlock>(P(0, 0), B(F, L, L, L)),
+            new KeyValuePair<GridItemPos, WorldBlock>(P(-1, 0), B(L, F, L, L)),
+            new KeyValuePair<GridItemPos, WorldBlock>(P(0, 1), B(L, L, F, L)),
+            new KeyValuePair<GridItemPos, WorldBlock>(P(-1, 1), B(L, L, L, F)),
+        };
 
-            Place(grid, zones, corner[1].Key, corner[1].Value);
-            Assert.Contains(P(-2, 0), grid.AvailablePositions);
-            Assert.Contains(P(-1, 1), grid.AvailablePositions);
-            Assert.DoesNotContain(P(-1, 0), grid.AvailablePositions);
-
-            Place(grid, zones, corner[2].Key, corner[2].Value);
-            int forest = corner[0].Value.p00.ZoneId;
-            Assert.False(zones.IsZoneCompleted(forest));
-            List<ZoneInfoShort> closing = zones.GetOneStepToCloseZonePos()[P(-1, 1)];
-            Assert.Contains(closing, z => z.ZoneId == forest && z.Terrain == F && z.Size == 4);
-            Assert.Empty(events.completed);
-
-            Place(grid, zones, corner[3].Key, corner[3].Value);
-            Assert.True(zones.IsZoneCompleted(forest));
-            Assert.Equal(4, zones.GetZoneSize(forest));
-            EventBase completed = Assert.Single(events.completed);
-            Assert.Equal(new HashSet<int> { forest }, completed.Get<HashSet<int>>("collection_id"));
-            Assert.Equal(4, completed.Get<HashSet<GridItemPos>>("collection_xy").Count);
-            Assert.Equal(AddGridItemCause.Player, completed.Get<AddGridItemCause>("reason"));
-            Assert.All(corner, pair => Assert.True(pair.Value.IsAttached));
-            Assert.False(corner[0].Value.p01.IsActive);
-            Assert.False(zones.IsZoneCompleted(corner[0].Value.p01.ZoneId));
+        private static WorldBlock Corner(int i)
+        {
+            return ForestCorner[i].Value.Clone();
         }
 
         [Fact]
-        public void RejectedPlacements_AreRefused()
+        public void PlacedBlocks_GrowTheAvailablePositions_AndTheBlockThatClosesZonesCompletesThem()
         {
-            var grid = new GridManager();
-            var zones = new GridZoneManager();
-            Place(grid, zones, P(0, 0), Block(F, L, L, L));
+            // Two rows of three blocks, with a forest corner on the left and a glade corner on
+            // the right: the middle block of the top row closes both.
+            WorldGridCore grid = Load(At(0, 0, B(F, G, L, L)));
+            Assert.Equal(new[] { P(-1, 0), P(0, -1), P(0, 1), P(1, 0) }, Sorted(grid.AvailablePos));
 
-            // Apart from the island, on a placed cell, a quarter against its neighbour, not full.
-            Assert.False(zones.CanAddToPos(3, 0, Block(L, L, L, L)));
-            Assert.False(grid.Add(3, 0, Block(L, L, L, L)));
-            Assert.False(zones.CanAddToPos(0, 0, Block(F, L, L, L)));
-            Assert.False(grid.Add(0, 0, Block(F, L, L, L)));
-            Assert.False(zones.CanAddToPos(-1, 0, Block(L, L, L, L)));
-            Assert.False(zones.CanAddToPos(-1, 0, Block(L, F, L, TerrainType.NONE)));
-            Assert.True(zones.CanAddToPos(-1, 0, Block(G, F, G, L)));
+            Assert.True(Place(grid, -1, 0, B(L, F, L, L)));
+            Assert.Equal(new[] { P(-2, 0), P(-1, -1), P(-1, 1), P(0, -1), P(0, 1), P(1, 0) }, Sorted(grid.AvailablePos));
+            Assert.True(Place(grid, 1, 0, B(G, L, L, L)));
+            Assert.True(Place(grid, -1, 1, B(L, L, L, F)));
+            Assert.True(Place(grid, 1, 1, B(L, L, G, L)));
+            var first = (WorldBlock)grid.GetAt(0, 0);
+            int forest = first.p00.ZoneId;
+            int glade = first.p01.ZoneId;
+            Assert.False(grid.GetZoneInfo(forest).IsCompleted);
+            Assert.Equal(1, grid.GetZoneInfo(glade).OpenPositions);
 
-            // A block that only fits turned: its forest quarter has to come to p01.
-            WorldBlock turned = Block(F, L, L, L);
-            Assert.False(zones.CanAddToPos(-1, 0, turned));
-            turned.Rotate(BlockRotationType.DEGREES_90);
-            Assert.Equal(F, turned.p01.Terrain);
-            Assert.True(zones.CanAddToPos(-1, 0, turned));
+            var closing = B(L, L, F, G);
+            Assert.True(Place(grid, 0, 1, closing));
+            DispatchEvents();
+            Assert.Equal(new[] { F, G }, new[] { forest, glade }.Select(id => grid.GetZoneInfo(id))
+                .Where(zone => zone.IsCompleted && zone.Size == 4).Select(zone => zone.Terrain));
+            Assert.Equal(new[] { forest, glade }, Assert.Single(m_completed).zoneList.Select(zone => zone.ZoneId).OrderBy(id => id));
+            Assert.Equal(new Vector3(0, 0, 1), MetagameLocation.LastZoneCenter);
+            // The quarters of the complete zones are active, the lake quarters are not.
+            Assert.True(closing.p10.IsActive && closing.p11.IsActive);
+            Assert.False(closing.p00.IsActive);
+            Assert.Equal(6, UserData.CurrentBlocks.Count);
+            Assert.Equal(6, grid.GetWorldGridCount(GridItemType.WORLD_BLOCK));
+        }
 
-            // Around the free cell (0, 0), with (-1, 1) free too, the block on the left asks its
-            // p00 for forest and the block above asks it for glade: nothing fits there.
-            grid = new GridManager();
-            zones = new GridZoneManager();
-            Place(grid, zones, P(-1, -1), Block(L, L, L, L));
-            Place(grid, zones, P(-1, 0), Block(L, F, L, L));
-            Place(grid, zones, P(0, -1), Block(L, L, L, L));
-            Place(grid, zones, P(1, -1), Block(L, L, L, L));
-            Place(grid, zones, P(1, 0), Block(L, L, L, L));
-            Place(grid, zones, P(1, 1), Block(L, L, L, L));
-            Place(grid, zones, P(0, 1), Block(L, L, G, L));
-            WorldBlock wanted = zones.GetBlockAt(0, 0);
-            Assert.Equal(WorldBlockPart.CONFLICT_ID, wanted.p00.ZoneId);
-            Assert.Equal(new[] { L, L, L }, new[] { wanted.p01.Terrain, wanted.p10.Terrain, wanted.p11.Terrain });
-            Assert.Contains(P(0, 0), grid.AvailablePositions);
-            WorldBlock unused;
-            Assert.False(new WorldBlockGenerator(new HashSet<TerrainType> { F, L, G }).TryToCompleteBlock(wanted, out unused));
+        [Fact]
+        public void RefusedPlacements_LeaveTheIslandAsItWas()
+        {
+            // The portal saved at (1, 1) covers (1, 1), (2, 1), (1, 0) and (2, 0).
+            WorldGridCore grid = Load(At(0, 0, Corner(0)), At(1, 1, PvpPortal.Create(new ArmyDescription(), false)));
+            Assert.Equal(new[] { P(-1, 0), P(0, -1), P(0, 1) }, Sorted(grid.AvailablePos));
+
+            Assert.False(Place(grid, -1, 0, B(L, F, L, N)));      // a quarter with no terrain
+            Assert.False(Place(grid, 0, 0, Corner(0)));           // a taken cell
+            Assert.False(Place(grid, 3, 0, B(L, L, L, L)));       // apart from the island
+            Assert.False(Place(grid, -1, 0, B(L, L, L, L)));      // lake against the forest quarter
+            Assert.False(Place(grid, 1, 0, B(L, L, L, L)));       // a cell the portal covers
+
+            Assert.False(grid.HasAt(-1, 0));
+            Assert.False(grid.HasAt(3, 0));
+            Assert.IsType<PvpPortal>(grid.GetAt(1, 1));
+            Assert.Equal(1, grid.GetWorldGridCount(GridItemType.WORLD_BLOCK));
+            Assert.Equal(3, grid.AvailablePosCount);
+            Assert.Single(UserData.CurrentBlocks);
+
+            // Around the free cell (0, 0) the block on its left asks its p00 for forest and the
+            // block above asks it for glade: no block fits there, and none is offered it.
+            grid = Load(At(-1, -1, B(L, L, L, L)), At(-1, 0, B(L, F, L, L)), At(0, -1, B(L, L, L, L)), At(1, -1, B(L, L, L, L)),
+                At(1, 0, B(L, L, L, L)), At(1, 1, B(L, L, L, L)), At(0, 1, B(L, L, G, L)));
+            Assert.Contains(P(0, 0), grid.AvailablePos);
             foreach (TerrainType t in new[] { F, L, G })
             {
-                Assert.False(zones.CanAddToPos(0, 0, Block(t, L, L, L)));
+                Assert.DoesNotContain(P(0, 0), grid.GetAvailablePositionsFor(B(t, L, L, L)).Positions);
+                Assert.False(Place(grid, 0, 0, B(t, L, L, L)));
             }
         }
 
         [Fact]
-        public void Grid_CoversFootprints_ReplacesPatternBlocks_AndShrinksAroundRemovedBlocks()
+        public void AvailablePositionsForABlock_NameTheTurnItFitsIn_AndTheCellsThatCloseAZone()
         {
-            var grid = new GridManager();
-            Assert.True(grid.Add(0, 0, Block(F, F, F, F)));
+            WorldGridCore grid = Load(At(0, 0, Corner(0)), At(-1, 0, Corner(1)), At(0, 1, Corner(2)));
 
-            // An encounter covers two cells right and two down from its anchor.
-            var portal = new TestEncounter();
-            Assert.False(grid.CanPlaceItem(3, 3, portal));
-            Assert.True(grid.Add(1, 1, portal));
-            Assert.True(grid.IsBlocked(2, 0));
-            Assert.Same(portal, grid.GetBlockingItem(2, 0));
-            Assert.Equal(P(1, 1), grid.GetItemPosForBlockedPos(P(2, 0)));
-            Assert.Null(grid.GetAt(2, 0));
-            Assert.DoesNotContain(P(1, 0), grid.AvailablePositions);
-            Assert.Equal(4, grid.GetBlockedPositions(GridItemType.ENCOUNTER).Count);
-            Assert.False(grid.Add(2, 1, Block(F, F, F, F)));
+            // The forest quarter of this block has to come to p11 for the cell (-1, 1), which
+            // closes the forest zone; above the island it fits as it is.
+            var block = B(F, L, L, L);
+            AvailablePosInfo info = grid.GetAvailablePositionsFor(block);
+            Assert.Equal(F, block.p00.Terrain);
+            Assert.Contains(P(-1, 1), info.Positions);
+            Assert.True(info.IsOneStepToCloseZone(P(-1, 1)));
+            Assert.Equal(F, Assert.Single(info.GetZones(P(-1, 1))).Terrain);
+            Assert.Equal(4, info.GetZones(P(-1, 1))[0].Size);
+            Assert.Equal(BlockRotationType.DEGREES_180, info.GetRotation(P(-1, 1)));
+            Assert.Equal(BlockRotationType.NONE, info.GetRotation(P(0, 2)));
+            Assert.False(info.IsOneStepToCloseZone(P(0, 2)));
+            Assert.DoesNotContain(P(-2, 1), info.Positions);
 
-            // A pattern hint stands anywhere and leaves its cell free for a block.
-            var hint = new PatternBlock(1, F, TerrainType.PATTERN_ANY, F, TerrainType.PATTERN_ANY);
-            Assert.True(grid.AddForce(-1, 0, hint));
-            Assert.Contains(P(-1, 0), grid.AvailablePositions);
-            var block = Block(F, F, F, F);
-            Assert.True(grid.Add(-1, 0, block));
-            Assert.Same(block, grid.GetAt(-1, 0));
-            Assert.Equal(0, grid.GetCount(GridItemType.PATTERN_BLOCK));
-            Assert.Contains(P(-1, 0), grid.DetachedPositions);
-
-            grid.RemoveAt(-1, 0);
-            Assert.DoesNotContain(P(-2, 0), grid.AvailablePositions);
-            Assert.Contains(P(-1, 0), grid.AvailablePositions);
-            Assert.False(grid.IsDetachedPosition(-1, 0));
-        }
-
-        private class TestEncounter : Encounter
-        {
-            public override EncounterType EncounterType { get { return EncounterType.PVP_PORTAL; } }
-        }
-
-        // Two forest zones, at (0, 0) p00 and (1, 1) p00, that the block at (0, 1) joins.
-        private static KeyValuePair<GridItemPos, WorldBlock>[] TwoForests()
-        {
-            return new[]
-            {
-                new KeyValuePair<GridItemPos, WorldBlock>(P(0, 0), Block(F, L, L, L)),
-                new KeyValuePair<GridItemPos, WorldBlock>(P(1, 0), Block(L, G, L, G)),
-                new KeyValuePair<GridItemPos, WorldBlock>(P(1, 1), Block(F, G, L, G)),
-            };
+            Assert.False(Place(grid, -1, 1, B(F, L, L, L)));
+            block.Rotate(info.GetRotation(P(-1, 1)));
+            Assert.True(Place(grid, -1, 1, block));
+            Assert.True(grid.GetZoneInfo(block.p11.ZoneId).IsCompleted);
         }
 
         [Fact]
-        public void Zones_OfATerrainThatOneBlockCouldJoin_AreGrouped_AndMergeWhenItIsPlaced()
+        public void RemovingABlock_FreesItsCell_SplitsTheZoneItJoined_AndReopensTheZoneItClosed()
         {
-            var grid = new GridManager();
-            var zones = new GridZoneManager();
-            var events = new Events(zones);
-            var forests = TwoForests();
-            foreach (var pair in forests)
+            WorldGridCore grid = Load(At(0, 0, Corner(0)), At(-1, 0, Corner(1)), At(0, 1, Corner(2)), At(-1, 1, Corner(3)),
+                At(1, 0, B(L, L, L, L)), At(2, 0, B(L, L, L, L)));
+            var corner = (WorldBlock)grid.GetAt(0, 0);
+            var right = (WorldBlock)grid.GetAt(2, 0);
+            int forest = corner.p00.ZoneId;
+            Assert.True(grid.GetZoneInfo(forest).IsCompleted);
+            Assert.Equal(corner.p01.ZoneId, right.p00.ZoneId);
+            Assert.False(grid.IsDetachedPosition(0, 0));
+            int zones = grid.GetZoneCount();
+
+            grid.RemoveAt(1, 0);
+            Assert.False(grid.HasAt(1, 0));
+            Assert.Contains(P(1, 0), grid.AvailablePos);
+            Assert.DoesNotContain(P(1, -1), grid.AvailablePos);
+            Assert.Equal(zones + 1, grid.GetZoneCount());
+            Assert.NotEqual(corner.p01.ZoneId, right.p00.ZoneId);
+            Assert.Equal(1, grid.GetZoneInfo(right.p00.ZoneId).Size);
+
+            grid.RemoveAt(-1, 1);
+            ZoneInfo reopened = grid.GetZoneInfo(forest);
+            Assert.False(reopened.IsCompleted);
+            Assert.Equal(3, reopened.Size);
+            Assert.Equal(1, reopened.OpenPositions);
+            Assert.False(corner.p00.IsActive);
+            Assert.True(grid.IsDetachedPosition(0, 0));
+
+            // Put back, the blocks close the forest again and join the lake again.
+            Assert.True(Place(grid, -1, 1, Corner(3)));
+            Assert.True(Place(grid, 1, 0, B(L, L, L, L)));
+            DispatchEvents();
+            Assert.True(grid.GetZoneInfo(forest).IsCompleted);
+            Assert.Equal(forest, Assert.Single(Assert.Single(m_completed).zoneList).ZoneId);
+            Assert.Equal(corner.p01.ZoneId, right.p00.ZoneId);
+            Assert.Equal(zones, grid.GetZoneCount());
+        }
+
+        [Fact]
+        public void ASavedIsland_IsRebuiltWhateverTheOrderOfItsItems_AndItsCompleteZonesDoNotCompleteAgain()
+        {
+            // (0, 0) comes before any block beside it; the pattern hint at (0, 1) gives way to
+            // the block saved there, the one at (1, 0) stays.
+            WorldGridCore grid = Load(
+                At(0, 1, new PatternBlock(1, L, L, F, TerrainType.PATTERN_ANY)),
+                At(1, 0, new PatternBlock(1, L, L, L, L)),
+                At(-1, 1, Corner(3)), At(0, 0, Corner(0)), At(-1, 0, Corner(1)), At(0, 1, Corner(2)));
+
+            Assert.Equal(4, grid.GetWorldGridCount(GridItemType.WORLD_BLOCK));
+            Assert.IsType<WorldBlock>(grid.GetAt(0, 1));
+            Assert.IsType<PatternBlock>(grid.GetAt(1, 0));
+            Assert.Contains(P(1, 0), grid.AvailablePos);
+            var corner = (WorldBlock)grid.GetAt(0, 0);
+            Assert.True(grid.GetZoneInfo(corner.p00.ZoneId).IsCompleted);
+            Assert.True(corner.p00.IsActive);
+
+            Assert.True(Place(grid, 0, -1, B(L, L, L, L)));
+            DispatchEvents();
+            Assert.Empty(m_completed);
+        }
+
+        /// <summary>
+        /// The island the game builds on by itself, and its zones held open while it does.
+        /// </summary>
+        private void BuildAutomatically(WorldGridCore grid, AutoBuilding.Result result)
+        {
+            int completed = grid.GetZoneIds(SearchZoneIdParam.ZONE_COMPLETE, 0).Count;
+            MetagameLocation.SetZonesClosable(false);
+            foreach (KeyValuePair<GridItemPos, WorldBlock> pair in result.blocks)
             {
-                Place(grid, zones, pair.Key, pair.Value);
+                Assert.True(MetagameLocation.AddWorldBlock(pair.Key.X, pair.Key.Y, pair.Value, AddGridItemCause.Auto), "refused at " + pair.Key);
             }
-            int below = forests[0].Value.p00.ZoneId;
-            int right = forests[2].Value.p00.ZoneId;
-            Assert.NotEqual(below, right);
-            Assert.Equal(new[] { below, right }.OrderBy(i => i), zones.GetAdjacentZonesOfTheSameTerrain(below).OrderBy(i => i));
-            Assert.Equal(new[] { P(2, 2) }, zones.GetZoneAtomPositions(right));
-            Assert.Equal(new[] { P(0, 1), P(1, 2) }, zones.GetZoneOpenPos(right).OrderBy(p => p.X));
-            Assert.Equal(new[] { below, right }.OrderBy(i => i), zones.GetZoneIds(SearchZoneIdParam.ZONE_INCOMPLETE, 0)
-                .Where(id => zones.GetZoneTerrain(id) == F).OrderBy(i => i));
-            events.materials.Clear();
-
-            var joining = Block(F, F, F, L);
-            Place(grid, zones, P(0, 1), joining);
-            int forest = joining.p00.ZoneId;
-            Assert.All(new[] { forests[0].Value.p00, forests[2].Value.p00, joining.p01, joining.p10 }, part => Assert.Equal(forest, part.ZoneId));
-            Assert.Equal(new HashSet<GridItemPos> { P(0, 0), P(1, 1) }, Assert.Single(events.materials).Get<HashSet<GridItemPos>>("collection_id"));
-            Assert.Equal(3, zones.GetZoneSize(forest));
-            Assert.Equal(new[] { P(-1, 0), P(-1, 1), P(0, 2), P(1, 2) }, zones.GetZoneOpenPos(forest).OrderBy(p => p.X).ThenBy(p => p.Y));
+            Assert.Equal(completed, grid.GetZoneIds(SearchZoneIdParam.ZONE_COMPLETE, 0).Count);
+            MetagameLocation.SetZonesClosable(true);
+            Assert.True(grid.GetZoneIds(SearchZoneIdParam.ZONE_COMPLETE, 0).Count > completed);
         }
 
         [Fact]
-        public void Zones_HeldBackFromClosing_CloseWhenLetGo_ReopenOnRemoval_AndTheirCopyStaysApart()
+        public void AutoBuilding_PlansZonesOnACopy_WhoseBlocksTheIslandTakes_AndTheyCompleteOnceZonesMayClose()
         {
-            var grid = new GridManager();
-            var zones = new GridZoneManager();
-            var events = new Events(zones);
-            var corner = ForestCorner();
-            zones.SetClosable(false);
-            foreach (var pair in corner)
+            for (int run = 0; run < 10; run++)
             {
-                Place(grid, zones, pair.Key, pair.Value);
+                WorldGridCore grid = Load(At(0, 0, B(F, F, F, F)), At(1, 0, B(F, G, F, G)));
+
+                // As the mission's end plans them, all before any is built: four blocks close no
+                // zone, so the builder lays one more block first and builds beside it; then a
+                // zone of a size.
+                AutoBuilding builder = MetagameLocation.GetAutoBuilder();
+                AutoBuilding.Result byBlocks = builder.Next(AutoBuilding.AutoBuildType.BlocksToUse, 4, int.MaxValue, true);
+                AutoBuilding.Result bySize = builder.Next(AutoBuilding.AutoBuildType.ZoneSize, 20, 8, true);
+                Assert.Equal(2, grid.GetWorldGridCount(GridItemType.WORLD_BLOCK));
+                Assert.Empty(grid.GetZoneIds(SearchZoneIdParam.ZONE_COMPLETE, 0));
+
+                BuildAutomatically(grid, byBlocks);
+                BuildAutomatically(grid, bySize);
+                Assert.Equal(2 + byBlocks.count + bySize.count, UserData.CurrentBlocks.Count);
             }
-            int forest = corner[0].Value.p00.ZoneId;
-            Assert.Equal(0, zones.GetZoneOpenPosCount(forest));
-            Assert.False(zones.IsZoneCompleted(forest));
-            Assert.Empty(events.completed);
-
-            // A block added to the copy leaves the grid's zones and blocks as they were.
-            int lake = corner[0].Value.p01.ZoneId;
-            int lakeOpen = zones.GetZoneOpenPosCount(lake);
-            GridZoneManager copy = zones.Clone();
-            copy.Add(1, 0, Block(L, G, L, G), AddGridItemCause.Auto);
-            Assert.Equal(lake, corner[0].Value.p01.ZoneId);
-            Assert.Equal(lakeOpen, zones.GetZoneOpenPosCount(lake));
-            Assert.Equal(WorldBlockPart.INVALID_ID, zones.GetBlockAt(1, 0).p00.ZoneId);
-            Assert.NotEqual(WorldBlockPart.INVALID_ID, copy.GetBlockAt(1, 0).p00.ZoneId);
-
-            zones.SetClosable(true);
-            Assert.True(zones.IsZoneCompleted(forest));
-            Assert.Equal(AddGridItemCause.Auto, Assert.Single(events.completed).Get<AddGridItemCause>("reason"));
-
-            // Taking a block of the closed zone away opens it again.
-            zones.Remove(-1, 1);
-            EventBase reopened = Assert.Single(events.reopened);
-            Assert.Contains(forest, reopened.Get<List<int>>("collection_id"));
-            Assert.Equal(new[] { P(-1, 0), P(0, 0), P(0, 1) }, reopened.Get<List<GridItemPos>>("collection_xy").OrderBy(p => p.X).ThenBy(p => p.Y));
-            Assert.False(zones.IsZoneCompleted(forest));
-            Assert.Equal(new[] { P(-1, 1) }, zones.GetZoneOpenPos(forest));
-            Assert.False(corner[0].Value.p00.IsActive);
-            Assert.Equal(P(-1, 1), GridZoneManager.BlockOfAtom(P(-1, 1)));
-            Assert.Equal(P(-1, 1), GridZoneManager.BlockOfAtom(P(-2, 2)));
-            Assert.Equal(P(0, 0), GridZoneManager.BlockOfAtom(P(1, -1)));
         }
 
         [Fact]
-        public void Patterns_AcceptMatchingBlocks_AndFillFreeQuarters()
+        public void APatternHint_IsOfferedOnlyToBlocksThatMatchIt_AndGivesWayToTheBlockPlacedOnIt()
         {
-            var patterns = new GridPatternManager(new HashSet<TerrainType> { F, L, G });
-            patterns.Add(2, 3, new PatternBlock(7, F, TerrainType.PATTERN_ANY, TerrainType.PATTERN_ANY, L));
-            patterns.Add(5, 5, new PatternBlock(8, TerrainType.ICE, F, F, F));
+            WorldGridCore grid = Load(At(1, 0, new PatternBlock(1, L, F, L, F)), At(0, 0, B(L, L, L, L)));
 
-            Assert.True(patterns.CheckAgainstPattern(2, 3, Block(F, G, G, L)));
-            Assert.False(patterns.CheckAgainstPattern(2, 3, Block(G, G, G, L)));
-            Assert.True(patterns.CheckAgainstPattern(0, 0, Block(G, G, G, G)));
-            Assert.True(patterns.CheckAgainstPattern(5, 5, Block(G, G, G, G)));
+            Assert.DoesNotContain(P(1, 0), grid.GetAvailablePositionsFor(B(L, G, L, G)).Positions);
+            var block = B(F, F, L, L);
+            AvailablePosInfo info = grid.GetAvailablePositionsFor(block);
+            Assert.Contains(P(1, 0), info.Positions);
+            Assert.Equal(BlockRotationType.DEGREES_90, info.GetRotation(P(1, 0)));
 
-            WorldBlock partial = Block(TerrainType.NONE, G, TerrainType.NONE, TerrainType.NONE);
-            Assert.True(patterns.FillInFromPattern(2, 3, partial));
-            Assert.Equal(new[] { F, G, TerrainType.NONE, L }, partial.Parts.Select(p => p.Terrain));
-            Assert.False(patterns.FillInFromPattern(2, 3, Block(G, G, G, G)));
+            block.Rotate(info.GetRotation(P(1, 0)));
+            Assert.True(Place(grid, 1, 0, block));
+            DispatchEvents();
+            Assert.Same(block, grid.GetAt(1, 0));
+            Assert.Equal(0, grid.GetWorldGridCount(GridItemType.PATTERN_BLOCK));
+            Assert.Single(m_matched);
+
+            // A pattern quest lays a shape of its terrain on free cells, one hint a cell, saved
+            // under a new pattern id.
+            MetagameLocation.GeneratePattern(G, 6, 1);
+            List<UserData.PatternBlockInfo> saved = UserData.CurrentPatternInfo.Where(hint => hint.PatternId == 2).ToList();
+            Assert.Equal(6, saved.Count);
+            Assert.Equal(6, grid.GetWorldGridCount(GridItemType.PATTERN_BLOCK));
+            Assert.All(saved, hint => Assert.IsType<PatternBlock>(grid.GetAt(hint.X, hint.Y)));
+            Assert.Equal(8, saved.Sum(hint => new[] { hint.p00, hint.p01, hint.p10, hint.p11 }.Count(t => t == G)));
         }
 
         [Fact]
-        public void GeneratedBlocks_FitACellBesideTheIsland()
+        public void TheNextBlocks_FitACellBesideTheIsland_AndAJokerTakesTheTerrainsItsCellAsksFor()
         {
-            var terrains = new HashSet<TerrainType> { F, L, G };
-            var generator = new WorldBlockGenerator(terrains);
-            var grid = new GridManager();
-            var zones = new GridZoneManager();
-            Place(grid, zones, P(0, 0), Block(F, L, G, F));
-            Place(grid, zones, P(1, 0), Block(L, G, F, F));
-
+            WorldGridCore grid = Load(At(1, 0, new PatternBlock(1, TerrainType.PATTERN_ANY, G, TerrainType.PATTERN_ANY, G)),
+                At(0, 0, Corner(0)), At(-1, 0, Corner(1)), At(0, 1, Corner(2)));
             for (int i = 0; i < 30; i++)
             {
-                var block = (WorldBlock)generator.GenerateWorldBlock(grid.AvailablePosNeighbours, zones.GetOneStepToCloseZonePos(),
-                    i % 2 == 0 ? WorldBlockGenerator.GenerationCause.NextBlock : WorldBlockGenerator.GenerationCause.Recycle, zones.GetBlockAt);
+                var block = (WorldBlock)(i % 2 == 0 ? grid.GenerateBlockNext() : grid.GenerateBlockRecycle());
                 Assert.True(block.IsFull);
-                Assert.All(block.Parts, p => Assert.Contains(p.Terrain, terrains));
-                bool fits = false;
-                for (int turn = 0; turn < 4; turn++, block.Rotate(BlockRotationType.DEGREES_90))
-                {
-                    fits |= grid.AvailablePositions.Any(pos => zones.CanAddToPos(pos.X, pos.Y, block));
-                }
-                Assert.True(fits, WorldBlockGenerator.DebugLog);
+                Assert.All(block.Parts, part => Assert.Contains(part.Terrain, new[] { F, L, G }));
+                Assert.NotEmpty(grid.GetAvailablePositionsFor(block).Positions);
             }
+
+            // Game parameters that weigh a cell closing a zone 100000 times: the next block is
+            // drawn for the cell (-1, 1), which closes the forest, against the other cells
+            // weighing one each.
+            Asset("Serialized/ClosingParams.asset", "{ \"script\": \"GameParamStorage\", \"_mgBlockGenParam\": { \"_closingZoneWeight\": 100000 } }");
+            Resources.Load("Serialized/ClosingParams", typeof(ScriptableObject));
+            Assert.Equal(100000, GameParamStorage.mgBlockGenParam.closingZoneWeight);
+            Assert.True(grid.GetAvailablePositionsFor(Corner(3)).IsOneStepToCloseZone(P(-1, 1)));
+            int closing = 0;
+            for (int i = 0; i < 10; i++)
+            {
+                AvailablePosInfo info = grid.GetAvailablePositionsFor(grid.GenerateBlockNext());
+                closing += info.Positions.Contains(P(-1, 1)) ? 1 : 0;
+            }
+            Assert.True(closing >= 9, closing + " of 10 blocks fit the closing cell");
+
+            // A joker at (1, 0) takes lake from the block on its left and glade from the hint.
+            Assert.True(grid.Add(1, 0, new JokerBlock(), AddGridItemCause.Player));
+            var joker = (WorldBlock)grid.GetAt(1, 0);
+            Assert.Equal(new[] { L, G, L, G }, joker.Parts.Select(part => part.Terrain));
+        }
+
+        /// <summary>
+        /// The active block as MetagameLocation queues it. Nothing outside MetagameLocation holds
+        /// it, so the test takes it from there.
+        /// </summary>
+        private static ActiveBlockCore ActiveBlock()
+        {
+            return (ActiveBlockCore)typeof(MetagameLocation).GetField("_activeBlock", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        }
+
+        /// <summary>
+        /// The terrains of the one block the saved queue holds.
+        /// </summary>
+        private static TerrainType[] SavedQueue()
+        {
+            Ether.Block saved = Assert.Single(UserData.CurrentActiveBlocks);
+            return new[] { saved.p00, saved.p01, saved.p10, saved.p11 };
         }
 
         [Fact]
-        public void ActiveBlockQueue_RaisesChangesOfTheActiveItem()
+        public void ThePlayersBlock_IsPaidFor_PlacedWhereItFits_AndANewBlockThatFitsComesNext()
         {
-            var queue = new ActiveBlock(2);
-            var changes = new List<bool>();
-            queue.EventSystem.SetListener(GameEventType.ACTIVE_BLOCK_CHANGE_VALUE, e => changes.Add(e.Get<bool>("flag")));
-            WorldBlock first = Block(F, F, F, F), second = Block(L, L, L, L), recycled = Block(G, G, G, G);
+            WorldGridCore grid = Load(At(0, 0, Corner(0)), At(-1, 0, Corner(1)), At(0, 1, Corner(2)));
+            UserData.Stats.IncrResource(UserResource.GOLD, 4);
+            ActiveBlockCore active = ActiveBlock();
+            var first = (WorldBlock)active.Value;
+            Assert.Equal(first.Parts.Select(p => p.Terrain), SavedQueue());
 
-            Assert.True(queue.Add(QueueAddType.LAST, first));
-            Assert.True(queue.Add(QueueAddType.LAST, second));
-            Assert.False(queue.Add(QueueAddType.LAST, recycled));
-            Assert.Equal(new[] { false }, changes);
+            // The active block put down on one of its positions, turned as they say, is handed
+            // to MetagameLocation as the player's drop is.
+            active.PlaceRandomBlock();
+            Engine.Step();
+            MetagameLocation.Update();
+            Assert.Equal(4, grid.GetWorldGridCount(GridItemType.WORLD_BLOCK));
+            Assert.Equal(3, UserData.Stats.Gold);
+            var next = (WorldBlock)active.Value;
+            Assert.NotSame(first, next);
+            Assert.NotEmpty(grid.GetAvailablePositionsFor(next).Positions);
+            Assert.Equal(next.Parts.Select(p => p.Terrain), SavedQueue());
 
-            queue.Next(false);
-            Assert.True(queue.Add(QueueAddType.NEXT, recycled));
-            queue.Next(true);
-            Assert.Same(recycled, queue.Value);
-            Assert.Equal(new[] { false, false, true }, changes);
+            // Recycled for the repick price, it gives way to another block that fits, which the
+            // saved queue holds in its place.
+            Assert.True(MetagameLocation.RecycleActiveBlock());
+            Assert.Equal(1, UserData.Stats.Gold);
+            var recycled = (WorldBlock)active.Value;
+            Assert.NotSame(next, recycled);
+            Assert.NotEmpty(grid.GetAvailablePositionsFor(recycled).Positions);
+            Assert.Equal(recycled.Parts.Select(p => p.Terrain), SavedQueue());
+            Assert.False(MetagameLocation.RecycleActiveBlock());
+            Assert.Same(recycled, active.Value);
         }
     }
 }
