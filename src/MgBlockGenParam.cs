@@ -9,8 +9,8 @@ using UnityEngine;
 public class MgBlockGenParam : GameParamBase
 {
     /// <summary>
-    /// A free cell where a block would complete zones is drawn this many times more for each such
-    /// zone than a cell that completes none, which is drawn once.
+    /// A free cell where a block would complete zones gets this many more draws for each such
+    /// zone; every free cell is drawn once.
     /// </summary>
     [SerializeField, ProtoMember(1)] private int _closingZoneWeight = 1;
     /// <summary>
