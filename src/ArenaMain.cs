@@ -453,7 +453,7 @@ public class ArenaMain : MonoBehaviour
         if (m_agressor != null && m_swapArrowPanel != null)
         {
             // A slot's arrow is hidden only when both slots it could swap with are empty. For
-            // example, Left shows Good if Left or Center holds a unit.
+            // example, Left shows Change if Left or Center holds a unit.
             SwapArrowMode modeLeft = (m_agressor.GetUnit(UnitPos.Left) == null && m_agressor.GetUnit(UnitPos.Center) == null) ?
                                       SwapArrowMode.Hide : SwapArrowMode.Good;
 

@@ -69,7 +69,7 @@ public static class GameConst
 
     /// <summary>
     /// Picks one prefab for the given object kind at random, weighting each entry by its
-    /// spawnChance. UNKNOWN, unknown kinds and kinds with no entries log an error and return null.
+    /// spawnChance. NONE, unknown kinds and kinds with no entries log an error and return null.
     /// </summary>
     public static GameObject GetAnyPrefab(MGObject name)
     {

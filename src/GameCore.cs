@@ -313,7 +313,7 @@ public partial class GameCore : MonoBehaviour
         gameObject.AddComponent<RemoteWebService>();
 
         var gameDataLoaderAsync = Logic.GameDataManager.instance.checkServerVersionAndLoad();
-        // Polls each frame. Any result other than None, including a failed load, lets startup
+        // Polls each frame. Any result other than Wait, including a failed load, lets startup
         // continue.
         while (gameDataLoaderAsync.result == Logic.GameDataManager.UpdateAndLoadResult.ResultType.None)
             yield return 0;

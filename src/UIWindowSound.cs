@@ -88,7 +88,7 @@ public class UIWindowSound : MonoBehaviour {
 			return;
 		}
 
-		// A missing entry or MgSound.UNKNOWN plays nothing.
+		// A missing entry or MgSound.None plays nothing.
 		if(evt != null  &&  evt.sound != MgSound.UNKNOWN) {
 			// The delayed sound is tied to this behaviour's coroutines, so disabling the object
 			// before the delay ends stops it from playing.

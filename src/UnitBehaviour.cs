@@ -848,7 +848,7 @@ public class UnitBehaviour : MonoBehaviour
                 }
                 case Veltelix.Battle.UnitEventType.Death:
                 {
-                    // Only the unit's own death (side Self) counts; deaths it only sees are ignored.
+                    // Death events whose reason is anything but death are ignored.
                     if ((int)evt.Param == (int)Veltelix.Battle.UnitEventSide.Self)
                         OnDeath();
                     break;

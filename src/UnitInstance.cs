@@ -379,7 +379,7 @@ public class UnitInstance
         if (action.Type != actionType)
             return 0f;
 
-        // Self-side actions always count. Enemy-side actions count only when they target all
+        // Self-side actions always count. Opponent-side actions count only when they target all
         // units or all cells.
         if (action.Side == ActionSide.Self)
             return AbilityExpression.GetResult(action.Expression, this, ability.Level, ability.ResultModifier);

@@ -1851,7 +1851,7 @@ public class UserStats : IVersioned, IDataSyncData, ICallbacks
 	}
 
 	/// <summary>
-	/// Runs after Spark fills the instance. A member absent from the stream never reaches
+	/// Runs after protobuf-net fills the instance. A member absent from the stream never reaches
 	/// AfterSetValue, so its _Deserialized flag stays false, and this method then supplies the
 	/// value an older save implies instead of the constructor default.
 	/// </summary>

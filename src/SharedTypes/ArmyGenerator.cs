@@ -254,9 +254,9 @@ namespace SharedTypes
 		}
 		
 		/// <summary>
-		/// Returns the mission of a normal episode among the configured game episodes whose
-		/// bossReferenceEffect is nearest to effect. On a tie the first one in storage order wins, and
-		/// -1 means no such mission exists.
+		/// Returns the Invasion mission from the configured game episodes whose bossReferenceEffect
+		/// is nearest to effect. On a tie the first one in storage order wins, and -1 means no such
+		/// mission exists.
 		/// </summary>
 		public static int getMissionIdForEffect(int effect)
 		{

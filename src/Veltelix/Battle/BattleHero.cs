@@ -479,8 +479,8 @@ namespace Veltelix.Battle
                         continue;
                     }
                     UnitVariation variation = UnitVariation.Common;
-                    // Variations apply only when the army has a boss unit: Boss for the boss
-                    // and Minion for its escorts. Otherwise every unit is Common.
+                    // Variations apply only when the army has a boss unit: Variation3 for the boss
+                    // and Variation2 for its escorts. Otherwise every unit is Common.
                     if (hasBossUnit)
                     {
                         variation = unit.IsBossUnit ? UnitVariation.Boss : UnitVariation.Minion;
@@ -531,7 +531,7 @@ namespace Veltelix.Battle
             int effect = mission.bossReferenceEffect;
             string name = Veltelix.Common.TextStorage.GetText("battle_briefing_boss_agressor");
 
-            // Event missions generate their army from the unit-drop reference mission. Passive
+            // Daily missions generate their army from the unit-drop reference mission. Passive
             // abilities always come from the mission itself.
             GameMission gameSetMission = mission.episode.type == GameEpisode.Type.Event ? mission.unitDropReferenceMission : mission;
             List<UnitInstance> army = ArmyGenerator.createGeneratorForMission(gameSetMission).getArmyInstByEffect(effect);

@@ -30,7 +30,7 @@ namespace Veltelix.Battle
         {
             Unit u = unit as Unit;
             // The position enum doubles as the column index into WorldPos, and the side picks the
-            // row: Agressor is row 1, Defender row 0.
+            // row: Attacker is row 1, Defender row 0.
             int x = (int)u.Position;
             int y = (u.Side == UnitSide.Agressor) ? 1 : 0;
             GameObject go = Instantiate(x, y, u.UnitData.Prefab);
@@ -62,14 +62,14 @@ namespace Veltelix.Battle
             var swapAnimator = unit.Behaviour.SwapEffect;
             if (swapAnimator != null)
             {
-                // Line when moving into an empty cell or onto a dead unit, Front when pushing a
+                // Single when moving into an empty cell or onto a dead unit, Front when pushing a
                 // live unit out of the way.
                 SwapEffect.Mode animMode = (newCell.IsEmpty == true || newCell.Unit.IsDead == true) ? SwapEffect.Mode.Line : SwapEffect.Mode.Front;
                 if ((unit.Position == UnitPos.Left && newCell.Position == UnitPos.Right) ||
                     (unit.Position == UnitPos.Right && newCell.Position == UnitPos.Left))
                 {
                     // A move straight from Left to Right or back overrides the choice above:
-                    // Line only when this unit is the last one alive on its side.
+                    // Single only when this unit is the last one alive on its side.
                     animMode = (m_battlefield.GetAliveUnits(unit.Side).Count == 1) ? SwapEffect.Mode.Line : SwapEffect.Mode.Front;   // for defender only!
                 }
 

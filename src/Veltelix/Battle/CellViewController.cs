@@ -34,7 +34,7 @@ namespace Veltelix.Battle
         {
             get
             {
-                // Uses the same indexing as BattlefieldView: position enum as column, Agressor as
+                // Uses the same indexing as BattlefieldView: position enum as column, Attacker as
                 // row 1.
                 int x = (int)m_cell.Position;
                 int y = (m_cell.Side == UnitSide.Agressor) ? 1 : 0;

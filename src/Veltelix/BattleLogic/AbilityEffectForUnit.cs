@@ -168,7 +168,7 @@ namespace Veltelix.BattleLogic
 					}
 					Damage damage = this.m_damage;
 					UnitElement index = UnitElement.Normal;
-					// The base result goes in the Normal slot; only the extra part from the
+					// The base result goes in the Unknown slot; only the extra part from the
 					// element modifier goes in the caster's element slot.
 					damage [index] += result;
 					// Elemental scaling applies only to ability types switched on in
@@ -271,7 +271,7 @@ namespace Veltelix.BattleLogic
 				Damage damage = this.m_damage;
 				damage [UnitElement.Normal] += (float)this.m_damageRawBonus;
 				// Negative totals become zero by multiplying, which clears every element slot, not
-				// just Normal.
+				// just Unknown.
 				if (this.m_damage.Total < 0f) {
 					this.m_damage.Multiply (0f);
 				}

@@ -103,7 +103,7 @@ namespace Veltelix.BattleLogic
                         continue;
                     }
                     UnitVariation variation = UnitVariation.Common;
-                    // Variations Boss and Minion apply only in an army that contains a boss
+                    // Variations Boss and BossMinion apply only in an army that contains a boss
                     // unit. Otherwise every unit is Common.
                     if (isArmyWithBossUnit)
                     {

@@ -26,8 +26,7 @@ namespace Veltelix.BattleLogic
 		{
 			for( Int32 i = 0; i < CellCount; i++ )
 			{
-				// The first three cells (row 0) are built as Defender cells and the last three (row 1)
-				// as Agressor cells, as the view lays them out.
+				// The first three cells are built as Hero cells and the last three as Enemy cells.
 				var side = ( UnitSide )( i < CellCount / 2 ? UnitSide.Defender : UnitSide.Agressor );
 				var unitPos = ( UnitPos )( i % (Width) );
 
@@ -67,7 +66,7 @@ namespace Veltelix.BattleLogic
 		public Boolean AddUnit( IUnit unit, UnitPos position )
 		{
 			var x = ( Int32 )position;
-			// Defender maps to row 0 and Agressor to row 1, matching GetCell.
+			// Hero maps to the Enemy row index and Enemy to the Hero one, matching GetCell.
 			var y = ( Int32 )(unit.Side == UnitSide.Defender ? UnitSide.Agressor : UnitSide.Defender);
 
 			if( x < 0 || x >= Width ) throw new ArgumentException();

@@ -46,7 +46,7 @@ namespace Veltelix.BattleLogic
 				return false;
 			}
 
-			// Buffs of tick type None never count down and always report themselves as still alive.
+			// Manual buffs never count down and always report themselves as still alive.
 			if( TickType == BuffTickType.None )
 				return true;
 

@@ -80,7 +80,7 @@ namespace Veltelix.BattleLogic
                 return false;
             }
 
-            // Debuffs of tick type None never count down, so only an explicit Remove ends them.
+            // NoTic debuffs never count down, so only an explicit Remove ends them.
             if (TickType == DebuffTickType.None)
             {
                 return true;
