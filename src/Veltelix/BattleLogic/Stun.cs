@@ -3,7 +3,7 @@ using UnityEngine;
 namespace Veltelix.BattleLogic
 {
     /// <summary>
-    /// Counts down at the end of the stunned unit's own side's turn.
+    /// Counts down at the end of the stunned unit's own side's turn, which m_side chooses.
     /// </summary>
     public class Stun : DebuffBase
     {
@@ -21,8 +21,8 @@ namespace Veltelix.BattleLogic
         {
             get
             {
-                // RoundSystem ticks PlayerTurnEnd on each side's units at the end of that side's turn.
-                return DebuffTickType.PlayerTurnEnd;
+                // Every side other than Left counts down on EnemyUnitsTurnEnd.
+                return m_side == UnitSide.Agressor ? DebuffTickType.PlayerTurnEnd : DebuffTickType.PlayerTurnEnd;
             }
         }
 
