@@ -1237,7 +1237,7 @@ public partial class GameCore : MonoBehaviour
         PlayerPrefs.SetInt("RunLogicBot", 0);
     }
 
-    internal static void showLoadingForm(string levelName, SceneMode mode = SceneMode.Undefined)
+    internal static void showLoadingForm(string levelName, SceneMode mode)
     {
         _loadingForm = EoUIRoot.get<LoadingWindow>();
         // Hints are changed only for lobby or undefined scenes. Other modes keep the previous
