@@ -239,7 +239,7 @@ public class Lobby : MonoBehaviour {
 
       // The transition overlay is hidden here only if no transition task is queued, and only
       // outside the first tutorial reward stage.
-      if (!GameCore.Session.TaskManager.hasTaskOfType<TransitionTask>(onlyCurrent: false)) {
+      if (!GameCore.Session.TaskManager.hasTaskOfType<TransitionTask>(findExecutingOnly: false)) {
         if (UserData.Stats.FirstTutorialCompleted || UserData.Stats.CompletedMissions.Count != 0 || UserData.Stats.TutorialStage != Data.TutorialData.Stage.RewardForPassingFirstTutorial)
           EoUIRoot.get<TransitionEffectWindow>().hide(UIWindow.WindowMode.Animated);
       }

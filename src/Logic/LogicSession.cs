@@ -215,7 +215,7 @@ namespace Logic {
       if (
         EtherWorldCore.worldState != EtherWorldCore.EtherWorldState.BattleArena ||
         Battle.State == Battle.StateType.WaitForStart ||
-        TaskManager.hasTaskOfType<PurchaseLogicBaseTask>(onlyCurrent: false)) {
+        TaskManager.hasTaskOfType<PurchaseLogicBaseTask>(findExecutingOnly: false)) {
         ServerEventsManager.ProceedWebServerEvents(deltaTime, time);
         SocialManager.ProceedSyncCheck(deltaTime, time);
       }

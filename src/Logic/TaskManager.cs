@@ -146,7 +146,7 @@ namespace Logic
       return ret;
     }
 
-    public bool hasTaskOfType<T>(bool onlyCurrent = false) where T : class
+    public bool hasTaskOfType<T>(bool findExecutingOnly = false) where T : class
     {
       bool ret = false;
       bool executing = false;
@@ -160,9 +160,9 @@ namespace Logic
         ret |= task as T != null;
       }
 
-      // With onlyCurrent, a merged T must also be executing; pending tasks alone are not
+      // With findExecutingOnly, a merged T must also be executing; pending tasks alone are not
       // enough.
-      return ret && (!onlyCurrent ? true : executing);
+      return ret && (!findExecutingOnly ? true : executing);
     }
 
 

@@ -45,7 +45,7 @@ namespace Game.Tests
 
             tasks.addTask(task);
             Assert.True(tasks.hasTaskOfType<UpdateCallbackTask>());
-            Assert.False(tasks.hasTaskOfType<UpdateCallbackTask>(onlyCurrent: true));
+            Assert.False(tasks.hasTaskOfType<UpdateCallbackTask>(findExecutingOnly: true));
             Assert.Equal(0, calls);
 
             tasks.proceedTasks();
@@ -162,7 +162,7 @@ namespace Game.Tests
             tasks.addTask(new WaitingTask(log, "pending"));
 
             tasks.clearTasks();
-            Assert.True(tasks.hasTaskOfType<WaitingTask>(onlyCurrent: false));
+            Assert.True(tasks.hasTaskOfType<WaitingTask>(findExecutingOnly: false));
             tasks.proceedTasks();
 
             Assert.Equal(new[] { "merged" }, log);
