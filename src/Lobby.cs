@@ -171,7 +171,7 @@ public class Lobby : MonoBehaviour {
             yield return null;
           }
           if (!GameCore.BundleLoader._assetsLoader.Failed) {
-            BundleLoader.MarkAdditionalBundlesAsCached();
+            GameCore.BundleLoader.MarkAdditionalBundlesAsCached();
             break;
           } else {
             Debug.LogError("Can't load additional bundles");

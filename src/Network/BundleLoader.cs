@@ -94,7 +94,7 @@ public class BundleLoader : MonoBehaviour
         PlayerPrefs.Save();
     }
 
-    public static void MarkAdditionalBundlesAsCached()
+    public void MarkAdditionalBundlesAsCached()
     {
         PlayerPrefs.SetInt(ADDITIONAL_BUNDLES_CACHED_KEY, VersionNumber.ClientVersion);
         PlayerPrefs.Save();
