@@ -184,7 +184,7 @@ public class PassiveAbilityChangeWindow : UIWindow {
 
         yield return new WaitForSeconds(GameParamStorage.mgEffectsParam.mgAbilityWindowChangeLayerDelay);
 
-        Common.GoHelper.setLayerRecursively(EtherWorldCore.getSphereObj().gameObject, LootManager.SECOND_LAYER);
+        EtherWorldCore.getSphereObj().gameObject.setLayerRecursively(LootManager.SECOND_LAYER);
     }
 
     private IEnumerator _hideWorldCoroutine() {

@@ -83,12 +83,12 @@ public static class GoHelper
             });
     }
 
-    public static void iterateThroughChilds<T>(this Component root, Action<T> action) where T : Component
+    public static void iterateThroughChilds<T>(Component root, Action<T> action) where T : Component
     {
         iterateThroughChilds(root, (Predicate<T>)null, action);
     }
 
-    public static void iterateThroughChilds<T>(this GameObject root, Action<T> action) where T : Component
+    public static void iterateThroughChilds<T>(GameObject root, Action<T> action) where T : Component
     {
         iterateThroughChilds(root, (Predicate<T>)null, action);
     }
@@ -105,7 +105,7 @@ public static class GoHelper
         _iterate(root.transform, predicate, action);
     }
 
-    public static void iterateThroughChilds<T>(this GameObject root, Predicate<T> predicate, Action<T> action) where T : Component
+    public static void iterateThroughChilds<T>(GameObject root, Predicate<T> predicate, Action<T> action) where T : Component
     {
         if (root == null)
             return;
