@@ -107,8 +107,8 @@ namespace Ether
         const int GOAL_CONDITION_NONE = -1;
 
         //-----------------------------------------------------------
-        static WorldGridSharedTypes.EventSystem m_events = new WorldGridSharedTypes.EventSystem();
-        public static WorldGridSharedTypes.EventSystem EventSystem
+        static EventSystem m_events = new EventSystem();
+        public static EventSystem EventSystem
         {
             get { return m_events; }
         }
