@@ -190,7 +190,7 @@ namespace Logic
 		/// </summary>
 		static IEnumerator _boosterCT(UnitInstance ui)
 		{		
-			EtherGUI.LogicTasksWrap.queueMetagameUnitWindow(ui, isAnimated: true);
+			EtherGUI.LogicTasksWrap.queueMetagameUnitWindow(ui, false, null, true, true);
 
 			yield return 0;
 					
