@@ -486,8 +486,8 @@ public class ArenaMain : MonoBehaviour
                 cellList[i].Glyph.View.HideEffect();
         }
 
-        // Boss chests start as the chest does by default (FallAndOpen) and all others fall.
-        ChestBehaviour.StartMode mode = (Battle.Type != BattleType.Boss) ? ChestBehaviour.StartMode.Fall :
+        // Boss chests roll in and all others rise.
+        ChestBehaviour.StartMode mode = (Battle.Type != BattleType.Boss) ? ChestBehaviour.StartMode.FallWithLocksAndOpen :
                                                                            ChestBehaviour.StartMode.FallAndOpen;
 
         m_chestController = ChestBehaviour.createChest(Vector3.zero, 
