@@ -1,6 +1,5 @@
 using System;
 using Common;
-using static Spark;
 using UnityEngine;
 
 /// <summary>

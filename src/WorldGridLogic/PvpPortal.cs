@@ -12,7 +12,6 @@ using Common.Logger;
 using Common.Logger.Writers;
 
 
-using static Spark;
 
 namespace WorldGridLogic {
     /// <summary>

@@ -2,7 +2,6 @@ using System;
 
 using UnityEngine;
 
-using static Spark;
 
 using Common.Logger;
 using Common.Logger.Printers;

@@ -1,7 +1,6 @@
 
 using UnityEngine;
 
-using static Spark;
 
 using Common.Logger;
 using Common.Logger.Writers;
