@@ -14,7 +14,6 @@ public class BitmapChar
 	public Vector2 Size;
 	public Vector2 Offset;
 	public float XAdvance;
-	public int Page;
 }
 
 /// <summary>

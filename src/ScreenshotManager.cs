@@ -9,9 +9,6 @@ public class ScreenshotManager : MonoBehaviour
 {
 	public bool Finished { get; private set; }
 
-	/// <summary>The last picture taken.</summary>
-	public Texture2D screenshot { get; private set; }
-
 	public IEnumerator MakeSshotAngGetBytes(bool share)
 	{
 		Finished = false;
@@ -22,7 +19,6 @@ public class ScreenshotManager : MonoBehaviour
 		Texture2D snap = new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false);
 		snap.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0);
 		snap.Apply();
-		screenshot = snap;
 
 		if (share)
 			Social.FBOpenGraph.Instance.ShareWorldImage(snap);

@@ -12,8 +12,6 @@ namespace Logic
   /// </summary>
   public static class ArenaPvPManager
   {
-    private static readonly Common.Logger.Logger _log = Common.Logger.Logger.get(typeof(ArenaPvPManager));
-
     public static PvPArenaPlayerInfo arenaInfo { get; private set; }
     public static LeagueData leagueData { get; private set; }
 

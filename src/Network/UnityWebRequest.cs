@@ -8,7 +8,6 @@ public class UnityWebRequest
 {
     public enum Method
     {
-        GET,
         POST,
         HEAD
     }

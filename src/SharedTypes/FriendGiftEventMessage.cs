@@ -7,10 +7,6 @@ namespace SharedTypes
     /// </summary>
     public class FriendGiftEventMessage
     {
-        public FriendGiftEventMessage()
-        {
-        }
-
         public FriendGiftEventMessage(FriendInfoShort senderInfo)
         {
             SenderInfo = senderInfo;

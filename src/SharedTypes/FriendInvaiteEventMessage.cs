@@ -7,10 +7,6 @@ namespace SharedTypes
     /// </summary>
     public class FriendInvaiteEventMessage
     {
-        public FriendInvaiteEventMessage()
-        {
-        }
-
         public FriendInvaiteEventMessage(FriendInfoShort senderInfo)
         {
             SenderInfo = senderInfo;

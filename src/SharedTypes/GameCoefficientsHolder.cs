@@ -1,16 +1,13 @@
 using MongoDB.Bson.Serialization.Attributes;
-using static Spark;
 
 namespace SharedTypes
 {
     /// <summary>
-    /// The server's document that holds the coefficients in force.
+    /// The server's document that holds the coefficients in force. Nothing asks the server for it,
+    /// so it stands only as the type of GameCoefficientsServiceProxy's reply.
     /// </summary>
     [BsonIgnoreExtraElements]
     public class GameCoefficientsHolder
     {
-        [Member(0)]
-        [BsonElement("coefficients")]
-        public GameCoefficients coefficients { get; set; }
     }
 }

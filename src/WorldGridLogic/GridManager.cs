@@ -20,8 +20,6 @@ namespace WorldGridLogic
 		/// </summary>
 		public const float CELL_SIZE = 2f;
 
-		private static readonly GridItemPos[] Sides = { GridItemPos.Left, GridItemPos.Right, GridItemPos.Up, GridItemPos.Down };
-
 		private readonly Dictionary<GridItemPos, IGridItem> m_items = new Dictionary<GridItemPos, IGridItem>();
 		// Every covered cell, with the anchor of the item that covers it.
 		private readonly Dictionary<GridItemPos, GridItemPos> m_covered = new Dictionary<GridItemPos, GridItemPos>();

@@ -20,10 +20,6 @@ namespace WorldGridSharedTypes
 	{
 		private readonly Dictionary<GameEventType, Action<EventBase>> m_listeners = new Dictionary<GameEventType, Action<EventBase>>();
 
-		public EventSystem()
-		{
-		}
-
 		public void SetListener(GameEventType eventType, Action<EventBase> listener)
 		{
 			if (listener == null)
