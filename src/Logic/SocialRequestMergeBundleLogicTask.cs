@@ -1,5 +1,4 @@
 using System;
-using SharedTypes;
 
 namespace Logic
 {
@@ -28,8 +27,6 @@ namespace Logic
     private readonly bool _mineIsChosen;
 
     public State state { get; private set; }
-    public MergeBundle mergeBundle { get; private set; }
-    public SharedConsts.ServerResponseCodes response { get; private set; }
 
     public override bool isExecuting { get; set; }
 
@@ -44,7 +41,6 @@ namespace Logic
 
     private void _onAnswer(SharedConsts.ServerResponseCodes status, State next)
     {
-      response = status;
       if (status != SharedConsts.ServerResponseCodes.OK)
       {
         _log.Error("Merge with the {0} account failed: {1}", _loginTask.sn_prefix, status);
@@ -61,11 +57,7 @@ namespace Logic
       {
         case State.RequestBundle:
           isExecuting = true;
-          SocialServiceProxy.remoteInstance.GetMergeBundle(_loginTask.sn_prefix, _loginTask.User.sn_uid, (bundle, status) =>
-          {
-            mergeBundle = bundle;
-            _onAnswer(status, State.Merge);
-          });
+          SocialServiceProxy.remoteInstance.GetMergeBundle(_loginTask.sn_prefix, _loginTask.User.sn_uid, (bundle, status) => _onAnswer(status, State.Merge));
           return false;
 
         case State.Merge:

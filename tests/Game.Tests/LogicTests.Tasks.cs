@@ -76,7 +76,6 @@ namespace Game.Tests
                 tasks.addTask(merge);
                 tasks.proceedTasks();
                 Assert.Equal(SocialRequestMergeBundleLogicTask.State.Failure, merge.state);
-                Assert.Equal(SharedConsts.ServerResponseCodes.InvalidSessionId, merge.response);
                 Assert.Equal(0, failed);
 
                 tasks.proceedTasks();
