@@ -29,7 +29,6 @@ namespace WorldGrid
 		private class ZoneEffects
 		{
 			public int size;
-			public TerrainType terrain;
 			public List<GridItemPos> positions;
 			public List<Layer> layers = new List<Layer>();
 			public List<GameObject> objects = new List<GameObject>();
@@ -54,7 +53,7 @@ namespace WorldGrid
 		public void addCompleteZone(int zoneId, int size, TerrainType terrain, HashSet<GridItemPos> positions)
 		{
 			removeZone(zoneId);
-			var zone = new ZoneEffects { size = size, terrain = terrain, positions = new List<GridItemPos>(positions) };
+			var zone = new ZoneEffects { size = size, positions = new List<GridItemPos>(positions) };
 			m_zones.Add(zoneId, zone);
 
 			List<MetagameData.AmbientEffectLayer> layers = MetagameData.data.getEffects(terrain, Weather.instance.IsValentineEvent);

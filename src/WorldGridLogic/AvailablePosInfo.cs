@@ -67,11 +67,5 @@ namespace WorldGridLogic
 		{
 			return m_breaksPattern.Contains(pos);
 		}
-
-		public List<ZoneInfoShort> GetZones(GridItemPos pos)
-		{
-			List<ZoneInfoShort> zones;
-			return m_zones.TryGetValue(pos, out zones) && zones != null ? zones : new List<ZoneInfoShort>();
-		}
 	}
 }

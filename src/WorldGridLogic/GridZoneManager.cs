@@ -627,7 +627,7 @@ namespace WorldGridLogic
 					list = new List<ZoneInfoShort>();
 					result.Add(pos, list);
 				}
-				list.Add(new ZoneInfoShort(zone.Id, zone.Terrain, zone.Positions.Count + 1));
+				list.Add(new ZoneInfoShort(zone.Terrain, zone.Positions.Count + 1));
 			}
 			return result;
 		}

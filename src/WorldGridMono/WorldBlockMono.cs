@@ -42,7 +42,7 @@ namespace WorldGridMono
 				BlockPartModelType modelType = GetModelType(group, out rotation);
 				var set = part.IsActive ? Data.MetagameData.WorldBlockTerrain.BlockSet.Active : Data.MetagameData.WorldBlockTerrain.BlockSet.Inactive;
 				Data.MetagameData.WorldBlockObject model = Data.MetagameData.data.getWorldBlock(part.Terrain, modelType, set, rotation);
-				AddPart(root, model, new BlockPartModelInfo(modelType, rotation, part.ZoneId, part.IsActive));
+				AddPart(root, model, new BlockPartModelInfo(part.ZoneId, part.IsActive));
 			}
 			return root;
 		}
@@ -68,7 +68,7 @@ namespace WorldGridMono
 				BlockRotationType rotation;
 				BlockPartModelType modelType = GetModelType(group, out rotation);
 				Data.MetagameData.MetagameObject model = Data.MetagameData.data.getPatternOutline(modelType);
-				GameObject go = AddPart(root, model, new BlockPartModelInfo(modelType, rotation, WorldBlockPart.INVALID_ID, false));
+				GameObject go = AddPart(root, model, new BlockPartModelInfo(WorldBlockPart.INVALID_ID, false));
 				if (go != null)
 				{
 					go.transform.localRotation = Quaternion.Euler(0, (float)rotation, 0);

@@ -5,14 +5,12 @@ namespace WorldGridSharedTypes
 	/// </summary>
 	public class ZoneInfoShort
 	{
-		public ZoneInfoShort(int zoneId, SharedTypes.TerrainType terrain, int size)
+		public ZoneInfoShort(SharedTypes.TerrainType terrain, int size)
 		{
-			ZoneId = zoneId;
 			Terrain = terrain;
 			Size = size;
 		}
 
-		public int ZoneId { get; private set; }
 		public SharedTypes.TerrainType Terrain { get; private set; }
 		public int Size { get; private set; }
 	}

@@ -252,8 +252,6 @@ namespace Game.Tests
             Assert.Equal(F, block.p00.Terrain);
             Assert.Contains(P(-1, 1), info.Positions);
             Assert.True(info.IsOneStepToCloseZone(P(-1, 1)));
-            Assert.Equal(F, Assert.Single(info.GetZones(P(-1, 1))).Terrain);
-            Assert.Equal(4, info.GetZones(P(-1, 1))[0].Size);
             Assert.Equal(BlockRotationType.DEGREES_180, info.GetRotation(P(-1, 1)));
             Assert.Equal(BlockRotationType.NONE, info.GetRotation(P(0, 2)));
             Assert.False(info.IsOneStepToCloseZone(P(0, 2)));
