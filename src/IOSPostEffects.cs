@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Depth of field of a camera, light enough for mobile devices: the camera's post-effect material
 /// gets the distance to the focus transform, the aperture and the in-focus range every frame.
-/// Camera tasks tween DOFApature and DOFDelta by name.
+/// EoCamera sets DOFApature and DOFDelta from its camera presets.
 /// </summary>
 [RequireComponent(typeof(Camera))]
 public class IOSPostEffects : MonoBehaviour
