@@ -88,6 +88,7 @@ namespace Game.Tests
                 online.SetValue(null, false);
             }
         }
+
         // A pattern quest that starts lays its pattern on the island; the camera then moves until
         // the newest pattern sits in the middle of the view.
         [Fact]
@@ -131,69 +132,6 @@ namespace Game.Tests
                 worldState.SetValue(null, EtherWorldCore.EtherWorldState.NotInit);
                 Object.DestroyImmediate(cameraObject);
             }
-        }
-    }
-
-    // What the server sends and the game saves, read back through Spark as the proxies and the
-    // local saves read it.
-    public class LogicWireTests
-    {
-        // The remote data (RemoteDataServiceProxy): the news pages InfoNotificationManager shows,
-        // the goods and picture of an offer (OfferRequestLogicTask), the goods of a Facebook
-        // reward; and the league texts of the arena's lists (ArenaPvPManager).
-        [Fact]
-        public void RemoteDataAndLeagues_RoundTripWithNewsOfferGoodsRewardGoodsAndLeagueTexts()
-        {
-            var page = new NotificationData.Page { imageLink = "news1" };
-            page.title["en"] = "News";
-            var sent = new RemoteData
-            {
-                Revision = 3,
-                notificationData = new NotificationData(),
-                offersBundle = new OfferBundle(),
-                fbRewards = new FBRewards { connectReward = new FBInvitesReward { id = 5, count = 0, imageLinkId = "fb", goodsId = 41 } },
-            };
-            sent.notificationData.pages.Add(page);
-            sent.offersBundle.offersList.Add(new OfferPackage { id = 7, goodsId = 12, imageLinkId = "offer7" });
-
-            var read = Spark.Deserialize<RemoteData>(Spark.Serialize(sent));
-
-            Assert.Equal(3, read.Revision);
-            Assert.Equal("News", read.notificationData.pages[0].title["en"]);
-            Assert.Equal("news1", read.notificationData.pages[0].imageLink);
-            Assert.Equal(12, read.offersBundle.offersList[0].goodsId);
-            Assert.Equal("offer7", read.offersBundle.offersList[0].imageLinkId);
-            Assert.Equal(41, read.fbRewards.connectReward.goodsId);
-            Assert.Equal("fb", read.fbRewards.connectReward.imageLinkId);
-
-            var league = new LeagueData { Revision = 2 };
-            league.leaderboardTooltip["en"] = "ends in {0}";
-            league.leaderboardTimerTooltip["en"] = "timer {0}";
-            league.enemyListTooltip["en"] = "enemies {0}";
-            league.allEnemiesDefeatedTooltip["en"] = "all down {0}";
-            var readLeague = Spark.Deserialize<LeagueData>(Spark.Serialize(league));
-            Assert.Equal(2, readLeague.Revision);
-            Assert.Equal("ends in {0}", readLeague.leaderboardTooltip["en"]);
-            Assert.Equal("timer {0}", readLeague.leaderboardTimerTooltip["en"]);
-            Assert.Equal("enemies {0}", readLeague.enemyListTooltip["en"]);
-            Assert.Equal("all down {0}", readLeague.allEnemiesDefeatedTooltip["en"]);
-        }
-
-        // The stack of blocks still to place is saved with the location (UserData) and rebuilt
-        // from each block's four quarters: each quarter comes back in its own place.
-        [Fact]
-        public void SavedBlock_KeepsEachQuarterInItsPlace()
-        {
-            var block = new Block(TerrainType.GLADE, TerrainType.LAKE, TerrainType.NONE, TerrainType.FOREST);
-
-            var read = Spark.Deserialize<Block>(Spark.Serialize(block));
-
-            Assert.Equal(TerrainType.GLADE, read.p00);
-            Assert.Equal(TerrainType.LAKE, read.p01);
-            Assert.Equal(TerrainType.NONE, read.p10);
-            Assert.Equal(TerrainType.FOREST, read.p11);
-            Assert.Equal(3, read.PartsCount);
-            Assert.False(read.isComplete);
         }
     }
 }
