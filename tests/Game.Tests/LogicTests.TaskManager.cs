@@ -6,10 +6,11 @@ using Xunit;
 namespace Game.Tests
 {
     // The task manager as LogicSession drives it: tasks are queued with addTask and stepped by
-    // proceedTasks, once a frame.
+    // proceedTasks, once a frame. NewSession makes the session GameCore hands out, for the task
+    // tests too.
     public class LogicTaskManagerTests
     {
-        private static TaskManager NewSession()
+        internal static TaskManager NewSession()
         {
             var session = new LogicSession(null);
             typeof(GameCore).GetField("_session", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, session);

@@ -12,20 +12,13 @@ namespace Game.Tests
     // proceedTasks, with the engine stepping between frames.
     public class LogicTaskTests
     {
-        private static TaskManager NewSession()
-        {
-            var session = new LogicSession(null);
-            typeof(GameCore).GetField("_session", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, session);
-            return session.TaskManager;
-        }
-
         // A battle entered from the lobby: EtherWorldCore queues the arena's preload and the start
         // of the battle; once the arena scene is there, its objects show and the ArenaMain that
         // runs the battle is made on them, while the lobby keeps its scene mode.
         [Fact]
         public void Battle_StartsOnThePreloadedArena_AndTheLobbyKeepsItsSceneMode()
         {
-            var tasks = NewSession();
+            var tasks = LogicTaskManagerTests.NewSession();
             GameObject ground = null;
             Engine.SceneLoader = name => { if (name == "arena") ground = new GameObject("arena ground"); };
             try
@@ -62,7 +55,7 @@ namespace Game.Tests
         [Fact]
         public void AccountMerge_RefusedByTheServer_EndsInOnFail()
         {
-            var tasks = NewSession();
+            var tasks = LogicTaskManagerTests.NewSession();
             FieldInfo online = typeof(RemoteWebService).GetField("s_isOnline", BindingFlags.NonPublic | BindingFlags.Static);
             online.SetValue(null, true);
             try
@@ -94,7 +87,7 @@ namespace Game.Tests
         [Fact]
         public void PatternQuest_BringsTheNewestPatternToTheMiddleOfTheView()
         {
-            var tasks = NewSession();
+            var tasks = LogicTaskManagerTests.NewSession();
             DataLoader.Run(false);
             ScriptableObject.CreateInstance<GameParamStorage>();
             PropertyInfo worldState = typeof(EtherWorldCore).GetProperty("worldState");
