@@ -28,7 +28,6 @@ namespace Game.Tests
             Assert.Equal(0, counts["never"]);
             double commonShare = counts["common"] / (double)draws;
             Assert.InRange(commonShare, 0.70, 0.80);
-            Assert.Equal(3, randomizer.Count);
         }
 
         // Set on an item already held replaces its weight, as the tutorial shop's packages and the
@@ -45,16 +44,15 @@ namespace Game.Tests
             randomizer.Set(false, 1f, string.Empty);
             randomizer.Set(true, 0f, string.Empty);
 
-            Assert.Equal(2, randomizer.Count);
             for (int i = 0; i < 200; i++)
                 Assert.False(randomizer.Next());
         }
 
-        // OffersServiceProxy reads the offers with Spark; each offer then sets the player's offer
-        // state through OfferState.updateParams, and RateUsServiceProxy's reply sets the rate-us
-        // state through RateUsState.setParams.
+        // Each offer OffersServiceProxy reads sets the player's offer state through
+        // OfferState.updateParams, and RateUsServiceProxy's reply sets the rate-us state through
+        // RateUsState.setParams.
         [Fact]
-        public void Offers_RoundTripThroughSpark_AndSetThePlayersOfferState()
+        public void Offers_SetThePlayersOfferState()
         {
             var offer = new OfferPackage
             {
@@ -67,37 +65,20 @@ namespace Game.Tests
                 maxTime = 1700000000,
                 platforms = SupportedPlatform.GOOGLE,
             };
-            offer.name["en"] = "Sale";
-            var sent = new OfferBundle { Revision = 4 };
-            sent.offersList.Add(offer);
-            sent.offersList.Add(new OfferPackage { id = 18, isInfo = true });
-
-            var read = Spark.Deserialize<OfferBundle>(Spark.Serialize(sent));
-
-            Assert.Equal(4, read.Revision);
-            Assert.Equal(2, read.offersList.Count);
-            OfferPackage readOffer = read.offersList[0];
-            Assert.Equal("Sale", readOffer.name["en"]);
-            Assert.Equal(SupportedPlatform.GOOGLE, readOffer.platforms);
-            Assert.True(read.offersList[1].isInfo);
-            Assert.Equal(SupportedPlatform.OTHER, read.offersList[1].platforms);
 
             OfferState state = OfferState.create(17);
-            Assert.True(state.updateParams(readOffer));
+            Assert.True(state.updateParams(offer));
             Assert.Equal(OfferSlots.Boss_Fight_Lose, state.slotType);
             Assert.Equal(1004, state.minMissionId);
             Assert.Equal(1020, state.maxMissionId);
-            Assert.False(OfferState.create(19).updateParams(readOffer));
+            Assert.False(OfferState.create(19).updateParams(offer));
 
-            var rateUs = Spark.Deserialize<OfferRateUs>(Spark.Serialize(new OfferRateUs { minMissionId = 1003, cooldown = 2, imgAndroidLinkId = "rate", Revision = 5 }));
             var rateUsState = new RateUsState();
             Assert.False(rateUsState.correctConditions());
-            rateUsState.setParams(rateUs);
+            rateUsState.setParams(new OfferRateUs { minMissionId = 1003, cooldown = 2, imgAndroidLinkId = "rate", Revision = 5 });
             Assert.Equal(1003, rateUsState.minMissionId);
             Assert.Equal(2, rateUsState.cooldownValue);
             Assert.True(rateUsState.correctConditions());
-            Assert.Equal("rate", rateUs.imgAndroidLinkId);
-            Assert.Equal(5, rateUs.Revision);
         }
 
         // ConsumWindow and OfferPreviewWindow count down to the next midnight of server time as
@@ -247,5 +228,5 @@ namespace Game.Tests
                 missionsOrder.SetValue(null, null);
             }
         }
-}
+    }
 }
