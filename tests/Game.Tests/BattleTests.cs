@@ -1,5 +1,3 @@
-// Pending: rename to BattleTests.cs once the battle logic (src/Veltelix/BattleLogic and what it stands on) is out
-// of src/HeldOut.props; it waits on the last names of the other parts (see the battle report).
 using System;
 using System.Collections.Generic;
 using System.Linq;

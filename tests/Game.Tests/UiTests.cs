@@ -4,8 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Pending until the UI layer (UIForm, UIWindow and what they stand on: the sound manager,
-    // GameCore, the world core) is in the build; rename to UiTests.cs then.
+    // Windows and form controls as the player works them, through the touches sent to them.
     public class UiTests
     {
         // The prefab's inspector links: a private serialized field of a script.
