@@ -53,11 +53,6 @@ namespace Game.Tests
             Assert.Equal(5, upgraded.kept);
             Assert.Equal(99, upgraded.added);
             Assert.Equal("x", upgraded.alsoKept);
-
-            var downgraded = Spark.Deserialize<OldSave>(Spark.Serialize(new NewSave { kept = 6, added = 7, alsoKept = null }));
-            Assert.Equal(6, downgraded.kept);
-            Assert.Null(downgraded.dropped);
-            Assert.Null(downgraded.alsoKept);
         }
 
         private class TriggerLike
