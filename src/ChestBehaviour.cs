@@ -375,6 +375,15 @@ public class ChestBehaviour : MonoBehaviour
         {
             m_rewards[i].gameObject.SetActive(false);
         }
+
+        switch (m_startMode)
+        {
+            case StartMode.Fall: Fall(); break;
+            case StartMode.FallWithLocks: FallWithLocks(); break;
+            case StartMode.FallAndOpen: FallAndOpen(); break;
+            case StartMode.FallAndOpenCenterLock: FallAndOpenCenterLock(); break;
+            case StartMode.FallWithLocksAndOpen: FallWithLocksAndOpen(); break;
+        }
     }
 
     public void SetSkin(int chestNumber)
