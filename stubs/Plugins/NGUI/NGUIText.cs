@@ -10,11 +10,9 @@ public static class NGUIText
 {
     public enum Alignment
     {
-        Automatic,
         Left,
         Center,
         Right,
-        Justified,
     }
 
     public static UIFont bitmapFont;

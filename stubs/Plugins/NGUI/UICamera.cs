@@ -18,7 +18,6 @@ public class UICamera : MonoBehaviour
     public class MouseOrTouch
     {
         public Vector2 pos;
-        public Vector2 delta;
         public Vector2 totalDelta;
         public GameObject pressed;
         public GameObject current;
@@ -175,13 +174,4 @@ public class UIEventListener : MonoBehaviour
     protected virtual void OnDrop(GameObject go) { if (onDrop != null) onDrop(gameObject, go); }
     protected virtual void OnInput(string text) { if (onInput != null) onInput(gameObject, text); }
     protected virtual void OnKey(KeyCode key) { if (onKey != null) onKey(gameObject, key); }
-
-    /// <summary>The listener of go, added when it has none.</summary>
-    public static UIEventListener Get(GameObject go)
-    {
-        UIEventListener listener = go.GetComponent<UIEventListener>();
-        if (listener == null)
-            listener = go.AddComponent<UIEventListener>();
-        return listener;
-    }
 }

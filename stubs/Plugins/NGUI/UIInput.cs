@@ -1,6 +1,6 @@
-// Stand-in for the UI kit's text input (UIInput): keeps the typed value, shows it in its label (or
-// defaultText, in defaultColor, while empty) and calls onSelect, onChange and onSubmit when the UI
-// camera selects it, text is typed into it, or it is submitted.
+// Stand-in for the UI kit's text input (UIInput): keeps the value set, shows it in its label (or
+// defaultText, in defaultColor, while empty) and calls onChange when the value changes. The UI
+// camera stand-in sends no selection or typing, so onSelect and onSubmit are kept and not called.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -16,8 +16,6 @@ public class UIInput : MonoBehaviour
     public List<EventDelegate> onSubmit = new List<EventDelegate>();
 
     private string mValue = string.Empty;
-
-    public bool selected { get; private set; }
 
     public string value
     {
@@ -45,23 +43,5 @@ public class UIInput : MonoBehaviour
     private void Start()
     {
         UpdateLabel();
-    }
-
-    private void OnSelect(bool isSelected)
-    {
-        selected = isSelected;
-        if (isSelected)
-            EventDelegate.Execute(onSelect);
-    }
-
-    private void OnInput(string text)
-    {
-        if (selected)
-            value = mValue + text;
-    }
-
-    private void OnSubmit()
-    {
-        EventDelegate.Execute(onSubmit);
     }
 }

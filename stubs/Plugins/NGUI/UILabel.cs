@@ -119,7 +119,6 @@ public class UILabel : UIWidget
     public enum Overflow
     {
         ShrinkContent,
-        ClampContent,
         ResizeFreely,
         ResizeHeight,
     }
@@ -127,8 +126,6 @@ public class UILabel : UIWidget
     public enum Effect
     {
         None,
-        Shadow,
-        Outline,
     }
 
     [SerializeField] private string mText = string.Empty;

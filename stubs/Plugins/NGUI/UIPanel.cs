@@ -53,13 +53,6 @@ public class UIPanel : MonoBehaviour
         get { return gameObject; }
     }
 
-    /// <summary>The clipped area in the panel's space: centre x, centre y, width, height.</summary>
-    public Vector4 baseClipRegion
-    {
-        get { return mClipRange; }
-        set { mClipRange = value; }
-    }
-
     /// <summary>How far the content has scrolled: the clipped area moves by it.</summary>
     public Vector2 clipOffset
     {
@@ -550,14 +543,6 @@ public class UIScrollView : MonoBehaviour
             onDragFinished();
     }
 
-    /// <summary>A drag of the content by delta (in UI pixels), in the directions it can move.</summary>
-    public void Drag(Vector2 delta)
-    {
-        var offset = new Vector3(canMoveHorizontally ? delta.x : 0f, canMoveVertically ? delta.y : 0f, 0f);
-        MoveRelative(offset);
-        currentMomentum = Vector3.Lerp(currentMomentum, offset * (0.01f * momentumAmount), 0.67f);
-    }
-
     private void LateUpdate()
     {
         if (mPressed || currentMomentum.sqrMagnitude < 0.0001f)
@@ -569,7 +554,7 @@ public class UIScrollView : MonoBehaviour
     }
 }
 
-/// <summary>Passes presses and drags on its object to the scroll view above it.</summary>
+/// <summary>Passes presses on its object to the scroll view above it.</summary>
 public class UIDragScrollView : MonoBehaviour
 {
     public UIScrollView draggablePanel;
@@ -589,12 +574,6 @@ public class UIDragScrollView : MonoBehaviour
     {
         if (enabled && draggablePanel != null)
             draggablePanel.Press(pressed);
-    }
-
-    private void OnDrag(Vector2 delta)
-    {
-        if (enabled && draggablePanel != null)
-            draggablePanel.Drag(delta);
     }
 }
 

@@ -61,11 +61,6 @@ public class UIAtlas : MonoBehaviour
         }
     }
 
-    public Texture texture
-    {
-        get { return spriteMaterial != null ? spriteMaterial.mainTexture : null; }
-    }
-
     public float pixelSize
     {
         get { return mReplacement != null ? mReplacement.pixelSize : mPixelSize; }

@@ -22,11 +22,6 @@ namespace HutongGames.PlayMaker
     public class FsmInt : NamedVariable
     {
         public int Value;
-
-        public static implicit operator FsmInt(int value)
-        {
-            return new FsmInt { Value = value };
-        }
     }
 
     /// <summary>An event that moves a machine along the transition of the same name.</summary>
