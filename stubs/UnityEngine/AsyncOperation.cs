@@ -6,21 +6,11 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction, IAsyncWait
     {
         bool m_isDone;
-        float m_progress;
 
         public bool isDone
         {
             get { return m_isDone; }
         }
-
-        public float progress
-        {
-            get { return m_progress; }
-        }
-
-        public int priority { get; set; }
-
-        public bool allowSceneActivation { get; set; } = true;
 
         bool IAsyncWait.IsDone
         {
@@ -29,7 +19,6 @@ namespace UnityEngine
 
         internal void Complete()
         {
-            m_progress = 1f;
             m_isDone = true;
         }
     }

@@ -79,13 +79,6 @@ namespace UnityEngine
             return int.TryParse(Environment.GetEnvironmentVariable(variable), out value) ? value : fallback;
         }
 
-        /// <summary>Screen.width and Screen.height (at start: env GAME_SCREEN_WIDTH / GAME_SCREEN_HEIGHT, else 1024 x 768).</summary>
-        public static void SetScreenSize(int width, int height)
-        {
-            Screen.width = width;
-            Screen.height = height;
-        }
-
         /// <summary>
         /// Makes a root object an asset outside the scene, as a prefab is: the scripts on it and under it don't run,
         /// scene loads leave it, and Instantiate makes a copy of it in the scene, active as the prefab is.
@@ -275,7 +268,7 @@ namespace UnityEngine
             return new List<MonoBehaviour>(s_behaviours);
         }
 
-        /// <summary>Sends a message to every live script of active objects (OnApplicationPause, OnApplicationFocus, OnApplicationQuit).</summary>
+        /// <summary>Sends a message to every live script of active objects (OnApplicationQuit).</summary>
         internal static void SendToAll(string message, object value)
         {
             foreach (MonoBehaviour mb in LiveBehaviours())
@@ -509,18 +502,6 @@ namespace UnityEngine
             RunPendingDestroys();
             RunPendingLoads();
             Input.EndFrame();
-        }
-
-        /// <summary>Tells every script the application went to the background (true) or came back (false): OnApplicationPause.</summary>
-        public static void SetApplicationPaused(bool paused)
-        {
-            SendToAll("OnApplicationPause", paused);
-        }
-
-        /// <summary>Tells every script the application got or lost the focus: OnApplicationFocus.</summary>
-        public static void SetApplicationFocus(bool focus)
-        {
-            SendToAll("OnApplicationFocus", focus);
         }
 
         internal static void Quit()

@@ -2,12 +2,12 @@
 
 namespace UnityEngine
 {
-    /// <summary>The screen: its size is the host's (Engine.SetScreenSize), the rest keeps what the game sets.</summary>
+    /// <summary>The screen: its size is the host's (env GAME_SCREEN_WIDTH / GAME_SCREEN_HEIGHT, else 1024 x 768), the rest keeps what the game sets.</summary>
     public static class Screen
     {
-        public static int width { get; internal set; } = Engine.IntSetting("GAME_SCREEN_WIDTH", 1024);
+        public static int width { get; } = Engine.IntSetting("GAME_SCREEN_WIDTH", 1024);
 
-        public static int height { get; internal set; } = Engine.IntSetting("GAME_SCREEN_HEIGHT", 768);
+        public static int height { get; } = Engine.IntSetting("GAME_SCREEN_HEIGHT", 768);
 
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Unknown;
 

@@ -49,12 +49,6 @@ namespace UnityEngine
             return delta > 180f ? delta - 360f : delta;
         }
 
-        // Moves current towards target by at most maxDelta, without passing it.
-        public static float MoveTowards(float current, float target, float maxDelta)
-        {
-            return Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
-        }
-
         public static float LerpAngle(float a, float b, float t) { return a + DeltaAngle(a, b) * Clamp01(t); }
 
         public static bool Approximately(float a, float b)

@@ -8,17 +8,12 @@ namespace UnityEngine
         MouseDown,
         MouseUp,
         MouseDrag,
-        KeyDown,
-        KeyUp,
-        Repaint,
         Layout,
         Used
     }
 
     public enum FocusType
     {
-        Native,
-        Keyboard,
         Passive
     }
 
@@ -73,11 +68,6 @@ namespace UnityEngine
     /// <summary>What a control shows: a text.</summary>
     public class GUIContent
     {
-        public GUIContent(string text)
-        {
-            this.text = text;
-        }
-
         public string text { get; set; }
     }
 

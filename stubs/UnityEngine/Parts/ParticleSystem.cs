@@ -108,11 +108,6 @@ namespace UnityEngine
             }
         }
 
-        public void Pause()
-        {
-            Pause(true);
-        }
-
         public void Pause(bool withChildren)
         {
             foreach (ParticleSystem p in SelfAndChildren(withChildren))

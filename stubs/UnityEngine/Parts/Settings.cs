@@ -4,8 +4,6 @@ namespace UnityEngine
 {
     public enum FogMode
     {
-        Linear,
-        Exponential,
         ExponentialSquared
     }
 
@@ -38,18 +36,11 @@ namespace UnityEngine
         {
             s_level = index;
         }
-
-        /// <summary>The level last set.</summary>
-        internal static int Level
-        {
-            get { return s_level; }
-        }
     }
 
     /// <summary>Where text sits in its box.</summary>
     public enum TextAnchor
     {
-        UpperLeft,
         UpperCenter,
         UpperRight,
         MiddleLeft,

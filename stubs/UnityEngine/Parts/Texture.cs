@@ -14,7 +14,6 @@ namespace UnityEngine
 
     public enum TextureWrapMode
     {
-        Repeat,
         Clamp
     }
 
