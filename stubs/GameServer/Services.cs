@@ -305,7 +305,7 @@ namespace GameServer
 
         /// <summary>
         /// Each event goes to its receiver's inbox. Events to the server (receiver 0), such as an order to
-        /// validate, are kept unanswered: the stand-in has no billing.
+        /// validate, are counted as sent and go no further: the stand-in has no billing, so none is answered.
         /// </summary>
         Reply PostClientEvents(Call c)
         {
