@@ -18,7 +18,6 @@ public class UICamera : MonoBehaviour
     public class MouseOrTouch
     {
         public Vector2 pos;
-        public Vector2 totalDelta;
         public GameObject pressed;
         public GameObject current;
         public bool dragStarted;
@@ -92,7 +91,6 @@ public class UICamera : MonoBehaviour
         {
             mTouch.pressed = go;
             mTouch.dragStarted = false;
-            mTouch.totalDelta = Vector2.zero;
             mTouch.clickNotification = ClickNotification.Always;
             Notify(go, "OnPress", true);
         }

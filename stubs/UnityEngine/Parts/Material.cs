@@ -16,11 +16,9 @@ namespace UnityEngine
         struct Property
         {
             public string name;
-            public bool hasFloat;
             public float floatValue;
             public bool hasColor;
             public Color colorValue;
-            public bool hasTexture;
             public Texture textureValue;
             public Vector2 textureOffset;
             public Vector2 textureScale;
@@ -102,7 +100,6 @@ namespace UnityEngine
         public void SetFloat(string propertyName, float value)
         {
             Property p = Get(propertyName);
-            p.hasFloat = true;
             p.floatValue = value;
             Set(p);
         }
@@ -133,7 +130,6 @@ namespace UnityEngine
         public void SetTexture(string propertyName, Texture texture)
         {
             Property p = Get(propertyName);
-            p.hasTexture = true;
             p.textureValue = texture;
             Set(p);
         }

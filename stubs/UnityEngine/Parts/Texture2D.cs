@@ -131,7 +131,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Fills the texture from bytes in its own format: plain formats become pixels, compressed ones are kept as given.</summary>
+        /// <summary>Fills the texture from bytes in its own format (the game's compressed images): the bytes are kept as given, not decoded.</summary>
         public void LoadRawTextureData(byte[] data)
         {
             int needed = BlockBytes(m_format, m_width, m_height);
@@ -140,21 +140,6 @@ namespace UnityEngine
             m_rawData = (byte[])data.Clone();
             m_readable = true;
             m_pixels = new Color[m_width * m_height];
-            for (int p = 0; p < m_pixels.Length; p++)
-            {
-                switch (m_format)
-                {
-                    case TextureFormat.Alpha8:
-                        m_pixels[p] = new Color(1f, 1f, 1f, data[p] / 255f);
-                        break;
-                    case TextureFormat.RGB24:
-                        m_pixels[p] = new Color(data[p * 3] / 255f, data[p * 3 + 1] / 255f, data[p * 3 + 2] / 255f, 1f);
-                        break;
-                    case TextureFormat.ARGB32:
-                        m_pixels[p] = new Color(data[p * 4 + 1] / 255f, data[p * 4 + 2] / 255f, data[p * 4 + 3] / 255f, data[p * 4] / 255f);
-                        break;
-                }
-            }
         }
 
         /// <summary>The pixels as a PNG file (top row first, as PNG stores them).</summary>
