@@ -326,10 +326,9 @@ namespace UnityEngine
         /// One frame of this Animation: one that came alive since the last frame plays its default clip if set to (unless
         /// the scripts have played or stopped it since), then its states run.
         /// </summary>
-        void Step(float deltaTime, int previousFrame)
+        void Step(float deltaTime)
         {
-            bool cameAlive = m_lastStepFrame != previousFrame;
-            m_lastStepFrame = Time.frameCount;
+            bool cameAlive = PartsFrame.CameAlive(ref m_lastStepFrame);
             if (cameAlive && !m_touched && playAutomatically && clip != null && !isPlaying)
                 Play();
             m_touched = false;
@@ -342,16 +341,12 @@ namespace UnityEngine
             StartQueued();
         }
 
-        static int s_previousFrame = -1;
-
         /// <summary>The engine's frame step for every enabled Animation of an active object.</summary>
         internal static void StepAll(float deltaTime)
         {
-            int previous = s_previousFrame;
-            s_previousFrame = Time.frameCount;
             foreach (Animation a in Object.FindObjectsOfType<Animation>())
                 if (a && a.enabled)
-                    a.Step(deltaTime, previous);
+                    a.Step(deltaTime);
         }
     }
 }

@@ -111,10 +111,9 @@ namespace UnityEngine
             PlayOneShot(clip);
         }
 
-        void Step(float deltaTime, int previousFrame)
+        void Step(float deltaTime)
         {
-            bool cameAlive = m_lastStepFrame != previousFrame;
-            m_lastStepFrame = Time.frameCount;
+            bool cameAlive = PartsFrame.CameAlive(ref m_lastStepFrame);
             if (cameAlive && !m_touched && playOnAwake && clip != null && !m_playing)
                 Play();
             m_touched = false;
@@ -139,16 +138,12 @@ namespace UnityEngine
                 Stop();
         }
 
-        static int s_previousFrame = -1;
-
         /// <summary>The engine's frame step for every enabled AudioSource of an active object.</summary>
         internal static void StepAll(float realDeltaTime)
         {
-            int previous = s_previousFrame;
-            s_previousFrame = Time.frameCount;
             foreach (AudioSource a in Object.FindObjectsOfType<AudioSource>())
                 if (a && a.enabled)
-                    a.Step(realDeltaTime, previous);
+                    a.Step(realDeltaTime);
         }
     }
 }

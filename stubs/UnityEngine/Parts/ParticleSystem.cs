@@ -132,10 +132,9 @@ namespace UnityEngine
                 p.m_ages.Clear();
         }
 
-        void Step(float deltaTime, int previousFrame)
+        void Step(float deltaTime)
         {
-            bool cameAlive = m_lastStepFrame != previousFrame;
-            m_lastStepFrame = Time.frameCount;
+            bool cameAlive = PartsFrame.CameAlive(ref m_lastStepFrame);
             if (cameAlive && !m_touched && playOnAwake && !m_playing && !m_paused)
                 PlayOne();
             m_touched = false;
@@ -185,16 +184,12 @@ namespace UnityEngine
             }
         }
 
-        static int s_previousFrame = -1;
-
         /// <summary>The engine's frame step for every particle system of an active object.</summary>
         internal static void StepAll(float deltaTime)
         {
-            int previous = s_previousFrame;
-            s_previousFrame = Time.frameCount;
             foreach (ParticleSystem p in Object.FindObjectsOfType<ParticleSystem>())
                 if (p)
-                    p.Step(deltaTime, previous);
+                    p.Step(deltaTime);
         }
     }
 }
