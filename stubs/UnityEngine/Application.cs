@@ -107,12 +107,10 @@ namespace UnityEngine
             Engine.Quit();
         }
 
-        /// <summary>Hands the address to the host's browser (Engine.UrlOpener); without one it is kept in Engine.OpenedUrls.</summary>
+        /// <summary>There is no browser here: the address is kept in Engine.OpenedUrls.</summary>
         public static void OpenURL(string url)
         {
             Engine.OpenedUrls.Add(url);
-            if (Engine.UrlOpener != null)
-                Engine.UrlOpener(url);
         }
 
         public static void RegisterLogCallback(LogCallback handler)

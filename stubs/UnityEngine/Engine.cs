@@ -58,9 +58,6 @@ namespace UnityEngine
         /// <summary>Application.isPlaying: true while a host runs the game.</summary>
         public static bool IsPlaying = true;
 
-        /// <summary>Called by Application.OpenURL with the address, where the host has a browser to hand it to.</summary>
-        public static Action<string> UrlOpener;
-
         /// <summary>Every address Application.OpenURL was given.</summary>
         public static readonly List<string> OpenedUrls = new List<string>();
 
