@@ -98,7 +98,7 @@ public static class Program
             Debug.LogError("Host: no scene " + scene);
     }
 
-    /// <summary>GameCore with the BundleLoader it asks for, and data sync and notifications, which it reaches through its object.</summary>
+    /// <summary>GameCore, with the BundleLoader and NotificationsCore that the game takes from its object, and DataSync, which the game reaches through the instance it keeps.</summary>
     static void StartupScene()
     {
         GameObject core = Inactive("GameCore");
