@@ -10,9 +10,11 @@ public static class NGUIText
 {
     public enum Alignment
     {
+        Automatic,
         Left,
         Center,
         Right,
+        Justified,
     }
 
     public static UIFont bitmapFont;

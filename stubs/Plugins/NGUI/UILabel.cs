@@ -119,6 +119,7 @@ public class UILabel : UIWidget
     public enum Overflow
     {
         ShrinkContent,
+        ClampContent,
         ResizeFreely,
         ResizeHeight,
     }
@@ -126,6 +127,8 @@ public class UILabel : UIWidget
     public enum Effect
     {
         None,
+        Shadow,
+        Outline,
     }
 
     [SerializeField] private string mText = string.Empty;

@@ -8,12 +8,17 @@ namespace UnityEngine
         MouseDown,
         MouseUp,
         MouseDrag,
+        KeyDown,
+        KeyUp,
+        Repaint,
         Layout,
         Used
     }
 
     public enum FocusType
     {
+        Native,
+        Keyboard,
         Passive
     }
 

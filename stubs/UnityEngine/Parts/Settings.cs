@@ -4,6 +4,8 @@ namespace UnityEngine
 {
     public enum FogMode
     {
+        Linear,
+        Exponential,
         ExponentialSquared
     }
 
@@ -41,6 +43,7 @@ namespace UnityEngine
     /// <summary>Where text sits in its box.</summary>
     public enum TextAnchor
     {
+        UpperLeft,
         UpperCenter,
         UpperRight,
         MiddleLeft,

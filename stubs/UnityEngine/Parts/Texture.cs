@@ -14,6 +14,7 @@ namespace UnityEngine
 
     public enum TextureWrapMode
     {
+        Repeat,
         Clamp
     }
 
