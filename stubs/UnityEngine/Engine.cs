@@ -58,9 +58,6 @@ namespace UnityEngine
         /// <summary>Application.isPlaying: true while a host runs the game.</summary>
         public static bool IsPlaying = true;
 
-        /// <summary>Called by Application.OpenURL with the address, where the host has a browser to hand it to.</summary>
-        public static Action<string> UrlOpener;
-
         /// <summary>Every address Application.OpenURL was given.</summary>
         public static readonly List<string> OpenedUrls = new List<string>();
 
@@ -77,13 +74,6 @@ namespace UnityEngine
         {
             int value;
             return int.TryParse(Environment.GetEnvironmentVariable(variable), out value) ? value : fallback;
-        }
-
-        /// <summary>Screen.width and Screen.height (at start: env GAME_SCREEN_WIDTH / GAME_SCREEN_HEIGHT, else 1024 x 768).</summary>
-        public static void SetScreenSize(int width, int height)
-        {
-            Screen.width = width;
-            Screen.height = height;
         }
 
         /// <summary>
@@ -275,7 +265,7 @@ namespace UnityEngine
             return new List<MonoBehaviour>(s_behaviours);
         }
 
-        /// <summary>Sends a message to every live script of active objects (OnApplicationPause, OnApplicationFocus, OnApplicationQuit).</summary>
+        /// <summary>Sends a message to every live script of active objects (OnApplicationQuit).</summary>
         internal static void SendToAll(string message, object value)
         {
             foreach (MonoBehaviour mb in LiveBehaviours())
@@ -509,18 +499,6 @@ namespace UnityEngine
             RunPendingDestroys();
             RunPendingLoads();
             Input.EndFrame();
-        }
-
-        /// <summary>Tells every script the application went to the background (true) or came back (false): OnApplicationPause.</summary>
-        public static void SetApplicationPaused(bool paused)
-        {
-            SendToAll("OnApplicationPause", paused);
-        }
-
-        /// <summary>Tells every script the application got or lost the focus: OnApplicationFocus.</summary>
-        public static void SetApplicationFocus(bool focus)
-        {
-            SendToAll("OnApplicationFocus", focus);
         }
 
         internal static void Quit()

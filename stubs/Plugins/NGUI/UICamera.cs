@@ -18,8 +18,6 @@ public class UICamera : MonoBehaviour
     public class MouseOrTouch
     {
         public Vector2 pos;
-        public Vector2 delta;
-        public Vector2 totalDelta;
         public GameObject pressed;
         public GameObject current;
         public bool dragStarted;
@@ -93,7 +91,6 @@ public class UICamera : MonoBehaviour
         {
             mTouch.pressed = go;
             mTouch.dragStarted = false;
-            mTouch.totalDelta = Vector2.zero;
             mTouch.clickNotification = ClickNotification.Always;
             Notify(go, "OnPress", true);
         }
@@ -175,13 +172,4 @@ public class UIEventListener : MonoBehaviour
     protected virtual void OnDrop(GameObject go) { if (onDrop != null) onDrop(gameObject, go); }
     protected virtual void OnInput(string text) { if (onInput != null) onInput(gameObject, text); }
     protected virtual void OnKey(KeyCode key) { if (onKey != null) onKey(gameObject, key); }
-
-    /// <summary>The listener of go, added when it has none.</summary>
-    public static UIEventListener Get(GameObject go)
-    {
-        UIEventListener listener = go.GetComponent<UIEventListener>();
-        if (listener == null)
-            listener = go.AddComponent<UIEventListener>();
-        return listener;
-    }
 }

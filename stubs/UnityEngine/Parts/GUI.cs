@@ -73,11 +73,6 @@ namespace UnityEngine
     /// <summary>What a control shows: a text.</summary>
     public class GUIContent
     {
-        public GUIContent(string text)
-        {
-            this.text = text;
-        }
-
         public string text { get; set; }
     }
 

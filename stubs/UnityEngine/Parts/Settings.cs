@@ -38,12 +38,6 @@ namespace UnityEngine
         {
             s_level = index;
         }
-
-        /// <summary>The level last set.</summary>
-        internal static int Level
-        {
-            get { return s_level; }
-        }
     }
 
     /// <summary>Where text sits in its box.</summary>
