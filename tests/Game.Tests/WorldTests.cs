@@ -364,6 +364,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AutoBuilding_GrowsAZoneFromTheCornersItsQuartersSit_OnBothSidesOfTheOrigin()
+        {
+            // Four forest quarters at fine X -1 and 0, fine Y -1 and 0. The builder's cells are the
+            // squares of four quarters round a block's top-left corner: these quarters start the
+            // cells of blocks (0, 0) and (0, -1), whose other quarters lie in the four blocks
+            // above and below the two; those four close the forest, a zone of six blocks.
+            WorldGridCore grid = Load(At(-1, 0, B(L, F, L, F)), At(0, 0, B(F, L, F, L)));
+
+            AutoBuilding.Result result = MetagameLocation.GetAutoBuilder().Next(AutoBuilding.AutoBuildType.BlocksToUse, 4, int.MaxValue, true);
+            Assert.Equal(new[] { P(-1, -1), P(-1, 1), P(0, -1), P(0, 1) }, Sorted(result.blocks.Keys));
+
+            BuildAutomatically(grid, result);
+            ZoneInfo forest = grid.GetZoneInfo(((WorldBlock)grid.GetAt(0, 0)).p00.ZoneId);
+            Assert.True(forest.IsCompleted);
+            Assert.Equal(6, forest.Size);
+        }
+
+        [Fact]
         public void APatternHint_IsOfferedOnlyToBlocksThatMatchIt_AndGivesWayToTheBlockPlacedOnIt()
         {
             WorldGridCore grid = Load(At(1, 0, new PatternBlock(1, L, F, L, F)), At(0, 0, B(L, L, L, L)));
