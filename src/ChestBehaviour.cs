@@ -386,6 +386,18 @@ public class ChestBehaviour : MonoBehaviour
         }
     }
 
+    void Update()
+    {
+        // Once the Animation of the last played clip stops, that clip's callback runs; it may play
+        // the next clip, which sets its own callback.
+        if (m_onAnimationComplete == null || m_lastAnimComponent == null || m_lastAnimComponent.isPlaying)
+            return;
+
+        Action onComplete = m_onAnimationComplete;
+        m_onAnimationComplete = null;
+        onComplete();
+    }
+
     public void SetSkin(int chestNumber)
     {
         if (m_skin == null)
