@@ -10,7 +10,7 @@ using System.Threading;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 
-public static class Program
+public static partial class Program
 {
     static readonly Dictionary<string, Action> s_scenes = new Dictionary<string, Action>
     {
