@@ -265,7 +265,7 @@ namespace UnityEngine
             return new List<MonoBehaviour>(s_behaviours);
         }
 
-        /// <summary>Sends a message to every live script of active objects (OnApplicationQuit).</summary>
+        /// <summary>Sends a message to every live script of active objects (OnApplicationPause, OnApplicationQuit).</summary>
         internal static void SendToAll(string message, object value)
         {
             foreach (MonoBehaviour mb in LiveBehaviours())
@@ -501,7 +501,14 @@ namespace UnityEngine
             Input.EndFrame();
         }
 
-        internal static void Quit()
+        /// <summary>The app goes to the background (true) or comes back (false): OnApplicationPause to every script.</summary>
+        public static void ApplicationPause(bool paused)
+        {
+            SendToAll("OnApplicationPause", paused);
+        }
+
+        /// <summary>The app closes (Application.Quit, or the host when it stops): OnApplicationQuit to every script, then PlayerPrefs are saved.</summary>
+        public static void Quit()
         {
             if (QuitRequested)
                 return;

@@ -76,6 +76,8 @@ namespace UnityEngine
 
     public enum TouchPhase
     {
+        Began = 0,
+        Moved = 1,
         Ended = 3
     }
 }
