@@ -38,11 +38,13 @@ public static partial class Program
         AddPrefabs();
         Console.WriteLine("Host: server " + address + ", resources " + Engine.ResourcesPath + ", at most " + frameLimit + " frames");
 
+        UserInput input = OpenInput();
         LoadScene("kickstart");
         Stopwatch clock = Stopwatch.StartNew();
         int frame = 0;
         for (; frame < frameLimit && !Engine.QuitRequested; frame++)
         {
+            input.Frame();
             Engine.Step();
             // Frames keep the engine's pace, so that answers from the server come in between them.
             int wait = (int)((frame + 1) * Engine.DefaultDeltaTime * 1000 - clock.ElapsedMilliseconds);
@@ -50,7 +52,7 @@ public static partial class Program
                 Thread.Sleep(wait);
         }
         Console.WriteLine("Host: stopped after " + frame + " frames" + (Engine.QuitRequested ? " (the game quit)" : " (frame limit)"));
-        return 0;
+        return Close(input);
     }
 
     static int Setting(string variable, int otherwise)
@@ -110,8 +112,8 @@ public static partial class Program
     }
 
     /// <summary>
-    /// The UI root: NGUI's root and the game's, the UI camera under it and the object the windows hang
-    /// under. The windows and the game's references to them live on across the scenes the game loads
+    /// The UI root: NGUI's root and the game's, the UI camera under it, the object the windows hang
+    /// under and the debug GUI that F10 shows and hides. The windows and the game's references to them live on across the scenes the game loads
     /// after it, so the root is kept across scene loads.
     /// </summary>
     static void UiScene()
@@ -125,6 +127,7 @@ public static partial class Program
         camera.AddComponent<UICamera>();
         SetField(eoUiRoot, "_uiRoot", uiRoot);
         SetField(eoUiRoot, "_windowRoot", Child(root, "Windows").transform);
+        Child(root, "DebugGui").AddComponent<DebugGui>();
         Read(eoUiRoot, typeof(EoUIRoot), root, 0);
         UnityEngine.Object.DontDestroyOnLoad(root);
         root.SetActive(true);

@@ -1,0 +1,185 @@
+// The host's input: a user's taps, drags, keys and the app going to the background, read from the
+// file GAME_INPUT names, and the app closing as the engine closes it when the host stops.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+
+public static partial class Program
+{
+    /// <summary>
+    /// A user's actions, one a line, done in order between the engine's frames: tap PATH, drag PATH PATH,
+    /// key KEYCODE, pause, resume, wait FRAMES. A path names an object by the end of its path in the scene
+    /// (names joined with '/'); a tap or drag waits until the object is shown.
+    /// </summary>
+    public sealed class UserInput
+    {
+        readonly IEnumerator<object> m_frames;
+
+        /// <summary>What fails the run if it stops now: an object waited for and not shown yet, or a line that is no action.</summary>
+        public string Failure { get; private set; }
+
+        public UserInput(TextReader lines)
+        {
+            m_frames = Run(lines);
+        }
+
+        /// <summary>Does what is due before the next frame; false once every action is done.</summary>
+        public bool Frame()
+        {
+            return m_frames.MoveNext();
+        }
+
+        /// <summary>Each action, then a frame or more for the game to see it (each yield is one frame).</summary>
+        IEnumerator<object> Run(TextReader lines)
+        {
+            for (string line; (line = lines.ReadLine()) != null; )
+            {
+                string[] w = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                if (w.Length == 0)
+                    continue;
+                KeyCode key;
+                int frames;
+                IEnumerable<object> action =
+                    w[0] == "tap" && w.Length == 2 ? Press(w[1], w[1])
+                    : w[0] == "drag" && w.Length == 3 ? Press(w[1], w[2])
+                    : w[0] == "key" && w.Length == 2 && Enum.TryParse(w[1], out key) ? Key(key)
+                    : (w[0] == "pause" || w[0] == "resume") && w.Length == 1 ? Pause(w[0] == "pause")
+                    : w[0] == "wait" && w.Length == 2 && int.TryParse(w[1], out frames) ? Frames(frames)
+                    : null;
+                if (action == null)
+                {
+                    Failure = "no such action: " + line;
+                    yield break;
+                }
+                foreach (object frame in action)
+                    yield return frame;
+            }
+        }
+
+        /// <summary>
+        /// A finger on the first object, moved to the second (the same one for a tap) and lifted. On a UI object
+        /// it goes through the UI kit's camera; on the world, through the mouse and touches at the objects' screen
+        /// positions, which is what the world's input reads through the main camera.
+        /// </summary>
+        IEnumerable<object> Press(string fromPath, string toPath)
+        {
+            GameObject from, to;
+            while ((from = Find(fromPath)) == null || (to = Find(toPath)) == null)
+            {
+                Failure = "never shown: " + (from == null ? fromPath : toPath);
+                yield return null;
+            }
+            Failure = null;
+            Console.WriteLine(from == to ? "Host: tap " + PathOf(from.transform) : "Host: drag " + PathOf(from.transform) + " " + PathOf(to.transform));
+            UICamera ui = NGUITools.FindInParents<UIRoot>(from) != null ? UICamera.FindCameraForLayer(from.layer) : null;
+            if (ui != null && from == to)
+                ui.SimulateOnClickEvent(from);
+            else if (ui != null)
+            {
+                ui.SimulateOnPressEvent(from, true);
+                UICamera.Notify(from, "OnDrag", (Vector2)(ui.cachedCamera.WorldToScreenPoint(to.transform.position) - ui.cachedCamera.WorldToScreenPoint(from.transform.position)));
+                UICamera.Notify(to, "OnDrop", from);
+                ui.SimulateOnPressEvent(to, false);
+            }
+            if (ui != null)
+            {
+                yield return null;
+                yield break;
+            }
+            Vector3 start = Camera.main.WorldToScreenPoint(from.transform.position);
+            Vector3 end = Camera.main.WorldToScreenPoint(to.transform.position);
+            Finger(start, true, TouchPhase.Began);
+            yield return null;
+            const int moves = 10;
+            for (int i = 1; from != to && i <= moves; i++)
+            {
+                Finger(Vector3.Lerp(start, end, (float)i / moves), true, TouchPhase.Moved);
+                yield return null;
+            }
+            Finger(end, false, TouchPhase.Ended);
+            yield return null;
+            Engine.SetTouches();
+        }
+
+        static void Finger(Vector3 at, bool down, TouchPhase phase)
+        {
+            Engine.SetMousePosition(at);
+            Engine.SetMouseButton(0, down);
+            Engine.SetTouches(new Touch { position = at, phase = phase });
+        }
+
+        /// <summary>Down for a frame, up for the next: GetKeyDown in the first, GetKeyUp in the second.</summary>
+        static IEnumerable<object> Key(KeyCode key)
+        {
+            Console.WriteLine("Host: key " + key);
+            Engine.SetKey(key, true);
+            yield return null;
+            Engine.SetKey(key, false);
+            yield return null;
+        }
+
+        static IEnumerable<object> Pause(bool paused)
+        {
+            Console.WriteLine(paused ? "Host: pause" : "Host: resume");
+            Engine.ApplicationPause(paused);
+            yield return null;
+        }
+
+        static IEnumerable<object> Frames(int count)
+        {
+            Console.WriteLine("Host: wait " + count);
+            for (int i = 0; i < count; i++)
+                yield return null;
+        }
+    }
+
+    /// <summary>The first object shown whose path in the scene ends with the given one.</summary>
+    static GameObject Find(string path)
+    {
+        foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
+            if (("/" + path).EndsWith("/" + t.name) && ("/" + PathOf(t)).EndsWith("/" + path) && Shown(t.gameObject))
+                return t.gameObject;
+        return null;
+    }
+
+    static string PathOf(Transform t)
+    {
+        return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+    }
+
+    /// <summary>
+    /// Shown as a user sees it: an active object of the world seen by a main camera; a UI object where the UI
+    /// kit's camera takes touches on it: its collider on, the form (window, button) it belongs to on and
+    /// unlocked, and the window it is in open.
+    /// </summary>
+    static bool Shown(GameObject go)
+    {
+        if (!go.activeInHierarchy)
+            return false;
+        if (NGUITools.FindInParents<UIRoot>(go) == null)
+            return Camera.main != null;
+        Collider collider = go.GetComponent<Collider>();
+        UIForm form = NGUITools.FindInParents<UIForm>(go);
+        UIWindow window = NGUITools.FindInParents<UIWindow>(go);
+        return UICamera.FindCameraForLayer(go.layer) != null && (collider == null || collider.enabled)
+            && (form == null || form.enabled && !form.isLocked) && (window == null || window.isActive());
+    }
+
+    /// <summary>The user's actions from the file GAME_INPUT names; none without it.</summary>
+    static UserInput OpenInput()
+    {
+        string file = Environment.GetEnvironmentVariable("GAME_INPUT");
+        return new UserInput(string.IsNullOrEmpty(file) ? (TextReader)new StringReader("") : File.OpenText(file));
+    }
+
+    /// <summary>When the host stops, the app closes as the engine closes it; an object the input waited for and never saw fails the run.</summary>
+    static int Close(UserInput input)
+    {
+        Engine.Quit();
+        if (input.Failure == null)
+            return 0;
+        Console.WriteLine("Host: " + input.Failure);
+        return 1;
+    }
+}
