@@ -1,3 +1,4 @@
+using System.IO;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -29,6 +30,23 @@ namespace Game.Tests
             return go.AddComponent<UICamera>();
         }
 
+        // The world share question under the UI root as its prefab holds it: not animated, no
+        // background collider, its two buttons linked.
+        private static WorldShareConfirmWindow ShareConfirm(GameObject root, out UIButton2 no)
+        {
+            var go = new GameObject("ShareConfirm");
+            go.SetActive(false);
+            go.transform.parent = root.transform;
+            var window = go.AddComponent<WorldShareConfirmWindow>();
+            window.createBackgroundCollider = false;
+            window.animationType = UIWindow.AnimationType.None;
+            Link(window, "m_yesButtonObj", Child<UIButton2>(go, "yes"));
+            no = Child<UIButton2>(go, "no");
+            Link(window, "m_noButtonObj", no);
+            go.SetActive(true);
+            return window;
+        }
+
         // The world share question: its "no" button, pressed and released by the player, runs the
         // caller's callback and closes the window.
         [Fact]
@@ -38,17 +56,8 @@ namespace Game.Tests
             EoUIRoot.uiRoot = root.AddComponent<UIRoot>();
             var camera = UiCamera();
 
-            var go = new GameObject("share confirm");
-            go.SetActive(false);
-            go.transform.parent = root.transform;
-            var window = go.AddComponent<WorldShareConfirmWindow>();
-            window.createBackgroundCollider = false;
-            window.animationType = UIWindow.AnimationType.None;
-            var yes = Child<UIButton2>(go, "yes");
-            var no = Child<UIButton2>(go, "no");
-            Link(window, "m_yesButtonObj", yes);
-            Link(window, "m_noButtonObj", no);
-            go.SetActive(true);
+            var window = ShareConfirm(root, out var no);
+            var go = window.gameObject;
 
             int calls = 0;
             window.setContent(() => calls++);
@@ -62,6 +71,35 @@ namespace Game.Tests
 
             EoUIRoot._activeWindows.Clear();
             Object.DestroyImmediate(go);
+            Object.DestroyImmediate(camera.gameObject);
+            Object.DestroyImmediate(root);
+        }
+
+        // The host's input file: "tap" waits while the window is not shown, then presses and
+        // releases the button through the UI camera, which runs the caller's callback.
+        [Fact]
+        public void HostInput_TapOnAWindowsButton_WaitsUntilTheWindowIsShownAndClicksIt()
+        {
+            var root = new GameObject("UIRoot");
+            EoUIRoot.uiRoot = root.AddComponent<UIRoot>();
+            var camera = UiCamera();
+            var window = ShareConfirm(root, out _);
+            int calls = 0;
+            window.setContent(() => calls++);
+            var input = new Program.UserInput(new StringReader("tap ShareConfirm/no"));
+
+            Assert.True(input.Frame());
+            Engine.Step();
+            Assert.Equal("never shown: ShareConfirm/no", input.Failure);
+            window.show(UIWindow.WindowMode.NotAnimated);
+            while (input.Frame())
+                Engine.Step();
+
+            Assert.Equal(1, calls);
+            Assert.True(window.isIdle());
+            Assert.Null(input.Failure);
+
+            EoUIRoot._activeWindows.Clear();
             Object.DestroyImmediate(camera.gameObject);
             Object.DestroyImmediate(root);
         }
