@@ -72,22 +72,6 @@ public static partial class Program
         Engine.AddResource("config/localNetConfig", config);
     }
 
-    /// <summary>The prefabs the game loads from its resources by path; kept across scene loads, as assets are.</summary>
-    static void AddPrefabs()
-    {
-        GameObject loadingScreen = Prefab("LoadingScreen");
-        Script<LoadingWindow>(loadingScreen);
-        Engine.AddResource(EoUIRoot.UI_LOADING_SCREEN_PATH, loadingScreen);
-    }
-
-    /// <summary>A prefab: an object outside the scene that Instantiate copies into it.</summary>
-    static GameObject Prefab(string name)
-    {
-        GameObject prefab = new GameObject(name);
-        Engine.MakePrefab(prefab);
-        return prefab;
-    }
-
     static void LoadScene(string scene)
     {
         Console.WriteLine("Host: loading scene " + scene);
@@ -102,7 +86,7 @@ public static partial class Program
     static void StartupScene()
     {
         GameObject core = Inactive("GameCore");
-        Script<BundleLoader>(core);
+        SetField(Script<BundleLoader>(core), "_bundles", Bundles());
         Script<DataSync>(core);
         Script<NotificationsCore>(core);
         Script<GameCore>(core);

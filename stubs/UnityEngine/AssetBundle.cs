@@ -8,10 +8,14 @@ namespace UnityEngine
 {
     /// <summary>
     /// A pack of assets loaded at run time. The stand-in's pack is a zip file (or a folder) of asset files; an
-    /// asset is named by its path in the pack or its file name, with or without the extension.
+    /// asset is named by its path in the pack or its file name, with or without the extension. A pack the host
+    /// makes (Engine.AddBundle) holds the assets it gives, made when the pack is opened, wherever the game looks
+    /// for the pack's file.
     /// </summary>
     public sealed class AssetBundle : Object
     {
+        internal static readonly Dictionary<string, Func<IDictionary<string, Object>>> s_made = new Dictionary<string, Func<IDictionary<string, Object>>>(StringComparer.OrdinalIgnoreCase);
+
         readonly Dictionary<string, byte[]> m_files = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
         readonly Dictionary<string, Object> m_loaded = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
 
@@ -24,6 +28,16 @@ namespace UnityEngine
         {
             AssetBundle bundle = new AssetBundle();
             bundle.name = Path.GetFileNameWithoutExtension(path);
+            Func<IDictionary<string, Object>> make;
+            if (s_made.TryGetValue(bundle.name, out make))
+            {
+                foreach (KeyValuePair<string, Object> asset in make())
+                {
+                    bundle.m_files[asset.Key] = null;
+                    bundle.m_loaded[asset.Key] = asset.Value;
+                }
+                return bundle;
+            }
             try
             {
                 if (Directory.Exists(path))
@@ -124,14 +138,14 @@ namespace UnityEngine
         Object LoadFile(string file, Type type)
         {
             Object asset;
-            if (!m_loaded.TryGetValue(file, out asset) || !asset)
+            if ((!m_loaded.TryGetValue(file, out asset) || !asset) && m_files[file] != null)
             {
                 asset = AssetFiles.Make(file, () => m_files[file], type, Load);
                 if (asset == null)
                     return null;
                 m_loaded[file] = asset;
             }
-            return type.IsInstanceOfType(asset) ? asset : null;
+            return AssetFiles.OfType(asset, type);
         }
 
         /// <summary>Loads the asset; the request is done when it is handed back.</summary>

@@ -40,6 +40,17 @@ namespace UnityEngine
             return made;
         }
 
+        /// <summary>The asset as the type asked for: itself, or for a prefab its root's component of the (component) type; else null.</summary>
+        internal static Object OfType(Object asset, Type type)
+        {
+            if (!asset)
+                return null;
+            if (type.IsInstanceOfType(asset))
+                return asset;
+            GameObject prefab = asset as GameObject;
+            return prefab != null && typeof(Component).IsAssignableFrom(type) ? prefab.GetComponent(type) : null;
+        }
+
         /// <summary>True if the file (given without its folder) is the asset named, with or without its extension.</summary>
         internal static bool IsNamed(string file, string name)
         {

@@ -94,6 +94,15 @@ namespace UnityEngine
             Resources.s_added[path.Replace('\\', '/').Trim('/')] = asset;
         }
 
+        /// <summary>
+        /// Makes the asset bundle of the name (its file's name without the extension, "creatures"): opening it
+        /// (AssetBundle.CreateFromFile) gives the assets that make hands back then, by their paths in the pack.
+        /// </summary>
+        public static void AddBundle(string name, Func<IDictionary<string, Object>> make)
+        {
+            AssetBundle.s_made[name] = make;
+        }
+
         // --- input the host gives -------------------------------------------------------------
 
         /// <summary>Holds a key down (true) or lets it go (false): Input.GetKey, and GetKeyDown/GetKeyUp in the next frame.</summary>

@@ -7,7 +7,8 @@ namespace UnityEngine
 {
     /// <summary>
     /// The game's built-in assets: what the host added (Engine.AddResource), then the files of the folder
-    /// Engine.ResourcesPath ("a/b" is the file a/b.* there). Null where nothing is there.
+    /// Engine.ResourcesPath ("a/b" is the file a/b.* there). Null where nothing is there. A prefab asked for as
+    /// one of its scripts' types gives its root's component of that type, as the engine does.
     /// </summary>
     public static class Resources
     {
@@ -25,7 +26,7 @@ namespace UnityEngine
                 return null;
             path = Normalize(path);
             Object added;
-            if (s_added.TryGetValue(path, out added) && added && systemTypeInstance.IsInstanceOfType(added))
+            if (s_added.TryGetValue(path, out added) && (added = AssetFiles.OfType(added, systemTypeInstance)) != null)
                 return added;
             string folder = Path.Combine(Engine.ResourcesPath, Path.GetDirectoryName(path) ?? "");
             string name = Path.GetFileName(path);

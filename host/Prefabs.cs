@@ -1,0 +1,162 @@
+// The host's prefabs: the game's assets that are object trees (a root object with scripts, children and their
+// components), which the engine stand-in's asset files don't make. The host builds each one here as a blank
+// prefab with the scripts the game's code gets from it, their serialized fields set as a scene file sets them
+// (Read), and puts it where the game loads it: a resource path (Engine.AddResource), which the .asset files in
+// data/Resources refer to as well, or an asset bundle the host makes (Engine.AddBundle). Art is blank.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+
+public static partial class Program
+{
+    /// <summary>The prefabs the game loads from its resources by path, and the bundles it loads them from; kept across scene loads, as assets are.</summary>
+    static void AddPrefabs()
+    {
+        Script<LoadingWindow>(Resource(EoUIRoot.UI_LOADING_SCREEN_PATH, "LoadingScreen"));
+        MetagameConstants();
+        MetagameSounds();
+        Engine.AddBundle(CreaturesBundle, Creatures);
+        Engine.AddBundle(BuildingsBundle, Buildings);
+    }
+
+    /// <summary>A prefab: an object outside the scene that Instantiate copies into it.</summary>
+    static GameObject Prefab(string name)
+    {
+        GameObject prefab = new GameObject(name);
+        Engine.MakePrefab(prefab);
+        return prefab;
+    }
+
+    /// <summary>A prefab the game loads by its resource path; it is named as the path's last part unless given a name.</summary>
+    static GameObject Resource(string path, string name = null)
+    {
+        GameObject prefab = Prefab(name ?? path.Substring(path.LastIndexOf('/') + 1));
+        Engine.AddResource(path, prefab);
+        return prefab;
+    }
+
+    /// <summary>Blank art: a texture, a material, a mesh, a sound clip.</summary>
+    static Texture2D BlankTexture(string name)
+    {
+        return new Texture2D(1, 1, TextureFormat.ARGB32, false) { name = name };
+    }
+
+    static Material BlankMaterial(string name)
+    {
+        return new Material((Shader)null) { name = name };
+    }
+
+    static AudioClip BlankClip(string name)
+    {
+        return new AudioClip(name, 1f);
+    }
+
+    /// <summary>
+    /// GameConst's constants (prefabs/metagame/MetagameConstants): the arena scene of each element, which the
+    /// host builds by these names, and the fusion pedestal (prefabs/unit_card_pedestal).
+    /// </summary>
+    static void MetagameConstants()
+    {
+        MetagameConstants constants = Script<MetagameConstants>(Resource("prefabs/metagame/MetagameConstants"));
+        constants.arenaVital = "arena_vital";
+        constants.arenaChaot = "arena_chaot";
+        constants.arenaKinet = "arena_kinet";
+        constants.arenaSynthet = "arena_synthet";
+        constants.pedestals.Add(new MetagameObject { prefab = Resource("prefabs/unit_card_pedestal"), spawnChance = 1 });
+    }
+
+    /// <summary>GameConst's sounds (prefabs/metagame/MetagameSounds): each of its sound references plays a blank clip of its name.</summary>
+    static void MetagameSounds()
+    {
+        MetagameSounds sounds = Script<MetagameSounds>(Resource("prefabs/metagame/MetagameSounds"));
+        foreach (FieldInfo f in typeof(MetagameSounds).GetFields(BindingFlags.Instance | BindingFlags.Public))
+            if (f.FieldType == typeof(SoundReference))
+                ((SoundReference)f.GetValue(sounds)).AudioClip = BlankClip(f.Name);
+    }
+
+    const string CreaturesBundle = "creatures";
+    const string BuildingsBundle = "buildings";
+
+    /// <summary>The asset bundles the startup scene's BundleLoader lists: the creatures and the buildings, which come with the game.</summary>
+    static List<BundleLoader.BundleInfo> Bundles()
+    {
+        List<BundleLoader.BundleInfo> bundles = new List<BundleLoader.BundleInfo>();
+        foreach (string name in new[] { CreaturesBundle, BuildingsBundle })
+            bundles.Add(new BundleLoader.BundleInfo { mName = name, mPath = "", mLevel = "startup" });
+        return bundles;
+    }
+
+    /// <summary>
+    /// The "creatures" bundle, made when the game opens it, from the game data then loaded: a blank model and a
+    /// blank render of each skin for each unit (bosses are units too), and the chest a won battle shows.
+    /// </summary>
+    static IDictionary<string, UnityEngine.Object> Creatures()
+    {
+        Dictionary<string, UnityEngine.Object> assets = new Dictionary<string, UnityEngine.Object>();
+        foreach (UnitData unit in StorageBase<UnitData>.Instance.Items)
+        {
+            assets[DataLoader.UNITS_PATH + unit.Prefab] = CreatureModel(unit.Prefab);
+            foreach (string rarity in new[] { "Common", "Uncommon", "Rare" })
+            {
+                string render = DataLoader.GetUnitRenderTextureName(unit.Prefab, rarity);
+                assets[DataLoader.UNITS_RENDERS_PATH + render] = BlankTexture(render);
+            }
+        }
+        return assets;
+    }
+
+    /// <summary>
+    /// A creature's blank model: the scripts the battle and the previews get from it, its first child the model
+    /// with an Animation of a blank clip for each animation name (the AnimPlayer plays each by its own name) and a
+    /// skinned mesh with a bone and a material.
+    /// </summary>
+    static GameObject CreatureModel(string name)
+    {
+        GameObject creature = Prefab(name);
+        GameObject model = Child(creature, "model");
+        Animation animation = model.AddComponent<Animation>();
+        GameObject bone = Child(model, "root");
+        SkinnedMeshRenderer mesh = Child(model, "mesh").AddComponent<SkinnedMeshRenderer>();
+        mesh.sharedMesh = new Mesh { name = name };
+        mesh.bones = new[] { bone.transform };
+        mesh.sharedMaterial = BlankMaterial(name);
+
+        Script<SoundPlayer>(creature);
+        AnimPlayer player = Script<AnimPlayer>(creature);
+        object variations = typeof(AnimPlayer).GetField("m_variations", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(player);
+        foreach (AnimName clip in Enum.GetValues(typeof(AnimName)))
+        {
+            animation.AddClip(new AnimationClip(clip.ToString(), 1f), clip.ToString());
+            AnimVariation(variations, clip);
+        }
+        Script<UnitDeathEffect>(creature);
+        Script<CombatTextSpawner>(creature);
+        Script<UnitEffectAnchor>(creature);
+        Script<SwapEffect>(creature);
+        Script<UnitSkin>(creature);
+        Script<UnitBehaviour>(creature);
+        Script<Veltelix.Effects.UnitConditionTrigger>(creature);
+        return creature;
+    }
+
+    /// <summary>The animation's one variation in an AnimPlayer's list for it (m_idle for Idle, m_idle_fusion for Idle_fusion): the clip of its name.</summary>
+    static void AnimVariation(object variations, AnimName clip)
+    {
+        const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
+        object list = variations.GetType().GetField("m_" + clip.ToString().ToLowerInvariant(), Private).GetValue(variations);
+        Veltelix.Battle.AnimVariations.Variation variation = new Veltelix.Battle.AnimVariations.Variation();
+        SetField(variation, "m_name", clip.ToString());
+        ((List<Veltelix.Battle.AnimVariations.Variation>)list.GetType().GetProperty("Items").GetValue(list)).Add(variation);
+    }
+
+    /// <summary>The "buildings" bundle (DataLoader.LoadHouse): a blank model for each prefab the game data's buildings name.</summary>
+    static IDictionary<string, UnityEngine.Object> Buildings()
+    {
+        Dictionary<string, UnityEngine.Object> assets = new Dictionary<string, UnityEngine.Object>();
+        foreach (BuildingData building in StorageBase<BuildingData>.Instance.Items)
+            foreach (string prefab in building.GetAllUsedPrefabs())
+                assets[DataLoader.HOUSES_PATH + prefab] = Prefab(prefab);
+        return assets;
+    }
+}
