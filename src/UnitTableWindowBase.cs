@@ -878,6 +878,34 @@ public abstract class UnitTableWindowBase : UIWindow
     }
 
     /// <summary>
+    /// Fills the grid from the pool with a card for each unit the logic lists and keeps (a fusion's base unit has
+    /// none: the base panel shows it, and resetting the base puts its card back), sorts it as the logic does by
+    /// default, and plays the cards in once the grid has laid them out. A sold unit's card leaves the grid while
+    /// the window is shown.
+    /// </summary>
+    protected override void onWindowShow()
+    {
+        base.onWindowShow();
+        GameCore.Session.globalEventSystem.addListener<UnitSoldEventData>(this._onUnitSold);
+        foreach (UnitInstance unitInstance in this._selectLogic.units)
+        {
+            if (!this._selectLogic.defaultFilter(unitInstance))
+            {
+                continue;
+            }
+            FusionCreatureSlot slot = this._getSlot();
+            slot.transform.parent = this._grid.transform;
+            slot.transform.localScale = Vector3.one;
+            slot.transform.localPosition = Vector3.zero;
+            UIForm.ui_setActiveRec(slot, true);
+            slot.setContent(unitInstance);
+        }
+        this._filter(true);
+        this._setSort(this._selectLogic.defaultSort, true);
+        base.StartCoroutine(this._fillAfterGridReposition());
+    }
+
+    /// <summary>
     /// Coroutines stop first, so a pending _fillAfterGridReposition can't run on slots that are
     /// about to be destroyed. Both grid slots and pooled slots are destroyed. The pool parent is
     /// then cleared, so the next _returnSlot creates a new one.
