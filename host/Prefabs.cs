@@ -137,6 +137,7 @@ public static partial class Program
         Script<UnitSkin>(creature);
         Script<UnitBehaviour>(creature);
         Script<Veltelix.Effects.UnitConditionTrigger>(creature);
+        Script<OccludeShadow>(creature);
         return creature;
     }
 

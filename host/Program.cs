@@ -20,6 +20,7 @@ public static partial class Program
         { EoUIRoot.UI_SCENE_NAME, UiScene },
         { EoUIRoot.UI_SCENE_MERGED_NAME, WindowsScene },
         { "lobby", LobbyScene },
+        { "mg_fusion_scene", FusionScene },
     };
 
     public static int Main(string[] args)
