@@ -9,8 +9,8 @@ public static partial class Program
 {
     /// <summary>
     /// A user's actions, one a line, done in order between the engine's frames: tap PATH, drag PATH PATH,
-    /// key KEYCODE, pause, resume, wait FRAMES. A path names an object by the end of its path in the scene
-    /// (names joined with '/'); a tap or drag waits until the object is shown.
+    /// hold PATH FRAMES, key KEYCODE, pause, resume, wait FRAMES. A path names an object by the end of its path
+    /// in the scene (names joined with '/'); a tap, drag or hold waits until the object is shown.
     /// </summary>
     public sealed class UserInput
     {
@@ -41,8 +41,9 @@ public static partial class Program
                 KeyCode key;
                 int frames;
                 IEnumerable<object> action =
-                    w[0] == "tap" && w.Length == 2 ? Press(w[1], w[1])
-                    : w[0] == "drag" && w.Length == 3 ? Press(w[1], w[2])
+                    w[0] == "tap" && w.Length == 2 ? Press(w[1], w[1], 0)
+                    : w[0] == "drag" && w.Length == 3 ? Press(w[1], w[2], 0)
+                    : w[0] == "hold" && w.Length == 3 && int.TryParse(w[2], out frames) ? Press(w[1], w[1], frames)
                     : w[0] == "key" && w.Length == 2 && Enum.TryParse(w[1], out key) ? Key(key)
                     : (w[0] == "pause" || w[0] == "resume") && w.Length == 1 ? Pause(w[0] == "pause")
                     : w[0] == "wait" && w.Length == 2 && int.TryParse(w[1], out frames) ? Frames(frames)
@@ -58,11 +59,12 @@ public static partial class Program
         }
 
         /// <summary>
-        /// A finger on the first object, moved to the second (the same one for a tap) and lifted. On a UI object
-        /// it goes through the UI kit's camera; on the world, through the mouse and touches at the objects' screen
-        /// positions, which is what the world's input reads through the main camera.
+        /// A finger on the first object, moved to the second (the same one for a tap), kept down a number of
+        /// frames (a long press) and lifted. On a UI object it goes through the UI kit's camera; on the world,
+        /// through the mouse and touches at the objects' screen positions, which is what the world's input reads
+        /// through the main camera.
         /// </summary>
-        IEnumerable<object> Press(string fromPath, string toPath)
+        IEnumerable<object> Press(string fromPath, string toPath, int holdFrames)
         {
             GameObject from, to;
             while ((from = Find(fromPath)) == null || (to = Find(toPath)) == null)
@@ -71,9 +73,17 @@ public static partial class Program
                 yield return null;
             }
             Failure = null;
-            Console.WriteLine(from == to ? "Host: tap " + PathOf(from.transform) : "Host: drag " + PathOf(from.transform) + " " + PathOf(to.transform));
+            Console.WriteLine(holdFrames > 0 ? "Host: hold " + PathOf(from.transform) + " " + holdFrames
+                : from == to ? "Host: tap " + PathOf(from.transform) : "Host: drag " + PathOf(from.transform) + " " + PathOf(to.transform));
             UICamera ui = NGUITools.FindInParents<UIRoot>(from) != null ? UICamera.FindCameraForLayer(from.layer) : null;
-            if (ui != null && from == to)
+            if (ui != null && holdFrames > 0)
+            {
+                ui.SimulateOnPressEvent(from, true);
+                for (int i = 0; i < holdFrames; i++)
+                    yield return null;
+                ui.SimulateOnPressEvent(from, false);
+            }
+            else if (ui != null && from == to)
                 ui.SimulateOnClickEvent(from);
             else if (ui != null)
             {
@@ -91,6 +101,11 @@ public static partial class Program
             Vector3 end = Camera.main.WorldToScreenPoint(to.transform.position);
             Finger(start, true, TouchPhase.Began);
             yield return null;
+            for (int i = 0; i < holdFrames; i++)
+            {
+                Finger(start, true, TouchPhase.Stationary);
+                yield return null;
+            }
             const int moves = 10;
             for (int i = 1; from != to && i <= moves; i++)
             {

@@ -78,6 +78,7 @@ namespace UnityEngine
     {
         Began = 0,
         Moved = 1,
+        Stationary = 2,
         Ended = 3
     }
 }
