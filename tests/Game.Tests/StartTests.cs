@@ -63,7 +63,7 @@ public class StartTests : IDisposable
             WorkingDirectory = RepositoryRoot(),
         };
         start.Environment["GAME_SERVER_PORT"] = _server.Port.ToString();
-        start.Environment["GAME_FRAME_LIMIT"] = "300";
+        start.Environment["GAME_FRAME_LIMIT"] = "450";
         start.Environment["GAME_PERSISTENT_DATA_PATH"] = Path.Combine(_folder, "persistent");
         start.Environment["GAME_TEMPORARY_CACHE_PATH"] = Path.Combine(_folder, "cache");
         List<string> console = new List<string>();
@@ -85,7 +85,12 @@ public class StartTests : IDisposable
             Assert.Contains("AuthService/AuthChallangeResponse -> OK", _calls);
             Assert.Contains(_calls, c => c.StartsWith("cdn/data_bundles/"));
             Assert.Contains("DataSync/GetUserStats -> NoData", _calls);
+            Assert.Contains("DataSync/CommitUnitCollection -> OK", _calls);
         }
+        // The lobby gave the new player the data's starting creatures (GameParamStorage's _unitDeckParam), and
+        // the collection went to the server.
+        UnitCollection collection = Spark.Deserialize<UnitCollection>(_server.State.Players[0].Sync["UnitCollection"]);
+        Assert.Equal(new[] { 1, 2, 3, 1, 2 }, collection.Units.ConvertAll(u => u.UnitId));
     }
 
     /// <summary>Steps frames until the answer is there.</summary>
