@@ -16,10 +16,16 @@ namespace Logic
     public static LeagueData leagueData { get; private set; }
 
     /// <summary>
-    /// A beaten enemy leaves the list of enemies left in this pick.
+    /// A rating battle won: the server is told which enemy was beaten (it records the league's
+    /// points for it), and the enemy leaves the list of enemies left in this pick.
     /// </summary>
     public static void onVictory(uint enemyId)
     {
+      PlayerWebEventData victory = new PlayerWebEventData { msgType = EVENT_MESSAGE_TYPES.PVP_ARENA_VICTORY, receiverId = 0 };
+      victory.serializeToBytes(enemyId);
+      GameCore.Session.ServerEventsManager.AddEvent(victory);
+      GameCore.Session.ServerEventsManager.updateImmediate = true;
+
       if (arenaInfo == null || arenaInfo.enemyList == null || arenaInfo.enemyList.list == null) return;
       arenaInfo.enemyList.list.RemoveAll(army => army != null && army.armyId == enemyId);
     }
@@ -80,7 +86,13 @@ namespace Logic
         PvPManagerProxy.remoteInstance.onGetPvPArenaInfo(pickEndTime, enemyListRevision, (info, status) =>
         {
           if (status == SharedConsts.ServerResponseCodes.OK && info != null)
+          {
+            // The server leaves out the list when the client has it (the same pick and revision).
+            if (info.enemyList != null && info.enemyList.list == null && arenaInfo != null && arenaInfo.enemyList != null
+                && info.enemyList.revision == enemyListRevision)
+              info.enemyList.list = arenaInfo.enemyList.list;
             arenaInfo = info;
+          }
           else
             _failed = true;
           _onAnswer();
@@ -187,7 +199,11 @@ namespace Logic
           case State.WaitData:
             _state = State.Done;
             if (_request.state == RequestArenaPvPData.State.Success && arenaInfo != null)
-              GameCore.Session.TaskManager.addTask(new ShowWindowTask(EoUIRoot.get<PvPArenaWindow>()));
+            {
+              PvPArenaWindow window = EoUIRoot.get<PvPArenaWindow>();
+              window.arenaInfo = arenaInfo;
+              GameCore.Session.TaskManager.addTask(new ShowWindowTask(window));
+            }
             else
               EtherGUI.LogicTasksWrap.showSlowConnectionMsg();
             return true;

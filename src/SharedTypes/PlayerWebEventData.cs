@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using MongoDB.Bson.Serialization.Attributes;
 using static Spark;
 
@@ -14,28 +15,41 @@ namespace SharedTypes
     public class PlayerWebEventData
     {
         /// <summary>
-        /// The message class of each type that carries a message; the other types carry none.
+        /// The message class of each type that carries a message; the other types carry none. A
+        /// won arena battle carries the beaten army's id.
         /// </summary>
-        private static readonly Dictionary<EVENT_MESSAGE_TYPES, Func<byte[], object>> s_messageReaders = new Dictionary<EVENT_MESSAGE_TYPES, Func<byte[], object>>
+        private static readonly Dictionary<EVENT_MESSAGE_TYPES, Type> s_messageClasses = new Dictionary<EVENT_MESSAGE_TYPES, Type>
         {
-            { EVENT_MESSAGE_TYPES.PLAYER_IS_CAPTURED, bytes => Spark.Deserialize<PlayerIsCapturedEventMessage>(bytes) },
-            { EVENT_MESSAGE_TYPES.FRIEND_INVITE, bytes => Spark.Deserialize<FriendInvaiteEventMessage>(bytes) },
-            { EVENT_MESSAGE_TYPES.FRIEND_GIFT, bytes => Spark.Deserialize<FriendGiftEventMessage>(bytes) },
-            { EVENT_MESSAGE_TYPES.ORDER_VALIDATION_REQUEST, bytes => Spark.Deserialize<ValidateOrderEventMessage>(bytes) },
-            { EVENT_MESSAGE_TYPES.RESOURCE_CHANGE, bytes => Spark.Deserialize<ChangeResourceEventMessage>(bytes) },
-            { EVENT_MESSAGE_TYPES.ADMIN_CREATURE_GIFT, bytes => Spark.Deserialize<AdministratorCreatureGift>(bytes) },
-            { EVENT_MESSAGE_TYPES.ADMIN_UNLOCK_MISSION, bytes => Spark.Deserialize<UnlockProgressEventMessage>(bytes) },
-            { EVENT_MESSAGE_TYPES.ADMIN_GOODS, bytes => Spark.Deserialize<AdminGoodsGiftMessage>(bytes) },
-            { EVENT_MESSAGE_TYPES.ADMIN_SET_LEVEL, bytes => Spark.Deserialize<AdministratorSetLevel>(bytes) },
-            { EVENT_MESSAGE_TYPES.IOS_RESTORE_REQUEST, bytes => Spark.Deserialize<RestoreIOSPurchaseMessageRequest>(bytes) },
-            { EVENT_MESSAGE_TYPES.CHANGE_CHEATER_STATUS, bytes => Spark.Deserialize<SetCheaterStatus>(bytes) },
-            { EVENT_MESSAGE_TYPES.ORDER_VALIDATION_RESPONSE, bytes => Spark.Deserialize<ServerValidationMessage>(bytes) },
-            { EVENT_MESSAGE_TYPES.IOS_RESTORE_RESPONSE, bytes => Spark.Deserialize<RestoreIOSPurchaseMessageResponse>(bytes) },
-            { EVENT_MESSAGE_TYPES.PVP_ARENA_REWARD, bytes => Spark.Deserialize<PvPArenaRewardMessage>(bytes) },
-            { EVENT_MESSAGE_TYPES.CHANGE_PASSIVE_ABILITY, bytes => Spark.Deserialize<ChangePassiveAbilityMessage>(bytes) },
-            { EVENT_MESSAGE_TYPES.REMOVE_CREATURE, bytes => Spark.Deserialize<RemoveCreatureMessage>(bytes) },
-            { EVENT_MESSAGE_TYPES.SET_TEST_STATUS, bytes => Spark.Deserialize<SetTestStatusMessage>(bytes) },
+            { EVENT_MESSAGE_TYPES.PLAYER_IS_CAPTURED, typeof(PlayerIsCapturedEventMessage) },
+            { EVENT_MESSAGE_TYPES.FRIEND_INVITE, typeof(FriendInvaiteEventMessage) },
+            { EVENT_MESSAGE_TYPES.FRIEND_GIFT, typeof(FriendGiftEventMessage) },
+            { EVENT_MESSAGE_TYPES.ORDER_VALIDATION_REQUEST, typeof(ValidateOrderEventMessage) },
+            { EVENT_MESSAGE_TYPES.RESOURCE_CHANGE, typeof(ChangeResourceEventMessage) },
+            { EVENT_MESSAGE_TYPES.ADMIN_CREATURE_GIFT, typeof(AdministratorCreatureGift) },
+            { EVENT_MESSAGE_TYPES.ADMIN_UNLOCK_MISSION, typeof(UnlockProgressEventMessage) },
+            { EVENT_MESSAGE_TYPES.ADMIN_GOODS, typeof(AdminGoodsGiftMessage) },
+            { EVENT_MESSAGE_TYPES.ADMIN_SET_LEVEL, typeof(AdministratorSetLevel) },
+            { EVENT_MESSAGE_TYPES.IOS_RESTORE_REQUEST, typeof(RestoreIOSPurchaseMessageRequest) },
+            { EVENT_MESSAGE_TYPES.CHANGE_CHEATER_STATUS, typeof(SetCheaterStatus) },
+            { EVENT_MESSAGE_TYPES.ORDER_VALIDATION_RESPONSE, typeof(ServerValidationMessage) },
+            { EVENT_MESSAGE_TYPES.IOS_RESTORE_RESPONSE, typeof(RestoreIOSPurchaseMessageResponse) },
+            { EVENT_MESSAGE_TYPES.PVP_ARENA_REWARD, typeof(PvPArenaRewardMessage) },
+            { EVENT_MESSAGE_TYPES.CHANGE_PASSIVE_ABILITY, typeof(ChangePassiveAbilityMessage) },
+            { EVENT_MESSAGE_TYPES.REMOVE_CREATURE, typeof(RemoveCreatureMessage) },
+            { EVENT_MESSAGE_TYPES.SET_TEST_STATUS, typeof(SetTestStatusMessage) },
+            { EVENT_MESSAGE_TYPES.PVP_ARENA_VICTORY, typeof(uint) },
         };
+
+        private static readonly MethodInfo s_deserialize = typeof(Spark).GetMethod("Deserialize");
+
+        /// <summary>
+        /// The class of the message an event of the type carries; null when it carries none.
+        /// </summary>
+        public static Type MessageClass(EVENT_MESSAGE_TYPES type)
+        {
+            Type messageClass;
+            return s_messageClasses.TryGetValue(type, out messageClass) ? messageClass : null;
+        }
 
         public PlayerWebEventData()
         {
@@ -89,10 +103,10 @@ namespace SharedTypes
         /// </summary>
         public object deserializeFromBytes()
         {
-            Func<byte[], object> read;
-            if (data == null || !s_messageReaders.TryGetValue(msgType, out read))
+            Type messageClass = MessageClass(msgType);
+            if (data == null || messageClass == null)
                 return null;
-            return read(data);
+            return s_deserialize.MakeGenericMethod(messageClass).Invoke(null, new object[] { data });
         }
     }
 }
