@@ -23,6 +23,7 @@ namespace GameServer
         const ushort UserStatsMaxUnlockedMainMission = 49;
 
         readonly Server _server;
+        readonly Events _events;
         /// <summary>The last challenge given to each client, until it answers it.</summary>
         readonly Dictionary<uint, byte[]> _challenges = new Dictionary<uint, byte[]>();
 
@@ -32,6 +33,7 @@ namespace GameServer
         Services(Server server)
         {
             _server = server;
+            _events = new Events(server.Settings.EventsFile);
         }
 
         State State { get { return _server.State; } }
@@ -71,7 +73,7 @@ namespace GameServer
             server.Add("DataSync/CommitUnitCollection", c => s.CommitSync(c, "UnitCollection"));
 
             server.Add("EventManager/syncInboxCounters", s.SyncInboxCounters);
-            server.Add("EventManager/getStoredEvents", s.GetStoredEvents);
+            server.Add("EventManager/getStoredEvents", c => { s._events.HandOut(c.Player); return s.GetStoredEvents(c); });
             server.Add("EventManager/postClientEvents", s.PostClientEvents);
 
             // Server time, in Unix seconds: ItemMall's as a double, the others' as an int.
@@ -94,15 +96,12 @@ namespace GameServer
             server.Add("GameCoefficientsService/ValidateGameCoefficients",
                 c => s.Validate(c, "GameCoefficientsService/GetGameCoefficients", c.Arg<RevisionData>().revision));
 
-            // Lists the server was given (leaderboards, armies to fight): the first are paged by skip and count.
-            server.Add("LeaderboardsService/GetLocalRecords", c => s.Page(c, "LeaderboardsService/GetLocalRecords"));
-            server.Add("LeaderboardsService/GetGlobalRecords", c => s.Page(c, "LeaderboardsService/GetGlobalRecords"));
-            server.Add("LeaderboardsService/GetFriendRecords", c => s.Document("LeaderboardsService/GetFriendRecords"));
+            // Lists the server was given (armies to fight).
             server.Add("PvPManager/GetSetForApvp", c => s.Document("PvPManager/GetSetForApvp"));
-            server.Add("PvPManager/GetStreamedSetForApvp", c => s.Document("PvPManager/GetStreamedSetForApvp"));
             server.Add("PvPManager/onSearchEnemyForAsyncPvp", c => s.Document("PvPManager/onSearchEnemyForAsyncPvp"));
-            server.Add("PvPManager/onGetPvPArenaInfo", c => s.Document("PvPManager/onGetPvPArenaInfo"));
             server.Add("PvPManager/onSpawnBossInvader", c => s.Document("PvPManager/onSpawnBossInvader"));
+            // The arena, its leaderboards and the streamed armies, from the players.
+            Arena.Register(server, s._events);
 
             server.Add("SocialService/Merge", s.Merge, false);
             server.Add("SocialService/GetMergeBundle", s.GetMergeBundle);
@@ -126,6 +125,7 @@ namespace GameServer
         {
             { "RemoteDataService/GetRemoteData", typeof(RemoteData) },
             { "GameCoefficientsService/GetGameCoefficients", typeof(GameCoefficients) },
+            { "LeaderboardsService/GetLeagueData", typeof(LeagueData) },
         };
 
         /// <summary>
@@ -304,8 +304,9 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Each event goes to its receiver's inbox. Events to the server (receiver 0), such as an order to
-        /// validate, are counted as sent and go no further: the stand-in has no billing, so none is answered.
+        /// Each event goes to its receiver's inbox. Events to the server (receiver 0) are counted as sent
+        /// and go to the part that takes their type (a won arena battle); the others, such as an order to
+        /// validate, go no further: the stand-in has no billing, so none is answered.
         /// </summary>
         Reply PostClientEvents(Call c)
         {
@@ -322,6 +323,8 @@ namespace GameServer
                     byte[] delivered = SyncBlob.WithUInt(e, EventSender, c.Player.ClientId);
                     receiver.Inbox.Add(SyncBlob.WithUInt(delivered, EventInboxId, ++receiver.LastInboxId));
                 }
+                else if (receiverId == 0)
+                    _events.Take(c.Player, e);
                 c.Player.Sent++;
             }
             return Reply.Ok();
@@ -358,16 +361,6 @@ namespace GameServer
         {
             Document document;
             return Reply.Ok(State.Documents.TryGetValue(name, out document) && document.Revision == revision);
-        }
-
-        Reply Page(Call c, string name)
-        {
-            int skip = c.Arg<int>();
-            int count = c.Arg<int>();
-            Document document;
-            if (!State.Documents.TryGetValue(name, out document))
-                return Reply.Status(SharedConsts.ServerResponseCodes.NoData);
-            return Reply.Raw(SyncBlob.PageList(document.Bytes, skip, count));
         }
 
         #endregion

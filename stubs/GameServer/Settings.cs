@@ -7,7 +7,7 @@ namespace GameServer
     /// <summary>
     /// What the server stand-in is told at start. FromEnvironment reads GAME_SERVER_PORT,
     /// GAME_SERVER_VERSION, GAME_SERVER_DATA, GAME_DATA_BUNDLE_VERSION, GAME_SERVER_CONTENT,
-    /// GAME_SERVER_STATE and GAME_CHAT_ADDRESS.
+    /// GAME_SERVER_STATE, GAME_CHAT_ADDRESS and GAME_SERVER_EVENTS.
     /// </summary>
     public class Settings
     {
@@ -35,6 +35,9 @@ namespace GameServer
         /// <summary>The chat server ("host:port") that logins are pointed at; empty when there is none.</summary>
         public string ChatAddress = string.Empty;
 
+        /// <summary>The file of the admin events the server sends players (see Events); null sends none.</summary>
+        public string EventsFile;
+
         public static Settings FromEnvironment()
         {
             Settings s = new Settings();
@@ -45,6 +48,7 @@ namespace GameServer
             s.ContentFolder = Text("GAME_SERVER_CONTENT", s.ContentFolder);
             s.StateFile = Text("GAME_SERVER_STATE", Path.Combine(Path.GetTempPath(), "GameServer", "state.bin"));
             s.ChatAddress = Text("GAME_CHAT_ADDRESS", s.ChatAddress);
+            s.EventsFile = Text("GAME_SERVER_EVENTS", s.EventsFile);
             return s;
         }
 

@@ -8,9 +8,9 @@ namespace GameServer
 {
     /// <summary>
     /// One account: its id and key, the social networks bound to it, what data sync stored for it,
-    /// its friends and its inbox.
+    /// its friends and its inbox. The server's parts keep more of it in files of their own (Events.cs, PvP.cs).
     /// </summary>
-    public class Player
+    public partial class Player
     {
         [Member(1)] public uint ClientId { get; set; }
         [Member(2)] public byte[] Key { get; set; }

@@ -95,16 +95,6 @@ namespace GameServer
             }
         }
 
-        /// <summary>The items skip .. skip + count of a list of objects, as a list.</summary>
-        public static byte[] PageList(byte[] list, int skip, int count)
-        {
-            List<byte[]> items = SplitList(list);
-            if (items == null)
-                return list;
-            int from = Math.Min(Math.Max(skip, 0), items.Count);
-            return JoinList(items.GetRange(from, Math.Min(Math.Max(count, 0), items.Count - from)));
-        }
-
         static void SkipObject(BinaryReader reader)
         {
             int members = reader.ReadInt32();
