@@ -16,9 +16,51 @@ public static partial class Program
         Script<LoadingWindow>(Resource(EoUIRoot.UI_LOADING_SCREEN_PATH, "LoadingScreen"));
         MetagameConstants();
         MetagameSounds();
+        Engine.AddResource(BlankPath + "texture", BlankTexture("blank"));
+        Engine.AddResource(BlankPath + "material", BlankMaterial("blank"));
+        Engine.AddResource(BlankPath + "clip", BlankClip("blank"));
+        Engine.AddResource(BlankPath + "animation", new AnimationClip("blank", 1f));
+        foreach (KeyValuePair<string, Type[]> prefab in s_scriptPrefabs)
+        {
+            GameObject go = Resource(prefab.Key);
+            foreach (Type script in prefab.Value)
+                Read(go.AddComponent(script), script, go, 0);
+        }
+        WorldBlockPrefabs();
+        Atlases();
         Engine.AddBundle(CreaturesBundle, Creatures);
         Engine.AddBundle(BuildingsBundle, Buildings);
     }
+
+    /// <summary>Where the blank art is that asset files name: blank/texture, blank/material, blank/clip (a sound), blank/animation.</summary>
+    const string BlankPath = "blank/";
+
+    /// <summary>
+    /// The prefabs the game's asset files name (the common pack, the metagame packs, the battle settings), by
+    /// resource path, each with the scripts the game gets from it; a prefab without scripts is an effect or a model.
+    /// </summary>
+    static readonly Dictionary<string, Type[]> s_scriptPrefabs = new Dictionary<string, Type[]>
+    {
+        // packs/common_pack
+        { "prefabs/common/building_effect", new[] { typeof(BuildingEffectController) } },
+        { "prefabs/common/loot_effect", new[] { typeof(LootEffectController) } },
+        { "prefabs/common/booster", new[] { typeof(BoosterSkin), typeof(BoosterBehaviour) } },
+        { "prefabs/common/booster_background", new Type[0] },
+        { "prefabs/common/unpack_particles", new Type[0] },
+        { "prefabs/common/unpack_collect", new[] { typeof(EffectPlayOnce) } },
+        { "prefabs/common/fusion_selection", new[] { typeof(FusionSlotSelectionEffect) } },
+        { "prefabs/common/fusion_race_bonus", new Type[0] },
+        // bundled_resources/packs/mg_<element>_pack
+        { "prefabs/metagame/object_pool", new[] { typeof(ObjectPool) } },
+        { "prefabs/metagame/unit_bubble", new[] { typeof(UnitBubbleController) } },
+        { "prefabs/metagame/available_block", new[] { typeof(BoxCollider) } },
+        { "prefabs/metagame/block_phantom", new[] { typeof(WorldBlockPhantomController) } },
+        { "prefabs/metagame/honor_points_portal", new[] { typeof(HonorPointsPortalController) } },
+        { "prefabs/metagame/portal", new Type[0] },
+        { "prefabs/metagame/effect", new Type[0] },
+        { "prefabs/metagame/ground", new Type[0] },
+        { "prefabs/metagame/outline", new Type[0] },
+    };
 
     /// <summary>A prefab: an object outside the scene that Instantiate copies into it.</summary>
     static GameObject Prefab(string name)
@@ -73,6 +115,39 @@ public static partial class Program
         foreach (FieldInfo f in typeof(MetagameSounds).GetFields(BindingFlags.Instance | BindingFlags.Public))
             if (f.FieldType == typeof(SoundReference))
                 ((SoundReference)f.GetValue(sounds)).AudioClip = BlankClip(f.Name);
+    }
+
+    /// <summary>
+    /// The metagame packs' prefabs that have parts: the block models of each terrain (a mesh with the material
+    /// the zones' shared material starts from) and the HUD over the block in hand, whose recycle button the
+    /// metagame panel takes (a UIButton2 with its collider).
+    /// </summary>
+    static void WorldBlockPrefabs()
+    {
+        foreach (SharedTypes.TerrainType terrain in Enum.GetValues(typeof(SharedTypes.TerrainType)))
+        {
+            GameObject model = Child(Resource("prefabs/metagame/blocks/" + terrain.ToString().ToLowerInvariant()), "model");
+            model.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = terrain.ToString() };
+            model.AddComponent<MeshRenderer>().sharedMaterial = BlankMaterial(terrain.ToString());
+        }
+        GameObject hud = Resource("prefabs/metagame/hud_block");
+        GameObject recycle = Child(hud, "recycleButton");
+        recycle.AddComponent<BoxCollider>();
+        Script<UIButton2>(recycle);
+        Script<MetagameHUDBlockController>(hud);
+    }
+
+    /// <summary>
+    /// The UI atlases that textures/interface/uiResources names: the reference atlas the windows' sprites show and
+    /// the atlas of the SD screens that stands in for it, with a blank material.
+    /// </summary>
+    static void Atlases()
+    {
+        foreach (string atlas in new[] { "main_atlas", "main_atlas2", "lobby_atlas" })
+        {
+            Resource("textures/interface/atlases/" + atlas).AddComponent<UIAtlas>();
+            Resource("textures/interface/sd/" + atlas).AddComponent<UIAtlas>().spriteMaterial = BlankMaterial(atlas);
+        }
     }
 
     const string CreaturesBundle = "creatures";
