@@ -1,0 +1,49 @@
+using System;
+using System.Globalization;
+using System.IO;
+using UnityEngine;
+using Veltelix.Common;
+using Xunit;
+
+/// <summary>The game's texts, as GameCore's Localization chooses their language at the start.</summary>
+public class TextTests : IDisposable
+{
+    readonly string _resources = Engine.ResourcesPath;
+    readonly CultureInfo _culture = CultureInfo.CurrentUICulture;
+    readonly GameObject _core = new GameObject("GameCore");
+
+    public void Dispose()
+    {
+        UnityEngine.Object.DestroyImmediate(_core);
+        CultureInfo.CurrentUICulture = _culture;
+        Engine.ResourcesPath = _resources;
+        TextStorage.RefreshData();
+    }
+
+    static string RepositoryRoot()
+    {
+        string folder = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(folder, "Game.sln")))
+            folder = Path.GetDirectoryName(folder);
+        return folder;
+    }
+
+    /// <summary>
+    /// On an English system Localization picks English, and the texts come from the shipped files of that
+    /// language: a common text (localization/en/common) and a data item's name (localization/en/gameMissions.txt).
+    /// </summary>
+    [Fact]
+    public void TheTextsLoadFromTheShippedFilesInTheLanguageLocalizationChose()
+    {
+        Engine.ResourcesPath = Path.Combine(RepositoryRoot(), "data", "Resources");
+        CultureInfo.CurrentUICulture = new CultureInfo("en-GB");
+        TextStorage.RefreshData();
+        Localization._isInit = false;
+
+        _core.AddComponent<Localization>().Start();
+
+        Assert.Equal(Language.English, TextStorage.Language);
+        Assert.Equal("Yes", TextStorage.GetText("yes_button"));
+        Assert.Equal("First Stones", TextStorage.GameMissions[1].Name);
+    }
+}
