@@ -16,8 +16,8 @@ namespace GameServer
     /// then the client's session id, client id, protocol version and data bundle version. The answer
     /// is the Spark bytes of the result, its code in x-SRC, the server's version in x-SV and, for a
     /// call made in a session, the session hash of the body in x-DI. Under /cdn/ it is also the
-    /// bundle host: the game data bundle, and the images players uploaded; under /analytics/ it
-    /// keeps the analytics events the client sends.
+    /// bundle host: the game data bundle, the images players uploaded and the content's images;
+    /// under /analytics/ it keeps the analytics events the client sends.
     /// </summary>
     public class Server : IDisposable
     {
@@ -120,7 +120,12 @@ namespace GameServer
                 {
                     return;
                 }
-                ThreadPool.QueueUserWorkItem(_ => Answer(context));
+                ThreadPool.QueueUserWorkItem(_ =>
+                {
+                    // An answer the server's stop cuts off goes to no one.
+                    try { Answer(context); }
+                    catch (ObjectDisposedException) when (_listener == null) { }
+                });
             }
         }
 
@@ -265,7 +270,7 @@ namespace GameServer
 
         /// <summary>
         /// The bundle host: /cdn/data_bundles/VERSION/PLATFORM/NAME is the data bundle of that
-        /// version, /cdn/images/NAME an uploaded image.
+        /// version, /cdn/images/NAME an uploaded image or an image of the content (ContentImages).
         /// </summary>
         void AnswerCdn(HttpListenerContext context, string path)
         {
@@ -276,6 +281,8 @@ namespace GameServer
             else if (parts.Length == 2 && parts[0] == "images")
                 lock (_lock)
                     _images.TryGetValue(parts[1], out file);
+            if (file == null && parts.Length == 2 && parts[0] == "images")
+                file = ContentImages.Find(_settings.ContentFolder, parts[1]);
 
             if (file == null)
             {

@@ -119,6 +119,7 @@ namespace GameServer
             server.Add("SocialService/getFriendLists", s.GetFriendLists);
 
             s.LoadContent(server.Settings.ContentFolder);
+            RemoteDataParts.Register(server);
         }
 
         /// <summary>The content the server hands out that a file of the content folder can hold, and its class.</summary>
