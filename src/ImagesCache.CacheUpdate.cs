@@ -9,8 +9,9 @@ public partial class ImagesCache
 	/// <summary>
 	/// Brings the images of the current bundle into the cache folder. Each link's file is named by
 	/// the hash of its address, so a file already there is not fetched again; packed images come
-	/// LZMA-packed and are kept unpacked. The address is the one for the game's language, else any
-	/// the link has. A link whose image can't be had gets no file name, so its loaders hear false.
+	/// LZMA-packed and are kept unpacked. The file is the one for the game's language, else any the
+	/// link has, on the bundle host. A link whose image can't be had gets no file name, so its
+	/// loaders hear false.
 	/// When all are done the periodic recheck starts again.
 	/// </summary>
 	IEnumerator CacheUpdate()
@@ -38,7 +39,8 @@ public partial class ImagesCache
 				continue;
 			}
 
-			url += POSTFIX(link.compressed);
+			// A link names its file on the bundle host's images folder (GameCore.imageAddress).
+			url = GameCore.imageAddress + url + POSTFIX(link.compressed);
 			string filename = getHash(url);
 
 			if (!CheckTextureByFilename(filename))

@@ -445,19 +445,20 @@ public partial class ImagesCache : MonoBehaviour
 				sucess=true;
 
 				var data = remoteDataTask.remoteData;
+				// No bundle from the server is an empty one: loaders then hear at once that it has no
+				// images.
+				var bundle = data.imagesBundle ?? new ImagesBundle();
 
-				if(data.imagesBundle != null) {
-					// A new bundle revision or a forced update starts a full cache update instead
-					// of the periodic recheck.
-					if(forceUpdate || imagesBundle.Revision != data.imagesBundle.Revision) {
-						forceUpdate = false;
-						
-						imagesBundle = data.imagesBundle;
-						offersBundle = data.offersBundle;
+				// The first update, a new bundle revision or a forced update starts a full cache
+				// update instead of the periodic recheck.
+				if(forceUpdate || validIdList == null || imagesBundle.Revision != bundle.Revision) {
+					forceUpdate = false;
+					
+					imagesBundle = bundle;
+					offersBundle = data.offersBundle;
 
-						StartCoroutine(CacheUpdate());
-						break;
-					}
+					StartCoroutine(CacheUpdate());
+					break;
 				}
 
 				StartCoroutine(PostCacheUpdate());
