@@ -102,8 +102,9 @@ namespace Logic
             {
               remove = true;
               _log.ErrorA("Error executing task.", ex);
-              // Rethrowing ends this pass; tasks after this one are not handled until the next
-              // call.
+              // The task that threw is removed before the rethrow. Rethrowing ends this pass;
+              // tasks after this one are not handled until the next call.
+              task.removeTask();
               throw ex;
             }
 

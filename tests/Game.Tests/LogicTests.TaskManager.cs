@@ -153,6 +153,37 @@ namespace Game.Tests
             }
         }
 
+        private class ThrowingTask : LogicTask
+        {
+            public int calls;
+
+            public override bool handleTask()
+            {
+                ++calls;
+                throw new System.InvalidOperationException("Queue empty");
+            }
+        }
+
+        // A task that throws passes the error on to the frame and is removed, so it does not throw
+        // again each frame; the tasks after it run on the next pass.
+        [Fact]
+        public void ThrowingTask_IsRemoved_AndTheTasksAfterItRunOnTheNextPass()
+        {
+            var tasks = NewSession();
+            var log = new List<string>();
+            var throwing = new ThrowingTask();
+            tasks.addTask(throwing, 0);
+            tasks.addTask(new WaitingTask(log, "after"), 1);
+
+            Assert.Throws<System.InvalidOperationException>(() => tasks.proceedTasks());
+            Assert.Empty(log);
+            tasks.proceedTasks();
+
+            Assert.Equal(1, throwing.calls);
+            Assert.Equal(new[] { "after" }, log);
+            Assert.False(tasks.hasTaskOfType<ThrowingTask>());
+        }
+
         [Fact]
         public void ClearTasks_DropsPendingAtOnceAndMergedOnTheNextPass()
         {
