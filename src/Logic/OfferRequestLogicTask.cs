@@ -10,7 +10,8 @@ namespace Logic
   /// Picks the offer of one slot and shows it. It waits for the offer bundle, the goods bundle and
   /// the server time, takes the first offer of the slot that the player may see now (its missions
   /// reached, its purchase limit not used up, its cooldown over), finds its goods and loads its
-  /// picture, then shows it in the offer window and counts the showing. No offer ends the task
+  /// picture, then shows it in the offer window and counts the showing. A cooldown counts the
+  /// requests of the slot: a shown offer skips as many as its cooldown. No offer ends the task
   /// quietly; TASK_TIMEOUT seconds end it with the slow connection message.
   /// </summary>
   public abstract class OfferRequestLogicTask : LogicTask
@@ -74,14 +75,14 @@ namespace Logic
     /// The offer may be shown now: in the player's mission range, under its purchase limit (0 is no
     /// limit) and past its cooldown.
     /// </summary>
-    protected virtual bool isAvailable(OfferPackage offer, int serverTime)
+    protected virtual bool isAvailable(OfferPackage offer)
     {
       var offerState = OffersLogic.getOfferState(offer.id);
       int missionOrder = GameMission.GetOrder(UserData.Stats.MaxUnlockedMainMissionId);
       if (offerState.minMissionId != -1 && missionOrder < GameMission.GetOrder(offerState.minMissionId)) return false;
       if (offerState.maxMissionId != -1 && missionOrder > GameMission.GetOrder(offerState.maxMissionId)) return false;
       if (offer.limit > 0 && offerState.purchasedCount >= offer.limit) return false;
-      return serverTime >= offerState.cooldownValue;
+      return offerState.cooldownValue <= 0;
     }
 
     public override bool handleTask()
@@ -112,10 +113,9 @@ namespace Logic
             return false;
           }
           OffersLogic.updateOfferStates(_offersRequest.offerBundle);
-          int now = _serverTimeRequest.currentTime;
           foreach (var offer in _offersRequest.offerBundle.offersList.Where(o => o.slot == slot))
           {
-            if (!isAvailable(offer, now)) continue;
+            if (!isAvailable(offer)) continue;
             var goods = _goodsRequest.goodsBundle.goodsList.FirstOrDefault(g => g.goodsId == offer.goodsId);
             if (goods == null) continue;
             offerPackage = offer;
@@ -123,6 +123,7 @@ namespace Logic
             imageId = offer.imageLinkId;
             break;
           }
+          OffersLogic.decrCooldown(slot);
           if (offerPackage == null)
             _setTaskAsInvalid("no offer to show");
           else
@@ -150,13 +151,13 @@ namespace Logic
     }
 
     /// <summary>
-    /// Counts the offer as shown: its cooldown runs from now.
+    /// Counts the offer as shown: its cooldown starts again, as the shop's featured offer does.
     /// </summary>
     protected void countShown()
     {
       var offerState = OffersLogic.getOfferState(offerPackage.id);
       ++offerState.promptedCount;
-      offerState.cooldownValue = _serverTimeRequest.currentTime + offerPackage.cooldown;
+      offerState.cooldownValue = offerPackage.cooldown;
     }
 
     /// <summary>

@@ -179,4 +179,84 @@ public class ShopTests : IDisposable
         Assert.True(none);
         Assert.False(one);
     }
+
+    /// <summary>The shop's goods loaded as the shop loads them, once billing has started as the sign-in starts it.</summary>
+    GoodsBundle ShopGoods()
+    {
+        GameCore.androidBillingInited = false;
+        GameCore.initBilling();
+        RequestGoodsLogicTask goods = RequestGoodsLogicTask.getCachedRequestOrCreate();
+        Run(() => goods.isRemoving);
+        Assert.Equal(RequestGoodsLogicTask.State.Success, goods.state);
+        return goods.goodsBundle;
+    }
+
+    /// <summary>
+    /// A creature bought with gold from the shipped shop's first placeholder: the price is paid, the
+    /// creature comes in a letter to the mailbox, and the goods unpack starts on it.
+    /// </summary>
+    [Fact]
+    public void GoldPurchase_PaysAndMailsTheCreature()
+    {
+        SignIn(ShippedContent);
+        GoodsBundle bundle = ShopGoods();
+        UserData.Stats.IncrResource(UserResource.GOLD, 60 - UserData.Stats.Gold);
+        GoodsPackage assassin = bundle.goodsList.Single(g => g.goodsId == 1);
+
+        var purchase = new PurchaseLogicTask(null, assassin, assassin.quantity, 1);
+        GameCore.Session.TaskManager.addTask(purchase);
+        Run(() => purchase.state == PurchaseLogicBaseTask.State.Success);
+
+        Assert.Equal(10, UserData.Stats.Gold);
+        Assert.Equal(1, UserData.Stats.GetOrCreateStoreItemState(1).unitsSold);
+        MailboxEntry letter = Assert.Single(UserData.Stats.MailBox.Entries);
+        CreatureGoods creature = Assert.IsType<CreatureGoods>(Assert.Single(Spark.Deserialize<GoodsPackage>(letter.serializedData).content));
+        Assert.Equal(2, creature.unitId);
+        Assert.True(GameCore.Session.TaskManager.hasTaskOfType<GoodsUnpackTask>());
+    }
+
+    /// <summary>A real-money buy goes to the billing stand-in, which leaves it unpaid: the game tells the player why, and nothing is mailed.</summary>
+    [Fact]
+    public void MoneyPurchase_EndsUnpaid_WithTheStoresMessage()
+    {
+        SignIn(ShippedContent);
+        GoodsPackage pack = ShopGoods().goodsList.Single(g => g.resourceType == UserResource.REAL_MONEY);
+
+        var purchase = new PurchaseLogicTask(null, pack, pack.quantity, 3);
+        GameCore.Session.TaskManager.addTask(purchase);
+        Run(() => purchase.isRemoving);
+
+        Assert.Equal(PurchaseLogicBaseTask.State.OSRequestFailure, purchase.state);
+        Assert.Equal("Purchase of creature_pack is not paid", purchase.errorMessage);
+        Assert.True(GameCore.Session.TaskManager.hasTaskOfType<InfoMessageTask>());
+        Assert.Empty(UserData.Stats.MailBox.Entries);
+    }
+
+    /// <summary>
+    /// An offer's cooldown counts the requests of its slot: shown, it skips as many requests as its
+    /// cooldown, then shows again (here the shop's featured offer, which the shop window shows).
+    /// </summary>
+    [Fact]
+    public void Offer_AfterShowing_SkipsAsManyRequestsAsItsCooldown()
+    {
+        SignIn(Content(@"{ ""Revision"": 1,
+            ""goodsBundle"": { ""goodsList"": [ { ""goodsId"": 1, ""resourceType"": ""GOLD"", ""cost"": 10, ""creatureGoods"": [ { ""unitId"": 1, ""unitLvl"": 1 } ] } ] },
+            ""offersBundle"": { ""offersList"": [ { ""id"": 1, ""slot"": ""Featuring_Offer"", ""minUnlockedId"": 1, ""maxUnlockedId"": 1, ""cooldown"": 2, ""goodsId"": 1, ""platforms"": 3 } ] } }"));
+        ShopGoods();
+        ImagesCache.Instance.StartCacheUpdate();
+        UserData.Stats.MaxUnlockedMainMissionId = 1;
+        UserData.Stats.lastMissionId = 1;
+
+        var shown = new List<bool>();
+        for (int i = 0; i < 4; i++)
+        {
+            var request = new OfferRequestFeaturedBannerLogicTask();
+            GameCore.Session.TaskManager.addTask(request);
+            Run(() => request.isRemoving);
+            shown.Add(request.offerPackage != null);
+        }
+
+        Assert.Equal(new[] { true, false, false, true }, shown);
+        Assert.Equal(2, OffersLogic.getOfferState(1).promptedCount);
+    }
 }
