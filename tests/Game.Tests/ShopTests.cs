@@ -259,4 +259,64 @@ public class ShopTests : IDisposable
         Assert.Equal(new[] { true, false, false, true }, shown);
         Assert.Equal(2, OffersLogic.getOfferState(1).promptedCount);
     }
+
+    /// <summary>The Google Play user of the activity stand-in, with the quests given completed, signed in as the platform sign-in does it.</summary>
+    Social.GooglePlaySocialPlugin GooglePlayUser(params string[] completedQuests)
+    {
+        string user = AndroidActivity.GooglePlayUserId;
+        AndroidActivity.GooglePlayUserId = "google-play-tester";
+        AndroidActivity.CompletedQuests.AddRange(completedQuests);
+        _restore.Add(() =>
+        {
+            AndroidUtils.AndroidBridge.Instance().Call("signOut");
+            AndroidActivity.GooglePlayUserId = user;
+            AndroidActivity.CompletedQuests.RemoveAll(q => completedQuests.Contains(q));
+        });
+        var plugin = (Social.GooglePlaySocialPlugin)GameCore.Session.SocialManager.GetSocilaPluginByPrefix(SocialType.SOC_PREFIX_GOOGLE_PLAY);
+        plugin.Auth();
+        return plugin;
+    }
+
+    /// <summary>
+    /// A Google Play quest the user has completed: opening the quests brings in the server's quest
+    /// rewards, and the game queues the reward of that quest for the player to take.
+    /// </summary>
+    [Fact]
+    public void CompletedGoogleQuest_QueuesItsReward()
+    {
+        SignIn(ShippedContent);
+        ImagesCache.Instance.StartCacheUpdate();
+        Social.GooglePlaySocialPlugin plugin = GooglePlayUser("first_quest");
+        FieldInfo request = typeof(Social.GooglePlaySocialPlugin).GetField("_gqRewardsRequestTask", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        Social.GooglePlaySocialPlugin.ShowGooglePlayWindow(Social.GooglePlaySocialPlugin.GooglePlayWindow.QUESTS_WINDOW);
+        Run(() => request.GetValue(plugin) != null);
+        var rewards = (GoogleQuestsRewardsBundleRequestLogicTask)request.GetValue(plugin);
+        Run(() => rewards.isRemoving);
+
+        Assert.Equal("first_quest", rewards.completedQuest);
+        Assert.True(GameCore.Session.TaskManager.hasTaskOfType<ShowGoogleQuestsRewardTask>());
+        Assert.Equal(7, rewards.rewardBundle.QuestsRewards.Single(r => r.questId == "first_quest").goodsIdReward);
+    }
+
+    /// <summary>
+    /// The third kind of creature the player gets (here unpacked from letters of the shop) unlocks
+    /// the achievement for it on Google Play, where the player has signed in.
+    /// </summary>
+    [Fact]
+    public void ThirdKindOfCreature_UnlocksItsAchievementOnGooglePlay()
+    {
+        SignIn(ShippedContent);
+        AchievmentsManager.Instance.InitEvents();
+        UnitCollectionObserver.Instance.InitEvents();
+        GooglePlayUser();
+        // What the social login leaves once the server has taken the account.
+        GameCore.Session.SocialManager.SetNetworkStatus(SocialType.SOC_PREFIX_GOOGLE_PLAY, Social.NetworkStatus.OK);
+
+        foreach (int unitId in new[] { 1, 2, 2, 3 })
+            new CreatureGoods { unitId = unitId, unitLvl = 1 }.Unpack();
+        Run(() => AndroidActivity.Current.UnlockedAchievements.Count > 0);
+
+        Assert.Equal(new[] { "achievement_three_creatures" }, AndroidActivity.Current.UnlockedAchievements);
+    }
 }

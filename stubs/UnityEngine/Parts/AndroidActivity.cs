@@ -1,9 +1,13 @@
 // Stand-in for the game's Android activity (the Java side of the game, with the Google Play Games sign-in in it),
 // which is not here. It keeps what the game tells it and answers from that: the screen's height, the progress
 // spinner, and the Google Play Games sign-in of the one stand-in user that GOOGLE_PLAY_USER_ID and
-// GOOGLE_PLAY_USER_NAME name, refused while no id is set. A sign-in's result reaches the game as the Java side
-// sends it, a message to the object the game named for its callbacks. Other calls are kept and answer nothing.
+// GOOGLE_PLAY_USER_NAME name, refused while no id is set. Google Play services are there and up to date. The
+// signed-in user has completed the Google Play quests that GOOGLE_PLAY_COMPLETED_QUESTS names (ids, comma
+// separated) and claims each once; the achievements the game unlocks and the best score it reports to each
+// leaderboard are recorded and logged. A result reaches the game as the Java side sends it, a message to the
+// object the game named for its callbacks. Other calls are kept and answer nothing.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -15,6 +19,19 @@ namespace UnityEngine
         /// <summary>The Google Play Games user that a sign-in signs in; none while the id is empty.</summary>
         public static string GooglePlayUserId = Environment.GetEnvironmentVariable("GOOGLE_PLAY_USER_ID");
         public static string GooglePlayUserName = Environment.GetEnvironmentVariable("GOOGLE_PLAY_USER_NAME");
+
+        /// <summary>The Google Play quests the user has completed.</summary>
+        public static readonly List<string> CompletedQuests = new List<string>(
+            (Environment.GetEnvironmentVariable("GOOGLE_PLAY_COMPLETED_QUESTS") ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
+
+        /// <summary>The completed quests whose reward the user has claimed.</summary>
+        public readonly List<string> ClaimedQuests = new List<string>();
+
+        /// <summary>The achievements unlocked for the user, by their Google Play id.</summary>
+        public readonly List<string> UnlockedAchievements = new List<string>();
+
+        /// <summary>The user's best score on each leaderboard, by its Google Play id.</summary>
+        public readonly Dictionary<string, int> Scores = new Dictionary<string, int>();
 
         string m_callbackObject;
         bool m_progressBarVisible;
@@ -54,9 +71,47 @@ namespace UnityEngine
                 case "signOut":
                     m_signedIn = false;
                     return null;
+                case "checkVersions":
+                    return true;
+                case "queryCompletedUnclaimedQuests":
+                    foreach (string quest in UnclaimedQuests())
+                        SendToGame("onQuestCompleted", quest);
+                    return null;
+                case "checkQuestsNews":
+                    SendToGame("onQuestNews", UnclaimedQuests().Count > 0 ? "1" : "0");
+                    return null;
+                case "claimQuest":
+                    if (UnclaimedQuests().Contains((string)args[0]))
+                    {
+                        ClaimedQuests.Add((string)args[0]);
+                        Debug.Log("Google Play: quest " + args[0] + " claimed");
+                        SendToGame("onQuestClaimed", (string)args[0]);
+                    }
+                    return null;
+                case "UnlockAchievment":
+                    if (m_signedIn && !UnlockedAchievements.Contains((string)args[0]))
+                    {
+                        UnlockedAchievements.Add((string)args[0]);
+                        Debug.Log("Google Play: achievement " + args[0] + " unlocked");
+                    }
+                    return null;
+                case "ReportScore":
+                    int best;
+                    if (m_signedIn && (!Scores.TryGetValue((string)args[0], out best) || (int)args[1] > best))
+                    {
+                        Scores[(string)args[0]] = (int)args[1];
+                        Debug.Log("Google Play: best score " + args[1] + " on " + args[0]);
+                    }
+                    return null;
                 default:
                     return null;
             }
+        }
+
+        /// <summary>The signed-in user's completed quests not claimed yet; none while no one is signed in.</summary>
+        List<string> UnclaimedQuests()
+        {
+            return m_signedIn ? CompletedQuests.FindAll(q => !ClaimedQuests.Contains(q)) : new List<string>();
         }
 
         /// <summary>A message to the object the game named for the activity's callbacks (UnitySendMessage).</summary>
