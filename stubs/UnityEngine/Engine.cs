@@ -94,6 +94,15 @@ namespace UnityEngine
             Resources.s_added[path.Replace('\\', '/').Trim('/')] = asset;
         }
 
+        /// <summary>
+        /// Makes the asset bundle of the name (its file's name without the extension, "creatures"): opening it
+        /// (AssetBundle.CreateFromFile) gives the assets that make hands back then, by their paths in the pack.
+        /// </summary>
+        public static void AddBundle(string name, Func<IDictionary<string, Object>> make)
+        {
+            AssetBundle.s_made[name] = make;
+        }
+
         // --- input the host gives -------------------------------------------------------------
 
         /// <summary>Holds a key down (true) or lets it go (false): Input.GetKey, and GetKeyDown/GetKeyUp in the next frame.</summary>
@@ -265,7 +274,7 @@ namespace UnityEngine
             return new List<MonoBehaviour>(s_behaviours);
         }
 
-        /// <summary>Sends a message to every live script of active objects (OnApplicationQuit).</summary>
+        /// <summary>Sends a message to every live script of active objects (OnApplicationPause, OnApplicationQuit).</summary>
         internal static void SendToAll(string message, object value)
         {
             foreach (MonoBehaviour mb in LiveBehaviours())
@@ -501,7 +510,14 @@ namespace UnityEngine
             Input.EndFrame();
         }
 
-        internal static void Quit()
+        /// <summary>The app goes to the background (true) or comes back (false): OnApplicationPause to every script.</summary>
+        public static void ApplicationPause(bool paused)
+        {
+            SendToAll("OnApplicationPause", paused);
+        }
+
+        /// <summary>The app closes (Application.Quit, or the host when it stops): OnApplicationQuit to every script, then PlayerPrefs are saved.</summary>
+        public static void Quit()
         {
             if (QuitRequested)
                 return;
