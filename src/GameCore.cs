@@ -7,6 +7,7 @@ using UnityEngine;
 using AndroidUtils;
 
 using JsonFx.Json;
+using ChatProtocol;
 using Logic;
 using Data;
 using Audio;

@@ -36,6 +36,7 @@ namespace GameServer
         readonly object _lock = new object();
         HttpListener _listener;
         Thread _thread;
+        ChatServer _chat;
         byte[] _dataBundle;
 
         public State State { get; private set; }
@@ -44,6 +45,15 @@ namespace GameServer
 
         /// <summary>The address the client is given for this server ("host:port", as RemoteWebServerConfig takes it).</summary>
         public string Address { get { return "127.0.0.1:" + Port; } }
+
+        /// <summary>
+        /// The chat server's address that logins are given: the chat setting, or else the chat stand-in's
+        /// own on this machine.
+        /// </summary>
+        public string ChatAddress
+        {
+            get { return !string.IsNullOrEmpty(_settings.ChatAddress) || _chat == null ? _settings.ChatAddress : "127.0.0.1:" + _chat.Port; }
+        }
 
         /// <summary>The bundle host's address; the client swaps its last folder for "data_bundles" or "images".</summary>
         public string CdnAddress { get { return "http://" + Address + "/cdn/bundles/"; } }
@@ -90,8 +100,10 @@ namespace GameServer
             _listener.Start();
             _thread = new Thread(Serve) { IsBackground = true, Name = "GameServer" };
             _thread.Start();
+            _chat = new ChatServer(this);
+            _chat.Start(_settings.ChatPort);
             Log("Game server stand-in on http://" + Address + "/ (version " + _settings.ServerVersion + ", data bundle "
-                + (_dataBundle == null ? "none" : "v" + _settings.DataBundleVersion + " from " + Path.GetFullPath(_settings.DataFolder)) + ")");
+                + (_dataBundle == null ? "none" : "v" + _settings.DataBundleVersion + " from " + Path.GetFullPath(_settings.DataFolder)) + "), chat on " + ChatAddress);
         }
 
         public void Stop()
@@ -100,6 +112,7 @@ namespace GameServer
                 return;
             _listener.Close();
             _listener = null;
+            _chat.Stop();
         }
 
         public void Dispose()
@@ -232,6 +245,14 @@ namespace GameServer
             Session session = new Session { Id = Guid.NewGuid().ToString("N"), ClientId = clientId, Key = Services.RandomBytes(32) };
             _sessions[session.Id] = session;
             return session;
+        }
+
+        /// <summary>Whether the session is open and belongs to the client.</summary>
+        public bool HasSession(string sessionId, uint clientId)
+        {
+            Session session;
+            lock (_lock)
+                return _sessions.TryGetValue(sessionId ?? string.Empty, out session) && session.ClientId == clientId;
         }
 
         public void Save()

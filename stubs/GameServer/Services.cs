@@ -219,7 +219,8 @@ namespace GameServer
             {
                 Challange = challenge,
                 WebServerAddrs = _server.Address,
-                ChatServerAddrs = _server.Settings.ChatAddress,
+                ChatServerAddrs = _server.ChatAddress,
+                ChatMute = _server.Settings.ChatMuted.Contains(clientId),
                 ClientConfig = ClientConfig,
                 CDNServerAddrs = _server.CdnAddress,
                 ABinfo = new ABGroupInfo { group = player.Group },

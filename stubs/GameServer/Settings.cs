@@ -1,5 +1,6 @@
 // Stand-in for the game's server (not the game's real server): see Server.cs.
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace GameServer
@@ -7,7 +8,7 @@ namespace GameServer
     /// <summary>
     /// What the server stand-in is told at start. FromEnvironment reads GAME_SERVER_PORT,
     /// GAME_SERVER_VERSION, GAME_SERVER_DATA, GAME_DATA_BUNDLE_VERSION, GAME_SERVER_CONTENT,
-    /// GAME_SERVER_STATE and GAME_CHAT_ADDRESS.
+    /// GAME_SERVER_STATE, GAME_CHAT_PORT, GAME_CHAT_ADDRESS and GAME_CHAT_MUTED.
     /// </summary>
     public class Settings
     {
@@ -32,8 +33,14 @@ namespace GameServer
         /// <summary>The file the players are kept in between runs; null keeps them in memory only.</summary>
         public string StateFile;
 
-        /// <summary>The chat server ("host:port") that logins are pointed at; empty when there is none.</summary>
+        /// <summary>The port of the chat server stand-in on 127.0.0.1; 0 takes a free one.</summary>
+        public int ChatPort;
+
+        /// <summary>The chat server ("host:port") that logins are pointed at; empty for the chat stand-in.</summary>
         public string ChatAddress = string.Empty;
+
+        /// <summary>The players (client ids) whose chat messages are muted.</summary>
+        public List<uint> ChatMuted = new List<uint>();
 
         public static Settings FromEnvironment()
         {
@@ -44,7 +51,10 @@ namespace GameServer
             s.DataBundleVersion = Int("GAME_DATA_BUNDLE_VERSION", s.DataBundleVersion);
             s.ContentFolder = Text("GAME_SERVER_CONTENT", s.ContentFolder);
             s.StateFile = Text("GAME_SERVER_STATE", Path.Combine(Path.GetTempPath(), "GameServer", "state.bin"));
+            s.ChatPort = Int("GAME_CHAT_PORT", s.ChatPort);
             s.ChatAddress = Text("GAME_CHAT_ADDRESS", s.ChatAddress);
+            foreach (string id in Text("GAME_CHAT_MUTED", string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                s.ChatMuted.Add(uint.Parse(id.Trim()));
             return s;
         }
 
