@@ -16,6 +16,7 @@ public class AccountMergeConfirmationWindow : UIWindow
 	{
 		Social_DeleteGuestAccount,
 		Social_LastNetworkRemove_ConfirmMessage,
+		Social_MergeAccount_ConfirmMessage,
 	}
 
 	[SerializeField]

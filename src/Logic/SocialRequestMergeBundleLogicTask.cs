@@ -1,19 +1,22 @@
 using System;
+using SharedTypes;
 
 namespace Logic
 {
   /// <summary>
   /// Joins the player with the account that a social network login found already tied to the
-  /// network: asks the server for the merge bundle of that account, then merges the two, keeping
+  /// network: asks the server for the merge bundle (the two accounts), asks the player to confirm
+  /// the merge with that account (AccountMergeConfirmationWindow), then merges the two, keeping
   /// this player's progress when mineIsChosen is set and the other account's otherwise, and
   /// restarts the game on the merged account. onSuccess runs once the merge is done, onFail when
-  /// the server refuses either step.
+  /// the player declines or the server refuses either step.
   /// </summary>
   public class SocialRequestMergeBundleLogicTask : LogicTask
   {
     public enum State
     {
       RequestBundle,
+      Confirm,
       Merge,
       Success,
       Failure
@@ -27,6 +30,9 @@ namespace Logic
     private readonly bool _mineIsChosen;
 
     public State state { get; private set; }
+
+    /// <summary>The two accounts, as the server answered; null until then.</summary>
+    public MergeBundle bundle { get; private set; }
 
     public override bool isExecuting { get; set; }
 
@@ -57,7 +63,21 @@ namespace Logic
       {
         case State.RequestBundle:
           isExecuting = true;
-          SocialServiceProxy.remoteInstance.GetMergeBundle(_loginTask.sn_prefix, _loginTask.User.sn_uid, (bundle, status) => _onAnswer(status, State.Merge));
+          SocialServiceProxy.remoteInstance.GetMergeBundle(_loginTask.sn_prefix, _loginTask.User.sn_uid, (answer, status) =>
+          {
+            bundle = answer;
+            _onAnswer(answer == null ? SharedConsts.ServerResponseCodes.NoData : status, State.Confirm);
+          });
+          return false;
+
+        case State.Confirm:
+          isExecuting = true;
+          AccountMergeConfirmationWindow window = EoUIRoot.get<AccountMergeConfirmationWindow>();
+          window.messageKey = AccountMergeConfirmationWindow.MessageKey.Social_MergeAccount_ConfirmMessage;
+          window.messagePar = bundle.other.name;
+          window.onAction = () => _onAnswer(SharedConsts.ServerResponseCodes.OK, State.Merge);
+          window.onCancelButton = () => _onAnswer(SharedConsts.ServerResponseCodes.OK, State.Failure);
+          window.show(UIWindow.WindowMode.Animated);
           return false;
 
         case State.Merge:

@@ -19,8 +19,6 @@ namespace GameServer
 
         // PlayerWebEventData's members.
         const ushort EventInboxId = 1, EventSender = 2, EventReceiver = 3;
-        // UserStats' member MaxUnlockedMainMissionId.
-        const ushort UserStatsMaxUnlockedMainMission = 49;
 
         readonly Server _server;
         /// <summary>The last challenge given to each client, until it answers it.</summary>
@@ -117,6 +115,9 @@ namespace GameServer
             server.Add("SocialService/uploadImage", c => Reply.Ok(server.KeepImage(c.Arg<byte[]>())));
             server.Add("SocialService/GetSocialData", s.GetSocialData);
             server.Add("SocialService/getFriendLists", s.GetFriendLists);
+            server.Add("SocialService/addPlayerFB", SocialCalls.AddPlayerFB);
+            server.Add("SocialService/CleanParseInstalls", SocialCalls.CleanParseInstalls);
+            server.Add("SocialService/SendMePush", SocialCalls.SendMePush);
 
             s.LoadContent(server.Settings.ContentFolder);
         }
@@ -177,7 +178,10 @@ namespace GameServer
             // Players are split between the two test groups as they come.
             player.Group = player.ClientId % 2 == 1 ? SharedConsts.ABTestGroup.A : SharedConsts.ABTestGroup.B;
             if (social)
+            {
                 player.Social[prefix] = socialId;
+                player.SocialNames[prefix] = name;
+            }
             State.Players.Add(player);
             return Reply.Ok(KeyOf(player));
         }
@@ -322,6 +326,7 @@ namespace GameServer
                 {
                     byte[] delivered = SyncBlob.WithUInt(e, EventSender, c.Player.ClientId);
                     receiver.Inbox.Add(SyncBlob.WithUInt(delivered, EventInboxId, ++receiver.LastInboxId));
+                    SocialCalls.Delivered(c.Player, receiver, e);
                 }
                 c.Player.Sent++;
             }
@@ -380,7 +385,7 @@ namespace GameServer
             Player mine = State.Find(c.Arg<uint>());
             string prefix = c.Arg<string>();
             string socialId = c.Arg<string>();
-            c.Arg<string>();
+            string name = c.Arg<string>();
             bool mineIsChosen = c.Arg<bool>();
             Player other = State.FindSocial(prefix, socialId);
             if (mine == null || other == null)
@@ -393,6 +398,7 @@ namespace GameServer
             Player dropped = mineIsChosen ? other : mine;
             dropped.Social.Remove(prefix);
             kept.Social[prefix] = socialId;
+            kept.SocialNames[prefix] = name;
             dropped.MergedInto = kept.ClientId;
             return Reply.Ok();
         }
@@ -401,16 +407,21 @@ namespace GameServer
         {
             string prefix = c.Arg<string>();
             string socialId = c.Arg<string>();
-            if (State.FindSocial(prefix, socialId) == null)
+            Player other = State.FindSocial(prefix, socialId);
+            if (other == null)
                 return Reply.Status(SharedConsts.ServerResponseCodes.NoData);
-            return Reply.Ok(new MergeBundle());
+            return Reply.Ok(new MergeBundle
+            {
+                mine = SocialCalls.Info(c.Player),
+                other = SocialCalls.Info(other),
+            });
         }
 
         Reply AddSocialNetwork(Call c)
         {
             string prefix = c.Arg<string>();
             string socialId = c.Arg<string>();
-            c.Arg<string>();
+            string name = c.Arg<string>();
             if (Array.IndexOf(s_prefixes, prefix) < 0)
                 return Reply.Status(SharedConsts.ServerResponseCodes.BadPrefix);
             Player owner = State.FindSocial(prefix, socialId);
@@ -420,16 +431,19 @@ namespace GameServer
             if (c.Player.Social.TryGetValue(prefix, out bound) && bound != socialId)
                 return Reply.Status(SharedConsts.ServerResponseCodes.LogicError);
             c.Player.Social[prefix] = socialId;
+            c.Player.SocialNames[prefix] = name;
             return Reply.Ok();
         }
 
         Reply RemoveSocialNetwork(Call c)
         {
-            c.Player.Social.Remove(c.Arg<string>());
+            string prefix = c.Arg<string>();
+            c.Player.Social.Remove(prefix);
+            c.Player.SocialNames.Remove(prefix);
             return Reply.Ok();
         }
 
-        /// <summary>A friend request; two players who asked each other are friends.</summary>
+        /// <summary>A friend request, or the answer to one: two players who asked each other are friends.</summary>
         Reply AddFriend(Call c)
         {
             c.Arg<string>();
@@ -444,11 +458,8 @@ namespace GameServer
         {
             if (player.Friends.Contains(friend.ClientId))
                 return;
-            if (player.FriendRequests.Remove(friend.ClientId))
-            {
-                player.Friends.Add(friend.ClientId);
-                friend.Friends.Add(player.ClientId);
-            }
+            if (player.FriendRequests.Contains(friend.ClientId))
+                SocialCalls.Befriend(player, friend);
             else if (!friend.FriendRequests.Contains(player.ClientId))
             {
                 friend.FriendRequests.Add(player.ClientId);
@@ -460,8 +471,8 @@ namespace GameServer
             uint friendId = c.Arg<uint>();
             c.Player.Friends.Remove(friendId);
             Player friend = State.Find(friendId);
-            if (friend != null)
-                friend.Friends.Remove(c.Player.ClientId);
+            if (friend != null && friend.Friends.Remove(c.Player.ClientId))
+                SocialCalls.FriendsChanged(friend);
             return Reply.Ok();
         }
 
@@ -479,11 +490,8 @@ namespace GameServer
             foreach (string socialId in socialIds)
             {
                 Player friend = State.FindSocial(prefix, socialId);
-                if (friend != null && friend != c.Player && !c.Player.Friends.Contains(friend.ClientId))
-                {
-                    c.Player.Friends.Add(friend.ClientId);
-                    friend.Friends.Add(c.Player.ClientId);
-                }
+                if (friend != null && friend != c.Player)
+                    SocialCalls.Befriend(c.Player, friend);
             }
             return Reply.Ok();
         }
@@ -496,41 +504,39 @@ namespace GameServer
             return Reply.Ok();
         }
 
-        /// <summary>The player's accounts on the social networks, under the name the player registered.</summary>
+        /// <summary>The player's accounts on the social networks, under the player's name there.</summary>
         Reply GetSocialData(Call c)
         {
             SocialAggregator data = new SocialAggregator();
             string id;
             if (c.Player.Social.TryGetValue(Facebook, out id))
-                data.fb = new FacebookData { id = id, name = c.Player.Name };
+                data.fb = new FacebookData { id = id, name = SocialName(c.Player, Facebook) };
             if (c.Player.Social.TryGetValue("gc", out id))
-                data.gc = new GameCenterData { id = id, name = c.Player.Name };
+                data.gc = new GameCenterData { id = id, name = SocialName(c.Player, "gc") };
             if (c.Player.Social.TryGetValue("gpgs", out id))
-                data.gpgs = new GameServicesData { id = id, name = c.Player.Name };
+                data.gpgs = new GameServicesData { id = id, name = SocialName(c.Player, "gpgs") };
             return Reply.Ok(data);
         }
 
+        static string SocialName(Player player, string prefix)
+        {
+            string name;
+            return player.SocialNames.TryGetValue(prefix, out name) ? name : null;
+        }
+
         /// <summary>
-        /// The player's friends, with the furthest main mission each has unlocked (from the stats they
-        /// synced), and the friend requests the player sent that wait for an answer.
+        /// The player's friends, each with the furthest main mission unlocked and the deck (from what
+        /// they synced), the friend requests the player sent that wait for an answer, and the gifts the
+        /// player sent today.
         /// </summary>
         Reply GetFriendLists(Call c)
         {
-            FriendInfoLists lists = new FriendInfoLists();
+            FriendInfoLists lists = new FriendInfoLists { Restrictions = SocialCalls.GiftsToday(c.Player) };
             foreach (uint friendId in c.Player.Friends)
             {
                 Player friend = State.Find(friendId);
-                if (friend == null)
-                    continue;
-                byte[] stats;
-                friend.Sync.TryGetValue("UserStats", out stats);
-                lists.friendList.Add(new FriendInfo
-                {
-                    friend_Id = friend.ClientId,
-                    name = friend.Name,
-                    avatar = friend.Avatar,
-                    MaxUnlockedMissionId = stats == null ? 0 : (int)SyncBlob.GetUInt(stats, UserStatsMaxUnlockedMainMission),
-                });
+                if (friend != null)
+                    lists.friendList.Add(SocialCalls.Info(friend));
             }
             foreach (Player other in State.Players)
                 if (other.FriendRequests.Contains(c.Player.ClientId))

@@ -10,7 +10,7 @@ namespace GameServer
     /// One account: its id and key, the social networks bound to it, what data sync stored for it,
     /// its friends and its inbox.
     /// </summary>
-    public class Player
+    public partial class Player
     {
         [Member(1)] public uint ClientId { get; set; }
         [Member(2)] public byte[] Key { get; set; }

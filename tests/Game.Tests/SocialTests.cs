@@ -14,16 +14,20 @@ namespace Game.Tests
     {
         private readonly GameServer.Server _server;
         private readonly List<string> _log = new List<string>();
+        private readonly RemoteWebService _web;
+        private readonly Dictionary<uint, Logic.LogicSession> _sessions = new Dictionary<uint, Logic.LogicSession>();
 
         public SocialTests()
         {
             _server = new GameServer.Server(new GameServer.Settings { Port = 0, StateFile = null, DataFolder = "no-data", ContentFolder = "no-data" });
             _server.Log = s => { lock (_log) _log.Add(s); };
             _server.Start();
+            _web = new GameObject("web").AddComponent<RemoteWebService>();
         }
 
         public void Dispose()
         {
+            UnityEngine.Object.DestroyImmediate(_web.gameObject);
             _server.Stop();
             GameCore.ChatClient = null;
         }
@@ -33,12 +37,22 @@ namespace Game.Tests
         {
             var player = new GameServer.Player { ClientId = ++_server.State.LastClientId, Name = name };
             _server.State.Players.Add(player);
+            GameServer.Session opened = _server.OpenSession(player.ClientId);
             var session = new Logic.LogicSession(null);
-            session.sessionData = new SharedTypes.SessionData { IdString = _server.OpenSession(player.ClientId).Id };
+            session.sessionData = new SharedTypes.SessionData { IdString = opened.Id, Key = opened.Key };
             session.AuthManager.UserAuthData = new UserAuthData { client_id = player.ClientId };
-            typeof(GameCore).GetField("_session", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, session);
+            _sessions[player.ClientId] = session;
+            Use(player);
             GameCore.SetEOChatServiceAddr(_server.ChatAddress);
+            RemoteWebServerConfig.BaseUrl = _server.Address;
             return player;
+        }
+
+        // The game plays as this player: its session, and the key its requests are signed with.
+        private void Use(GameServer.Player player)
+        {
+            typeof(GameCore).GetField("_session", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, _sessions[player.ClientId]);
+            Integrity.SessionHash.Key = _sessions[player.ClientId].sessionData.Key;
         }
 
         // The game's chat client, connected as the signed-in player, once the chat server has it.
@@ -60,6 +74,50 @@ namespace Game.Tests
                 Engine.Step();
                 System.Threading.Thread.Sleep(5);
             }
+        }
+
+        // The player's stats, as data sync keeps them: what the game sends about the player.
+        private static void Stats(string name)
+        {
+            ScriptableObject.CreateInstance<GameParamStorage>();
+            var stats = new DataSync.Base<UserStats>("stats.bin");
+            typeof(DataSync.Base<UserStats>).GetField("m_workingCopy", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(stats, new UserStats { PlayerName = name });
+            typeof(DataSync).GetProperty("UserStats").SetValue(null, stats);
+        }
+
+        // Ann and Bob signed in; Ann's game sends Bob something (an event to him) and posts it.
+        private (GameServer.Player, GameServer.Player) AnnSendsToBob(Action<uint> send)
+        {
+            GameServer.Player bob = SignIn("Bob");
+            GameServer.Player ann = SignIn("Ann");
+            Stats("Ann");
+            send(bob.ClientId);
+            PostEvents();
+            return (ann, bob);
+        }
+
+        // What the game's events manager does on its cycle: posts the events waiting in the stats.
+        private static void PostEvents()
+        {
+            SharedConsts.ServerResponseCodes? posted = null;
+            EventManagerProxy.remoteInstance.postClientEvents(UserData.Stats.ClientEventBuffer, 0, s => posted = s);
+            WaitFor(() => posted != null);
+        }
+
+        private static List<SharedTypes.PlayerWebEventData> StoredEvents()
+        {
+            List<SharedTypes.PlayerWebEventData> events = null;
+            EventManagerProxy.remoteInstance.getStoredEvents(0, (e, s) => events = e);
+            WaitFor(() => events != null);
+            return events;
+        }
+
+        private static SharedTypes.FriendInfoLists FriendLists()
+        {
+            SharedTypes.FriendInfoLists lists = null;
+            SocialServiceProxy.remoteInstance.getFriendLists((l, s) => lists = l);
+            WaitFor(() => lists != null);
+            return lists;
         }
 
         private static T Part<T>(GameObject window, ChatWindow chat, string field) where T : Component
@@ -113,10 +171,7 @@ namespace Game.Tests
                 Assert.Equal("Ann", shown.clientName);
                 Assert.Equal("hello Bob", shown.text);
 
-                ScriptableObject.CreateInstance<GameParamStorage>();
-                var stats = new DataSync.Base<UserStats>("stats.bin");
-                typeof(DataSync.Base<UserStats>).GetField("m_workingCopy", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(stats, new UserStats { PlayerName = "Bob" });
-                typeof(DataSync).GetProperty("UserStats").SetValue(null, stats);
+                Stats("Bob");
                 input.value = "hi Ann";
                 camera.SimulateOnClickEvent(send.gameObject);
                 Assert.Equal(string.Empty, input.value);
@@ -166,6 +221,49 @@ namespace Game.Tests
                 annChat.Leave();
                 bobChat.Leave();
             }
+        }
+
+        // A friend request: Ann asks Bob (the game's SocialManager puts the invite among the events it
+        // posts), Bob gets it with his events and accepts it (the manager's next sync answers the
+        // server); then both are friends in the lists the server gives them, and each is told so.
+        [Fact]
+        public void FriendRequest_AcceptedByTheOther_MakesBothFriends()
+        {
+            var (ann, bob) = AnnSendsToBob(id => GameCore.Session.SocialManager.SendFriendRequest(id));
+
+            Use(bob);
+            var invite = (SharedTypes.FriendInvaiteEventMessage)StoredEvents().Find(e => e.msgType == SharedTypes.EVENT_MESSAGE_TYPES.FRIEND_INVITE).deserializeFromBytes();
+            Assert.Equal(ann.ClientId, invite.SenderInfo.friend_Id);
+            GameCore.Session.SocialManager.AcceptFriendInvite(invite.SenderInfo.friend_Id);
+            GameCore.Session.SocialManager.ProceedSyncCheck(1, 1);
+            WaitFor(() => bob.Friends.Contains(ann.ClientId));
+
+            foreach (GameServer.Player player in new[] { ann, bob })
+            {
+                Use(player);
+                SharedTypes.FriendInfoLists lists = FriendLists();
+                Assert.Equal(player == ann ? bob.ClientId : ann.ClientId, Assert.Single(lists.friendList).friend_Id);
+                Assert.Empty(lists.PendingRequests);
+                Assert.Contains(StoredEvents(), e => e.msgType == SharedTypes.EVENT_MESSAGE_TYPES.FRIEND_UPDATE);
+            }
+        }
+
+        // Gifts count for the day they are sent in: the friend lists give the sender today's gifts
+        // (how many, to whom), and a new day starts with none.
+        [Fact]
+        public void Gifts_CountForTheDayTheyAreSentIn()
+        {
+            var (ann, bob) = AnnSendsToBob(id => GameCore.Session.SocialManager.SendGift(id));
+
+            SharedTypes.FriendInfoLists lists = FriendLists();
+            Assert.Equal(1, lists.Restrictions.GiftCounter);
+            Assert.Equal(bob.ClientId, Assert.Single(lists.Restrictions.GiftedFriends));
+            Assert.True(lists.Restrictions.TimeStamp > GameServer.Services.Now());
+
+            ann.Gifts.TimeStamp = GameServer.Services.Now() - 1;
+            lists = FriendLists();
+            Assert.Equal(0, lists.Restrictions.GiftCounter);
+            Assert.Empty(lists.Restrictions.GiftedFriends);
         }
     }
 }
