@@ -26,7 +26,9 @@ public class FacebookOfferWindow : UIWindow
 	private void _onConnect()
 	{
 		hide(WindowMode.Animated);
-		EoUIRoot.get<SocialConnectWindow>().show("fb", null);
+		// Once connected, the open windows check again what they offer (the map's Facebook button
+		// goes).
+		EoUIRoot.get<SocialConnectWindow>().show("fb", EoUIRoot.fireUpdateEvent);
 	}
 
 	protected override void onAwake()

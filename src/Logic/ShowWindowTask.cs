@@ -4,8 +4,8 @@ namespace Logic
 {
   /// <summary>
   /// Shows a window and lives as long as it is open: the window removes the task when it has
-  /// hidden. It waits while its window is busy, and, unless made to ignore it, until the scene is
-  /// in the Normal state.
+  /// hidden, and removing the task hides the window. It waits while its window is busy, and,
+  /// unless made to ignore it, until the scene is in the Normal state.
   /// </summary>
   public class ShowWindowTask : LogicTask
   {
@@ -46,6 +46,16 @@ namespace Logic
       _windowInstance.show(UIWindow.WindowMode.Animated, this);
       isExecuting = true;
       return false;
+    }
+
+    /// <summary>
+    /// Removing the task while its window is open for it closes the window (a window that has hidden
+    /// already ignores the hide).
+    /// </summary>
+    public override void removeTask()
+    {
+      base.removeTask();
+      if (isExecuting && _windowInstance != null) _windowInstance.hide(UIWindow.WindowMode.Animated);
     }
 
     public override string getDebug()

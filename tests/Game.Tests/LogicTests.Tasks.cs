@@ -82,6 +82,40 @@ namespace Game.Tests
             }
         }
 
+        // A box shown by its task (the "connecting" box of a social sign-in) is closed by whoever
+        // removes the task: the sign-in's end removes it, and the box hides.
+        [Fact]
+        public void ShowWindowTask_RemovedWhileItsWindowIsOpen_ClosesTheWindow()
+        {
+            var tasks = LogicTaskManagerTests.NewSession();
+            var root = new GameObject("ui root");
+            EoUIRoot.uiRoot = root.AddComponent<UIRoot>();
+            var go = new GameObject("connecting box");
+            go.SetActive(false);
+            go.transform.parent = root.transform;
+            var box = go.AddComponent<ColliderWindow>();
+            box.createBackgroundCollider = false;
+            box.animationType = UIWindow.AnimationType.None;
+            go.SetActive(true);
+            try
+            {
+                var task = new ShowWindowTask(box, true);
+                tasks.addTask(task);
+                tasks.proceedTasks();
+                Engine.Step();
+                Assert.True(box.isActive());
+
+                task.removeTask();
+                Engine.Step();
+                Assert.True(box.isIdle());
+            }
+            finally
+            {
+                EoUIRoot._activeWindows.Clear();
+                Object.DestroyImmediate(root);
+            }
+        }
+
         // A pattern quest that starts lays its pattern on the island; the camera then moves until
         // the newest pattern sits in the middle of the view.
         [Fact]

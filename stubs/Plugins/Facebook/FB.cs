@@ -2,7 +2,7 @@
 // Facebook.HttpMethod): no sign-in service is reached. Login signs in the one stand-in user that
 // FacebookStandIn names (from the settings FACEBOOK_USER_ID and FACEBOOK_USER_NAME) and is refused
 // while no id is set; API, Feed and AppRequest answer from what the stand-in holds: that user, the
-// friends it is given and what the game posted.
+// friends FACEBOOK_USER_FRIENDS names and what the game posted.
 using System;
 using System.Collections.Generic;
 
@@ -29,8 +29,9 @@ namespace Facebook
         public static string PictureUrl = Environment.GetEnvironmentVariable("FACEBOOK_USER_PICTURE") ?? string.Empty;
         public static TimeSpan TokenLifetime = TimeSpan.FromDays(60);
 
-        /// <summary>Ids of the signed-in user's friends.</summary>
-        public static readonly List<string> Friends = new List<string>();
+        /// <summary>Ids of the signed-in user's friends: FACEBOOK_USER_FRIENDS, comma-separated.</summary>
+        public static readonly List<string> Friends = new List<string>(
+            (Environment.GetEnvironmentVariable("FACEBOOK_USER_FRIENDS") ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
 
         /// <summary>Objects posted through API, Feed and AppRequest, by id.</summary>
         public static readonly Dictionary<string, Dictionary<string, object>> Objects = new Dictionary<string, Dictionary<string, object>>();
