@@ -8,7 +8,7 @@ namespace GameServer
     /// <summary>
     /// What the server stand-in is told at start. FromEnvironment reads GAME_SERVER_PORT,
     /// GAME_SERVER_VERSION, GAME_SERVER_DATA, GAME_DATA_BUNDLE_VERSION, GAME_SERVER_CONTENT,
-    /// GAME_SERVER_STATE, GAME_CHAT_PORT, GAME_CHAT_ADDRESS and GAME_CHAT_MUTED.
+    /// GAME_SERVER_STATE, GAME_CHAT_PORT, GAME_CHAT_ADDRESS, GAME_CHAT_MUTED and GAME_SERVER_EVENTS.
     /// </summary>
     public class Settings
     {
@@ -42,6 +42,9 @@ namespace GameServer
         /// <summary>The players (client ids) whose chat messages are muted.</summary>
         public List<uint> ChatMuted = new List<uint>();
 
+        /// <summary>The file of the admin events the server sends players (see Events); null sends none.</summary>
+        public string EventsFile;
+
         public static Settings FromEnvironment()
         {
             Settings s = new Settings();
@@ -55,6 +58,7 @@ namespace GameServer
             s.ChatAddress = Text("GAME_CHAT_ADDRESS", s.ChatAddress);
             foreach (string id in Text("GAME_CHAT_MUTED", string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
                 s.ChatMuted.Add(uint.Parse(id.Trim()));
+            s.EventsFile = Text("GAME_SERVER_EVENTS", s.EventsFile);
             return s;
         }
 
