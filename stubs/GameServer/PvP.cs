@@ -69,12 +69,13 @@ namespace GameServer
     {
         const string LeagueDocument = "LeaderboardsService/GetLeagueData";
 
-        // UserStats' members PlayerName, CurrentMissionId, CompletedMissions and Avatar.
-        class StatsView
+        // UserStats' members PlayerName, CurrentMissionId, CompletedMissions, MaxUnlockedMainMissionId and Avatar.
+        internal class StatsView
         {
             [Member(3)] public string PlayerName { get; set; }
             [Member(39)] public int CurrentMissionId { get; set; }
             [Member(40)] public List<int> CompletedMissions { get; set; }
+            [Member(49)] public int MaxUnlockedMainMissionId { get; set; }
             [Member(52)] public string Avatar { get; set; }
         }
 
@@ -189,7 +190,7 @@ namespace GameServer
             return player.Arena.SeasonPoints.Values.Sum();
         }
 
-        StatsView Stats(Player player)
+        internal static StatsView Stats(Player player)
         {
             byte[] stats;
             return player.Sync.TryGetValue("UserStats", out stats) ? Spark.Deserialize<StatsView>(stats) : new StatsView();
@@ -205,7 +206,7 @@ namespace GameServer
             return collection.Deck.Select(id => collection.Units.Find(u => u != null && u.CollectionId == id)).ToList();
         }
 
-        ArmyDescription Army(Player player)
+        internal static ArmyDescription Army(Player player)
         {
             StatsView stats = Stats(player);
             string fbid;

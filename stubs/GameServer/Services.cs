@@ -465,7 +465,7 @@ namespace GameServer
             c.Player.Friends.Remove(friendId);
             Player friend = State.Find(friendId);
             if (friend != null && friend.Friends.Remove(c.Player.ClientId))
-                SocialCalls.FriendsChanged(friend);
+                Events.Send(friend, EVENT_MESSAGE_TYPES.FRIEND_UPDATE, null);
             return Reply.Ok();
         }
 

@@ -24,8 +24,8 @@ namespace GameServer
     /// </summary>
     public static class SocialCalls
     {
-        // PlayerWebEventData's member msgType; UserStats' member MaxUnlockedMainMissionId.
-        const ushort EventType = 4, UserStatsMaxUnlockedMainMission = 49;
+        // PlayerWebEventData's member msgType.
+        const ushort EventType = 4;
 
         /// <summary>
         /// An event delivered from one player to another: a friend request waits for the receiver's answer
@@ -65,48 +65,25 @@ namespace GameServer
             friend.FriendRequests.Remove(player.ClientId);
             player.Friends.Add(friend.ClientId);
             friend.Friends.Add(player.ClientId);
-            FriendsChanged(player);
-            FriendsChanged(friend);
-        }
-
-        /// <summary>A FRIEND_UPDATE event from the server (sender 0) in the player's inbox.</summary>
-        public static void FriendsChanged(Player player)
-        {
-            PlayerWebEventData e = new PlayerWebEventData
-            {
-                InboxId = ++player.LastInboxId,
-                receiverId = player.ClientId,
-                msgType = EVENT_MESSAGE_TYPES.FRIEND_UPDATE,
-            };
-            player.Inbox.Add(Spark.Serialize(e));
+            Events.Send(player, EVENT_MESSAGE_TYPES.FRIEND_UPDATE, null);
+            Events.Send(friend, EVENT_MESSAGE_TYPES.FRIEND_UPDATE, null);
         }
 
         /// <summary>
-        /// The player as others see it: name, avatar, the furthest main mission unlocked and the deck
-        /// (from the stats and units the player synced).
+        /// The player as others see it: the name and avatar the player goes by, the furthest main
+        /// mission unlocked and the deck, slot by slot (from the stats and units the player synced).
         /// </summary>
         public static FriendInfo Info(Player player)
         {
-            byte[] stats, units;
-            player.Sync.TryGetValue("UserStats", out stats);
-            FriendInfo info = new FriendInfo
+            ArmyDescription army = Arena.Army(player);
+            return new FriendInfo
             {
                 friend_Id = player.ClientId,
-                name = player.Name,
-                avatar = player.Avatar,
-                MaxUnlockedMissionId = stats == null ? 0 : (int)SyncBlob.GetUInt(stats, UserStatsMaxUnlockedMainMission),
+                name = army.armyName,
+                avatar = army.armyIcon,
+                MaxUnlockedMissionId = Arena.Stats(player).MaxUnlockedMainMissionId,
+                deck = army.deck,
             };
-            if (player.Sync.TryGetValue("UnitCollection", out units))
-            {
-                UnitCollection collection = Spark.Deserialize<UnitCollection>(units);
-                foreach (int id in collection.Deck)
-                {
-                    UnitInstance unit = collection.Units.Find(u => u != null && u.CollectionId == id);
-                    if (unit != null)
-                        info.deck.Add(unit);
-                }
-            }
-            return info;
         }
 
         /// <summary>addPlayerFB: the player, once bound to Facebook, counts among its Facebook players.</summary>

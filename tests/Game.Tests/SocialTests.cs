@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Reflection;
 using asynctcpchat;
 using ChatProtocol;
@@ -14,7 +13,7 @@ namespace Game.Tests
     {
         private readonly GameServer.Server _server;
         private readonly List<string> _log = new List<string>();
-        private readonly RemoteWebService _web;
+        private readonly WebClient _client;
         private readonly Dictionary<uint, Logic.LogicSession> _sessions = new Dictionary<uint, Logic.LogicSession>();
 
         public SocialTests()
@@ -22,30 +21,25 @@ namespace Game.Tests
             _server = new GameServer.Server(new GameServer.Settings { Port = 0, StateFile = null, DataFolder = "no-data", ContentFolder = "no-data" });
             _server.Log = s => { lock (_log) _log.Add(s); };
             _server.Start();
-            _web = new GameObject("web").AddComponent<RemoteWebService>();
+            _client = new WebClient(_server);
         }
 
         public void Dispose()
         {
-            UnityEngine.Object.DestroyImmediate(_web.gameObject);
+            _client.Dispose();
             _server.Stop();
             GameCore.ChatClient = null;
         }
 
-        // A player of the server, signed in: the game's session is the player's, as after its login.
+        // A new player, registered and signed in, in a game session of its own, as after its login.
         private GameServer.Player SignIn(string name)
         {
-            var player = new GameServer.Player { ClientId = ++_server.State.LastClientId, Name = name };
-            _server.State.Players.Add(player);
-            GameServer.Session opened = _server.OpenSession(player.ClientId);
             var session = new Logic.LogicSession(null);
-            session.sessionData = new SharedTypes.SessionData { IdString = opened.Id, Key = opened.Key };
-            session.AuthManager.UserAuthData = new UserAuthData { client_id = player.ClientId };
-            _sessions[player.ClientId] = session;
-            Use(player);
+            typeof(GameCore).GetField("_session", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, session);
+            uint clientId = _client.Register(name).clientId;
+            _sessions[clientId] = session;
             GameCore.SetEOChatServiceAddr(_server.ChatAddress);
-            RemoteWebServerConfig.BaseUrl = _server.Address;
-            return player;
+            return _server.State.Find(clientId);
         }
 
         // The game plays as this player: its session, and the key its requests are signed with.
@@ -61,19 +55,8 @@ namespace Game.Tests
             var client = new TCPChatClient();
             client.Connect();
             string joined = "chat: " + GameCore.clientId + " joined";
-            WaitFor(() => { lock (_log) return _log.Contains(joined); });
+            WebClient.WaitFor(() => { lock (_log) return _log.Contains(joined); });
             return client;
-        }
-
-        private static void WaitFor(Func<bool> done)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!done())
-            {
-                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(10), "the chat didn't answer");
-                Engine.Step();
-                System.Threading.Thread.Sleep(5);
-            }
         }
 
         // The player's stats, as data sync keeps them: what the game sends about the player.
@@ -101,23 +84,17 @@ namespace Game.Tests
         {
             SharedConsts.ServerResponseCodes? posted = null;
             EventManagerProxy.remoteInstance.postClientEvents(UserData.Stats.ClientEventBuffer, 0, s => posted = s);
-            WaitFor(() => posted != null);
+            WebClient.WaitFor(() => posted != null);
         }
 
         private static List<SharedTypes.PlayerWebEventData> StoredEvents()
         {
-            List<SharedTypes.PlayerWebEventData> events = null;
-            EventManagerProxy.remoteInstance.getStoredEvents(0, (e, s) => events = e);
-            WaitFor(() => events != null);
-            return events;
+            return WebClient.Ask<List<SharedTypes.PlayerWebEventData>>(done => EventManagerProxy.remoteInstance.getStoredEvents(0, done));
         }
 
         private static SharedTypes.FriendInfoLists FriendLists()
         {
-            SharedTypes.FriendInfoLists lists = null;
-            SocialServiceProxy.remoteInstance.getFriendLists((l, s) => lists = l);
-            WaitFor(() => lists != null);
-            return lists;
+            return WebClient.Ask<SharedTypes.FriendInfoLists>(done => SocialServiceProxy.remoteInstance.getFriendLists(done));
         }
 
         private static T Part<T>(GameObject window, ChatWindow chat, string field) where T : Component
@@ -165,7 +142,7 @@ namespace Game.Tests
             try
             {
                 Assert.True(annChat.Send("Ann", "hello Bob"));
-                WaitFor(() => table.GetComponentsInChildren<ChatEntry>().Length == 1);
+                WebClient.WaitFor(() => table.GetComponentsInChildren<ChatEntry>().Length == 1);
                 ChatEntry shown = table.GetComponentsInChildren<ChatEntry>()[0];
                 Assert.Equal(ann.ClientId, shown.clientId);
                 Assert.Equal("Ann", shown.clientName);
@@ -176,7 +153,7 @@ namespace Game.Tests
                 camera.SimulateOnClickEvent(send.gameObject);
                 Assert.Equal(string.Empty, input.value);
                 ChatPacket reply = null;
-                WaitFor(() => annChat.TryReceive(out reply) && reply.ClientId == bob.ClientId);
+                WebClient.WaitFor(() => annChat.TryReceive(out reply) && reply.ClientId == bob.ClientId);
                 Assert.Equal("Bob", reply.ClientName);
                 Assert.Equal("hi Ann", reply.Text);
             }
@@ -205,16 +182,16 @@ namespace Game.Tests
                 annChat.Send("Ann", "muted");
                 bobChat.Send("Bob", "heard");
                 ChatPacket first = null;
-                WaitFor(() => annChat.TryReceive(out first));
+                WebClient.WaitFor(() => annChat.TryReceive(out first));
                 Assert.Equal("heard", first.Text);
-                WaitFor(() => bobChat.TryReceive(out first));
+                WebClient.WaitFor(() => bobChat.TryReceive(out first));
                 Assert.Equal("heard", first.Text);
 
                 SignIn("Eve");
                 GameCore.Session.sessionData.IdString = "not a session";
                 var eveChat = new TCPChatClient();
                 eveChat.Connect();
-                WaitFor(() => { lock (_log) return _log.Exists(l => l.StartsWith("chat: join refused")); });
+                WebClient.WaitFor(() => { lock (_log) return _log.Exists(l => l.StartsWith("chat: join refused")); });
             }
             finally
             {
@@ -236,7 +213,7 @@ namespace Game.Tests
             Assert.Equal(ann.ClientId, invite.SenderInfo.friend_Id);
             GameCore.Session.SocialManager.AcceptFriendInvite(invite.SenderInfo.friend_Id);
             GameCore.Session.SocialManager.ProceedSyncCheck(1, 1);
-            WaitFor(() => bob.Friends.Contains(ann.ClientId));
+            WebClient.WaitFor(() => bob.Friends.Contains(ann.ClientId));
 
             foreach (GameServer.Player player in new[] { ann, bob })
             {
