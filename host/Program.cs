@@ -98,10 +98,17 @@ public static partial class Program
             Debug.LogError("Host: no scene " + scene);
     }
 
-    /// <summary>GameCore, with the BundleLoader and NotificationsCore that the game takes from its object, and DataSync, which the game reaches through the instance it keeps.</summary>
+    /// <summary>
+    /// GameCore, with what the game takes from its object: the language choice (Localization), the billing
+    /// plug-in's listener, the social network API that loads avatars, the BundleLoader and NotificationsCore; and
+    /// DataSync, which the game reaches through the instance it keeps.
+    /// </summary>
     static void StartupScene()
     {
         GameObject core = Inactive("GameCore");
+        Script<Localization>(core);
+        Script<GoogleIABEventListener>(core);
+        Script<Social.SocialNetworkApi>(core);
         Script<BundleLoader>(core);
         Script<DataSync>(core);
         Script<NotificationsCore>(core);
@@ -110,9 +117,10 @@ public static partial class Program
     }
 
     /// <summary>
-    /// The UI root: NGUI's root and the game's, the UI camera under it and the object the windows hang
-    /// under. The windows and the game's references to them live on across the scenes the game loads
-    /// after it, so the root is kept across scene loads.
+    /// The UI root: NGUI's root and the game's, the UI camera under it, the object the windows hang
+    /// under and the screen size in UI units (RealScreenSize) that paged windows lay out by. The windows
+    /// and the game's references to them live on across the scenes the game loads after it, so the root
+    /// is kept across scene loads.
     /// </summary>
     static void UiScene()
     {
@@ -125,7 +133,10 @@ public static partial class Program
         camera.AddComponent<UICamera>();
         SetField(eoUiRoot, "_uiRoot", uiRoot);
         SetField(eoUiRoot, "_windowRoot", Child(root, "Windows").transform);
-        Read(eoUiRoot, typeof(EoUIRoot), root, 0);
+        RealScreenSize screenSize = root.AddComponent<RealScreenSize>();
+        screenSize.uiCamera = camera.GetComponent<Camera>();
+        screenSize.root = uiRoot;
+        Read(eoUiRoot, typeof(EoUIRoot), root);
         UnityEngine.Object.DontDestroyOnLoad(root);
         root.SetActive(true);
     }
@@ -141,58 +152,8 @@ public static partial class Program
         Lobby script = lobby.AddComponent<Lobby>();
         SetField(script, "_charactersPoolPrefab", charactersPool);
         SetField(script, "_abilityEffectsPoolPrefab", abilityEffectsPool);
-        Read(script, typeof(Lobby), lobby, 0);
+        Read(script, typeof(Lobby), lobby);
         lobby.SetActive(true);
-    }
-
-    /// <summary>The merged windows scene: a root object for each window class of the game but the loading screen, which is a prefab.</summary>
-    static void WindowsScene()
-    {
-        foreach (Type t in typeof(UIWindow).Assembly.GetTypes())
-            if (typeof(UIWindow).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition && t != typeof(LoadingWindow))
-            {
-                GameObject window = Inactive(t.Name);
-                window.layer = EoUIRoot.UI_LAYER;
-                Read(window.AddComponent(t), t, window, 0);
-                if (t == typeof(MissionMap))
-                    MissionMapLayouts(window);
-                window.SetActive(true);
-            }
-    }
-
-    /// <summary>
-    /// The mission map's pages: a layout for each episode of the game data, whose content is the episode's map
-    /// prefab (UI/EpisodeMap/Layout_ID): its group folder first, one group, and a node for each of the
-    /// episode's missions.
-    /// </summary>
-    static void MissionMapLayouts(GameObject missionMap)
-    {
-        // The pages scroll in the map's scroll view, which centres the page it is moved to.
-        UIScrollView scrollView = (UIScrollView)typeof(MissionMap).GetField("_scrollView", BindingFlags.Instance | BindingFlags.NonPublic)
-            .GetValue(missionMap.GetComponent<MissionMap>());
-        scrollView.gameObject.AddComponent<UICenterOnChild2>();
-        foreach (GameEpisode episode in GameParamStorage.gameEpisodes)
-        {
-            string name = string.Format(MissionMapLayout.CONTENT_PREFAB, episode.Id);
-            Child(missionMap, name).AddComponent<MissionMapLayout>().episodeId = episode.Id;
-
-            GameObject map = Prefab(name);
-            GameObject folder = Child(map, "Groups");
-            folder.AddComponent<MissionMapGroupFolder>();
-            GameObject group = Child(folder, "Group");
-            MissionMapGroup mapGroup = group.AddComponent<MissionMapGroup>();
-            GameObject nodes = Child(group, "Nodes");
-            SetField(mapGroup, "_nodeParent", nodes.AddComponent<UIPanel>());
-            List<GameMission> missions = new List<GameMission> { episode.firstMission };
-            for (int i = 0; i < missions.Count; i++)
-            {
-                Child(nodes, "Node").AddComponent<MissionMapNode>().missionId = missions[i].Id;
-                foreach (GameMission next in missions[i].nextMissionsInEpisode)
-                    if (!missions.Contains(next))
-                        missions.Add(next);
-            }
-            Engine.AddResource(MissionMapLayout.CONTENT_PATH + name, map);
-        }
     }
 
     /// <summary>A scene object made inactive, so that its scripts wake once their fields are set, as when a scene is read.</summary>
@@ -207,71 +168,8 @@ public static partial class Program
     static T Script<T>(GameObject go) where T : Component
     {
         T script = go.AddComponent<T>();
-        Read(script, typeof(T), go, 0);
+        Read(script, typeof(T), go);
         return script;
-    }
-
-    /// <summary>How deep the blank objects that stand for a script's references go.</summary>
-    const int PlaceholderDepth = 3;
-
-    /// <summary>
-    /// Sets a game script's serialized fields (or a serializable class's) that its class leaves empty as the
-    /// engine reads them from a scene file: a string, list or array empty, a class made, and a reference to an
-    /// object of the scene a blank object under the script's own (art is not here), named as the field. The
-    /// fields the inspector hides are set by code, not in the scene, and are left as they are; so are references
-    /// to other windows.
-    /// </summary>
-    static void Read(object target, Type type, GameObject owner, int depth)
-    {
-        for (Type t = type; t != null && t.Assembly == typeof(GameCore).Assembly; t = t.BaseType)
-            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsDefined(typeof(HideInInspector), false)
-                    || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
-                    continue;
-                object value = f.GetValue(target);
-                if (value == null)
-                    f.SetValue(target, Placeholder(f.FieldType, f.Name, owner, depth));
-                else if (IsSerializableClass(f.FieldType) && depth < PlaceholderDepth)
-                    Read(value, f.FieldType, owner, depth + 1);
-            }
-    }
-
-    static object Placeholder(Type t, string name, GameObject owner, int depth)
-    {
-        if (t == typeof(string))
-            return "";
-        if (t.IsArray)
-            return Array.CreateInstance(t.GetElementType(), 0);
-        if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
-            return Activator.CreateInstance(t);
-        if (depth >= PlaceholderDepth)
-            return null;
-        if (t == typeof(GameObject) || t == typeof(Transform))
-        {
-            GameObject child = Child(owner, name);
-            return t == typeof(GameObject) ? (object)child : child.transform;
-        }
-        if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !typeof(UIWindow).IsAssignableFrom(t))
-        {
-            Component component = Child(owner, name).AddComponent(t);
-            Read(component, t, component.gameObject, depth + 1);
-            return component;
-        }
-        if (IsSerializableClass(t))
-        {
-            object made = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
-                ? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
-            Read(made, t, owner, depth + 1);
-            return made;
-        }
-        return null;
-    }
-
-    static bool IsSerializableClass(Type t)
-    {
-        return t.IsClass && !typeof(UnityEngine.Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t) && !t.IsAbstract
-            && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(System.Collections.IEnumerable).IsAssignableFrom(t);
     }
 
     static GameObject Child(GameObject parent, string name)
@@ -284,7 +182,7 @@ public static partial class Program
 
     static void SetField(object target, string field, object value)
     {
-        FieldInfo f = target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+        FieldInfo f = FindField(target.GetType(), field);
         if (f == null)
             Debug.LogError("Host: " + target.GetType().Name + " has no field " + field);
         else
