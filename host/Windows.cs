@@ -83,6 +83,12 @@ public static partial class Program
             case MetagamePanel panel:
                 Elements(panel, "_questGoalWidgets", 1, panel.transform);
                 break;
+            case StoryWindow story:
+                // A bottom and a top anchor for each place a dialog shows in (StoryWindow.cs:102).
+                foreach (FieldInfo f in SerializedFields(typeof(StoryWindow)))
+                    if (f.FieldType == typeof(Transform[]))
+                        Elements(story, f.Name, 2, story.transform);
+                break;
             case UnitTableWindowBase table:
                 // The cards' grid: its rows end where the code moves a card to the next (UIGrid.cs:123).
                 ((UIGrid)FieldValue(table, "_grid")).maxPerLine = 4;
