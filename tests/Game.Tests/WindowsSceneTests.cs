@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Loader;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The host's windows scene, as the game has it once a new player reaches the lobby.</summary>
+public class WindowsSceneTests : IDisposable
+{
+    GameServer.Server _server;
+    readonly string _folder = Path.Combine(Path.GetTempPath(), "windows-tests-" + Guid.NewGuid().ToString("N"));
+
+    /// <summary>
+    /// Windows the game shows only with what a battle, the fusion scene, a mission's world or the server's shop
+    /// and news data give them (their jobs' tests show them): shown bare they read it and throw.
+    /// </summary>
+    static readonly string[] s_shownWithTheirJobsContent =
+    {
+        "ArenaUnitTooltipWindow", "BattleBriefing", "BattleTopPanel", "BattleDebriefingWindowDefeat",
+        "BattleDebriefingWindowVictory", "BossBriefingWindow", "ChestKeyFoundWindow", "ChestOpenWindow",
+        "EtherlordUnitSelectionWindow", "FusionAbilityUpgradeWindow", "FusionEnhanceResultWindow", "FusionHUD",
+        "PassiveAbilityChangeWindow", "UnitWindowRoot", "ModelViewerWindow", "HeartOfferWindow", "MetagamePanel",
+        "PortalBriefingWindow", "QuestBriefingDebriefingWindow", "QuestProgressWindow", "UnitUnlockedMessageWindow",
+        "ShopWindow", "ShopOfferWindow", "OfferPreviewWindow", "NotificationWindow", "EventWindow",
+    };
+
+    /// <summary>The game's assemblies loaded afresh, so that the started game's static state is its own.</summary>
+    sealed class OwnGame : AssemblyLoadContext
+    {
+        protected override Assembly Load(AssemblyName name)
+        {
+            string path = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
+            return File.Exists(path) ? LoadFromAssemblyPath(path) : null;
+        }
+    }
+
+    public void Dispose()
+    {
+        _server.Stop();
+        Directory.Delete(_folder, true);
+    }
+
+    /// <summary>
+    /// The host starts a new player to the lobby; then every other window is shown and hidden, and none logs an
+    /// exception: what each window's code finds in the scene is there.
+    /// </summary>
+    [Fact]
+    public void EachWindowShowsAndHidesWithNoException()
+    {
+        string root = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(root, "Game.sln")))
+            root = Path.GetDirectoryName(root);
+        _server = new GameServer.Server(new GameServer.Settings
+        {
+            Port = 0,
+            DataFolder = Path.Combine(root, "data", "Resources"),
+            ContentFolder = Path.Combine(root, "data", "Server"),
+        });
+        _server.Start();
+        Environment.SetEnvironmentVariable("GAME_SERVER_PORT", _server.Port.ToString());
+        Environment.SetEnvironmentVariable("GAME_FRAME_LIMIT", "200");
+        Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", Path.Combine(_folder, "persistent"));
+        Environment.SetEnvironmentVariable("GAME_TEMPORARY_CACHE_PATH", Path.Combine(_folder, "cache"));
+        Directory.SetCurrentDirectory(root);
+        try
+        {
+            Assembly tests = new OwnGame().LoadFromAssemblyPath(typeof(WindowsSceneTests).Assembly.Location);
+            object failed = tests.GetType(nameof(WindowsSceneTests)).GetMethod(nameof(ShowEachWindow), BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            Assert.Empty((List<string>)failed);
+        }
+        finally
+        {
+            foreach (string variable in new[] { "GAME_SERVER_PORT", "GAME_FRAME_LIMIT", "GAME_PERSISTENT_DATA_PATH", "GAME_TEMPORARY_CACHE_PATH" })
+                Environment.SetEnvironmentVariable(variable, null);
+        }
+    }
+
+    /// <summary>Runs the host to its frame limit, then shows and hides each window; the windows that logged an exception.</summary>
+    static List<string> ShowEachWindow()
+    {
+        Program.Main(new string[0]);
+        StringWriter log = new StringWriter();
+        TextWriter console = Console.Error;
+        Console.SetError(log);
+        List<string> failed = new List<string>();
+        try
+        {
+            var windows = (Dictionary<Type, UIWindow>)typeof(EoUIRoot).GetField("_instances", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            if (windows.Count != Array.FindAll(typeof(UIWindow).Assembly.GetTypes(), t => typeof(UIWindow).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition).Length)
+                failed.Add("a window class with no window: " + windows.Count);
+            foreach (UIWindow window in new List<UIWindow>(windows.Values))
+            {
+                if (window is LoadingWindow || Array.IndexOf(s_shownWithTheirJobsContent, window.GetType().Name) >= 0)
+                    continue;
+                // The few that take content from their caller get it plainly.
+                if (window is EventWindow)
+                    ((EventWindow)window).eventList = new List<SharedTypes.MissionEventData>().AsReadOnly();
+                if (window is StoryWindow)
+                    ((StoryWindow)window).param = new DialogDataEntry("", false, false);
+                if (window is MissionBriefingWindow)
+                    typeof(MissionBriefingWindow).GetProperty("mission").SetValue(window, GameParamStorage.gameEpisodes[0].firstMission);
+                // What the game has open (the start's messages, the map) is closed first, as a user closes it.
+                for (int i = 0; i < 5 && !window.isIdle(); i++)
+                {
+                    window.hide(UIWindow.WindowMode.NotAnimated);
+                    Engine.Step();
+                }
+                int before = log.GetStringBuilder().Length;
+                try
+                {
+                    window.show(UIWindow.WindowMode.NotAnimated);
+                    for (int i = 0; i < 3; i++)
+                        Engine.Step();
+                    window.hide(UIWindow.WindowMode.NotAnimated);
+                    for (int i = 0; i < 3; i++)
+                        Engine.Step();
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+                if (log.GetStringBuilder().ToString(before, log.GetStringBuilder().Length - before).Contains("Exception: "))
+                    failed.Add(window.GetType().Name);
+            }
+        }
+        finally
+        {
+            Console.SetError(console);
+        }
+        return failed;
+    }
+}
