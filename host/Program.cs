@@ -38,11 +38,13 @@ public static partial class Program
         AddPrefabs();
         Console.WriteLine("Host: server " + address + ", resources " + Engine.ResourcesPath + ", at most " + frameLimit + " frames");
 
+        UserInput input = OpenInput();
         LoadScene("kickstart");
         Stopwatch clock = Stopwatch.StartNew();
         int frame = 0;
         for (; frame < frameLimit && !Engine.QuitRequested; frame++)
         {
+            input.Frame();
             Engine.Step();
             // Frames keep the engine's pace, so that answers from the server come in between them.
             int wait = (int)((frame + 1) * Engine.DefaultDeltaTime * 1000 - clock.ElapsedMilliseconds);
@@ -50,7 +52,7 @@ public static partial class Program
                 Thread.Sleep(wait);
         }
         Console.WriteLine("Host: stopped after " + frame + " frames" + (Engine.QuitRequested ? " (the game quit)" : " (frame limit)"));
-        return 0;
+        return Close(input);
     }
 
     static int Setting(string variable, int otherwise)
@@ -70,22 +72,6 @@ public static partial class Program
         foreach (string field in new[] { "m_work", "m_stable", "m_prodLike", "m_prod" })
             SetField(config, field, new NetConfig.ServerConfig(address, new List<string>(), false));
         Engine.AddResource("config/localNetConfig", config);
-    }
-
-    /// <summary>The prefabs the game loads from its resources by path; kept across scene loads, as assets are.</summary>
-    static void AddPrefabs()
-    {
-        GameObject loadingScreen = Prefab("LoadingScreen");
-        Script<LoadingWindow>(loadingScreen);
-        Engine.AddResource(EoUIRoot.UI_LOADING_SCREEN_PATH, loadingScreen);
-    }
-
-    /// <summary>A prefab: an object outside the scene that Instantiate copies into it.</summary>
-    static GameObject Prefab(string name)
-    {
-        GameObject prefab = new GameObject(name);
-        Engine.MakePrefab(prefab);
-        return prefab;
     }
 
     static void LoadScene(string scene)
@@ -109,7 +95,7 @@ public static partial class Program
         Script<Localization>(core);
         Script<GoogleIABEventListener>(core);
         Script<Social.SocialNetworkApi>(core);
-        Script<BundleLoader>(core);
+        SetField(Script<BundleLoader>(core), "_bundles", Bundles());
         Script<DataSync>(core);
         Script<NotificationsCore>(core);
         Script<GameCore>(core);
@@ -118,9 +104,9 @@ public static partial class Program
 
     /// <summary>
     /// The UI root: NGUI's root and the game's, the UI camera under it, the object the windows hang
-    /// under and the screen size in UI units (RealScreenSize) that paged windows lay out by. The windows
-    /// and the game's references to them live on across the scenes the game loads after it, so the root
-    /// is kept across scene loads.
+    /// under, the debug GUI that F10 shows and hides and the screen size in UI units (RealScreenSize) that
+    /// paged windows lay out by. The windows and the game's references to them live on across the scenes the
+    /// game loads after it, so the root is kept across scene loads.
     /// </summary>
     static void UiScene()
     {
@@ -133,6 +119,7 @@ public static partial class Program
         camera.AddComponent<UICamera>();
         SetField(eoUiRoot, "_uiRoot", uiRoot);
         SetField(eoUiRoot, "_windowRoot", Child(root, "Windows").transform);
+        Child(root, "DebugGui").AddComponent<DebugGui>();
         RealScreenSize screenSize = root.AddComponent<RealScreenSize>();
         screenSize.uiCamera = camera.GetComponent<Camera>();
         screenSize.root = uiRoot;
