@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
@@ -43,8 +44,8 @@ public class WindowsSceneTests : IDisposable
     }
 
     /// <summary>
-    /// The host starts a new player to the lobby; then every other window is shown and hidden, and none logs an
-    /// exception: what each window's code finds in the scene is there.
+    /// The host starts a new player to the lobby with no exception; there every other window is shown and
+    /// hidden, and none logs one: what each window's code finds in the scene is there.
     /// </summary>
     [Fact]
     public void EachWindowShowsAndHidesWithNoException()
@@ -60,7 +61,7 @@ public class WindowsSceneTests : IDisposable
         });
         _server.Start();
         Environment.SetEnvironmentVariable("GAME_SERVER_PORT", _server.Port.ToString());
-        Environment.SetEnvironmentVariable("GAME_FRAME_LIMIT", "200");
+        Environment.SetEnvironmentVariable("GAME_FRAME_LIMIT", "2000");
         Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", Path.Combine(_folder, "persistent"));
         Environment.SetEnvironmentVariable("GAME_TEMPORARY_CACHE_PATH", Path.Combine(_folder, "cache"));
         Directory.SetCurrentDirectory(root);
@@ -77,19 +78,40 @@ public class WindowsSceneTests : IDisposable
         }
     }
 
-    /// <summary>Runs the host to its frame limit, then shows and hides each window; the windows that logged an exception.</summary>
+    static readonly StringWriter s_log = new StringWriter();
+    static readonly List<string> s_failed = new List<string>();
+
+    /// <summary>Runs the host with a visitor of the windows in its lobby; the windows that logged an exception ("start" for the start).</summary>
     static List<string> ShowEachWindow()
     {
-        Program.Main(new string[0]);
-        StringWriter log = new StringWriter();
+        var scenes = (Dictionary<string, Action>)typeof(Program).GetField("s_scenes", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        Action lobby = scenes["lobby"];
+        scenes["lobby"] = () => { lobby(); new GameObject("WindowVisitor").AddComponent<WindowVisitor>(); };
         TextWriter console = Console.Error;
-        Console.SetError(log);
-        List<string> failed = new List<string>();
+        Console.SetError(s_log);
         try
         {
+            Program.Main(new string[0]);
+        }
+        finally
+        {
+            Console.SetError(console);
+        }
+        return s_failed;
+    }
+
+    /// <summary>Once the lobby is up, shows and hides every window in turn, then closes the app.</summary>
+    sealed class WindowVisitor : MonoBehaviour
+    {
+        IEnumerator Start()
+        {
+            for (int i = 0; i < 30; i++)
+                yield return null;
+            if (s_log.ToString().Contains("Exception: "))
+                s_failed.Add("start");
             var windows = (Dictionary<Type, UIWindow>)typeof(EoUIRoot).GetField("_instances", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
             if (windows.Count != Array.FindAll(typeof(UIWindow).Assembly.GetTypes(), t => typeof(UIWindow).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition).Length)
-                failed.Add("a window class with no window: " + windows.Count);
+                s_failed.Add("a window class with no window: " + windows.Count);
             foreach (UIWindow window in new List<UIWindow>(windows.Values))
             {
                 if (window is LoadingWindow || Array.IndexOf(s_shownWithTheirJobsContent, window.GetType().Name) >= 0)
@@ -105,30 +127,30 @@ public class WindowsSceneTests : IDisposable
                 for (int i = 0; i < 5 && !window.isIdle(); i++)
                 {
                     window.hide(UIWindow.WindowMode.NotAnimated);
-                    Engine.Step();
+                    yield return null;
                 }
-                int before = log.GetStringBuilder().Length;
-                try
-                {
-                    window.show(UIWindow.WindowMode.NotAnimated);
-                    for (int i = 0; i < 3; i++)
-                        Engine.Step();
-                    window.hide(UIWindow.WindowMode.NotAnimated);
-                    for (int i = 0; i < 3; i++)
-                        Engine.Step();
-                }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
-                }
-                if (log.GetStringBuilder().ToString(before, log.GetStringBuilder().Length - before).Contains("Exception: "))
-                    failed.Add(window.GetType().Name);
+                int before = s_log.GetStringBuilder().Length;
+                Try(() => window.show(UIWindow.WindowMode.NotAnimated));
+                yield return null;
+                yield return null;
+                Try(() => window.hide(UIWindow.WindowMode.NotAnimated));
+                yield return null;
+                if (s_log.GetStringBuilder().ToString(before, s_log.GetStringBuilder().Length - before).Contains("Exception: "))
+                    s_failed.Add(window.GetType().Name);
+            }
+            Application.Quit();
+        }
+
+        static void Try(Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
             }
         }
-        finally
-        {
-            Console.SetError(console);
-        }
-        return failed;
     }
 }
