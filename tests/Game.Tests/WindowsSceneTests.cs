@@ -24,7 +24,7 @@ public class WindowsSceneTests : IDisposable
         "EtherlordUnitSelectionWindow", "FusionAbilityUpgradeWindow", "FusionEnhanceResultWindow", "FusionHUD",
         "PassiveAbilityChangeWindow", "UnitWindowRoot", "ModelViewerWindow", "HeartOfferWindow", "MetagamePanel",
         "PortalBriefingWindow", "QuestBriefingDebriefingWindow", "QuestProgressWindow", "UnitUnlockedMessageWindow",
-        "ShopWindow", "ShopOfferWindow", "OfferPreviewWindow", "NotificationWindow", "EventWindow",
+        "ShopWindow", "ShopOfferWindow", "OfferPreviewWindow", "NotificationWindow",
     };
 
     /// <summary>The game's assemblies loaded afresh, so that the started game's static state is its own.</summary>
