@@ -24,7 +24,7 @@ public static partial class Program
         {
             GameObject go = Resource(prefab.Key);
             foreach (Type script in prefab.Value)
-                Read(go.AddComponent(script), script, go, 0);
+                Read(go.AddComponent(script), script, go);
         }
         WorldBlockPrefabs();
         Atlases();

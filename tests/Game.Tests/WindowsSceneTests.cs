@@ -1,0 +1,156 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Loader;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The host's windows scene, as the game has it once a new player reaches the lobby.</summary>
+public class WindowsSceneTests : IDisposable
+{
+    GameServer.Server _server;
+    readonly string _folder = Path.Combine(Path.GetTempPath(), "windows-tests-" + Guid.NewGuid().ToString("N"));
+
+    /// <summary>
+    /// Windows the game shows only with what a battle, the fusion scene, a mission's world or the server's shop
+    /// and news data give them (their jobs' tests show them): shown bare they read it and throw.
+    /// </summary>
+    static readonly string[] s_shownWithTheirJobsContent =
+    {
+        "ArenaUnitTooltipWindow", "BattleBriefing", "BattleTopPanel", "BattleDebriefingWindowDefeat",
+        "BattleDebriefingWindowVictory", "BossBriefingWindow", "ChestKeyFoundWindow", "ChestOpenWindow",
+        "EtherlordUnitSelectionWindow", "FusionAbilityUpgradeWindow", "FusionEnhanceResultWindow", "FusionHUD",
+        "PassiveAbilityChangeWindow", "UnitWindowRoot", "ModelViewerWindow", "HeartOfferWindow", "MetagamePanel",
+        "PortalBriefingWindow", "QuestBriefingDebriefingWindow", "QuestProgressWindow", "UnitUnlockedMessageWindow",
+        "ShopWindow", "ShopOfferWindow", "OfferPreviewWindow", "NotificationWindow",
+    };
+
+    /// <summary>The game's assemblies loaded afresh, so that the started game's static state is its own.</summary>
+    sealed class OwnGame : AssemblyLoadContext
+    {
+        protected override Assembly Load(AssemblyName name)
+        {
+            string path = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
+            return File.Exists(path) ? LoadFromAssemblyPath(path) : null;
+        }
+    }
+
+    public void Dispose()
+    {
+        _server.Stop();
+        Directory.Delete(_folder, true);
+    }
+
+    /// <summary>
+    /// The host starts a new player to the lobby with no exception; there every other window is shown and
+    /// hidden, and none logs one: what each window's code finds in the scene is there.
+    /// </summary>
+    [Fact]
+    public void EachWindowShowsAndHidesWithNoException()
+    {
+        string root = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(root, "Game.sln")))
+            root = Path.GetDirectoryName(root);
+        _server = new GameServer.Server(new GameServer.Settings
+        {
+            Port = 0,
+            DataFolder = Path.Combine(root, "data", "Resources"),
+            ContentFolder = Path.Combine(root, "data", "Server"),
+        });
+        _server.Start();
+        Environment.SetEnvironmentVariable("GAME_SERVER_PORT", _server.Port.ToString());
+        Environment.SetEnvironmentVariable("GAME_FRAME_LIMIT", "2000");
+        Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", Path.Combine(_folder, "persistent"));
+        Environment.SetEnvironmentVariable("GAME_TEMPORARY_CACHE_PATH", Path.Combine(_folder, "cache"));
+        Directory.SetCurrentDirectory(root);
+        try
+        {
+            Assembly tests = new OwnGame().LoadFromAssemblyPath(typeof(WindowsSceneTests).Assembly.Location);
+            object failed = tests.GetType(nameof(WindowsSceneTests)).GetMethod(nameof(ShowEachWindow), BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            Assert.Empty((List<string>)failed);
+        }
+        finally
+        {
+            foreach (string variable in new[] { "GAME_SERVER_PORT", "GAME_FRAME_LIMIT", "GAME_PERSISTENT_DATA_PATH", "GAME_TEMPORARY_CACHE_PATH" })
+                Environment.SetEnvironmentVariable(variable, null);
+        }
+    }
+
+    static readonly StringWriter s_log = new StringWriter();
+    static readonly List<string> s_failed = new List<string>();
+
+    /// <summary>Runs the host with a visitor of the windows in its lobby; the windows that logged an exception ("start" for the start).</summary>
+    static List<string> ShowEachWindow()
+    {
+        var scenes = (Dictionary<string, Action>)typeof(Program).GetField("s_scenes", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        Action lobby = scenes["lobby"];
+        scenes["lobby"] = () => { lobby(); new GameObject("WindowVisitor").AddComponent<WindowVisitor>(); };
+        TextWriter console = Console.Error;
+        Console.SetError(s_log);
+        try
+        {
+            Program.Main(new string[0]);
+        }
+        finally
+        {
+            Console.SetError(console);
+        }
+        return s_failed;
+    }
+
+    /// <summary>Once the lobby is up, shows and hides every window in turn, then closes the app.</summary>
+    sealed class WindowVisitor : MonoBehaviour
+    {
+        IEnumerator Start()
+        {
+            for (int i = 0; i < 30; i++)
+                yield return null;
+            if (s_log.ToString().Contains("Exception: "))
+                s_failed.Add("start");
+            var windows = (Dictionary<Type, UIWindow>)typeof(EoUIRoot).GetField("_instances", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            if (windows.Count != Array.FindAll(typeof(UIWindow).Assembly.GetTypes(), t => typeof(UIWindow).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition).Length)
+                s_failed.Add("a window class with no window: " + windows.Count);
+            foreach (UIWindow window in new List<UIWindow>(windows.Values))
+            {
+                if (window is LoadingWindow || Array.IndexOf(s_shownWithTheirJobsContent, window.GetType().Name) >= 0)
+                    continue;
+                // The few that take content from their caller get it plainly.
+                if (window is EventWindow)
+                    ((EventWindow)window).eventList = new List<SharedTypes.MissionEventData>().AsReadOnly();
+                if (window is StoryWindow)
+                    ((StoryWindow)window).param = new DialogDataEntry("", false, false);
+                if (window is MissionBriefingWindow)
+                    typeof(MissionBriefingWindow).GetProperty("mission").SetValue(window, GameParamStorage.gameEpisodes[0].firstMission);
+                // What the game has open (the start's messages, the map) is closed first, as a user closes it.
+                for (int i = 0; i < 5 && !window.isIdle(); i++)
+                {
+                    window.hide(UIWindow.WindowMode.NotAnimated);
+                    yield return null;
+                }
+                int before = s_log.GetStringBuilder().Length;
+                Try(() => window.show(UIWindow.WindowMode.NotAnimated));
+                yield return null;
+                yield return null;
+                Try(() => window.hide(UIWindow.WindowMode.NotAnimated));
+                yield return null;
+                if (s_log.GetStringBuilder().ToString(before, s_log.GetStringBuilder().Length - before).Contains("Exception: "))
+                    s_failed.Add(window.GetType().Name);
+            }
+            Application.Quit();
+        }
+
+        static void Try(Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
+        }
+    }
+}
