@@ -67,7 +67,7 @@ public static partial class Program
         SetField(controller, "cutoffShafer", Shader.Find("Dissolve"));
         SetField(controller, "cutoffClip", new AnimationClip("cutoff", 3f));
         SetField(controller, "dissolveMask", BlankTexture("dissolve_mask"));
-        Read(controller, typeof(FusionSceneController), scene, 0);
+        Read(controller, typeof(FusionSceneController), scene);
         Script<FusionDragController>(scene);
         root.SetActive(true);
     }

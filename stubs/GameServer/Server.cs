@@ -16,8 +16,8 @@ namespace GameServer
     /// then the client's session id, client id, protocol version and data bundle version. The answer
     /// is the Spark bytes of the result, its code in x-SRC, the server's version in x-SV and, for a
     /// call made in a session, the session hash of the body in x-DI. Under /cdn/ it is also the
-    /// bundle host: the game data bundle, and the images players uploaded; under /analytics/ it
-    /// keeps the analytics events the client sends.
+    /// bundle host: the game data bundle, the images players uploaded and the content's images;
+    /// under /analytics/ it keeps the analytics events the client sends.
     /// </summary>
     public class Server : IDisposable
     {
@@ -36,6 +36,7 @@ namespace GameServer
         readonly object _lock = new object();
         HttpListener _listener;
         Thread _thread;
+        ChatServer _chat;
         byte[] _dataBundle;
 
         public State State { get; private set; }
@@ -44,6 +45,15 @@ namespace GameServer
 
         /// <summary>The address the client is given for this server ("host:port", as RemoteWebServerConfig takes it).</summary>
         public string Address { get { return "127.0.0.1:" + Port; } }
+
+        /// <summary>
+        /// The chat server's address that logins are given: the chat setting, or else the chat stand-in's
+        /// own on this machine.
+        /// </summary>
+        public string ChatAddress
+        {
+            get { return !string.IsNullOrEmpty(_settings.ChatAddress) || _chat == null ? _settings.ChatAddress : "127.0.0.1:" + _chat.Port; }
+        }
 
         /// <summary>The bundle host's address; the client swaps its last folder for "data_bundles" or "images".</summary>
         public string CdnAddress { get { return "http://" + Address + "/cdn/bundles/"; } }
@@ -90,8 +100,10 @@ namespace GameServer
             _listener.Start();
             _thread = new Thread(Serve) { IsBackground = true, Name = "GameServer" };
             _thread.Start();
+            _chat = new ChatServer(this);
+            _chat.Start(_settings.ChatPort);
             Log("Game server stand-in on http://" + Address + "/ (version " + _settings.ServerVersion + ", data bundle "
-                + (_dataBundle == null ? "none" : "v" + _settings.DataBundleVersion + " from " + Path.GetFullPath(_settings.DataFolder)) + ")");
+                + (_dataBundle == null ? "none" : "v" + _settings.DataBundleVersion + " from " + Path.GetFullPath(_settings.DataFolder)) + "), chat on " + ChatAddress);
         }
 
         public void Stop()
@@ -100,6 +112,7 @@ namespace GameServer
                 return;
             _listener.Close();
             _listener = null;
+            _chat.Stop();
         }
 
         public void Dispose()
@@ -120,7 +133,12 @@ namespace GameServer
                 {
                     return;
                 }
-                ThreadPool.QueueUserWorkItem(_ => Answer(context));
+                ThreadPool.QueueUserWorkItem(_ =>
+                {
+                    // An answer the server's stop cuts off goes to no one.
+                    try { Answer(context); }
+                    catch (ObjectDisposedException) when (_listener == null) { }
+                });
             }
         }
 
@@ -234,6 +252,14 @@ namespace GameServer
             return session;
         }
 
+        /// <summary>Whether the session is open and belongs to the client.</summary>
+        public bool HasSession(string sessionId, uint clientId)
+        {
+            Session session;
+            lock (_lock)
+                return _sessions.TryGetValue(sessionId ?? string.Empty, out session) && session.ClientId == clientId;
+        }
+
         public void Save()
         {
             State.Save(_settings.StateFile);
@@ -265,7 +291,7 @@ namespace GameServer
 
         /// <summary>
         /// The bundle host: /cdn/data_bundles/VERSION/PLATFORM/NAME is the data bundle of that
-        /// version, /cdn/images/NAME an uploaded image.
+        /// version, /cdn/images/NAME an uploaded image or an image of the content (ContentImages).
         /// </summary>
         void AnswerCdn(HttpListenerContext context, string path)
         {
@@ -276,6 +302,8 @@ namespace GameServer
             else if (parts.Length == 2 && parts[0] == "images")
                 lock (_lock)
                     _images.TryGetValue(parts[1], out file);
+            if (file == null && parts.Length == 2 && parts[0] == "images")
+                file = ContentImages.Find(_settings.ContentFolder, parts[1]);
 
             if (file == null)
             {

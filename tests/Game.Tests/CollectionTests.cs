@@ -19,14 +19,18 @@ public class CollectionTests : IDisposable
     readonly string _resources = Engine.ResourcesPath;
     readonly GameObject _sync;
 
-    /// <summary>A new player, offline, with the game data shipped in data/Resources and a new collection and stats.</summary>
+    /// <summary>
+    /// A new player, offline, with a new collection and stats and the game data shipped in data/Resources (a copy,
+    /// as the engine keeps an asset it loaded from a file, and tests after this one load their own).
+    /// </summary>
     public CollectionTests()
     {
         typeof(GameCore).GetField("_session", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new Logic.LogicSession(null));
-        string root = AppContext.BaseDirectory;
-        while (!File.Exists(Path.Combine(root, "Game.sln")))
-            root = Path.GetDirectoryName(root);
-        Engine.ResourcesPath = Path.Combine(root, "data", "Resources");
+        string serialized = Path.Combine(_folder, "Resources", "Serialized");
+        Directory.CreateDirectory(serialized);
+        foreach (string file in Directory.GetFiles(Path.Combine(HostRun.RepositoryRoot(), "data", "Resources", "Serialized")))
+            File.Copy(file, Path.Combine(serialized, Path.GetFileName(file)));
+        Engine.ResourcesPath = Path.Combine(_folder, "Resources");
         DataLoader.Run(true);
         Engine.PersistentDataPath = _folder;
         _sync = new GameObject("data sync");
