@@ -93,6 +93,10 @@ public static partial class Program
                 // The cards' grid: its rows end where the code moves a card to the next (UIGrid.cs:123).
                 ((UIGrid)FieldValue(table, "_grid")).maxPerLine = 4;
                 break;
+            case FusionHUD hud:
+                // The first feeder's tooltip, which the code copies for each feeder (FusionHUD.cs:174).
+                Elements(hud, "_feederTooltips", 1, hud.transform);
+                break;
             case UnitWindowRoot root:
                 // The unit windows scroll in a scroll view that the root finds by type (UnitWindowRoot.cs:168); the
                 // window it copies for the others is in it.
