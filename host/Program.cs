@@ -105,9 +105,10 @@ public static partial class Program
 
     /// <summary>
     /// The UI root: NGUI's root and the game's, the UI camera under it, the object the windows hang
-    /// under, the debug GUI that F10 shows and hides and the screen size in UI units (RealScreenSize) that
-    /// paged windows lay out by. The windows and the game's references to them live on across the scenes the
-    /// game loads after it, so the root is kept across scene loads.
+    /// under, the debug GUI that F10 shows and hides, the drag-and-drop controller whose drags lock the arena's
+    /// camera, and the screen size in UI units (RealScreenSize) that paged windows lay out by. The windows and
+    /// the game's references to them live on across the scenes the game loads after it, so the root is kept
+    /// across scene loads.
     /// </summary>
     static void UiScene()
     {
@@ -121,6 +122,7 @@ public static partial class Program
         SetField(eoUiRoot, "_uiRoot", uiRoot);
         SetField(eoUiRoot, "_windowRoot", Child(root, "Windows").transform);
         Child(root, "DebugGui").AddComponent<DebugGui>();
+        Script<UIDragAndDropController>(Child(root, "DragAndDrop"));
         RealScreenSize screenSize = root.AddComponent<RealScreenSize>();
         screenSize.uiCamera = camera.GetComponent<Camera>();
         screenSize.root = uiRoot;
