@@ -28,6 +28,7 @@ public static partial class Program
         }
         WorldBlockPrefabs();
         Atlases();
+        ArenaCell();
         Engine.AddBundle(CreaturesBundle, Creatures);
         Engine.AddBundle(BuildingsBundle, Buildings);
     }
@@ -60,6 +61,19 @@ public static partial class Program
         { "prefabs/metagame/effect", new Type[0] },
         { "prefabs/metagame/ground", new Type[0] },
         { "prefabs/metagame/outline", new Type[0] },
+        // Serialized/BattleSettings, and the model viewer's camera in GameParamStorage's UI parameters
+        { "prefabs/battle/battle_camera", new[] { typeof(Camera), typeof(EoCamera) } },
+        { "prefabs/battle/camera_controller", new[] { typeof(TweenCam.CameraController) } },
+        { "prefabs/battle/swap_arrow_panel", new[] { typeof(SwapArrowPanel2) } },
+        { "prefabs/battle/health_bar", new[] { typeof(CellHP) } },
+        { "prefabs/battle/combat_text", new[] { typeof(CombatText) } },
+        { "prefabs/battle/buff", new[] { typeof(Veltelix.Battle.BuffBehaviour) } },
+        { "prefabs/battle/debuff", new[] { typeof(Veltelix.Battle.DebuffBehaviour) } },
+        { "prefabs/battle/glyph", new[] { typeof(Veltelix.Battle.GlyphBehaviour) } },
+        { "prefabs/battle/glyph_transition", new[] { typeof(GlyphTransitionUpEffect) } },
+        { "prefabs/battle/condition_trigger", new[] { typeof(Veltelix.Effects.UnitConditionTrigger) } },
+        { "prefabs/battle/effect", new Type[0] },
+        { "prefabs/cameras/model_viewer_camera", new[] { typeof(Camera), typeof(EoCamera) } },
     };
 
     /// <summary>A prefab: an object outside the scene that Instantiate copies into it.</summary>
@@ -150,6 +164,16 @@ public static partial class Program
         }
     }
 
+    /// <summary>The battle's arena cell (BattleSettings.ArenaCellPrefab): the collider the cell raycasts for the finger over it.</summary>
+    static void ArenaCell()
+    {
+        GameObject cell = Resource("prefabs/battle/arena_cell");
+        GameObject collider = Child(cell, "collider");
+        ArenaCell script = cell.AddComponent<ArenaCell>();
+        SetField(script, "m_collider", collider.AddComponent<BoxCollider>());
+        Read(script, typeof(ArenaCell), cell, 0);
+    }
+
     const string CreaturesBundle = "creatures";
     const string BuildingsBundle = "buildings";
 
@@ -178,7 +202,74 @@ public static partial class Program
                 assets[DataLoader.UNITS_RENDERS_PATH + render] = BlankTexture(render);
             }
         }
+        assets[DataLoader.UNITS_PATH + "eo_army_chest_bind"] = Chest();
         return assets;
+    }
+
+    /// <summary>A blank clip on the object's Animation (made if it has none), its default clip if it is the first.</summary>
+    static Animation Clip(GameObject go, string name)
+    {
+        Animation animation = go.GetComponent<Animation>() ?? go.AddComponent<Animation>();
+        AnimationClip clip = new AnimationClip(name, 1f);
+        animation.AddClip(clip, name);
+        if (animation.clip == null)
+            animation.clip = clip;
+        return animation;
+    }
+
+    /// <summary>
+    /// The chest a battle's win streak shows (BattleSettings.ChestPrefab): a clip of each of its animations
+    /// (fall, open, a lock's opening), the skinned mesh it hides, the lock bones and the key, a chain with its
+    /// clip at each side lock, and its reward boxes.
+    /// </summary>
+    static GameObject Chest()
+    {
+        GameObject chest = Prefab("eo_army_chest_bind");
+        ChestBehaviour behaviour = chest.AddComponent<ChestBehaviour>();
+        // The fields that name the chest's clips, each clip named as its field.
+        foreach (string clip in new[] { "m_fallAnimName", "m_openAnimName", "m_openCenterLock", "m_openLeftLock", "m_openRightLock", "m_openLeftTopLock", "m_openRightTopLock" })
+        {
+            Clip(chest, clip);
+            SetField(behaviour, clip, clip);
+        }
+        SetField(behaviour, "m_animComponent", chest.GetComponent<Animation>());
+        SetField(behaviour, "m_skinnedMeshRenderer", Child(chest, "mesh").AddComponent<SkinnedMeshRenderer>());
+        foreach (string chain in new[] { "m_chainLeft", "m_chainLeftTop", "m_chainRight", "m_chainRightTop" })
+            SetField(behaviour, chain, Clip(Child(chest, chain), "break"));
+        SetField(behaviour, "m_boxesPrefab", ChestBoxes());
+        chest.AddComponent<SoundPlayer>();
+        chest.AddComponent<AnimPlayer>();
+        Read(behaviour, typeof(ChestBehaviour), chest, 0);
+        return chest;
+    }
+
+    /// <summary>The chest's reward boxes, as many as a chest gives: each with its appearance clip as box k of n, its mesh, glows and labels.</summary>
+    static GameObject ChestBoxes()
+    {
+        const int Boxes = 3;
+        BitmapFont font = ScriptableObject.CreateInstance<BitmapFont>();
+        font.PageMaterials = new[] { BlankMaterial("font") };
+        GameObject boxes = Prefab("boxes");
+        for (int i = 0; i < Boxes; i++)
+        {
+            GameObject box = Child(boxes, "box" + i);
+            for (int n = 1; n <= Boxes; n++)
+                for (int k = 1; k <= n; k++)
+                    Clip(box, string.Format("fx_revard0{0}_[{1}]", k, n));
+            GameObject mesh = Child(box, "mesh");
+            ChestRewardBehaviour reward = box.AddComponent<ChestRewardBehaviour>();
+            SetField(reward, "m_meshRenderer", mesh.AddComponent<MeshRenderer>());
+            SetField(reward, "m_appearance", box.GetComponent<Animation>());
+            SetField(reward, "m_levitation", Clip(mesh, "levitation"));
+            foreach (string resource in new[] { "gold", "ether", "heart", "friendPoints", "crystals", "etherWind" })
+            {
+                BitmapMeshText label = Child(box, resource + "Label").AddComponent<BitmapMeshText>();
+                label.Font = font;
+                SetField(reward, "m_" + resource + "Label", label);
+            }
+            Read(reward, typeof(ChestRewardBehaviour), box, 0);
+        }
+        return boxes;
     }
 
     /// <summary>

@@ -121,7 +121,7 @@ namespace UnityEngine
             return Load(name, typeof(Object));
         }
 
-        /// <summary>The first asset of the type among the files of the name; the assets it refers to come from this pack too.</summary>
+        /// <summary>The first asset of the type among the files of the name; the assets it refers to come from this pack, or else from the built-in resources.</summary>
         public Object Load(string name, Type type)
         {
             if (name != null)
@@ -140,12 +140,18 @@ namespace UnityEngine
             Object asset;
             if ((!m_loaded.TryGetValue(file, out asset) || !asset) && m_files[file] != null)
             {
-                asset = AssetFiles.Make(file, () => m_files[file], type, Load);
+                asset = AssetFiles.Make(file, () => m_files[file], type, Dependency);
                 if (asset == null)
                     return null;
                 m_loaded[file] = asset;
             }
             return AssetFiles.OfType(asset, type);
+        }
+
+        /// <summary>An asset that one of the pack's files refers to: the pack's own, else the built-in resource of that path (a prefab the host makes is one).</summary>
+        Object Dependency(string path, Type type)
+        {
+            return Load(path, type) ?? Resources.Load(path, type);
         }
 
         /// <summary>Loads the asset; the request is done when it is handed back.</summary>
