@@ -24,7 +24,7 @@ public static partial class Program
         {
             GameObject go = Resource(prefab.Key);
             foreach (Type script in prefab.Value)
-                Read(go.AddComponent(script), script, go, 0);
+                Fill(go.AddComponent(script));
         }
         WorldBlockPrefabs();
         Atlases();
@@ -82,6 +82,12 @@ public static partial class Program
         GameObject prefab = new GameObject(name);
         Engine.MakePrefab(prefab);
         return prefab;
+    }
+
+    /// <summary>Sets the script's serialized fields that are still empty as a scene file sets them (Read).</summary>
+    static void Fill(Component script)
+    {
+        Read(script, script.GetType(), script.gameObject, 0);
     }
 
     /// <summary>A prefab the game loads by its resource path; it is named as the path's last part unless given a name.</summary>
@@ -171,7 +177,7 @@ public static partial class Program
         GameObject collider = Child(cell, "collider");
         ArenaCell script = cell.AddComponent<ArenaCell>();
         SetField(script, "m_collider", collider.AddComponent<BoxCollider>());
-        Read(script, typeof(ArenaCell), cell, 0);
+        Fill(script);
     }
 
     const string CreaturesBundle = "creatures";
@@ -239,7 +245,7 @@ public static partial class Program
         SetField(behaviour, "m_boxesPrefab", ChestBoxes());
         chest.AddComponent<SoundPlayer>();
         chest.AddComponent<AnimPlayer>();
-        Read(behaviour, typeof(ChestBehaviour), chest, 0);
+        Fill(behaviour);
         return chest;
     }
 
@@ -267,7 +273,7 @@ public static partial class Program
                 label.Font = font;
                 SetField(reward, "m_" + resource + "Label", label);
             }
-            Read(reward, typeof(ChestRewardBehaviour), box, 0);
+            Fill(reward);
         }
         return boxes;
     }
