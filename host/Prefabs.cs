@@ -87,7 +87,7 @@ public static partial class Program
     /// <summary>Sets the script's serialized fields that are still empty as a scene file sets them (Read).</summary>
     static void Fill(Component script)
     {
-        Read(script, script.GetType(), script.gameObject, 0);
+        Read(script, script.GetType(), script.gameObject);
     }
 
     /// <summary>A prefab the game loads by its resource path; it is named as the path's last part unless given a name.</summary>
