@@ -40,8 +40,10 @@ public static partial class Program
                     continue;
                 KeyCode key;
                 int frames;
+                // A tapped object's path is the rest of the line: names may hold spaces (a window's "Background Collider").
+                string path = line.Trim().Substring(w[0].Length).Trim();
                 IEnumerable<object> action =
-                    w[0] == "tap" && w.Length == 2 ? Press(w[1], w[1])
+                    w[0] == "tap" && w.Length >= 2 ? Press(path, path)
                     : w[0] == "drag" && w.Length == 3 ? Press(w[1], w[2])
                     : w[0] == "key" && w.Length == 2 && Enum.TryParse(w[1], out key) ? Key(key)
                     : (w[0] == "pause" || w[0] == "resume") && w.Length == 1 ? Pause(w[0] == "pause")
