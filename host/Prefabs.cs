@@ -31,6 +31,8 @@ public static partial class Program
         ArenaCell();
         Engine.AddBundle(CreaturesBundle, Creatures);
         Engine.AddBundle(BuildingsBundle, Buildings);
+        foreach (string arena in ArenaScenes)
+            Engine.AddBundle(arena, () => new Dictionary<string, UnityEngine.Object>());
     }
 
     /// <summary>Where the blank art is that asset files name: blank/texture, blank/material, blank/clip (a sound), blank/animation.</summary>
@@ -114,17 +116,17 @@ public static partial class Program
         return new AudioClip(name, 1f);
     }
 
-    /// <summary>
-    /// GameConst's constants (prefabs/metagame/MetagameConstants): the arena scene of each element, which the
-    /// host builds by these names, and the fusion pedestal (prefabs/unit_card_pedestal).
-    /// </summary>
+    /// <summary>The arena scene of each element (vital, chaot, kinet, synthet), which the host builds by these names.</summary>
+    static readonly string[] ArenaScenes = { "arena_vital", "arena_chaot", "arena_kinet", "arena_synthet" };
+
+    /// <summary>GameConst's constants (prefabs/metagame/MetagameConstants): the arena scenes, and the fusion pedestal (prefabs/unit_card_pedestal).</summary>
     static void MetagameConstants()
     {
         MetagameConstants constants = Script<MetagameConstants>(Resource("prefabs/metagame/MetagameConstants"));
-        constants.arenaVital = "arena_vital";
-        constants.arenaChaot = "arena_chaot";
-        constants.arenaKinet = "arena_kinet";
-        constants.arenaSynthet = "arena_synthet";
+        constants.arenaVital = ArenaScenes[0];
+        constants.arenaChaot = ArenaScenes[1];
+        constants.arenaKinet = ArenaScenes[2];
+        constants.arenaSynthet = ArenaScenes[3];
         constants.pedestals.Add(new MetagameObject { prefab = Resource("prefabs/unit_card_pedestal"), spawnChance = 1 });
     }
 
@@ -183,11 +185,15 @@ public static partial class Program
     const string CreaturesBundle = "creatures";
     const string BuildingsBundle = "buildings";
 
-    /// <summary>The asset bundles the startup scene's BundleLoader lists: the creatures and the buildings, which come with the game.</summary>
+    /// <summary>
+    /// The asset bundles the startup scene's BundleLoader lists, which come with the game: the creatures, the
+    /// buildings, and each arena scene's (a mission's battle takes its element's arena once its bundle is loaded,
+    /// EtherWorldCore.cs:311); the host builds the scene itself, so the scene's bundle holds no assets.
+    /// </summary>
     static List<BundleLoader.BundleInfo> Bundles()
     {
         List<BundleLoader.BundleInfo> bundles = new List<BundleLoader.BundleInfo>();
-        foreach (string name in new[] { CreaturesBundle, BuildingsBundle })
+        foreach (string name in new List<string>(ArenaScenes) { CreaturesBundle, BuildingsBundle })
             bundles.Add(new BundleLoader.BundleInfo { mName = name, mPath = "", mLevel = "startup" });
         return bundles;
     }
