@@ -100,7 +100,7 @@ public static partial class Program
         return prefab;
     }
 
-    /// <summary>Blank art: a texture, a material, a mesh, a sound clip.</summary>
+    /// <summary>Blank art: a texture, a material, a sound clip.</summary>
     static Texture2D BlankTexture(string name)
     {
         return new Texture2D(1, 1, TextureFormat.ARGB32, false) { name = name };
@@ -293,7 +293,6 @@ public static partial class Program
     {
         GameObject creature = Prefab(name);
         GameObject model = Child(creature, "model");
-        Animation animation = model.AddComponent<Animation>();
         GameObject bone = Child(model, "root");
         SkinnedMeshRenderer mesh = Child(model, "mesh").AddComponent<SkinnedMeshRenderer>();
         mesh.sharedMesh = new Mesh { name = name };
@@ -305,7 +304,7 @@ public static partial class Program
         object variations = typeof(AnimPlayer).GetField("m_variations", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(player);
         foreach (AnimName clip in Enum.GetValues(typeof(AnimName)))
         {
-            animation.AddClip(new AnimationClip(clip.ToString(), 1f), clip.ToString());
+            Clip(model, clip.ToString());
             AnimVariation(variations, clip);
         }
         Script<UnitDeathEffect>(creature);
