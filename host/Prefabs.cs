@@ -24,12 +24,15 @@ public static partial class Program
         {
             GameObject go = Resource(prefab.Key);
             foreach (Type script in prefab.Value)
-                Read(go.AddComponent(script), script, go);
+                Fill(go.AddComponent(script));
         }
         WorldBlockPrefabs();
         Atlases();
+        ArenaCell();
         Engine.AddBundle(CreaturesBundle, Creatures);
         Engine.AddBundle(BuildingsBundle, Buildings);
+        foreach (string arena in ArenaScenes)
+            Engine.AddBundle(arena, () => new Dictionary<string, UnityEngine.Object>());
     }
 
     /// <summary>Where the blank art is that asset files name: blank/texture, blank/material, blank/clip (a sound), blank/animation.</summary>
@@ -60,6 +63,19 @@ public static partial class Program
         { "prefabs/metagame/effect", new Type[0] },
         { "prefabs/metagame/ground", new Type[0] },
         { "prefabs/metagame/outline", new Type[0] },
+        // Serialized/BattleSettings, and the model viewer's camera in GameParamStorage's UI parameters
+        { "prefabs/battle/battle_camera", new[] { typeof(Camera), typeof(EoCamera) } },
+        { "prefabs/battle/camera_controller", new[] { typeof(TweenCam.CameraController) } },
+        { "prefabs/battle/swap_arrow_panel", new[] { typeof(SwapArrowPanel2) } },
+        { "prefabs/battle/health_bar", new[] { typeof(CellHP) } },
+        { "prefabs/battle/combat_text", new[] { typeof(CombatText) } },
+        { "prefabs/battle/buff", new[] { typeof(Veltelix.Battle.BuffBehaviour) } },
+        { "prefabs/battle/debuff", new[] { typeof(Veltelix.Battle.DebuffBehaviour) } },
+        { "prefabs/battle/glyph", new[] { typeof(Veltelix.Battle.GlyphBehaviour) } },
+        { "prefabs/battle/glyph_transition", new[] { typeof(GlyphTransitionUpEffect) } },
+        { "prefabs/battle/condition_trigger", new[] { typeof(Veltelix.Effects.UnitConditionTrigger) } },
+        { "prefabs/battle/effect", new Type[0] },
+        { "prefabs/cameras/model_viewer_camera", new[] { typeof(Camera), typeof(EoCamera) } },
     };
 
     /// <summary>A prefab: an object outside the scene that Instantiate copies into it.</summary>
@@ -70,6 +86,12 @@ public static partial class Program
         return prefab;
     }
 
+    /// <summary>Sets the script's serialized fields that are still empty as a scene file sets them (Read).</summary>
+    static void Fill(Component script)
+    {
+        Read(script, script.GetType(), script.gameObject);
+    }
+
     /// <summary>A prefab the game loads by its resource path; it is named as the path's last part unless given a name.</summary>
     static GameObject Resource(string path, string name = null)
     {
@@ -78,7 +100,7 @@ public static partial class Program
         return prefab;
     }
 
-    /// <summary>Blank art: a texture, a material, a mesh, a sound clip.</summary>
+    /// <summary>Blank art: a texture, a material, a sound clip.</summary>
     static Texture2D BlankTexture(string name)
     {
         return new Texture2D(1, 1, TextureFormat.ARGB32, false) { name = name };
@@ -94,17 +116,17 @@ public static partial class Program
         return new AudioClip(name, 1f);
     }
 
-    /// <summary>
-    /// GameConst's constants (prefabs/metagame/MetagameConstants): the arena scene of each element, which the
-    /// host builds by these names, and the fusion pedestal (prefabs/unit_card_pedestal).
-    /// </summary>
+    /// <summary>The arena scene of each element (vital, chaot, kinet, synthet), which the host builds by these names.</summary>
+    static readonly string[] ArenaScenes = { "arena_vital", "arena_chaot", "arena_kinet", "arena_synthet" };
+
+    /// <summary>GameConst's constants (prefabs/metagame/MetagameConstants): the arena scenes, and the fusion pedestal (prefabs/unit_card_pedestal).</summary>
     static void MetagameConstants()
     {
         MetagameConstants constants = Script<MetagameConstants>(Resource("prefabs/metagame/MetagameConstants"));
-        constants.arenaVital = "arena_vital";
-        constants.arenaChaot = "arena_chaot";
-        constants.arenaKinet = "arena_kinet";
-        constants.arenaSynthet = "arena_synthet";
+        constants.arenaVital = ArenaScenes[0];
+        constants.arenaChaot = ArenaScenes[1];
+        constants.arenaKinet = ArenaScenes[2];
+        constants.arenaSynthet = ArenaScenes[3];
         constants.pedestals.Add(new MetagameObject { prefab = Resource("prefabs/unit_card_pedestal"), spawnChance = 1 });
     }
 
@@ -150,14 +172,28 @@ public static partial class Program
         }
     }
 
+    /// <summary>The battle's arena cell (BattleSettings.ArenaCellPrefab): the collider the cell raycasts for the finger over it.</summary>
+    static void ArenaCell()
+    {
+        GameObject cell = Resource("prefabs/battle/arena_cell");
+        GameObject collider = Child(cell, "collider");
+        ArenaCell script = cell.AddComponent<ArenaCell>();
+        SetField(script, "m_collider", collider.AddComponent<BoxCollider>());
+        Fill(script);
+    }
+
     const string CreaturesBundle = "creatures";
     const string BuildingsBundle = "buildings";
 
-    /// <summary>The asset bundles the startup scene's BundleLoader lists: the creatures and the buildings, which come with the game.</summary>
+    /// <summary>
+    /// The asset bundles the startup scene's BundleLoader lists, which come with the game: the creatures, the
+    /// buildings, and each arena scene's (a mission's battle takes its element's arena once its bundle is loaded,
+    /// EtherWorldCore.cs:311); the host builds the scene itself, so the scene's bundle holds no assets.
+    /// </summary>
     static List<BundleLoader.BundleInfo> Bundles()
     {
         List<BundleLoader.BundleInfo> bundles = new List<BundleLoader.BundleInfo>();
-        foreach (string name in new[] { CreaturesBundle, BuildingsBundle })
+        foreach (string name in new List<string>(ArenaScenes) { CreaturesBundle, BuildingsBundle })
             bundles.Add(new BundleLoader.BundleInfo { mName = name, mPath = "", mLevel = "startup" });
         return bundles;
     }
@@ -178,7 +214,74 @@ public static partial class Program
                 assets[DataLoader.UNITS_RENDERS_PATH + render] = BlankTexture(render);
             }
         }
+        assets[DataLoader.UNITS_PATH + "eo_army_chest_bind"] = Chest();
         return assets;
+    }
+
+    /// <summary>A blank clip on the object's Animation (made if it has none), its default clip if it is the first.</summary>
+    static Animation Clip(GameObject go, string name)
+    {
+        Animation animation = go.GetComponent<Animation>() ?? go.AddComponent<Animation>();
+        AnimationClip clip = new AnimationClip(name, 1f);
+        animation.AddClip(clip, name);
+        if (animation.clip == null)
+            animation.clip = clip;
+        return animation;
+    }
+
+    /// <summary>
+    /// The chest a battle's win streak shows (BattleSettings.ChestPrefab): a clip of each of its animations
+    /// (fall, open, a lock's opening), the skinned mesh it hides, the lock bones and the key, a chain with its
+    /// clip at each side lock, and its reward boxes.
+    /// </summary>
+    static GameObject Chest()
+    {
+        GameObject chest = Prefab("eo_army_chest_bind");
+        ChestBehaviour behaviour = chest.AddComponent<ChestBehaviour>();
+        // The fields that name the chest's clips, each clip named as its field.
+        foreach (string clip in new[] { "m_fallAnimName", "m_openAnimName", "m_openCenterLock", "m_openLeftLock", "m_openRightLock", "m_openLeftTopLock", "m_openRightTopLock" })
+        {
+            Clip(chest, clip);
+            SetField(behaviour, clip, clip);
+        }
+        SetField(behaviour, "m_animComponent", chest.GetComponent<Animation>());
+        SetField(behaviour, "m_skinnedMeshRenderer", Child(chest, "mesh").AddComponent<SkinnedMeshRenderer>());
+        foreach (string chain in new[] { "m_chainLeft", "m_chainLeftTop", "m_chainRight", "m_chainRightTop" })
+            SetField(behaviour, chain, Clip(Child(chest, chain), "break"));
+        SetField(behaviour, "m_boxesPrefab", ChestBoxes());
+        chest.AddComponent<SoundPlayer>();
+        chest.AddComponent<AnimPlayer>();
+        Fill(behaviour);
+        return chest;
+    }
+
+    /// <summary>The chest's reward boxes, as many as a chest gives: each with its appearance clip as box k of n, its mesh, glows and labels.</summary>
+    static GameObject ChestBoxes()
+    {
+        const int Boxes = 3;
+        BitmapFont font = ScriptableObject.CreateInstance<BitmapFont>();
+        font.PageMaterials = new[] { BlankMaterial("font") };
+        GameObject boxes = Prefab("boxes");
+        for (int i = 0; i < Boxes; i++)
+        {
+            GameObject box = Child(boxes, "box" + i);
+            for (int n = 1; n <= Boxes; n++)
+                for (int k = 1; k <= n; k++)
+                    Clip(box, string.Format("fx_revard0{0}_[{1}]", k, n));
+            GameObject mesh = Child(box, "mesh");
+            ChestRewardBehaviour reward = box.AddComponent<ChestRewardBehaviour>();
+            SetField(reward, "m_meshRenderer", mesh.AddComponent<MeshRenderer>());
+            SetField(reward, "m_appearance", box.GetComponent<Animation>());
+            SetField(reward, "m_levitation", Clip(mesh, "levitation"));
+            foreach (string resource in new[] { "gold", "ether", "heart", "friendPoints", "crystals", "etherWind" })
+            {
+                BitmapMeshText label = Child(box, resource + "Label").AddComponent<BitmapMeshText>();
+                label.Font = font;
+                SetField(reward, "m_" + resource + "Label", label);
+            }
+            Fill(reward);
+        }
+        return boxes;
     }
 
     /// <summary>
@@ -190,7 +293,6 @@ public static partial class Program
     {
         GameObject creature = Prefab(name);
         GameObject model = Child(creature, "model");
-        Animation animation = model.AddComponent<Animation>();
         GameObject bone = Child(model, "root");
         SkinnedMeshRenderer mesh = Child(model, "mesh").AddComponent<SkinnedMeshRenderer>();
         mesh.sharedMesh = new Mesh { name = name };
@@ -202,7 +304,7 @@ public static partial class Program
         object variations = typeof(AnimPlayer).GetField("m_variations", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(player);
         foreach (AnimName clip in Enum.GetValues(typeof(AnimName)))
         {
-            animation.AddClip(new AnimationClip(clip.ToString(), 1f), clip.ToString());
+            Clip(model, clip.ToString());
             AnimVariation(variations, clip);
         }
         Script<UnitDeathEffect>(creature);
