@@ -103,6 +103,8 @@ public static partial class Program
                 UIScrollView scrollView = Child(root.gameObject, "DragPanel").AddComponent<UIScrollView>();
                 ((Component)FieldValue(root, "_commonUnitWindow")).transform.parent = scrollView.transform;
                 ((UIDragScrollView)FieldValue(root, "_scrollView")).draggablePanel = scrollView;
+                // The preview controller, whose default parameters a card's 3D creature takes (UnitPreviewInstance.cs:118).
+                Script<UnitPreviewController>(Child(root.gameObject, "UnitPreviewController"));
                 break;
             case FocusWidget focus:
                 FocusEffects((FocusEffectController)FieldValue(focus, "m_focusEffectControllerPrefab"));
