@@ -36,6 +36,7 @@ public static partial class Program
             Engine.ResourcesPath = System.IO.Path.GetFullPath("data/Resources");
         PointServerAddress(address);
         AddPrefabs();
+        AddArenaScenes();
         Console.WriteLine("Host: server " + address + ", resources " + Engine.ResourcesPath + ", at most " + frameLimit + " frames");
 
         UserInput input = OpenInput();
