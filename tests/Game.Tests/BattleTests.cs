@@ -29,7 +29,7 @@ namespace Game.Tests
             public TestAbilityStorage() { m_items.AddRange(Pending); }
         }
 
-        private const int Strike = 1, Stunning = 2;
+        private const int Strike = 1, Stunning = 2, ShieldAllies = 3, Burst = 4;
 
         public BattleTests()
         {
@@ -43,6 +43,8 @@ namespace Game.Tests
             {
                 Ability(Strike, Action(ActionType.Damage, ActionSide.Enemy, ActionTarget.Default, "[atk]")),
                 Ability(Stunning, Action(ActionType.ConditionAdd, ActionSide.Enemy, ActionTarget.Default, "0", (int)UnitCondition.Stun, 1)),
+                Ability(ShieldAllies, Action(ActionType.ConditionAdd, ActionSide.Ally, ActionTarget.All, "3", (int)UnitCondition.Shield, 1)),
+                Ability(Burst, Action(ActionType.Damage, ActionSide.Enemy, ActionTarget.All, "[atk] / 2")),
             };
             ScriptableObject.CreateInstance<TestAbilityStorage>();
         }
@@ -316,6 +318,51 @@ namespace Game.Tests
 
             // Without mana it does nothing.
             Assert.Null(agressor.Ai.Process());
+        }
+
+        [Fact]
+        public void AnAreaAbilityHitsEveryEnemyForItsExpressionAndAShieldOnEveryAllyAbsorbsItsPowerFirst()
+        {
+            Units(Unit(1, 10, 100, special: Burst), Unit(2, 1, 100, special: ShieldAllies));
+            var agressor = Hero(UnitSide.Agressor, 1, 1, 1);
+            var defender = Hero(UnitSide.Defender, 2, 2, 2);
+            Field(agressor, defender);
+
+            // Half the caster's attack to each of the three enemies, whatever its lane.
+            Special(agressor, UnitPos.Left);
+            Assert.All(defender.AllUnits, u => Assert.Equal(95, u.Health));
+
+            // The shield goes to every ally, the caster too, and takes the first 3 of the next blow.
+            Special(defender, UnitPos.Center);
+            Assert.All(defender.AllUnits, u => Assert.True(u.HasCondition(UnitCondition.Shield)));
+            Special(agressor, UnitPos.Left);
+            Assert.All(defender.AllUnits, u => Assert.Equal(93, u.Health));
+        }
+
+        /// <summary>
+        /// A new player's PvP enemy, from the shipped data, as Battle.EnterArenaPvP makes it before more units are
+        /// unlocked: the first mission's generator of the unlocked units marked Include, an army of three of them.
+        /// </summary>
+        [Fact]
+        public void ANewPlayersEnemyIsThreeDifferentUnlockedUnitsOfTheShippedData()
+        {
+            string resources = Engine.ResourcesPath;
+            string folder = AppContext.BaseDirectory;
+            while (!System.IO.File.Exists(System.IO.Path.Combine(folder, "Game.sln")))
+                folder = System.IO.Path.GetDirectoryName(folder);
+            Engine.ResourcesPath = System.IO.Path.Combine(folder, "data", "Resources");
+            try
+            {
+                DataLoader.Run(true);
+                var army = SharedTypes.ArmyGenerator.createGeneratorForMissionOnlyInitialPack(GameMission.Get(1)).getArmyInstByEffect(0);
+
+                Assert.Equal(3, army.Select(u => u.UnitId).Distinct().Count());
+                Assert.All(army, u => Assert.True(UnitStorage.GetPrefabConfig(u.UnitData.Prefab).Include));
+            }
+            finally
+            {
+                Engine.ResourcesPath = resources;
+            }
         }
     }
 }
