@@ -346,6 +346,10 @@ namespace Game.Tests
         [Fact]
         public void ANewPlayersEnemyIsThreeDifferentUnlockedUnitsOfTheShippedData()
         {
+            // The built-in data, which the server's data bundle is made from: no bundle another test loaded.
+            FieldInfo manager = typeof(Logic.GameDataManager).GetField("s_instance", BindingFlags.Static | BindingFlags.NonPublic);
+            object bundleManager = manager.GetValue(null);
+            manager.SetValue(null, null);
             string resources = Engine.ResourcesPath;
             string folder = AppContext.BaseDirectory;
             while (!System.IO.File.Exists(System.IO.Path.Combine(folder, "Game.sln")))
@@ -362,6 +366,7 @@ namespace Game.Tests
             finally
             {
                 Engine.ResourcesPath = resources;
+                manager.SetValue(null, bundleManager);
             }
         }
     }
