@@ -37,6 +37,7 @@ public static partial class Program
         PointServerAddress(address);
         AddPrefabs();
         AddArenaScenes();
+        BattlePrefabParts();
         Console.WriteLine("Host: server " + address + ", resources " + Engine.ResourcesPath + ", at most " + frameLimit + " frames");
 
         UserInput input = OpenInput();
