@@ -315,8 +315,7 @@ public static class UserData
         // name.
         Stats.StashPlayerName();
         DataSync.UserStats.Reset(DataSync.ResetMode.SaveRevision);
-        // Handlers are attached again because the reset leaves a stats object without them;
-        // calling this twice on the same object adds each handler twice.
+        // Handlers are attached again because the reset leaves a stats object without them.
         SetStatsEventHandlers();
         Stats.SetPlayerNameForSure();
     }
@@ -331,8 +330,12 @@ public static class UserData
             Debug.LogError("m_stats is null!");
             return;
         }
+        // Taken off first, so stats that already have them don't get them twice.
+        Stats.OnResourceChange -= OnResourceChange;
         Stats.OnResourceChange += OnResourceChange;
+        Stats.OnLocationExtended -= OnLocationExtended;
         Stats.OnLocationExtended += OnLocationExtended;
+        Stats.OnBlockPlaced -= OnBlockPlaced;
         Stats.OnBlockPlaced += OnBlockPlaced;
     }
     #endregion
@@ -358,13 +361,15 @@ public static class UserData
     /// </summary>
     public static void Init()
     {
+        // Stats must be loaded before this, since it is read without a null check. A restart
+        // calls this again with the stats it loaded, which may be new (a reset, a resync, a
+        // merge): they get their handlers here too.
+        Stats.Init();
+
         // Init is guarded so the server handlers below are registered only once; a second
         // registration would make every event apply twice.
         if(IsInit)
             return;
-
-        // Stats must be loaded before this, since it is read without a null check.
-        Stats.Init();
 
         EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.PVP_ARENA_REWARD] += OnPvPArenaReward;
         EtherServerEventsHandler.Handlers[SharedTypes.EVENT_MESSAGE_TYPES.ORDER_VALIDATION_RESPONSE] += OnOrderValidated;
