@@ -4,7 +4,8 @@
 // GOOGLE_PLAY_USER_NAME name, refused while no id is set. Google Play services are there and up to date. The
 // signed-in user has completed the Google Play quests that GOOGLE_PLAY_COMPLETED_QUESTS names (ids, comma
 // separated) and claims each once; the achievements the game unlocks and the best score it reports to each
-// leaderboard are recorded and logged. A result reaches the game as the Java side sends it, a message to the
+// leaderboard are recorded and logged. The local notifications the game sets are kept by their tag until it
+// cancels them, and logged. A result reaches the game as the Java side sends it, a message to the
 // object the game named for its callbacks. Other calls are kept and answer nothing.
 using System;
 using System.Collections.Generic;
@@ -32,6 +33,9 @@ namespace UnityEngine
 
         /// <summary>The user's best score on each leaderboard, by its Google Play id.</summary>
         public readonly Dictionary<string, int> Scores = new Dictionary<string, int>();
+
+        /// <summary>The local notifications set and not cancelled, by tag: the text and when it shows (ms since 1970, UTC).</summary>
+        public readonly Dictionary<string, KeyValuePair<string, long>> Notifications = new Dictionary<string, KeyValuePair<string, long>>();
 
         string m_callbackObject;
         bool m_progressBarVisible;
@@ -102,6 +106,13 @@ namespace UnityEngine
                         Scores[(string)args[0]] = (int)args[1];
                         Debug.Log("Google Play: best score " + args[1] + " on " + args[0]);
                     }
+                    return null;
+                case "setNotification":
+                    Notifications[(string)args[0]] = new KeyValuePair<string, long>((string)args[1], (long)args[2]);
+                    Debug.Log("Android: notification " + args[0] + " at " + DateTimeOffset.FromUnixTimeMilliseconds((long)args[2]).UtcDateTime.ToString("u") + ": " + args[1]);
+                    return null;
+                case "cancelNotification":
+                    Notifications.Remove((string)args[0]);
                     return null;
                 default:
                     return null;
