@@ -95,8 +95,8 @@ static class HostRun
         return folder;
     }
 
-    /// <summary>Runs the host on the server's port with the player's folders under the folder, to its frame limit; its console.</summary>
-    public static List<string> Run(GameServer.Server server, string folder, int frames)
+    /// <summary>Runs the host on the server's port with the player's folders under the folder, to its frame limit, with the user's input file if one is given; its console.</summary>
+    public static List<string> Run(GameServer.Server server, string folder, int frames, string input = null)
     {
         ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\"")
         {
@@ -108,6 +108,8 @@ static class HostRun
         start.Environment["GAME_FRAME_LIMIT"] = frames.ToString();
         start.Environment["GAME_PERSISTENT_DATA_PATH"] = Path.Combine(folder, "persistent");
         start.Environment["GAME_TEMPORARY_CACHE_PATH"] = Path.Combine(folder, "cache");
+        if (input != null)
+            start.Environment["GAME_INPUT"] = input;
         List<string> console = new List<string>();
         using (Process host = Process.Start(start))
         {
