@@ -8,7 +8,9 @@ namespace Logic
   /// Loads a scene and holds the session in the Loading state until it is there, then sets the
   /// session to the task's scene mode and the Normal state. A PreloadScene load adds the scene to
   /// the current one, which keeps its mode, and keeps its objects, inactive, as the battle scene
-  /// that ManageBattleSceneObjects shows and hides.
+  /// that ManageBattleSceneObjects shows and hides; they stay through the scene loaded next (the
+  /// world preloads its arena, then loads itself) until another scene is preloaded. A load starts
+  /// once the one before it is there, so that each scene's objects are its own.
   /// </summary>
   public class LoadSceneTask : LogicTask
   {
@@ -45,6 +47,11 @@ namespace Logic
     private readonly bool _showLoading;
     private readonly bool _hideLoading;
 
+    /// <summary>
+    /// The load started last.
+    /// </summary>
+    private static LoadSceneTask s_lastStarted;
+
     private State _state = State.Start;
     private AsyncOperation _operation;
     private HashSet<GameObject> _rootsBeforeLoad;
@@ -64,6 +71,8 @@ namespace Logic
       switch (_state)
       {
         case State.Start:
+          if (s_lastStarted != null && s_lastStarted._state == State.Loading && !s_lastStarted._isLoaded()) return false;
+          s_lastStarted = this;
           GameCore.Session.setSceneState(SceneState.Loading);
           if (_showLoading) GameCore.showLoadingForm(_sceneName, _mode);
           GameCore.startLoadingLevel(_sceneName);
@@ -98,9 +107,11 @@ namespace Logic
     {
       if (_mode == SceneMode.PreloadScene)
       {
+        foreach (var go in s_battleSceneObjects) Object.Destroy(go);
         s_battleSceneObjects.Clear();
         s_layersBeforeIntro.Clear();
         s_battleSceneObjects.AddRange(_rootObjects().Where(go => !_rootsBeforeLoad.Contains(go)));
+        foreach (var go in s_battleSceneObjects) Object.DontDestroyOnLoad(go);
         ManageBattleSceneObjects(BATTLE_SCENE_ACTION.BSC_DEACTIVATE);
       }
       _state = State.Loaded;
