@@ -34,7 +34,8 @@ public static class MetagameLocation
     public static bool WorldCollapsed { get; private set; }
 
     /// <summary>
-    /// Set when the mission's state may have changed; the next Update looks at it.
+    /// Set when the mission's state may have changed; the next Update looks at it, before the
+    /// frame's input, once the events of the change have reached the quests.
     /// </summary>
     public static bool CheckMissionComplete { get; set; }
 
@@ -141,14 +142,6 @@ public static class MetagameLocation
         {
             return;
         }
-        _worldGrid.UpdateInput();
-        if (_activeBlock.Visible)
-        {
-            _activeBlock.UpdateInput();
-        }
-        _activeBlock.Update();
-        _worldGrid.Update();
-
         if (CheckMissionComplete && !Logic.MetagameAutoBuildingTask.isActive())
         {
             CheckMissionComplete = false;
@@ -161,6 +154,14 @@ public static class MetagameLocation
                 Logic.CompleteMissionTask.start();
             }
         }
+
+        _worldGrid.UpdateInput();
+        if (_activeBlock.Visible)
+        {
+            _activeBlock.UpdateInput();
+        }
+        _activeBlock.Update();
+        _worldGrid.Update();
     }
 
     public static void Shutdown()
