@@ -550,11 +550,13 @@ namespace Logic
         }
         
         ///<summary>
-        ///	Removing the task for Task Manager.
+        ///	Removing the task for Task Manager. The shared executing flag goes with it, also when a
+        /// step failed, so that the next mission's completion runs.
         ///</summary>
         public override void removeTask()
         {
             base.removeTask();
+            isExecuting = false;
         }
         
         #endregion
