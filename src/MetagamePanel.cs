@@ -439,8 +439,10 @@ public class MetagamePanel : UIWindow
                     break;
             }
 
-            // The recycle parent is hidden on every update, after the switch above.
-            UIForm.ui_setActiveRec(recycleParent, false);
+            // The recycle parent, with the block controller and its recycle button, shows as the
+            // joker switch does while building, and is hidden in every other state.
+            UIForm.ui_setActiveRec(recycleParent, EtherWorldCore.worldState == EtherWorldCore.EtherWorldState.Building &&
+                GameCore.isFeatureEnabled(SharedTypes.GameFeature.BlockRepick));
 
             // Enable/disable animations, the hint and the sound fire only on a transition of the
             // placement state, not on every refresh.
