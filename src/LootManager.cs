@@ -398,6 +398,7 @@ public class LootManager : MonoBehaviour
             return;
         }
         m_instance = this;
+        InitializePool();
     }
 
     /// <summary>
