@@ -20,6 +20,7 @@ public static partial class Program
         { EoUIRoot.UI_SCENE_NAME, UiScene },
         { EoUIRoot.UI_SCENE_MERGED_NAME, WindowsScene },
         { "lobby", LobbyScene },
+        { "methagame", WorldScene },
     };
 
     public static int Main(string[] args)
@@ -92,7 +93,7 @@ public static partial class Program
     {
         Console.WriteLine("Host: loading scene " + scene);
         Action build;
-        if (s_scenes.TryGetValue(scene, out build))
+        if (s_scenes.TryGetValue(scene, out build) || (build = ArenaScene(scene)) != null)
             build();
         else
             Debug.LogError("Host: no scene " + scene);
