@@ -466,6 +466,25 @@ namespace WorldGrid
 
 
         /// <summary>
+        /// The blocks in the order the island takes them: each beside a block placed before this
+        /// result or earlier in the order, as the island takes a block only beside it.
+        /// </summary>
+        private Dictionary<GridItemPos, WorldBlock> _besideIslandFirst(Dictionary<GridItemPos, WorldBlock> blocks)
+        {
+            var ordered = new Dictionary<GridItemPos, WorldBlock>();
+            var left = blocks.ToList();
+            Func<GridItemPos, bool> taken = p => ordered.ContainsKey(p) || (!blocks.ContainsKey(p) && IsBlockPlaced(p));
+            while (left.Count > 0)
+            {
+                int next = left.FindIndex(p => taken(p.Key + GridItemPos.Left) || taken(p.Key + GridItemPos.Right) || taken(p.Key + GridItemPos.Up) || taken(p.Key + GridItemPos.Down));
+                KeyValuePair<GridItemPos, WorldBlock> pair = left[Math.Max(next, 0)];
+                left.Remove(pair);
+                ordered.Add(pair.Key, pair.Value);
+            }
+            return ordered;
+        }
+
+        /// <summary>
         /// Tries each group in turn and returns the first one that can be grown to the target.
         /// Returns null if no group qualifies.
         /// </summary>
@@ -766,7 +785,7 @@ namespace WorldGrid
                 }
 
 
-                return new Result(result);
+                return new Result(_besideIslandFirst(result));
             }
 
             return null;
