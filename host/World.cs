@@ -23,7 +23,7 @@ public static partial class Program
         camera.AddComponent<Camera>();
         EoCamera eoCamera = camera.AddComponent<EoCamera>();
         eoCamera.CameraForScene = EoCamera.Scene.METAGAME;
-        Read(eoCamera, typeof(EoCamera), camera, 0);
+        Read(eoCamera, typeof(EoCamera), camera);
         camera.AddComponent<UICamera>();
 
         GameObject weather = Inactive("Weather");
