@@ -21,6 +21,7 @@ public static partial class Program
         { EoUIRoot.UI_SCENE_MERGED_NAME, WindowsScene },
         { "lobby", LobbyScene },
         { "mg_fusion_scene", FusionScene },
+        { "methagame", WorldScene },
     };
 
     public static int Main(string[] args)
@@ -37,6 +38,8 @@ public static partial class Program
             Engine.ResourcesPath = System.IO.Path.GetFullPath("data/Resources");
         PointServerAddress(address);
         AddPrefabs();
+        AddArenaScenes();
+        BattlePrefabParts();
         Console.WriteLine("Host: server " + address + ", resources " + Engine.ResourcesPath + ", at most " + frameLimit + " frames");
 
         UserInput input = OpenInput();
@@ -79,7 +82,7 @@ public static partial class Program
     {
         Console.WriteLine("Host: loading scene " + scene);
         Action build;
-        if (s_scenes.TryGetValue(scene, out build))
+        if (s_scenes.TryGetValue(scene, out build) || (build = ArenaScene(scene)) != null)
             build();
         else
             Debug.LogError("Host: no scene " + scene);
