@@ -30,7 +30,7 @@ public class WindowsSceneTests : IDisposable
     };
 
     /// <summary>The game's assemblies loaded afresh, so that the started game's static state is its own.</summary>
-    sealed class OwnGame : AssemblyLoadContext
+    internal sealed class OwnGame : AssemblyLoadContext
     {
         protected override Assembly Load(AssemblyName name)
         {
