@@ -46,7 +46,7 @@ public class StartTests : IDisposable
     public void TheHostBringsANewPlayerFromTheKickstarterToTheLobby()
     {
         StartServer(true);
-        List<string> console = HostRun.Run(_server, _folder, 300);
+        List<string> console = HostRun.Run(_server, _folder, 450);
 
         Assert.Contains("[LoadSceneTask] Scene lobby loaded", console);
         Assert.Single(_server.State.Players);
@@ -56,7 +56,12 @@ public class StartTests : IDisposable
             Assert.Contains("AuthService/AuthChallangeResponse -> OK", _calls);
             Assert.Contains(_calls, c => c.StartsWith("cdn/data_bundles/"));
             Assert.Contains("DataSync/GetUserStats -> NoData", _calls);
+            Assert.Contains("DataSync/CommitUnitCollection -> OK", _calls);
         }
+        // The lobby gave the new player the data's starting creatures (GameParamStorage's _unitDeckParam), and
+        // the collection went to the server.
+        UnitCollection collection = Spark.Deserialize<UnitCollection>(_server.State.Players[0].Sync["UnitCollection"]);
+        Assert.Equal(new[] { 1, 2, 3, 1, 2 }, collection.Units.ConvertAll(u => u.UnitId));
     }
 
     /// <summary>

@@ -15,10 +15,12 @@ public class WindowsSceneTests : IDisposable
 
     /// <summary>
     /// Windows the game shows only with what a battle, the fusion scene, a mission's world or the server's shop
-    /// and news data give them (their jobs' tests show them): shown bare they read it and throw.
+    /// and news data give them, or (the creature tables) the selection they list for (their jobs' tests show
+    /// them): shown bare they read it and throw.
     /// </summary>
     static readonly string[] s_shownWithTheirJobsContent =
     {
+        "UnitTableWindowDefault", "UnitTableWindowArenaDeckBuilding",
         "ArenaUnitTooltipWindow", "BattleBriefing", "BattleTopPanel", "BattleDebriefingWindowDefeat",
         "BattleDebriefingWindowVictory", "BossBriefingWindow", "ChestKeyFoundWindow", "ChestOpenWindow",
         "EtherlordUnitSelectionWindow", "FusionAbilityUpgradeWindow", "FusionEnhanceResultWindow", "FusionHUD",
