@@ -357,6 +357,8 @@ namespace Game.Tests
             Engine.ResourcesPath = System.IO.Path.Combine(folder, "data", "Resources");
             try
             {
+                // A loaded asset is enabled once: the shipped storages another test replaced are let go, so that they load and enable again.
+                Resources.UnloadUnusedAssets();
                 DataLoader.Run(true);
                 var army = SharedTypes.ArmyGenerator.createGeneratorForMissionOnlyInitialPack(GameMission.Get(1)).getArmyInstByEffect(0);
 

@@ -55,6 +55,8 @@ public class ShopTests : IDisposable
         Engine.PersistentDataPath = Path.Combine(_folder, "persistent");
         Engine.TemporaryCachePath = Path.Combine(_folder, "cache");
         Engine.ResourcesPath = Path.Combine(RepositoryRoot(), "data", "Resources");
+        // A loaded asset is enabled once: the shipped storages another test replaced are let go, so that they load and enable again.
+        Resources.UnloadUnusedAssets();
         DataLoader.Run(true);
 
         typeof(GameCore).GetField("_session", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new LogicSession(null));
