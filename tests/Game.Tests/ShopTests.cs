@@ -52,6 +52,8 @@ public class ShopTests : IDisposable
         _server = new GameServer.Server(new GameServer.Settings { Port = 0, StateFile = null, DataFolder = "no-data", ContentFolder = contentFolder });
         _server.Log = s => { };
         _server.Start();
+        // The web service fixes its armies' file in the cache folder of its first use: the engine's, not this test's (deleted at its end).
+        System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(RemoteWebService).TypeHandle);
         Engine.PersistentDataPath = Path.Combine(_folder, "persistent");
         Engine.TemporaryCachePath = Path.Combine(_folder, "cache");
         Engine.ResourcesPath = Path.Combine(RepositoryRoot(), "data", "Resources");
