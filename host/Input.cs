@@ -9,7 +9,7 @@ public static partial class Program
 {
     /// <summary>
     /// A user's actions, one a line, done in order between the engine's frames: tap PATH, drag PATH PATH,
-    /// hold PATH FRAMES, key KEYCODE, pause, resume, wait FRAMES. A path names an object by the end of its path
+    /// hold PATH FRAMES, key KEYCODE, type TEXT, pause, resume, wait FRAMES. A path names an object by the end of its path
     /// in the scene (names joined with '/'); a tap, drag or hold waits until the object is shown.
     /// </summary>
     public sealed class UserInput
@@ -40,13 +40,14 @@ public static partial class Program
                     continue;
                 KeyCode key;
                 int frames;
-                // A tapped object's path is the rest of the line: names may hold spaces (a window's "Background Collider").
+                // A tapped object's path (or a typed text) is the rest of the line: names may hold spaces (a window's "Background Collider").
                 string path = line.Trim().Substring(w[0].Length).Trim();
                 IEnumerable<object> action =
                     w[0] == "tap" && w.Length >= 2 ? Press(path, path, 0)
                     : w[0] == "drag" && w.Length == 3 ? Press(w[1], w[2], 0)
                     : w[0] == "hold" && w.Length == 3 && int.TryParse(w[2], out frames) ? Press(w[1], w[1], frames)
                     : w[0] == "key" && w.Length == 2 && Enum.TryParse(w[1], out key) ? Key(key)
+                    : w[0] == "type" && w.Length >= 2 ? Type(path)
                     : (w[0] == "pause" || w[0] == "resume") && w.Length == 1 ? Pause(w[0] == "pause")
                     : w[0] == "wait" && w.Length == 2 && int.TryParse(w[1], out frames) ? Frames(frames)
                     : null;
@@ -133,6 +134,14 @@ public static partial class Program
             Engine.SetKey(key, true);
             yield return null;
             Engine.SetKey(key, false);
+            yield return null;
+        }
+
+        /// <summary>The text typed in one frame, as the engine gives typed characters to scripts (Input.inputString).</summary>
+        static IEnumerable<object> Type(string text)
+        {
+            Console.WriteLine("Host: type " + text);
+            Engine.SetInputString(text);
             yield return null;
         }
 

@@ -128,6 +128,12 @@ namespace UnityEngine
             Input.SetAxis(axisName, value);
         }
 
+        /// <summary>The characters typed in the next frame (Input.inputString).</summary>
+        public static void SetInputString(string text)
+        {
+            Input.inputString = text ?? string.Empty;
+        }
+
         /// <summary>The fingers on the screen (Input.touches, Input.touchCount).</summary>
         public static void SetTouches(params Touch[] touches)
         {

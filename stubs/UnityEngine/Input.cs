@@ -4,8 +4,9 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     /// <summary>
-    /// Keys, mouse, axes and touches as the host sets them (Engine.SetKey, SetMouseButton, SetMousePosition,
-    /// SetAxis, SetTouches); "down" and "up" compare with the state at the end of the frame before.
+    /// Keys, mouse, axes, touches and typed text as the host sets them (Engine.SetKey, SetMouseButton,
+    /// SetMousePosition, SetAxis, SetTouches, SetInputString); "down" and "up" compare with the state at the end
+    /// of the frame before, and the typed text is the frame's only.
     /// </summary>
     public static class Input
     {
@@ -17,6 +18,9 @@ namespace UnityEngine
         static Touch[] s_touches = new Touch[0];
 
         public static Vector3 mousePosition { get; internal set; }
+
+        /// <summary>The characters typed in this frame ('\b' a backspace, '\n' the return key).</summary>
+        public static string inputString { get; internal set; } = string.Empty;
 
         public static bool GetKey(KeyCode key)
         {
@@ -93,6 +97,7 @@ namespace UnityEngine
             s_keysBefore.Clear();
             s_keysBefore.UnionWith(s_keys);
             s_buttons.CopyTo(s_buttonsBefore, 0);
+            inputString = string.Empty;
         }
     }
 

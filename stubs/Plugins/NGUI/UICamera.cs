@@ -1,7 +1,8 @@
 // Stand-in for the UI kit's event system: UICamera (the camera that sends presses, clicks and drags
 // to the objects they land on, as messages) and UIEventListener (turns those messages into
 // delegate calls). Events come through SimulateOnPressEvent and SimulateOnClickEvent; each is sent
-// to its object and to genericEventHandler.
+// to its object and to genericEventHandler. A press selects its object (OnSelect), as a text input
+// needs to take the typing.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -40,6 +41,9 @@ public class UICamera : MonoBehaviour
 
     /// <summary>The object the pointer is over.</summary>
     public static GameObject hoveredObject;
+
+    /// <summary>The object the last press selected: it gets OnSelect(true), the one before OnSelect(false).</summary>
+    public static GameObject selectedObject;
 
     /// <summary>An object that gets every event as well as the object it is for.</summary>
     public static GameObject genericEventHandler;
@@ -93,6 +97,12 @@ public class UICamera : MonoBehaviour
             mTouch.dragStarted = false;
             mTouch.clickNotification = ClickNotification.Always;
             Notify(go, "OnPress", true);
+            if (selectedObject != go)
+            {
+                Notify(selectedObject, "OnSelect", false);
+                selectedObject = go;
+                Notify(go, "OnSelect", true);
+            }
         }
         else
         {

@@ -1,6 +1,7 @@
 // Stand-in for the UI kit's text input (UIInput): keeps the value set, shows it in its label (or
-// defaultText, in defaultColor, while empty) and calls onChange when the value changes. The UI
-// camera stand-in sends no selection or typing, so onSelect and onSubmit are kept and not called.
+// defaultText, in defaultColor, while empty) and calls onChange when the value changes. A press
+// selects it (onSelect); while selected it takes the characters typed in each frame
+// (Input.inputString): a backspace takes the last one off, the return key submits (onSubmit).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -40,8 +41,32 @@ public class UIInput : MonoBehaviour
         label.color = empty ? defaultColor : activeTextColor;
     }
 
+    private bool mSelected;
+
     private void Start()
     {
         UpdateLabel();
+    }
+
+    private void OnSelect(bool selected)
+    {
+        mSelected = selected;
+        if (selected)
+            EventDelegate.Execute(onSelect);
+    }
+
+    private void Update()
+    {
+        if (!mSelected)
+            return;
+        foreach (char c in Input.inputString)
+        {
+            if (c == '\b')
+                value = mValue.Length > 0 ? mValue.Substring(0, mValue.Length - 1) : mValue;
+            else if (c == '\n' || c == '\r')
+                EventDelegate.Execute(onSubmit);
+            else
+                value = mValue + c;
+        }
     }
 }
