@@ -11,19 +11,24 @@ public static partial class Program
     {
         foreach (Type t in typeof(UIWindow).Assembly.GetTypes())
             if (typeof(UIWindow).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition && t != typeof(LoadingWindow))
-            {
-                GameObject go = Inactive(t.Name);
-                go.layer = EoUIRoot.UI_LAYER;
-                UIWindow window = (UIWindow)go.AddComponent(t);
-                Read(window, t, go);
-                WindowParts(window);
-                // What the window's own parts added is read in turn.
-                Read(window, t, go);
-                // The scene holds each window hidden (its widgets and scripts switched off), as the UI root
-                // keeps it until it is shown: a window's scripts wake, and run no frame before then.
-                Common.GoHelper.ui_setActiveRec(go, false);
-                go.SetActive(true);
-            }
+                Window(t);
+    }
+
+    /// <summary>The scene's window of a class: its root object, with what the window's code finds in it.</summary>
+    static UIWindow Window(Type t)
+    {
+        GameObject go = Inactive(t.Name);
+        go.layer = EoUIRoot.UI_LAYER;
+        UIWindow window = (UIWindow)go.AddComponent(t);
+        Read(window, t, go);
+        WindowParts(window);
+        // What the window's own parts added is read in turn.
+        Read(window, t, go);
+        // The scene holds each window hidden (its widgets and scripts switched off), as the UI root
+        // keeps it until it is shown: a window's scripts wake, and run no frame before then.
+        Common.GoHelper.ui_setActiveRec(go, false);
+        go.SetActive(true);
+        return window;
     }
 
     /// <summary>

@@ -8,13 +8,17 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Players together on the server stand-in: the chat through the game's chat client and window.
+    // Players together on the server stand-in: the chat through the game's chat client and window, friend
+    // requests and gifts through the social window (the game's windows as the host's windows scene has them).
     public class SocialTests : IDisposable
     {
         private readonly GameServer.Server _server;
         private readonly List<string> _log = new List<string>();
         private readonly WebClient _client;
         private readonly Dictionary<uint, Logic.LogicSession> _sessions = new Dictionary<uint, Logic.LogicSession>();
+        private string _params;
+        private GameObject _uiRoot;
+        private UICamera _camera;
 
         public SocialTests()
         {
@@ -29,6 +33,15 @@ namespace Game.Tests
             _client.Dispose();
             _server.Stop();
             GameCore.ChatClient = null;
+            if (_uiRoot != null)
+            {
+                Windows().Clear();
+                EoUIRoot._activeWindows.Clear();
+                UnityEngine.Object.DestroyImmediate(_uiRoot);
+                UnityEngine.Object.DestroyImmediate(_camera.gameObject);
+            }
+            if (_params != null)
+                System.IO.Directory.Delete(_params, true);
         }
 
         // A new player, registered and signed in, in a game session of its own, as after its login.
@@ -57,6 +70,20 @@ namespace Game.Tests
             string joined = "chat: " + GameCore.clientId + " joined";
             WebClient.WaitFor(() => { lock (_log) return _log.Contains(joined); });
             return client;
+        }
+
+        // Two players in the chat: the first with a chat client of its own, the second, whose game
+        // plays, with the game's and its chat window open.
+        private (GameServer.Player, TCPChatClient, GameServer.Player, ChatWindow) InTheChat(string first, string second)
+        {
+            GameServer.Player firstPlayer = SignIn(first);
+            TCPChatClient firstChat = JoinChat();
+            GameServer.Player secondPlayer = SignIn(second);
+            GameCore.ChatClient = JoinChat();
+            ChatWindow window = Window<ChatWindow>();
+            window.show(UIWindow.WindowMode.NotAnimated);
+            Tap(window, "_openButton");
+            return (firstPlayer, firstChat, secondPlayer, window);
         }
 
         // The player's stats, as data sync keeps them: what the game sends about the player.
@@ -97,14 +124,65 @@ namespace Game.Tests
             return WebClient.Ask<SharedTypes.FriendInfoLists>(done => SocialServiceProxy.remoteInstance.getFriendLists(done));
         }
 
-        private static T Part<T>(GameObject window, ChatWindow chat, string field) where T : Component
+        // The windows scene's window of the class, as the host builds it, under a UI root and
+        // registered as the game finds it (EoUIRoot.get).
+        private T Window<T>() where T : UIWindow
         {
-            var go = new GameObject(field);
-            go.transform.parent = window.transform;
-            go.AddComponent<BoxCollider>();
-            var part = go.AddComponent<T>();
-            typeof(ChatWindow).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(chat, part);
-            return part;
+            if (_uiRoot == null)
+            {
+                _uiRoot = new GameObject("ui root");
+                EoUIRoot.uiRoot = _uiRoot.AddComponent<UIRoot>();
+                _camera = new GameObject("ui camera").AddComponent<Camera>().gameObject.AddComponent<UICamera>();
+            }
+            var window = (T)typeof(Program).GetMethod("Window", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { typeof(T) });
+            window.transform.parent = _uiRoot.transform;
+            Windows()[typeof(T)] = window;
+            return window;
+        }
+
+        private static Dictionary<Type, UIWindow> Windows()
+        {
+            return (Dictionary<Type, UIWindow>)typeof(EoUIRoot).GetField("_instances", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        }
+
+        // A user's tap on the shown object at the end of the path, through the UI camera.
+        private void Tap(Component window, string path)
+        {
+            Transform found = Array.Find(window.GetComponentsInChildren<Transform>(), t => t.gameObject.activeInHierarchy && ("/" + Path(t)).EndsWith("/" + path));
+            Assert.True(found != null, "not shown: " + path);
+            _camera.SimulateOnClickEvent(found.gameObject);
+            Engine.Step();
+        }
+
+        private static string Path(Transform t)
+        {
+            return t.parent == null ? t.name : Path(t.parent) + "/" + t.name;
+        }
+
+        // The player's game takes the event of the type sent to the player (with the game's handler of
+        // it), and the player accepts it among the messages of the social window.
+        private void Accept(SocialWindow social, GameServer.Player player, SharedTypes.EVENT_MESSAGE_TYPES type, Action<SharedTypes.PlayerWebEventData> handler)
+        {
+            Use(player);
+            Stats(player.Name);
+            handler(StoredEvents().Find(e => e.msgType == type));
+            social.show(UIWindow.WindowMode.NotAnimated);
+            Engine.Step();
+            Tap(social, "SocialWindow/_messagesButton");
+            Tap(social, "_acceptButton");
+        }
+
+        // The game parameters shipped in data/Resources (a copy, as the engine keeps an asset it
+        // loaded from a file).
+        private void ShippedParams()
+        {
+            _params = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "social-tests-" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(_params, "Serialized"));
+            System.IO.File.Copy(System.IO.Path.Combine(HostRun.RepositoryRoot(), "data", "Resources", "Serialized", "GameParamStorage.asset"), System.IO.Path.Combine(_params, "Serialized", "GameParamStorage.asset"));
+            string resources = Engine.ResourcesPath;
+            Engine.ResourcesPath = _params;
+            Resources.Load("Serialized/GameParamStorage", typeof(ScriptableObject));
+            Engine.ResourcesPath = resources;
         }
 
         // Two players in the chat: what one sends through the game's chat client shows as a row of
@@ -113,45 +191,23 @@ namespace Game.Tests
         [Fact]
         public void Chat_AMessageOfOnePlayerShowsInTheOthersWindow_AndTheReplyComesBack()
         {
-            GameServer.Player ann = SignIn("Ann");
-            TCPChatClient annChat = JoinChat();
-            GameServer.Player bob = SignIn("Bob");
-            GameCore.ChatClient = JoinChat();
-
-            var root = new GameObject("ui root");
-            EoUIRoot.uiRoot = root.AddComponent<UIRoot>();
-            var go = new GameObject("ChatWindow");
-            go.SetActive(false);
-            go.transform.parent = root.transform;
-            var window = go.AddComponent<ChatWindow>();
-            window.createBackgroundCollider = false;
-            window.animationType = UIWindow.AnimationType.None;
-            Part<UIButton2>(go, window, "_openButton");
-            Part<UIButton2>(go, window, "_closeButton");
-            var send = Part<UIButton2>(go, window, "_sendButton");
-            Part<UIForm>(go, window, "_chatPanel");
-            var table = Part<UITable>(go, window, "_entryTable");
-            var input = Part<UIInput>(go, window, "_input");
-            var row = Part<ChatEntry>(go, window, "_entryPrefab");
-            foreach (string label in new[] { "_nameLabel", "_textLabel" })
-                typeof(ChatEntry).GetField(label, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(row, new GameObject(label).AddComponent<UILabel>());
-            var camera = new GameObject("ui camera").AddComponent<Camera>().gameObject.AddComponent<UICamera>();
-            go.SetActive(true);
-            window.show(UIWindow.WindowMode.NotAnimated);
+            var (ann, annChat, bob, window) = InTheChat("Ann", "Bob");
 
             try
             {
                 Assert.True(annChat.Send("Ann", "hello Bob"));
-                WebClient.WaitFor(() => table.GetComponentsInChildren<ChatEntry>().Length == 1);
-                ChatEntry shown = table.GetComponentsInChildren<ChatEntry>()[0];
+                WebClient.WaitFor(() => window.GetComponentsInChildren<ChatEntry>().Length == 1);
+                ChatEntry shown = window.GetComponentInChildren<ChatEntry>();
                 Assert.Equal(ann.ClientId, shown.clientId);
                 Assert.Equal("Ann", shown.clientName);
                 Assert.Equal("hello Bob", shown.text);
 
                 Stats("Bob");
-                input.value = "hi Ann";
-                camera.SimulateOnClickEvent(send.gameObject);
-                Assert.Equal(string.Empty, input.value);
+                Tap(window, "_input");
+                Engine.SetInputString("hi Ann");
+                Engine.Step();
+                Tap(window, "_sendButton");
+                Assert.Equal(string.Empty, window.GetComponentInChildren<UIInput>().value);
                 ChatPacket reply = null;
                 WebClient.WaitFor(() => annChat.TryReceive(out reply) && reply.ClientId == bob.ClientId);
                 Assert.Equal("Bob", reply.ClientName);
@@ -161,9 +217,6 @@ namespace Game.Tests
             {
                 annChat.Leave();
                 GameCore.ChatClient.Leave();
-                EoUIRoot._activeWindows.Clear();
-                UnityEngine.Object.DestroyImmediate(root);
-                UnityEngine.Object.DestroyImmediate(camera.gameObject);
             }
         }
 
@@ -241,6 +294,71 @@ namespace Game.Tests
             lists = FriendLists();
             Assert.Equal(0, lists.Restrictions.GiftCounter);
             Assert.Empty(lists.Restrictions.GiftedFriends);
+        }
+
+        // A friend request from the chat: Ann taps the name on Bob's message in her chat window and
+        // picks "add to friends" in the menu that opens; Bob finds the request among his messages in
+        // the social window and accepts it; then each one's friends list shows the other.
+        [Fact]
+        public void FriendRequest_FromTheChatsMenu_AcceptedAmongTheMessages_BothListTheOther()
+        {
+            var (bob, bobChat, ann, chat) = InTheChat("Bob", "Ann");
+            Stats("Ann");
+            Window<ChatPopupMenu>();
+            SocialWindow social = Window<SocialWindow>();
+            try
+            {
+                bobChat.Send("Bob", "hi");
+                WebClient.WaitFor(() => chat.GetComponentInChildren<ChatEntry>() != null);
+                Tap(chat, "_nameLabel");
+                WebClient.WaitFor(() => EoUIRoot.get<ChatPopupMenu>().isActive());
+                Tap(EoUIRoot.get<ChatPopupMenu>(), "_addToFriendsOrSendGiftItem");
+                PostEvents();
+
+                Accept(social, bob, SharedTypes.EVENT_MESSAGE_TYPES.FRIEND_INVITE, UserData.OnFriendInvite);
+                GameCore.Session.SocialManager.ProceedSyncCheck(1, 1);
+                WebClient.WaitFor(() => bob.Friends.Contains(ann.ClientId));
+            }
+            finally
+            {
+                bobChat.Leave();
+                GameCore.ChatClient.Leave();
+            }
+            foreach (GameServer.Player player in new[] { ann, bob })
+            {
+                Use(player);
+                GameCore.Session.SocialManager.friendLists = FriendLists();
+                social.hide(UIWindow.WindowMode.NotAnimated);
+                social.show(UIWindow.WindowMode.NotAnimated);
+                Engine.Step();
+                Assert.Equal(player == ann ? "Bob" : "Ann", social.GetComponentInChildren<FriendListNodePanel>().GetComponentInChildren<UILabel>().text);
+            }
+        }
+
+        // A gift from the friends list: Ann taps the gift button of her friend Bob's row in the social
+        // window, and it is off then (one gift a friend a day); Bob finds the gift among his messages
+        // and accepts it: five friend points.
+        [Fact]
+        public void Gift_SentFromAFriendsRow_AcceptedAmongTheMessages_GivesFriendPoints()
+        {
+            GameServer.Player bob = SignIn("Bob");
+            GameServer.Player ann = SignIn("Ann");
+            GameServer.SocialCalls.Befriend(ann, bob);
+            Stats("Ann");
+            ShippedParams();
+            GameCore.Session.SocialManager.friendLists = FriendLists();
+            SocialWindow social = Window<SocialWindow>();
+            social.show(UIWindow.WindowMode.NotAnimated);
+            Engine.Step();
+
+            Tap(social, "smallPanel/_sendGiftButton");
+            PostEvents();
+            Assert.False(social.GetComponentInChildren<FriendListNodePanel>().sendGiftButton.isEnabled);
+
+            social.hide(UIWindow.WindowMode.NotAnimated);
+            Accept(social, bob, SharedTypes.EVENT_MESSAGE_TYPES.FRIEND_GIFT, UserData.OnFriendGift);
+            Assert.Equal(5, UserData.Stats.GetResource(SharedTypes.UserResource.FRIENDS_POINTS));
+            Assert.Empty(UserData.Stats.MailBox.Entries);
         }
     }
 }

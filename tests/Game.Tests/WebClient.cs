@@ -95,8 +95,11 @@ static class HostRun
         return folder;
     }
 
-    /// <summary>Runs the host on the server's port with the player's folders under the folder, to its frame limit, with the user's input file if one is given; its console.</summary>
-    public static List<string> Run(GameServer.Server server, string folder, int frames, string input = null)
+    /// <summary>
+    /// Runs the host on the server's port with the player's folders under the folder, to its frame limit, with the
+    /// user's input file and other settings (variable, value) if given; its console.
+    /// </summary>
+    public static List<string> Run(GameServer.Server server, string folder, int frames, string input = null, params (string, string)[] settings)
     {
         ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\"")
         {
@@ -110,6 +113,8 @@ static class HostRun
         start.Environment["GAME_TEMPORARY_CACHE_PATH"] = Path.Combine(folder, "cache");
         if (input != null)
             start.Environment["GAME_INPUT"] = input;
+        foreach ((string variable, string value) in settings)
+            start.Environment[variable] = value;
         List<string> console = new List<string>();
         using (Process host = Process.Start(start))
         {
