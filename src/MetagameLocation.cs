@@ -24,6 +24,7 @@ public static class MetagameLocation
 
     private static WorldGridCore _worldGrid;
     private static ActiveBlockCore _activeBlock;
+    private static GridItemPos? _portalFought;
 
     public static WorldGridCore WorldGrid { get { return _worldGrid; } }
 
@@ -301,10 +302,38 @@ public static class MetagameLocation
         {
             AddGeneratedBlock(_worldGrid.GenerateBlockNext());
         }
+        CountDownPortal();
         UpdateAvailablePositions();
         UpdateActiveBlockVisibility();
         CheckMissionComplete = true;
         GameCore.Session.globalEventSystem.dispatch(new BlockPlacedEventData(GridItemType.WORLD_BLOCK, placeEvent.X, placeEvent.Y));
+    }
+
+    /// <summary>
+    /// Each block the player places brings an invasion nearer: when the count drawn for the
+    /// mission runs out, a portal with its army opens on a free place at the island's edge and
+    /// the count is drawn again.
+    /// </summary>
+    private static void CountDownPortal()
+    {
+        GameMission mission = UserData.CurrentMission;
+        if (!mission.portalsEnabled || --UserData.CurrentMissionData.PortalSpawnCountdown > 0)
+        {
+            return;
+        }
+        UserData.CurrentMissionData.PortalSpawnCountdown = RandomStatic.Next(mission.portalBlockRangeMin, mission.portalBlockRangeMax);
+        PvpPortal portal = WorldGridFactory.CreateDefenderPortal();
+        List<GridItemPos> places = _worldGrid.GetAvailablePositionsFor(portal).Positions.ToList();
+        if (places.Count == 0)
+        {
+            return;
+        }
+        GridItemPos place = places[RandomStatic.Next(places.Count)];
+        if (_worldGrid.Add(place.X, place.Y, portal, AddGridItemCause.Auto))
+        {
+            UserData.AddGridItem(place.X, place.Y, portal);
+            _worldGrid.PlayDefenderPortalWithDelay(place.X, place.Y, 0f);
+        }
     }
 
     private static void UpdateAvailablePositions()
@@ -352,12 +381,40 @@ public static class MetagameLocation
         CheckMissionComplete = true;
     }
 
+    /// <summary>
+    /// A portal's briefing announces the invasion; once the player has read it, its army is fought.
+    /// </summary>
     private static void OnClickOnEncounter(WorldGridSharedTypes.EventBase evt)
     {
-        if (evt.Get<EncounterType>("type") == EncounterType.PVP_PORTAL)
+        int x = evt.Get<int>("x"), y = evt.Get<int>("y");
+        var portal = _worldGrid.GetAt(x, y) as PvpPortal;
+        if (evt.Get<EncounterType>("type") != EncounterType.PVP_PORTAL || portal == null || !portal.IsReady)
         {
-            EoUIRoot.get<PortalBriefingWindow>().show(evt.Get<int>("x"), evt.Get<int>("y"), null);
+            return;
         }
+        var briefing = EoUIRoot.get<PortalBriefingWindow>();
+        briefing.onClose = () =>
+        {
+            briefing.onClose = null;
+            _portalFought = new GridItemPos(x, y);
+            Logic.TransitionTask.addTransitionTask(() => Battle.EnterPortalPvP(portal.Army));
+        };
+        briefing.show(x, y, null);
+    }
+
+    /// <summary>
+    /// The portal whose invasion was beaten closes.
+    /// </summary>
+    public static void ClosePortalFought()
+    {
+        if (_worldGrid == null || _portalFought == null || !(_worldGrid.GetAt(_portalFought.Value.X, _portalFought.Value.Y) is PvpPortal))
+        {
+            return;
+        }
+        _worldGrid.RemoveAt(_portalFought.Value.X, _portalFought.Value.Y);
+        UserData.RemoveGridItem(_portalFought.Value.X, _portalFought.Value.Y, GridItemType.ENCOUNTER);
+        _portalFought = null;
+        UpdateAvailablePositions();
     }
 
     /// <summary>

@@ -118,6 +118,7 @@ namespace Logic
             {
                 case State.Start:
                     {
+                        MetagameLocation.ClosePortalFought();
                         _setStateAndDelay(State.ShowDebriefing);
                         // Clearing the flag lets the manager call again at once for the debriefing
                         // step.
