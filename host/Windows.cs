@@ -24,6 +24,10 @@ public static partial class Program
         WindowParts(window);
         // What the window's own parts added is read in turn.
         Read(window, t, go);
+        // The player's own rows at the arena's bottom have no season timer, which a list's first row shows (LeaderboardList.2.cs:183).
+        if (window is PvPArenaWindow arena)
+            foreach (LeaderboardListNode node in Fields<LeaderboardListNode>(arena, "_playerLeaderboardNode", "_playerArmyNode"))
+                SetField(node, "_timerLabel", null);
         // The scene holds each window hidden (its widgets and scripts switched off), as the UI root
         // keeps it until it is shown: a window's scripts wake, and run no frame before then.
         Common.GoHelper.ui_setActiveRec(go, false);
