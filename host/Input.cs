@@ -160,11 +160,18 @@ public static partial class Program
         }
     }
 
-    /// <summary>The first object shown whose path in the scene ends with the given one.</summary>
+    /// <summary>
+    /// The first object shown whose path in the scene ends with the given one. A last name that starts with '*'
+    /// stands for any object whose name ends with the rest (the world's cell markers, named by their cell,
+    /// show where the offered block fits, which the block drawn decides).
+    /// </summary>
     static GameObject Find(string path)
     {
+        int slash = path.LastIndexOf('/');
+        string last = path.Substring(slash + 1), parent = slash < 0 ? "" : "/" + path.Substring(0, slash);
         foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
-            if (("/" + path).EndsWith("/" + t.name) && ("/" + PathOf(t)).EndsWith("/" + path) && Shown(t.gameObject))
+            if ((last.StartsWith("*") ? t.name.EndsWith(last.Substring(1)) : t.name == last)
+                && ("/" + (t.parent == null ? "" : PathOf(t.parent))).EndsWith(parent) && Shown(t.gameObject))
                 return t.gameObject;
         return null;
     }
