@@ -63,6 +63,12 @@ public static partial class Program
         { "prefabs/metagame/effect", new Type[0] },
         { "prefabs/metagame/ground", new Type[0] },
         { "prefabs/metagame/outline", new Type[0] },
+        // Serialized/IntroBossTable: the boss intro's globe, background, text, abilities and ground effect
+        { "prefabs/metagame/boss_globe", new[] { typeof(MgSphereController) } },
+        { "prefabs/metagame/boss_background", new[] { typeof(MeshRenderer) } },
+        { "prefabs/metagame/boss_text", new Type[0] },
+        { "prefabs/metagame/boss_abilities", new Type[0] },
+        { "prefabs/metagame/boss_ground_fx", new Type[0] },
         // Serialized/BattleSettings, and the model viewer's camera in GameParamStorage's UI parameters
         { "prefabs/battle/battle_camera", new[] { typeof(Camera), typeof(EoCamera) } },
         { "prefabs/battle/camera_controller", new[] { typeof(TweenCam.CameraController) } },
