@@ -87,6 +87,17 @@ sealed class WebClient : IDisposable
 /// <summary>The host, as the README starts it, in a process of its own.</summary>
 static class HostRun
 {
+    /// <summary>A started server stand-in on the shipped data and content, on a free port, keeping no state file.</summary>
+    public static GameServer.Server Server()
+    {
+        string data = Path.Combine(RepositoryRoot(), "data");
+        var settings = new GameServer.Settings { Port = 0, DataFolder = Path.Combine(data, "Resources"), ContentFolder = Path.Combine(data, "Server") };
+        GameServer.Server server = new GameServer.Server(settings);
+        server.Log = s => { };
+        server.Start();
+        return server;
+    }
+
     public static string RepositoryRoot()
     {
         string folder = AppContext.BaseDirectory;
