@@ -73,6 +73,13 @@ public static partial class Program
                 // The slots goods are shown in, one each (GoodsUnpackWindow.cs:75).
                 Elements(unpack, "m_slots", 3, unpack.transform);
                 break;
+            case BattleDebriefingWindowBase debriefing:
+                // The one-button mode's button is in its panel, the dialog's two in the dialog's, which the window
+                // turns on by its mode (BattleDebriefingWindowBase.cs:210).
+                ((Component)FieldValue(debriefing, "okButton")).transform.parent = ((GameObject)FieldValue(debriefing, "oneButtonPanel")).transform;
+                foreach (string button in new[] { "continueButton", "quitButton" })
+                    ((Component)FieldValue(debriefing, button)).transform.parent = ((GameObject)FieldValue(debriefing, "dialogPanel")).transform;
+                break;
             case AbilityPanel abilities:
                 // A slot for each of the three positions of a side (AbilityPanel.cs:119).
                 Elements(abilities, "_slots", 3, abilities.transform);
