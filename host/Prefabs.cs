@@ -231,7 +231,7 @@ public static partial class Program
 
     /// <summary>
     /// The chest a battle's win streak shows (BattleSettings.ChestPrefab): a clip of each of its animations
-    /// (fall, open, a lock's opening), the skinned mesh it hides, the lock bones and the key, a chain with its
+    /// (fall, open, a lock's opening; the opening turns the boxes on), the skinned mesh it hides, the lock bones and the key, a chain with its
     /// clip at each side lock, and its reward boxes.
     /// </summary>
     static GameObject Chest()
@@ -249,13 +249,15 @@ public static partial class Program
         foreach (string chain in new[] { "m_chainLeft", "m_chainLeftTop", "m_chainRight", "m_chainRightTop" })
             SetField(behaviour, chain, Clip(Child(chest, chain), "break"));
         SetField(behaviour, "m_boxesPrefab", ChestBoxes());
+        // The opening turns the reward boxes' root on, which the chest hides when it wakes (ChestBehaviour.cs:256).
+        chest.GetComponent<Animation>()["m_openAnimName"].clip.SetCurve("boxes(Clone)", typeof(GameObject), "m_IsActive", new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f)));
         chest.AddComponent<SoundPlayer>();
         chest.AddComponent<AnimPlayer>();
         Fill(behaviour);
         return chest;
     }
 
-    /// <summary>The chest's reward boxes, as many as a chest gives: each with its appearance clip as box k of n, its mesh, glows and labels.</summary>
+    /// <summary>The chest's reward boxes, as many as a chest gives: each with its appearance clip as box k of n, its mesh (drawn with a material, whose render queue and icon the box sets), glows and labels.</summary>
     static GameObject ChestBoxes()
     {
         const int Boxes = 3;
@@ -270,7 +272,9 @@ public static partial class Program
                     Clip(box, string.Format("fx_revard0{0}_[{1}]", k, n));
             GameObject mesh = Child(box, "mesh");
             ChestRewardBehaviour reward = box.AddComponent<ChestRewardBehaviour>();
-            SetField(reward, "m_meshRenderer", mesh.AddComponent<MeshRenderer>());
+            MeshRenderer renderer = mesh.AddComponent<MeshRenderer>();
+            renderer.sharedMaterial = BlankMaterial("box");
+            SetField(reward, "m_meshRenderer", renderer);
             SetField(reward, "m_appearance", box.GetComponent<Animation>());
             SetField(reward, "m_levitation", Clip(mesh, "levitation"));
             foreach (string resource in new[] { "gold", "ether", "heart", "friendPoints", "crystals", "etherWind" })

@@ -42,7 +42,7 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// An animation: its length in seconds, how it wraps and the events it calls. Clips come from the game's asset
+    /// An animation: its length in seconds, how it wraps, the events it calls and the objects it turns on and off. Clips come from the game's asset
     /// files; a host that builds a scene makes them with a name and a length.
     /// </summary>
     public sealed class AnimationClip : Object
@@ -81,5 +81,44 @@ namespace UnityEngine
         {
             get { return m_events; }
         }
+
+        /// <summary>
+        /// Animates a property of the object at relativePath under the animated one (its own for ""). Nothing is drawn,
+        /// so of the properties only an object's active state (GameObject "m_IsActive", on above 0.5) is applied.
+        /// </summary>
+        public void SetCurve(string relativePath, System.Type type, string propertyName, AnimationCurve curve)
+        {
+            m_curves.RemoveAll(c => c.Path == relativePath && c.Type == type && c.Property == propertyName);
+            if (curve != null)
+                m_curves.Add(new Binding { Path = relativePath, Type = type, Property = propertyName, Curve = curve });
+        }
+
+        /// <summary>Sets the animated objects' active states as the curves give them at a time of the clip.</summary>
+        internal void ApplyCurves(Transform root, float time)
+        {
+            foreach (Binding b in m_curves)
+            {
+                Transform target = root;
+                foreach (string name in string.IsNullOrEmpty(b.Path) ? new string[0] : b.Path.Split('/'))
+                {
+                    Transform child = null;
+                    for (int i = 0; target != null && i < target.childCount && child == null; i++)
+                        if (target.GetChild(i).name == name)
+                            child = target.GetChild(i);
+                    target = child;
+                }
+                if (target != null && b.Type == typeof(GameObject) && b.Property == "m_IsActive")
+                    target.gameObject.SetActive(b.Curve.Evaluate(time) > 0.5f);
+            }
+        }
+
+        class Binding
+        {
+            public string Path, Property;
+            public System.Type Type;
+            public AnimationCurve Curve;
+        }
+
+        readonly List<Binding> m_curves = new List<Binding>();
     }
 }

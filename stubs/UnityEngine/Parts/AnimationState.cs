@@ -121,7 +121,7 @@ namespace UnityEngine
             m_fadeSpeed = (target - weight) / fadeLength;
         }
 
-        /// <summary>Moves the state on by a frame: fades its weight, advances its time, sends the events it passes and wraps.</summary>
+        /// <summary>Moves the state on by a frame: fades its weight, advances its time, sends the events it passes, sets what its curves animate and wraps.</summary>
         internal void Step(float deltaTime)
         {
             if (m_fadeSpeed != 0f)
@@ -153,7 +153,9 @@ namespace UnityEngine
                 if (time < 0f)
                     time = 0f;
             }
-            else if (mode != WrapMode.Loop && mode != WrapMode.PingPong)
+            if (clip != null)
+                clip.ApplyCurves(m_animation.transform, m_start + (mode == WrapMode.Loop && m_length > 0f ? time % m_length : System.Math.Min(System.Math.Max(time, 0f), m_length)));
+            if (mode != WrapMode.ClampForever && mode != WrapMode.Loop && mode != WrapMode.PingPong)
             {
                 if ((speed >= 0f && time >= m_length) || (speed < 0f && time <= 0f))
                     Stop();
