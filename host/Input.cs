@@ -8,7 +8,7 @@ using UnityEngine;
 public static partial class Program
 {
     /// <summary>
-    /// A user's actions, one a line, done in order between the engine's frames: tap PATH, drag PATH PATH,
+    /// A user's actions, one a line, done in order between the engine's frames: tap PATH, tap PATH until PATH, drag PATH PATH,
     /// hold PATH FRAMES, key KEYCODE, type TEXT, pause, resume, wait FRAMES. A path names an object by the end of its path
     /// in the scene (names joined with '/'); a tap, drag or hold waits until the object is shown.
     /// </summary>
@@ -42,8 +42,10 @@ public static partial class Program
                 int frames;
                 // A tapped object's path (or a typed text) is the rest of the line: names may hold spaces (a window's "Background Collider").
                 string path = line.Trim().Substring(w[0].Length).Trim();
+                int until = path.IndexOf(" until ");
                 IEnumerable<object> action =
-                    w[0] == "tap" && w.Length >= 2 ? Press(path, path, 0)
+                    w[0] == "tap" && until > 0 ? TapUntil(path.Substring(0, until).Trim(), path.Substring(until + 7).Trim())
+                    : w[0] == "tap" && w.Length >= 2 ? Press(path, path, 0)
                     : w[0] == "drag" && w.Length == 3 ? Press(w[1], w[2], 0)
                     : w[0] == "hold" && w.Length == 3 && int.TryParse(w[2], out frames) ? Press(w[1], w[1], frames)
                     : w[0] == "key" && w.Length == 2 && Enum.TryParse(w[1], out key) ? Key(key)
@@ -118,6 +120,28 @@ public static partial class Program
             Finger(end, false, TouchPhase.Ended);
             yield return null;
             Engine.SetTouches();
+        }
+
+        /// <summary>
+        /// Taps the first object whenever it is shown, half a second apart, until the second is shown (a battle's
+        /// ability slot until its end window shows: how many turns a battle takes is not known beforehand).
+        /// </summary>
+        IEnumerable<object> TapUntil(string path, string endPath)
+        {
+            while (Find(endPath) == null)
+            {
+                Failure = "never shown: " + endPath;
+                if (Find(path) == null)
+                {
+                    yield return null;
+                    continue;
+                }
+                foreach (object frame in Press(path, path, 0))
+                    yield return frame;
+                for (int i = 0; i < 15; i++)
+                    yield return null;
+            }
+            Failure = null;
         }
 
         static void Finger(Vector3 at, bool down, TouchPhase phase)

@@ -328,6 +328,8 @@ namespace GameServer
             List<Player> global = Ranked(Members(c.Player), Total);
             ArenaRecord arena = c.Player.Arena;
             bool clientHasList = clientPickEndTime == now.pickEndTime && clientRevision == arena.EnemyListRevision;
+            _server.Log("arena: " + Army(c.Player).armyName + " has " + arena.Points(now.seasonNum) + " points, place " + (local.IndexOf(c.Player) + 1)
+                + ", enemies: " + string.Join(", ", arena.Enemies.Select(id => State.Find(id)).Where(p => p != null).Select(p => Army(p).armyName)));
             return Reply.Ok(new PvPArenaPlayerInfo
             {
                 arenaInfo = now,
@@ -345,9 +347,17 @@ namespace GameServer
             });
         }
 
-        static List<LeaderboardRecord> Page(List<LeaderboardRecord> records, int skip, int count)
+        List<LeaderboardRecord> Page(List<LeaderboardRecord> records, int skip, int count)
         {
-            return records.Skip(Math.Max(skip, 0)).Take(Math.Max(count, 0)).ToList();
+            return Logged(records.Skip(Math.Max(skip, 0)).Take(Math.Max(count, 0)).ToList());
+        }
+
+        /// <summary>A leaderboard page as the server answers it, logged: each place, name and points.</summary>
+        List<LeaderboardRecord> Logged(List<LeaderboardRecord> records)
+        {
+            if (records.Count > 0)
+                _server.Log("leaderboard: " + string.Join(", ", records.Select(r => (r.position + 1) + ". " + r.playerName + " " + r.scores)));
+            return records;
         }
 
         /// <summary>The player's division this season, by the season's points: a page of it.</summary>
@@ -373,7 +383,7 @@ namespace GameServer
         Reply GetFriendRecords(Call c)
         {
             List<Player> friends = c.Player.Friends.Select(id => State.Find(id)).Where(p => p != null).ToList();
-            return Reply.Ok(Records(Ranked(friends, Total), Total));
+            return Reply.Ok(Logged(Records(Ranked(friends, Total), Total)));
         }
 
         /// <summary>
