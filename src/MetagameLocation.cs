@@ -54,7 +54,7 @@ public static class MetagameLocation
         get { return _worldGrid != null ? _worldGrid.CurrInputMode : WorldGridCore.InputMode.OFF; }
         set
         {
-            if (_worldGrid != null)
+            if (_worldGrid != null && _worldGrid.CurrInputMode != value)
             {
                 _worldGrid.CurrInputMode = value;
             }
