@@ -240,6 +240,48 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>
+        /// A tap on a portal: pressed and released over it a frame apart while the metagame GUI hands
+        /// the world its input mode every frame (MetagameGui.Update), as it does in the game.
+        /// </summary>
+        [Fact]
+        public void ATapOnAPortal_WhileTheGuiHandsOnTheSameInputMode_ClicksThePortal()
+        {
+            WorldGridCore grid = Load(At(0, 0, Corner(0)), At(1, 1, PvpPortal.Create(new ArmyDescription(), false)));
+            var clicks = new List<EventBase>();
+            grid.EventSystem.SetListener(GameEventType.CLICK_ON_ENCOUNTER, clicks.Add);
+            // The world's camera looks straight down on the portal's middle, (3, 0, 1) on the ground.
+            var cameraObject = new GameObject("world camera") { tag = "MainCamera" };
+            m_objects.Add(cameraObject);
+            Camera camera = cameraObject.AddComponent<Camera>();
+            cameraObject.transform.position = new Vector3(3, 10, 1);
+            cameraObject.transform.rotation = Quaternion.Euler(90, 0, 0);
+            var eoCamera = new GameObject("eo camera").AddComponent<EoCamera>();
+            m_objects.Add(eoCamera.gameObject);
+            eoCamera.enabled = false;
+            MetagameGui.MainCamera = eoCamera;
+            try
+            {
+                Engine.SetMousePosition(camera.WorldToScreenPoint(new Vector3(3, 0, 1)));
+                foreach (bool down in new[] { true, false })
+                {
+                    Engine.SetMouseButton(0, down);
+                    MetagameLocation.InputMode = WorldGridCore.InputMode.ON;
+                    MetagameLocation.Update();
+                    Engine.Step();
+                }
+            }
+            finally
+            {
+                MetagameGui.MainCamera = null;
+            }
+
+            Assert.Single(clicks);
+            Assert.Equal(1, clicks[0].Get<int>("x"));
+            Assert.Equal(1, clicks[0].Get<int>("y"));
+            Assert.Equal(EncounterType.PVP_PORTAL, clicks[0].Get<EncounterType>("type"));
+        }
+
         [Fact]
         public void AvailablePositionsForABlock_NameTheTurnItFitsIn_AndTheCellsThatCloseAZone()
         {
