@@ -346,6 +346,34 @@ namespace Game.Tests
         [Fact]
         public void ANewPlayersEnemyIsThreeDifferentUnlockedUnitsOfTheShippedData()
         {
+            WithShippedData(() =>
+            {
+                var army = SharedTypes.ArmyGenerator.createGeneratorForMissionOnlyInitialPack(GameMission.Get(1)).getArmyInstByEffect(0);
+
+                Assert.Equal(3, army.Select(u => u.UnitId).Distinct().Count());
+                Assert.All(army, u => Assert.True(UnitStorage.GetPrefabConfig(u.UnitData.Prefab).Include));
+            });
+        }
+
+        /// <summary>
+        /// A dungeon's or portal's enemy when no other player's army is streamed (LocalApvpPool.GetGeneratedArmy):
+        /// the nearest mission's generator of its unlock and drop lists, in the shipped data the first
+        /// episode's three units.
+        /// </summary>
+        [Fact]
+        public void AGeneratedEnemyIsDrawnFromTheMissionsUnlockAndDropListsOfTheShippedData()
+        {
+            WithShippedData(() =>
+            {
+                var army = LocalApvpPool.GetGeneratedArmy(0, 1).deck;
+
+                Assert.NotEmpty(army);
+                Assert.All(army, u => Assert.Contains(u.UnitId, new[] { 1, 2, 3 }));
+            });
+        }
+
+        private static void WithShippedData(Action test)
+        {
             // The built-in data, which the server's data bundle is made from: no bundle another test loaded.
             FieldInfo manager = typeof(Logic.GameDataManager).GetField("s_instance", BindingFlags.Static | BindingFlags.NonPublic);
             object bundleManager = manager.GetValue(null);
@@ -360,10 +388,7 @@ namespace Game.Tests
                 // A loaded asset is enabled once: the shipped storages another test replaced are let go, so that they load and enable again.
                 Resources.UnloadUnusedAssets();
                 DataLoader.Run(true);
-                var army = SharedTypes.ArmyGenerator.createGeneratorForMissionOnlyInitialPack(GameMission.Get(1)).getArmyInstByEffect(0);
-
-                Assert.Equal(3, army.Select(u => u.UnitId).Distinct().Count());
-                Assert.All(army, u => Assert.True(UnitStorage.GetPrefabConfig(u.UnitData.Prefab).Include));
+                test();
             }
             finally
             {
