@@ -204,7 +204,7 @@ public class ShopTests : IDisposable
     {
         SignIn(ShippedContent);
         GoodsBundle bundle = ShopGoods();
-        UserData.Stats.IncrResource(UserResource.GOLD, 60 - UserData.Stats.Gold);
+        UserData.Stats.IncrResource(UserResource.GOLD, 30 - UserData.Stats.Gold);
         GoodsPackage assassin = bundle.goodsList.Single(g => g.goodsId == 1);
 
         var purchase = new PurchaseLogicTask(null, assassin, assassin.quantity, 1);
