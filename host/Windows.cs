@@ -72,6 +72,15 @@ public static partial class Program
             case GoodsUnpackWindow unpack:
                 // The slots goods are shown in, one each (GoodsUnpackWindow.cs:75).
                 Elements(unpack, "m_slots", 3, unpack.transform);
+                // Each slot's appearance clips, one for its place among as many goods as are shown (GoodsUnpackSlot.cs:41, :518).
+                foreach (GoodsUnpackSlot slot in (GoodsUnpackSlot[])FieldValue(unpack, "m_slots"))
+                {
+                    Animation appearance = Child(slot.gameObject, "m_appearance").AddComponent<Animation>();
+                    SetField(slot, "m_appearance", appearance);
+                    for (int count = 1; count <= 3; count++)
+                        for (int index = 1; index <= count; index++)
+                            Clips(appearance, string.Format("fx_revard0{0}_[{1}]", index, count));
+                }
                 break;
             case AbilityPanel abilities:
                 // A slot for each of the three positions of a side (AbilityPanel.cs:119).
@@ -110,6 +119,9 @@ public static partial class Program
                 ((UIDragScrollView)FieldValue(root, "_scrollView")).draggablePanel = scrollView;
                 // The preview controller, whose default parameters a card's 3D creature takes (UnitPreviewInstance.cs:118).
                 Script<UnitPreviewController>(Child(root.gameObject, "UnitPreviewController"));
+                // The frame sprite of each rarity, which a card's skin takes (UnitWindowSkin.cs:26).
+                SetField(((Component)FieldValue(root, "_commonUnitWindow")).GetComponent<UnitWindowSkin>(), "_frameSpriteNames",
+                    new List<string> { "unit_frame_common", "unit_frame_uncommon", "unit_frame_rare" });
                 break;
             case FocusWidget focus:
                 FocusEffects((FocusEffectController)FieldValue(focus, "m_focusEffectControllerPrefab"));

@@ -66,7 +66,9 @@ public static class GoogleIAB
         GooglePurchase purchase = s_purchases.Find(p => p.productId == sku && !s_delivered.Contains(p));
         if (purchase == null)
         {
-            Answer(() => Raise(GoogleIABEventListener.OnPurchaseFailed, string.Format("Purchase of {0} is not paid", sku)));
+            string unpaid = string.Format("Purchase of {0} is not paid", sku);
+            Debug.Log("GoogleIAB: " + unpaid);
+            Answer(() => Raise(GoogleIABEventListener.OnPurchaseFailed, unpaid));
             return;
         }
         s_delivered.Add(purchase);
