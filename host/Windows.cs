@@ -59,6 +59,8 @@ public static partial class Program
                 Elements(shop, "_categoryButtons", 3, shop.transform);
                 Elements(shop, "_categoryStars", 3, shop.transform);
                 Elements(shop, "_packageItems", 1, ((Component)FieldValue(shop, "_packageGrid")).transform);
+                // The grid scrolls in the category view, hidden with it while the featured offer shows (ShopWindow.cs:197).
+                ((Component)FieldValue(shop, "_packageGrid")).transform.parent = ((Component)FieldValue(shop, "_scrollView")).transform;
                 List<UICheckbox> tabs = new List<UICheckbox>((List<ShopCategoryButton>)FieldValue(shop, "_categoryButtons"));
                 tabs.Add((UICheckbox)FieldValue(shop, "_specialPackageButton"));
                 RadioGroup(shop.transform, tabs.ToArray());
