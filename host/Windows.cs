@@ -63,6 +63,8 @@ public static partial class Program
                 Elements(shop, "_categoryButtons", 3, shop.transform);
                 Elements(shop, "_categoryStars", 3, shop.transform);
                 Elements(shop, "_packageItems", 1, ((Component)FieldValue(shop, "_packageGrid")).transform);
+                // The grid scrolls in the category view, hidden with it while the featured offer shows (ShopWindow.cs:197).
+                ((Component)FieldValue(shop, "_packageGrid")).transform.parent = ((Component)FieldValue(shop, "_scrollView")).transform;
                 List<UICheckbox> tabs = new List<UICheckbox>((List<ShopCategoryButton>)FieldValue(shop, "_categoryButtons"));
                 tabs.Add((UICheckbox)FieldValue(shop, "_specialPackageButton"));
                 RadioGroup(shop.transform, tabs.ToArray());
@@ -76,6 +78,15 @@ public static partial class Program
             case GoodsUnpackWindow unpack:
                 // The slots goods are shown in, one each (GoodsUnpackWindow.cs:75).
                 Elements(unpack, "m_slots", 3, unpack.transform);
+                // Each slot's appearance clips, one for its place among as many goods as are shown (GoodsUnpackSlot.cs:41, :518).
+                foreach (GoodsUnpackSlot slot in (GoodsUnpackSlot[])FieldValue(unpack, "m_slots"))
+                {
+                    Animation appearance = Child(slot.gameObject, "m_appearance").AddComponent<Animation>();
+                    SetField(slot, "m_appearance", appearance);
+                    for (int count = 1; count <= 3; count++)
+                        for (int index = 1; index <= count; index++)
+                            Clips(appearance, string.Format("fx_revard0{0}_[{1}]", index, count));
+                }
                 break;
             case BattleDebriefingWindowBase debriefing:
                 // The one-button mode's button is in its panel, the dialog's two in the dialog's, which the window
@@ -121,6 +132,9 @@ public static partial class Program
                 ((UIDragScrollView)FieldValue(root, "_scrollView")).draggablePanel = scrollView;
                 // The preview controller, whose default parameters a card's 3D creature takes (UnitPreviewInstance.cs:118).
                 Script<UnitPreviewController>(Child(root.gameObject, "UnitPreviewController"));
+                // The frame sprite of each rarity, which a card's skin takes (UnitWindowSkin.cs:26).
+                SetField(((Component)FieldValue(root, "_commonUnitWindow")).GetComponent<UnitWindowSkin>(), "_frameSpriteNames",
+                    new List<string> { "unit_frame_common", "unit_frame_uncommon", "unit_frame_rare" });
                 break;
             case FocusWidget focus:
                 FocusEffects((FocusEffectController)FieldValue(focus, "m_focusEffectControllerPrefab"));
