@@ -1,7 +1,8 @@
 // Stand-in for the UI kit's event system: UICamera (the camera that sends presses, clicks and drags
 // to the objects they land on, as messages) and UIEventListener (turns those messages into
-// delegate calls). Events come through SimulateOnPressEvent and SimulateOnClickEvent; each is sent
-// to its object and to genericEventHandler. A press selects its object (OnSelect), as a text input
+// delegate calls). Events come through SimulateOnPressEvent and SimulateOnClickEvent, and from the
+// pointer (mouse button 0) over the colliders the UI cameras' cameras draw; each is sent to its
+// object and to genericEventHandler. A press selects its object (OnSelect), as a text input
 // needs to take the typing.
 using System.Collections.Generic;
 using UnityEngine;
@@ -135,6 +136,31 @@ public class UICamera : MonoBehaviour
     {
         currentTouch = null;
         currentCamera = null;
+    }
+
+    /// <summary>
+    /// The pointer (mouse button 0) as the first UI camera reads it each frame: a press goes to the
+    /// nearest collider under it on the layers of the first camera whose ray meets one (the world's
+    /// objects through the world camera's UI camera), a release goes to what was pressed.
+    /// </summary>
+    private void Update()
+    {
+        if (list.Count == 0 || list[0] != this)
+            return;
+        bool down = Input.GetMouseButtonDown(0);
+        if (!down && !Input.GetMouseButtonUp(0))
+            return;
+        foreach (UICamera cam in list.ToArray())
+        {
+            Camera c = cam.cachedCamera;
+            RaycastHit[] hits = c == null ? new RaycastHit[0] : Physics.RaycastAll(c.ScreenPointToRay(Input.mousePosition), float.PositiveInfinity, c.cullingMask);
+            if (hits.Length == 0)
+                continue;
+            lastHit = hits[0];
+            cam.mTouch.pos = Input.mousePosition;
+            cam.SimulateOnPressEvent(hits[0].collider.gameObject, down);
+            return;
+        }
     }
 
     private void OnEnable()
