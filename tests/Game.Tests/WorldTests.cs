@@ -208,6 +208,39 @@ namespace Game.Tests
             Assert.Equal(6, grid.GetWorldGridCount(GridItemType.WORLD_BLOCK));
         }
 
+        /// <summary>
+        /// The shipped start: mission 1's layout rings a cell with forest corners, and its first
+        /// offered block, all forest, closes there a zone holding a block of one terrain, which
+        /// gets the mission's dungeon with its gold reward.
+        /// </summary>
+        [Fact]
+        public void TheShippedStart_ClosesAZoneWhoseForestBlockGetsTheDungeon()
+        {
+            Engine.ResourcesPath = Path.Combine(HostRun.RepositoryRoot(), "data", "Resources");
+            Resources.UnloadUnusedAssets();
+            DataLoader.Run(true);
+            GameMission mission = GameMission.Get(1);
+            // The treasure house, the list's other building, is left out of the draw.
+            mission.buildings.list.RemoveAll(b => b.buildingId != 2);
+
+            var items = LayoutData.Get(mission.layouts[0]).GetWorldBlocksForSetting(SettingType.VITAL)
+                .Select(b => At(b.X, b.Y, B(b.p00, b.p01, b.p10, b.p11))).ToArray();
+            WorldGridCore grid = Load(items);
+            var units = new DataSync.Base<UnitCollection>("units.bin");
+            typeof(DataSync.Base<UnitCollection>).GetField("m_workingCopy", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(units, new UnitCollection());
+            typeof(DataSync).GetProperty("UnitCollection").SetValue(null, units);
+            UserData.UnitCollection.AddInitialUnits();
+            // The mission's quest line, as its start gives it: with no quest left, zones get no building.
+            UserData.CurrentMissionData.Quests = mission.questLine.Select(id => QuestData.Get(id).getInstance()).ToList();
+            Ether.Block first = mission.initialStack[0];
+            Assert.True(Place(grid, -1, 1, B(first.p00, first.p01, first.p10, first.p11)));
+            DispatchEvents();
+
+            var dungeon = Assert.IsType<DungeonBuilding>(grid.GetBuilding(-1, 1));
+            Assert.Equal(2, dungeon.BuildingId);
+            Assert.Contains(dungeon.resourceRewards[0], r => r.Resource == UserResource.GOLD && r.Value == 10);
+        }
+
         [Fact]
         public void RefusedPlacements_LeaveTheIslandAsItWas()
         {
