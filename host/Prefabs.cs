@@ -25,7 +25,12 @@ public static partial class Program
             GameObject go = Resource(prefab.Key);
             foreach (Type script in prefab.Value)
                 Fill(go.AddComponent(script));
+            // A mesh draws with a material, blank as its art: the boss intro fades its globe's and background's (WorldAutoCompletionTask.cs:424).
+            foreach (MeshRenderer mesh in go.GetComponentsInChildren<MeshRenderer>(true))
+                mesh.sharedMaterial = BlankMaterial(mesh.name);
         }
+        // The boss intro plays its background's clip and swaps the boss's layer after it (EtherWorldCore.cs:1143).
+        Clip((GameObject)Resources.Load("prefabs/metagame/boss_background"), "boss_background");
         WorldBlockPrefabs();
         Atlases();
         ArenaCell();

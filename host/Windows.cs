@@ -129,6 +129,12 @@ public static partial class Program
                         if (mode.GetComponentInChildren<BitmapMeshText>() == null)
                             Script<BitmapMeshText>(Child(mode, "Text"));
                     }
+                // A text's time on screen is its window's show clip, as the window hides once shown (WowTextEffect.cs:254):
+                // the quest's ether is credited 1.5 s into it (WowTextQuestCompleted, its collect and loot delays).
+                wowText.animationType = UIWindow.AnimationType.AnimationComponents;
+                UIWindowAnimation clips = wowText.gameObject.AddComponent<UIWindowAnimation>();
+                clips.onShowClip = new UIWindowAnimation.AnimEvent(new AnimationClip("wow_text_show", 2f), true, 0, 0);
+                clips.onHideClip = new UIWindowAnimation.AnimEvent(new AnimationClip("wow_text_hide", 0.5f), true, 0, 0);
                 break;
         }
     }
