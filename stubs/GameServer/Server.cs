@@ -208,7 +208,7 @@ namespace GameServer
                 : Convert.ToBase64String(new Integrity.Hash { Key = session.Key }.calculateHash(answer));
             context.Response.ContentLength64 = answer.Length;
             context.Response.OutputStream.Write(answer, 0, answer.Length);
-            Log(name + " -> " + reply.Code);
+            Log(name + " -> " + reply.Code + reply.Note);
         }
 
         /// <summary>
@@ -286,7 +286,9 @@ namespace GameServer
             lock (_lock)
                 AnalyticsEvents.Add(analyticsEvent);
             context.Response.StatusCode = 200;
-            Log("analytics/" + path);
+            // The event's name (n) on the console beside its type.
+            string name = context.Request.QueryString["n"];
+            Log("analytics/" + path + (name != null ? " " + name : ""));
         }
 
         /// <summary>
@@ -387,6 +389,8 @@ namespace GameServer
     {
         public SharedConsts.ServerResponseCodes Code;
         public byte[] Body;
+        /// <summary>What the call's line on the console adds after the code (a commit's stats).</summary>
+        public string Note = "";
 
         public static Reply Ok<T>(T value)
         {

@@ -19,6 +19,8 @@ namespace GameServer
 
         // PlayerWebEventData's members.
         const ushort EventInboxId = 1, EventSender = 2, EventReceiver = 3;
+        // UserStats' members.
+        const ushort StatsGold = 4, StatsEther = 6;
 
         readonly Server _server;
         readonly Events _events;
@@ -285,7 +287,11 @@ namespace GameServer
             if (data == null || SyncBlob.GetRevision(data) != revision)
                 return Reply.Ok(false);
             c.Player.Sync[name] = SyncBlob.WithRevision(data, revision + 1);
-            return Reply.Ok(true);
+            Reply reply = Reply.Ok(true);
+            // The committed stats' gold and ether on the console.
+            if (name == "UserStats")
+                reply.Note = " (gold " + SyncBlob.GetUInt(data, StatsGold) + ", ether " + SyncBlob.GetUInt(data, StatsEther) + ")";
+            return reply;
         }
 
         #endregion
