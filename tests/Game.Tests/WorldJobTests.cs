@@ -19,28 +19,41 @@ public class WorldJobTests : IDisposable
 
     /// <summary>
     /// A group-B player (the second to register) taps mission 1 on the map and starts it, places two offered
-    /// blocks on cells where they fit, recycles the next, turns the joker on and places it, and taps auto-build:
-    /// every tap reaches its object and nothing throws.
+    /// blocks on cells where they fit (a gold each), recycles the next (a gold), turns the joker on and places it,
+    /// and taps auto-build, which completes both quests (their gold, and the mission's quest ether once the
+    /// quest-completed text has credited it); the completed world collapses and leads to its boss, whose window's
+    /// battle button is tapped. The app goes to the background after each step, which commits the stats.
     /// </summary>
     [Fact]
-    public void AGroupBPlayerPlacesRecyclesUsesAJokerAndAutoBuilds()
+    public void AGroupBPlayerBuildsTheWorldToItsBoss()
     {
+        List<string> server = new List<string>();
+        _server.Log = line => { lock (server) server.Add(line); };
         HostRun.Run(_server, Path.Combine(_folder, "first"), 150);
         string input = Path.Combine(_folder, "input.txt");
-        const string cell = "tap WorldGrid AvailablePositions/*BlockAvailablePos";
-        File.WriteAllLines(input, new[]
-        {
+        const string cell = "tap WorldGrid AvailablePositions/*BlockAvailablePos", commit = "pause\nresume";
+        File.WriteAllText(input, string.Join("\n",
             "tap NotificationWindow/_dragPanel/Page/_closeButton", "tap StoryWindow/Background Collider",
             "tap Nodes/missionMapNormalNodePrefab(Clone)", "tap StoryWindow/Background Collider", "wait 20",
             "tap StoryWindow/Background Collider", "tap MissionBriefingWindow/_startButton", "wait 300",
-            cell, "wait 90", cell, "wait 90", "tap MetagamePanel/recycleParent/hud_block(Clone)/recycleButton", "wait 60",
-            "tap MetagamePanel/_jokerSwitch", "wait 30", cell, "wait 90", "tap MetagamePanel/_autoBattleButton", "wait 600",
-        });
-        List<string> console = HostRun.Run(_server, Path.Combine(_folder, "second"), 2000, input);
+            cell, "wait 60", commit, cell, "wait 60", commit, "tap MetagamePanel/recycleParent/hud_block(Clone)/recycleButton",
+            "wait 60", commit, "tap MetagamePanel/_jokerSwitch", "wait 30", cell, "wait 60", commit,
+            "tap MetagamePanel/_autoBattleButton", "tap BossWindow/m_battleButton", "wait 30"));
+        List<string> console = HostRun.Run(_server, Path.Combine(_folder, "second"), 1500, input);
 
         Assert.Contains("[ABTestGroup]B", console);
         Assert.Equal(3, console.Count(line => line.StartsWith("Host: tap WorldGrid Island/WorldGrid AvailablePositions/(")));
-        Assert.Contains("Host: tap UIRoot/Windows/MetagamePanel/_autoBattleButton", console);
+        Assert.Contains("Host: tap UIRoot/Windows/BossWindow/m_battleButton", console);
         Assert.DoesNotContain(console, line => line.StartsWith("Exception") || line.StartsWith("Host: never shown"));
+        List<string> stats;
+        lock (server)
+            stats = server.Where(line => line.StartsWith("DataSync/CommitUserStats -> OK (")).Distinct().ToList();
+        // The second player's commits: the mission's starting gold, a block, a block, the recycle; the joker is free.
+        int start = stats.LastIndexOf("DataSync/CommitUserStats -> OK (gold 20, ether 100)");
+        Assert.Equal(new[] { "gold 19, ether 100", "gold 18, ether 100", "gold 17, ether 100" },
+            stats.Skip(start + 1).Take(3).Select(line => line.Substring(line.IndexOf('(') + 1).TrimEnd(')')));
+        lock (server)
+            Assert.Equal(2, server.Count(line => line.EndsWith("/evt QuestFinished")));
+        Assert.EndsWith("ether 110)", stats[stats.Count - 1]);
     }
 }
