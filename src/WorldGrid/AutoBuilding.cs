@@ -426,6 +426,10 @@ namespace WorldGrid
             {
                 foreach (var pos in zone.GetOpenWorldPositons())
                 {
+                    if (m_blockedPositions.Contains(pos))
+                    {
+                        continue;
+                    }
                     var block = m_zoneManager.GetBlockAt(pos.X, pos.Y);
                     bool left = !block.p00.HasTerrain && !block.p01.HasTerrain && block.p10.HasTerrain && block.p11.HasTerrain;
                     bool right = !block.p10.HasTerrain && !block.p11.HasTerrain && block.p01.HasTerrain && block.p00.HasTerrain;
@@ -635,7 +639,7 @@ namespace WorldGrid
                     while (queue.Count > 0)
                     {
                         pos = queue.Dequeue();
-                        if (m_zoneManager.GetBlockAt(pos.X, pos.Y).p00.Terrain == builder.Terrain && !builder.IsClosedPosition(pos))
+                        if (m_zoneManager.GetBlockAt(pos.X, pos.Y).p00.Terrain == builder.Terrain && !builder.IsClosedPosition(pos) && !startingClosedPos.Contains(pos))
                         {
                             if (type == AutoBuildType.BlocksToUse)
                             {

@@ -364,6 +364,48 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AutoBuilding_BuildsRoundAPortalBesideTheIsland()
+        {
+            for (int run = 0; run < 100; run++)
+            {
+                // A few of the player's blocks, then a portal (two by two) on a free place beside the island.
+                WorldGridCore grid = Load(At(0, 0, B(F, G, L, F)));
+                for (int i = 0; i < 1 + run % 5; i++)
+                {
+                    var block = (WorldBlock)grid.GenerateBlockNext();
+                    AvailablePosInfo info = grid.GetAvailablePositionsFor(block);
+                    GridItemPos pos = info.Positions.ElementAt(run % info.Positions.Count());
+                    block.Rotate(info.GetRotation(pos));
+                    Assert.True(grid.Add(pos.X, pos.Y, block, AddGridItemCause.Player));
+                }
+                PvpPortal portal = PvpPortal.Create(new ArmyDescription(), false);
+                List<GridItemPos> places = grid.GetAvailablePositionsFor(portal).Positions.ToList();
+                GridItemPos place = places[run % places.Count];
+                Assert.True(grid.Add(place.X, place.Y, portal, AddGridItemCause.Auto));
+
+                // The player's auto-build plans its zones at once, then the island takes their blocks zone by zone.
+                AutoBuilding builder = MetagameLocation.GetAutoBuilder();
+                var zones = new List<AutoBuilding.Result>();
+                for (int zone = 3, blocks = 10; zone > 0; zone--)
+                {
+                    AutoBuilding.Result result = builder.Next(AutoBuilding.AutoBuildType.BlocksToUse, blocks / zone, int.MaxValue, true);
+                    if (result != null)
+                    {
+                        zones.Add(result);
+                        blocks -= result.count;
+                    }
+                }
+                foreach (AutoBuilding.Result result in zones)
+                {
+                    MetagameLocation.SetZonesClosable(false);
+                    foreach (KeyValuePair<GridItemPos, WorldBlock> pair in result.blocks)
+                        Assert.True(MetagameLocation.AddWorldBlock(pair.Key.X, pair.Key.Y, pair.Value, AddGridItemCause.Auto), "refused at " + pair.Key + ", the portal at " + place);
+                    MetagameLocation.SetZonesClosable(true);
+                }
+            }
+        }
+
+        [Fact]
         public void AutoBuilding_GrowsAZoneFromTheCornersItsQuartersSit_OnBothSidesOfTheOrigin()
         {
             // Four forest quarters at fine X -1 and 0, fine Y -1 and 0. The builder's cells are the
