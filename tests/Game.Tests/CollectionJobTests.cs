@@ -39,6 +39,7 @@ public class CollectionJobTests : IDisposable
         {
             { "GAME_SERVER_PORT", _server.Port.ToString() }, { "GAME_FRAME_LIMIT", frames.ToString() }, { "GAME_INPUT", inputFile },
             { "GAME_PERSISTENT_DATA_PATH", Path.Combine(_folder, "persistent") }, { "GAME_TEMPORARY_CACHE_PATH", Path.Combine(_folder, "cache") },
+            { "GOOGLE_PLAY_USER_ID", "gp-tester" },
         };
         foreach (KeyValuePair<string, string> setting in settings)
             Environment.SetEnvironmentVariable(setting.Key, setting.Value);
@@ -78,18 +79,22 @@ public class CollectionJobTests : IDisposable
         return s_seen;
     }
 
-    /// <summary>The player's creatures and resources when the fusion opens and when the app closes, and the table's cards then.</summary>
+    /// <summary>The player's creatures and resources and the achievements unlocked when the fusion opens and when the app closes, and the table's cards then.</summary>
     sealed class Watch : MonoBehaviour
     {
         void Update()
         {
             if (FusionSceneController.instance != null && !s_seen.ContainsKey("fusion"))
+            {
                 s_seen["fusion"] = State();
+                s_seen["achievements at fusion"] = string.Join(" ", AndroidActivity.Current.UnlockedAchievements);
+            }
         }
 
         void OnApplicationQuit()
         {
             s_seen["end"] = State();
+            s_seen["achievements"] = string.Join(" ", AndroidActivity.Current.UnlockedAchievements);
             List<int> cards = new List<int>();
             foreach (FusionCreatureSlot card in EoUIRoot.get<UnitTableWindowDefault>().GetComponentsInChildren<FusionCreatureSlot>())
                 if (card.transform.parent.name == "_grid")
@@ -110,7 +115,7 @@ public class CollectionJobTests : IDisposable
     /// <summary>
     /// In a mission's world the player opens the fusion, picks a base and a feeder and fuses them: the feeder is
     /// gone, the base is a level up, the price is paid in ether, the result shows and the collection goes to the
-    /// server. Back in the table, a long press opens a creature's card, whose sale pays its price in gold and
+    /// server, and the first fusion's achievement is unlocked on Google Play. Back in the table, a long press opens a creature's card, whose sale pays its price in gold and
     /// takes its card off the table.
     /// </summary>
     [Fact]
@@ -142,5 +147,7 @@ public class CollectionJobTests : IDisposable
         List<int> committed = Spark.Deserialize<UnitCollection>(_server.State.Players[0].Sync["UnitCollection"]).Units.ConvertAll(u => u.CollectionId);
         committed.Sort();
         Assert.Equal(string.Join(" ", left), string.Join(" ", committed));
+        Assert.DoesNotContain("achievement_first_fusion", seen["achievements at fusion"]);
+        Assert.Contains("achievement_first_fusion", seen["achievements"]);
     }
 }
