@@ -486,6 +486,8 @@ namespace UnityEngine
                 Time.EndFixedStep();
             }
 
+            MouseMessages();
+
             foreach (MonoBehaviour mb in LiveBehaviours())
                 if (mb.m_started && !mb.m_destroyed && mb.isActiveAndEnabled)
                     Messages.Call(mb, "Update");
@@ -514,6 +516,50 @@ namespace UnityEngine
             RunPendingDestroys();
             RunPendingLoads();
             Input.EndFrame();
+        }
+
+        static GameObject s_mouseOver, s_mouseDown;
+
+        /// <summary>
+        /// The mouse's messages to the collider under it, found by the main camera's ray through the mouse
+        /// (its culling mask's layers): OnMouseEnter, OnMouseOver and OnMouseExit as it comes and goes,
+        /// OnMouseDown when the left button goes down on it, OnMouseDrag while held, OnMouseUp to the pressed one
+        /// on release and OnMouseUpAsButton if released over the same one.
+        /// </summary>
+        static void MouseMessages()
+        {
+            GameObject hit = null;
+            Camera camera = Camera.main;
+            RaycastHit[] hits = camera == null ? new RaycastHit[0]
+                : Physics.RaycastAll(camera.ScreenPointToRay(Input.mousePosition), float.PositiveInfinity, camera.cullingMask & ~(1 << 2));
+            if (hits.Length > 0)
+                hit = hits[0].collider.gameObject;
+            if (s_mouseOver != hit)
+            {
+                if (s_mouseOver != null)
+                    Messages.Send(s_mouseOver, "OnMouseExit", null);
+                s_mouseOver = hit;
+                if (hit != null)
+                    Messages.Send(hit, "OnMouseEnter", null);
+            }
+            if (hit != null)
+                Messages.Send(hit, "OnMouseOver", null);
+            if (Input.GetMouseButtonDown(0))
+            {
+                s_mouseDown = hit;
+                if (hit != null)
+                    Messages.Send(hit, "OnMouseDown", null);
+            }
+            else if (Input.GetMouseButton(0) && s_mouseDown != null)
+                Messages.Send(s_mouseDown, "OnMouseDrag", null);
+            if (Input.GetMouseButtonUp(0) && s_mouseDown != null)
+            {
+                GameObject pressed = s_mouseDown;
+                s_mouseDown = null;
+                Messages.Send(pressed, "OnMouseUp", null);
+                if (pressed == hit)
+                    Messages.Send(pressed, "OnMouseUpAsButton", null);
+            }
         }
 
         /// <summary>The app goes to the background (true) or comes back (false): OnApplicationPause to every script.</summary>
