@@ -8,7 +8,7 @@ using UnityEngine;
 public static partial class Program
 {
     /// <summary>
-    /// A user's actions, one a line, done in order between the engine's frames: tap PATH, drag PATH PATH,
+    /// A user's actions, one a line, done in order between the engine's frames: tap PATH, tap? PATH (only if shown now), drag PATH PATH,
     /// hold PATH FRAMES, key KEYCODE, type TEXT, pause, resume, wait FRAMES. A path names an object by the end of its path
     /// in the scene (names joined with '/'); a tap, drag or hold waits until the object is shown.
     /// </summary>
@@ -44,6 +44,7 @@ public static partial class Program
                 string path = line.Trim().Substring(w[0].Length).Trim();
                 IEnumerable<object> action =
                     w[0] == "tap" && w.Length >= 2 ? Press(path, path, 0)
+                    : w[0] == "tap?" && w.Length >= 2 ? (Find(path) != null ? Press(path, path, 0) : new object[0])
                     : w[0] == "drag" && w.Length == 3 ? Press(w[1], w[2], 0)
                     : w[0] == "hold" && w.Length == 3 && int.TryParse(w[2], out frames) ? Press(w[1], w[1], frames)
                     : w[0] == "key" && w.Length == 2 && Enum.TryParse(w[1], out key) ? Key(key)
