@@ -438,6 +438,12 @@ public class EtherWorldCore : MonoBehaviour
 
 
                 Show();
+                // Back from a battle, the battle ends once the world is shown (Battle.End), so the
+                // next one can be entered.
+                if (Battle.State == Battle.StateType.WaitForEnd)
+                {
+                    Battle.End(null);
+                }
                 break;
             case EtherWorldState.Deckbuilding:
                 if (EtherlordSceneController.isActive())
