@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+/// <summary>A mission's battles played from the start, in a run of the host on the server stand-in.</summary>
+public class BattleJobTests : IDisposable
+{
+    readonly string _folder = Path.Combine(Path.GetTempPath(), "battle-job-tests-" + Guid.NewGuid().ToString("N"));
+    readonly GameServer.Server _server = HostRun.Server();
+
+    public void Dispose()
+    {
+        _server.Stop();
+        if (Directory.Exists(_folder))
+            Directory.Delete(_folder, true);
+    }
+
+    /// <summary>
+    /// A new player takes mission 1's battle from the world; in the briefing's deck building the unit table's first
+    /// card (a creature of the collection out of the deck) takes the centre's place. The player starts the fight and
+    /// quits it from the corner menu: a defeat, a life lost; the streak's debriefing leads back to the world, whose
+    /// battle button enters the next battle.
+    /// </summary>
+    [Fact]
+    public void APlayerPutsACreatureIntoTheDeckLosesAFightAndEntersTheNextFromTheWorld()
+    {
+        string input = Path.Combine(_folder, "input.txt");
+        Directory.CreateDirectory(_folder);
+        File.WriteAllLines(input, File.ReadAllLines(Path.Combine(HostRun.RepositoryRoot(), "..", "brief", "world-start.input")).Take(10).Concat(new[]
+        {
+            "wait 150", "tap BattleBriefing/_deckBuildingButton", "wait 30", "tap _grid/_slotPrefab(Clone)", "wait 60",
+            "tap BattleBriefing/_battleButton", "wait 120", "tap CornerMenuWindow/_openButton", "tap CornerMenuWindow/_quitBattleButton",
+            "tap BattleDebriefingWindowDefeat/oneButtonPanel/okButton", "wait 300", "tap MetagameBottomPanel/_battleButton", "wait 150",
+            "tap BattleBriefing/_battleButton", "wait 10",
+        }));
+        // The deck as each commit of the collection leaves it on the server.
+        var decks = new List<int[]>();
+        _server.Log = line =>
+        {
+            if (line.StartsWith("DataSync/CommitUnitCollection"))
+                decks.Add(Spark.Deserialize<UnitCollection>(_server.State.Players[0].Sync["UnitCollection"]).Deck);
+        };
+        List<string> console = HostRun.Run(_server, _folder, 1800, input);
+
+        Assert.Contains("PvP battle finished, victory: False", console);
+        Assert.Equal(2, console.Count(line => line == "Host: tap UIRoot/Windows/BattleBriefing/_battleButton"));
+        Assert.DoesNotContain(console, line => line.Contains("Exception") || line.StartsWith("Host: never shown") || line.StartsWith("Warning: EndBattle failed"));
+        var player = _server.State.Players[0];
+        // A creature out of the starting deck took the centre's place.
+        int[] first = decks[0], last = decks[decks.Count - 1];
+        Assert.Equal(new[] { first[0], first[2] }, new[] { last[0], last[2] });
+        Assert.DoesNotContain(last[1], first);
+        // The stats read the shipped missions as they load: the assets another test replaced are let go first.
+        string resources = UnityEngine.Engine.ResourcesPath;
+        UnityEngine.Engine.ResourcesPath = Path.Combine(HostRun.RepositoryRoot(), "data", "Resources");
+        try
+        {
+            UnityEngine.Resources.UnloadUnusedAssets();
+            DataLoader.Run(true);
+            Assert.Equal(4, Spark.Deserialize<UserStats>(player.Sync["UserStats"]).Lives);
+        }
+        finally
+        {
+            UnityEngine.Engine.ResourcesPath = resources;
+        }
+    }
+}
