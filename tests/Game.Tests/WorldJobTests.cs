@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-/// <summary>A mission's world played from the start, in a run of the host on the server stand-in.</summary>
+/// <summary>A mission's world and its battles played from the start, in a run of the host on the server stand-in.</summary>
 public class WorldJobTests : IDisposable
 {
     readonly string _folder = Path.Combine(Path.GetTempPath(), "world-job-tests-" + Guid.NewGuid().ToString("N"));
@@ -42,5 +42,58 @@ public class WorldJobTests : IDisposable
         Assert.Equal(3, console.Count(line => line.StartsWith("Host: tap WorldGrid Island/WorldGrid AvailablePositions/(")));
         Assert.Contains("Host: tap UIRoot/Windows/MetagamePanel/_autoBattleButton", console);
         Assert.DoesNotContain(console, line => line.StartsWith("Exception") || line.StartsWith("Host: never shown"));
+    }
+
+    /// <summary>
+    /// A new player takes mission 1's battle from the world; in the briefing's deck building the unit table's first
+    /// card (a creature of the collection out of the deck) takes the centre's place. The player starts the fight and
+    /// quits it from the corner menu: a defeat, a life lost; the streak's debriefing leads back to the world, whose
+    /// battle button enters the next battle.
+    /// </summary>
+    [Fact]
+    public void APlayerPutsACreatureIntoTheDeckLosesAFightAndEntersTheNextFromTheWorld()
+    {
+        string input = Path.Combine(_folder, "battle.txt");
+        Directory.CreateDirectory(_folder);
+        File.WriteAllLines(input, new[]
+        {
+            "tap NotificationWindow/_dragPanel/Page/_closeButton", "tap StoryWindow/Background Collider",
+            "tap Nodes/missionMapNormalNodePrefab(Clone)", "tap StoryWindow/Background Collider", "wait 20",
+            "tap StoryWindow/Background Collider", "tap MissionBriefingWindow/_startButton", "wait 300",
+            "tap MetagameBottomPanel/_battleButton", "wait 450", "tap BattleBriefing/_deckBuildingButton", "wait 30", "tap _grid/_slotPrefab(Clone)", "wait 60",
+            "tap BattleBriefing/_battleButton", "wait 120", "tap CornerMenuWindow/_openButton", "tap CornerMenuWindow/_quitBattleButton",
+            "tap BattleDebriefingWindowDefeat/oneButtonPanel/okButton", "wait 300", "tap MetagameBottomPanel/_battleButton", "wait 150",
+            "tap BattleBriefing/_battleButton", "wait 10",
+        });
+        // The deck as each commit of the collection leaves it on the server.
+        var decks = new List<int[]>();
+        _server.Log = line =>
+        {
+            if (line.StartsWith("DataSync/CommitUnitCollection"))
+                decks.Add(Spark.Deserialize<UnitCollection>(_server.State.Players[0].Sync["UnitCollection"]).Deck);
+        };
+        List<string> console = HostRun.Run(_server, _folder, 1800, input);
+
+        Assert.Contains("PvP battle finished, victory: False", console);
+        Assert.Equal(2, console.Count(line => line == "Host: tap UIRoot/Windows/BattleBriefing/_battleButton"));
+        Assert.DoesNotContain(console, line => line.Contains("Exception") || line.StartsWith("Host: never shown") || line.StartsWith("Warning: EndBattle failed"));
+        var player = _server.State.Players[0];
+        // A creature out of the starting deck took the centre's place.
+        int[] first = decks[0], last = decks[decks.Count - 1];
+        Assert.Equal(new[] { first[0], first[2] }, new[] { last[0], last[2] });
+        Assert.DoesNotContain(last[1], first);
+        // The stats read the shipped missions as they load: the assets another test replaced are let go first.
+        string resources = UnityEngine.Engine.ResourcesPath;
+        UnityEngine.Engine.ResourcesPath = Path.Combine(HostRun.RepositoryRoot(), "data", "Resources");
+        try
+        {
+            UnityEngine.Resources.UnloadUnusedAssets();
+            DataLoader.Run(true);
+            Assert.Equal(4, Spark.Deserialize<UserStats>(player.Sync["UserStats"]).Lives);
+        }
+        finally
+        {
+            UnityEngine.Engine.ResourcesPath = resources;
+        }
     }
 }
