@@ -40,7 +40,7 @@ namespace Game.Tests
             Directory.CreateDirectory(Path.Combine(m_folder, "bundled_resources", "packs"));
             Asset("Serialized/_assets_paths.txt", "GameMissionStorage\nGameEpisodeStorage\nQuestStorage\nGameParamStorage\n");
             Asset("Serialized/GameMissionStorage.asset",
-                "{ \"script\": \"GameMissionStorage\", \"m_items\": [ { \"_internalId\": 1, \"_episodeId\": 1, \"_setting\": \"VITAL\", \"_maxSize\": 40, \"_blockCost\": 1, \"_blockRepickCost\": 2 } ] }");
+                "{ \"script\": \"GameMissionStorage\", \"m_items\": [ { \"_internalId\": 1, \"_episodeId\": 1, \"_setting\": \"VITAL\", \"_maxSize\": 40, \"_blockCost\": 1, \"_blockRepickCost\": 2, \"_portalsEnabled\": false } ] }");
             Asset("Serialized/GameEpisodeStorage.asset", "{ \"script\": \"GameEpisodeStorage\", \"m_items\": [ { \"_internalId\": 1 } ] }");
             Asset("Serialized/QuestStorage.asset", "{ \"script\": \"QuestStorage\" }");
             Asset("Serialized/GameParamStorage.asset", "{ \"script\": \"GameParamStorage\" }");
