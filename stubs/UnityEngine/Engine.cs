@@ -537,28 +537,41 @@ namespace UnityEngine
             if (s_mouseOver != hit)
             {
                 if (s_mouseOver != null)
-                    Messages.Send(s_mouseOver, "OnMouseExit", null);
+                    MouseMessage(s_mouseOver, "OnMouseExit");
                 s_mouseOver = hit;
                 if (hit != null)
-                    Messages.Send(hit, "OnMouseEnter", null);
+                    MouseMessage(hit, "OnMouseEnter");
             }
             if (hit != null)
-                Messages.Send(hit, "OnMouseOver", null);
+                MouseMessage(hit, "OnMouseOver");
             if (Input.GetMouseButtonDown(0))
             {
                 s_mouseDown = hit;
                 if (hit != null)
-                    Messages.Send(hit, "OnMouseDown", null);
+                    MouseMessage(hit, "OnMouseDown");
             }
             else if (Input.GetMouseButton(0) && s_mouseDown != null)
-                Messages.Send(s_mouseDown, "OnMouseDrag", null);
+                MouseMessage(s_mouseDown, "OnMouseDrag");
             if (Input.GetMouseButtonUp(0) && s_mouseDown != null)
             {
                 GameObject pressed = s_mouseDown;
                 s_mouseDown = null;
-                Messages.Send(pressed, "OnMouseUp", null);
+                MouseMessage(pressed, "OnMouseUp");
                 if (pressed == hit)
-                    Messages.Send(pressed, "OnMouseUpAsButton", null);
+                    MouseMessage(pressed, "OnMouseUpAsButton");
+            }
+        }
+
+        /// <summary>A mouse message to each script of the object that has it taking nothing, as the engine calls them.</summary>
+        static void MouseMessage(GameObject go, string name)
+        {
+            if (!go.activeInHierarchy)
+                return;
+            foreach (Component c in go.m_components.ToArray())
+            {
+                MonoBehaviour mb = c as MonoBehaviour;
+                if (mb != null && !mb.m_destroyed)
+                    Messages.Call(mb, name);
             }
         }
 
