@@ -486,6 +486,8 @@ namespace UnityEngine
                 Time.EndFixedStep();
             }
 
+            MouseMessages();
+
             foreach (MonoBehaviour mb in LiveBehaviours())
                 if (mb.m_started && !mb.m_destroyed && mb.isActiveAndEnabled)
                     Messages.Call(mb, "Update");
@@ -514,6 +516,63 @@ namespace UnityEngine
             RunPendingDestroys();
             RunPendingLoads();
             Input.EndFrame();
+        }
+
+        static GameObject s_mouseOver, s_mouseDown;
+
+        /// <summary>
+        /// The mouse's messages to the collider under it, found by the main camera's ray through the mouse
+        /// (its culling mask's layers): OnMouseEnter, OnMouseOver and OnMouseExit as it comes and goes,
+        /// OnMouseDown when the left button goes down on it, OnMouseDrag while held, OnMouseUp to the pressed one
+        /// on release and OnMouseUpAsButton if released over the same one.
+        /// </summary>
+        static void MouseMessages()
+        {
+            GameObject hit = null;
+            Camera camera = Camera.main;
+            RaycastHit[] hits = camera == null ? new RaycastHit[0]
+                : Physics.RaycastAll(camera.ScreenPointToRay(Input.mousePosition), float.PositiveInfinity, camera.cullingMask & ~(1 << 2));
+            if (hits.Length > 0)
+                hit = hits[0].collider.gameObject;
+            if (s_mouseOver != hit)
+            {
+                if (s_mouseOver != null)
+                    MouseMessage(s_mouseOver, "OnMouseExit");
+                s_mouseOver = hit;
+                if (hit != null)
+                    MouseMessage(hit, "OnMouseEnter");
+            }
+            if (hit != null)
+                MouseMessage(hit, "OnMouseOver");
+            if (Input.GetMouseButtonDown(0))
+            {
+                s_mouseDown = hit;
+                if (hit != null)
+                    MouseMessage(hit, "OnMouseDown");
+            }
+            else if (Input.GetMouseButton(0) && s_mouseDown != null)
+                MouseMessage(s_mouseDown, "OnMouseDrag");
+            if (Input.GetMouseButtonUp(0) && s_mouseDown != null)
+            {
+                GameObject pressed = s_mouseDown;
+                s_mouseDown = null;
+                MouseMessage(pressed, "OnMouseUp");
+                if (pressed == hit)
+                    MouseMessage(pressed, "OnMouseUpAsButton");
+            }
+        }
+
+        /// <summary>A mouse message to each script of the object that has it taking nothing, as the engine calls them.</summary>
+        static void MouseMessage(GameObject go, string name)
+        {
+            if (!go.activeInHierarchy)
+                return;
+            foreach (Component c in go.m_components.ToArray())
+            {
+                MonoBehaviour mb = c as MonoBehaviour;
+                if (mb != null && !mb.m_destroyed)
+                    Messages.Call(mb, name);
+            }
         }
 
         /// <summary>The app goes to the background (true) or comes back (false): OnApplicationPause to every script.</summary>
