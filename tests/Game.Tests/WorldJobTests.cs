@@ -39,7 +39,7 @@ public class WorldJobTests : IDisposable
             cell, "wait 60", commit, cell, "wait 60", commit, "tap MetagamePanel/recycleParent/hud_block(Clone)/recycleButton",
             "wait 60", commit, "tap MetagamePanel/_jokerSwitch", "wait 30", cell, "wait 60", commit,
             "tap MetagamePanel/_autoBattleButton", "tap BossWindow/m_battleButton", "wait 30"));
-        List<string> console = HostRun.Run(_server, Path.Combine(_folder, "second"), 1500, input);
+        List<string> console = HostRun.Run(_server, Path.Combine(_folder, "second"), 3000, input);
 
         Assert.Contains("[ABTestGroup]B", console);
         Assert.Equal(3, console.Count(line => line.StartsWith("Host: tap WorldGrid Island/WorldGrid AvailablePositions/(")));
