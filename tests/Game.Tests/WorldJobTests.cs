@@ -109,4 +109,62 @@ public class WorldJobTests : IDisposable
             UnityEngine.Engine.ResourcesPath = resources;
         }
     }
+
+    /// <summary>
+    /// A new player places mission 1's first offered block, all forest, where it closes the forest zone, whose block
+    /// gets the dungeon (the draw between the mission's treasure house and dungeon left to the dungeon, in a copy of
+    /// the data that the server and the host take). The player closes the quest window, taps the dungeon, fights it
+    /// to its end and collects the chest's box: the dungeon's 10 gold is committed, and the world is back. A lost
+    /// fight (the generated enemy is drawn at random) is played again by another new player.
+    /// </summary>
+    [Fact]
+    public void APlayerFightsTheDungeonOfAClosedZoneAndGetsItsGold()
+    {
+        string shipped = Path.Combine(HostRun.RepositoryRoot(), "data"), data = Path.Combine(_folder, "Resources");
+        foreach (string file in Directory.GetFiles(Path.Combine(shipped, "Resources"), "*", SearchOption.AllDirectories))
+        {
+            string copy = Path.Combine(data, Path.GetRelativePath(Path.Combine(shipped, "Resources"), file));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.Copy(file, copy);
+        }
+        string missions = Path.Combine(data, "Serialized", "GameMissionStorage.asset"), text = File.ReadAllText(missions);
+        File.WriteAllText(missions, text.Replace("{ \"_buildingId\": 1, \"_rewardId\": 10 }, ", ""));
+        Assert.NotEqual(text, File.ReadAllText(missions));
+        string input = Path.Combine(_folder, "dungeon.txt");
+        File.WriteAllLines(input, new[]
+        {
+            "tap NotificationWindow/_dragPanel/Page/_closeButton", "tap StoryWindow/Background Collider",
+            "tap Nodes/missionMapNormalNodePrefab(Clone)", "tap StoryWindow/Background Collider", "wait 20",
+            "tap StoryWindow/Background Collider", "tap MissionBriefingWindow/_startButton", "wait 300",
+            "tap WorldGrid AvailablePositions/*BlockAvailablePosOneStep", "tap QuestProgressWindow/_okButton",
+            "tap WorldGrid Buildings/*Building_2", "wait 300", "tap BattleBriefing/_battleButton",
+            "tap AbilityPanel/_slots0 until oneButtonPanel/okButton", "tap BattleDebriefingWindowVictory/oneButtonPanel/okButton",
+            "wait 100", "tap box0/mesh", "tap _questGoalWidgets0",
+        });
+        var server = new GameServer.Server(new GameServer.Settings { Port = 0, DataFolder = data, ContentFolder = Path.Combine(shipped, "Server") });
+        var stats = new List<string>();
+        server.Log = line => { if (line.StartsWith("DataSync/CommitUserStats")) lock (stats) stats.Add(line.Substring(line.IndexOf('(') + 1).TrimEnd(')')); };
+        server.Start();
+        List<string> console = null;
+        try
+        {
+            for (int player = 0; player < 3 && (console == null || console.Any(line => line.Contains("Host: tap UIRoot/Windows/BattleDebriefingWindowDefeat"))); player++)
+            {
+                lock (stats)
+                    stats.Clear();
+                console = HostRun.Run(server, Path.Combine(_folder, "player" + player), 3000, input, ("GAME_RESOURCES_PATH", data));
+            }
+        }
+        finally
+        {
+            server.Stop();
+        }
+
+        Assert.Contains("Host: tap WorldGrid Buildings/(  -1,    1)\t Building_2", console);
+        Assert.Contains(console, line => line.StartsWith("Host: tap UIRoot/Windows/MetagamePanel/") && line.EndsWith("/_questGoalWidgets0"));
+        Assert.DoesNotContain(console, line => line.StartsWith("Exception") || line.StartsWith("Host: never shown"));
+        // The start's 20 gold, a block (-1) and the first quest's gold; then the dungeon's reward.
+        lock (stats)
+            Assert.Equal(new[] { "gold 24, ether 100", "gold 34, ether 100" }, stats.Distinct().SkipWhile(s => s != "gold 24, ether 100"));
+    }
 }
