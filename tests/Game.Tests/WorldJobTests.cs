@@ -148,7 +148,7 @@ public class WorldJobTests : IDisposable
         List<string> console = null;
         try
         {
-            for (int player = 0; player < 3 && (console == null || console.Any(line => line.Contains("Host: tap UIRoot/Windows/BattleDebriefingWindowDefeat"))); player++)
+            for (int player = 0; player < 3 && (console == null || console.Contains("Host: never shown: BattleDebriefingWindowVictory/oneButtonPanel/okButton")); player++)
             {
                 lock (stats)
                     stats.Clear();
