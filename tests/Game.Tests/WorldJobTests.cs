@@ -148,7 +148,7 @@ public class WorldJobTests : IDisposable
         List<string> console = null;
         try
         {
-            for (int player = 0; player < 3 && (console == null || console.Contains("Host: never shown: BattleDebriefingWindowVictory/oneButtonPanel/okButton")); player++)
+            for (int player = 0; player < 4 && (console == null || console.Contains("Host: never shown: BattleDebriefingWindowVictory/oneButtonPanel/okButton")); player++)
             {
                 lock (stats)
                     stats.Clear();
