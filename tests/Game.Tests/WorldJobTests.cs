@@ -22,7 +22,9 @@ public class WorldJobTests : IDisposable
     /// blocks on cells where they fit (a gold each), recycles the next (a gold), turns the joker on and places it,
     /// and taps auto-build, which completes both quests (their gold, and the mission's quest ether once the
     /// quest-completed text has credited it); the completed world collapses and leads to its boss, whose window's
-    /// battle button is tapped. The app goes to the background after each step, which commits the stats.
+    /// battle button is tapped. The app goes to the background after each step, which commits the stats. The boss
+    /// is fought to its end (the battle's result is drawn at random): the debriefing's button leads to the mission's
+    /// end, a win to the location's debriefing, a defeat back to the mission map.
     /// </summary>
     [Fact]
     public void AGroupBPlayerBuildsTheWorldToItsBoss()
@@ -38,8 +40,10 @@ public class WorldJobTests : IDisposable
             "tap StoryWindow/Background Collider", "tap MissionBriefingWindow/_startButton", "wait 300",
             cell, "wait 60", commit, cell, "wait 60", commit, "tap MetagamePanel/recycleParent/hud_block(Clone)/recycleButton",
             "wait 60", commit, "tap MetagamePanel/_jokerSwitch", "wait 30", cell, "wait 60", commit,
-            "tap MetagamePanel/_autoBattleButton", "tap BossWindow/m_battleButton", "wait 30"));
-        List<string> console = HostRun.Run(_server, Path.Combine(_folder, "second"), 3000, input);
+            "tap MetagamePanel/_autoBattleButton", "tap BossWindow/m_battleButton", "wait 150", "tap BattleBriefing/_battleButton",
+            "tap AbilityPanel/_slots0 until oneButtonPanel/okButton", "wait 30", "tap oneButtonPanel/okButton", "wait 450",
+            "tap? LocationSuccessDebriefingWindow/_okButton", "wait 30"));
+        List<string> console = HostRun.Run(_server, Path.Combine(_folder, "second"), 6000, input);
 
         Assert.Contains("[ABTestGroup]B", console);
         Assert.Equal(3, console.Count(line => line.StartsWith("Host: tap WorldGrid Island/WorldGrid AvailablePositions/(")));
@@ -54,7 +58,15 @@ public class WorldJobTests : IDisposable
             stats.Skip(start + 1).Take(3).Select(line => line.Substring(line.IndexOf('(') + 1).TrimEnd(')')));
         lock (server)
             Assert.Equal(2, server.Count(line => line.EndsWith("/evt QuestFinished")));
-        Assert.EndsWith("ether 110)", stats[stats.Count - 1]);
+        Assert.Contains(stats, line => line.EndsWith("ether 110)"));
+        lock (server)
+            Assert.Equal(1, server.Count(line => line.EndsWith("/evt BossBattleFinished")));
+        string debriefing = console.Single(line => line.EndsWith("/oneButtonPanel/okButton"));
+        List<string> after = console.Skip(console.IndexOf(debriefing)).ToList();
+        if (debriefing == "Host: tap UIRoot/Windows/BattleDebriefingWindowVictory/oneButtonPanel/okButton")
+            Assert.Contains("Host: tap UIRoot/Windows/LocationSuccessDebriefingWindow/_okButton", after);
+        else
+            Assert.Contains("Host: loading scene lobby", after);
     }
 
     /// <summary>
