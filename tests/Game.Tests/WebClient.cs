@@ -133,7 +133,8 @@ static class HostRun
             host.ErrorDataReceived += (sender, e) => { if (e.Data != null) lock (console) console.Add(e.Data); };
             host.BeginOutputReadLine();
             host.BeginErrorReadLine();
-            Assert.True(host.WaitForExit(120000), "the host didn't stop at its frame limit");
+            // The host keeps the engine's pace (30 frames a second); a loaded machine is given twice that time.
+            Assert.True(host.WaitForExit(Math.Max(120000, frames * 66)), "the host didn't stop at its frame limit");
             host.WaitForExit();
         }
         return console;
