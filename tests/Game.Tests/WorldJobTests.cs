@@ -43,7 +43,7 @@ public class WorldJobTests : IDisposable
             "tap MetagamePanel/_autoBattleButton", "tap BossWindow/m_battleButton", "wait 150", "tap BattleBriefing/_battleButton",
             "tap AbilityPanel/_slots0 until oneButtonPanel/okButton", "wait 30", "tap oneButtonPanel/okButton", "wait 450",
             "tap? LocationSuccessDebriefingWindow/_okButton", "wait 30"));
-        List<string> console = HostRun.Run(_server, Path.Combine(_folder, "second"), 6000, input);
+        List<string> console = HostRun.Run(_server, Path.Combine(_folder, "second"), 5000, input);
 
         Assert.Contains("[ABTestGroup]B", console);
         Assert.Equal(3, console.Count(line => line.StartsWith("Host: tap WorldGrid Island/WorldGrid AvailablePositions/(")));
@@ -67,6 +67,48 @@ public class WorldJobTests : IDisposable
             Assert.Contains("Host: tap UIRoot/Windows/LocationSuccessDebriefingWindow/_okButton", after);
         else
             Assert.Contains("Host: loading scene lobby", after);
+    }
+
+    /// <summary>
+    /// A new player takes mission 1's battle from the world and wins it by tapping the first creature's ability
+    /// (the fight is drawn at random): the victory's gold, and its button leads to the streak's next battle; a
+    /// second win holds the chest's two keys, so its button opens the chest, whose reward box is tapped (its
+    /// gold); the chest found window's fight button enters the next battle.
+    /// </summary>
+    [Fact]
+    public void APlayerWinsTwiceOpensTheStreaksChestAndEntersTheNextBattle()
+    {
+        string input = Path.Combine(_folder, "streak.txt");
+        Directory.CreateDirectory(_folder);
+        const string win = "tap AbilityPanel/_slots0 until BattleDebriefingWindowVictory/oneButtonPanel/okButton";
+        File.WriteAllLines(input, new[]
+        {
+            "tap NotificationWindow/_dragPanel/Page/_closeButton", "tap StoryWindow/Background Collider",
+            "tap Nodes/missionMapNormalNodePrefab(Clone)", "tap StoryWindow/Background Collider", "wait 20",
+            "tap StoryWindow/Background Collider", "tap MissionBriefingWindow/_startButton", "wait 300",
+            "tap MetagameBottomPanel/_battleButton", "wait 450", "tap BattleBriefing/_battleButton", win,
+            "tap BattleDebriefingWindowVictory/oneButtonPanel/okButton", "wait 150", "tap BattleBriefing/_battleButton", win,
+            "tap BattleDebriefingWindowVictory/oneButtonPanel/okButton", "tap boxes(Clone)/box0/mesh",
+            "tap ChestFoundWindow/_fightButton", "wait 150", "tap BattleBriefing/_battleButton", "wait 10",
+        });
+        List<string> server = new List<string>();
+        _server.Log = line => { lock (server) server.Add(line); };
+        List<string> console = HostRun.Run(_server, _folder, 4500, input);
+
+        // Two wins before the chest (the next battle, left to itself, ends as it may).
+        int chest = console.IndexOf("Host: tap UIRoot/Windows/ChestFoundWindow/_fightButton");
+        Assert.Equal(2, console.Take(chest).Count(line => line == "PvP battle finished, victory: True"));
+        Assert.Equal(3, console.Count(line => line == "Host: tap UIRoot/Windows/BattleBriefing/_battleButton"));
+        Assert.DoesNotContain(console, line => line.Contains("Exception") || line.StartsWith("Host: never shown"));
+        // The gold committed: the start's, after each win and after the chest's box, each more than the last.
+        List<int> gold;
+        lock (server)
+            gold = server.Where(line => line.StartsWith("DataSync/CommitUserStats -> OK (gold "))
+                .Select(line => int.Parse(line.Split(' ')[4].TrimEnd(','))).Distinct().ToList();
+        Assert.Equal(20, gold[0]);
+        Assert.True(gold.Count >= 4 && gold.Zip(gold.Skip(1), (a, b) => a < b).All(up => up), string.Join(", ", gold));
+        lock (server)
+            Assert.Contains(server, line => line.EndsWith("/evt ChestObtained"));
     }
 
     /// <summary>
