@@ -66,6 +66,8 @@ namespace UnityEngine
     [Serializable]
     public class AnimationCurve
     {
+        // Serialized as the engine keeps a curve: an asset file gives its keys in time order.
+        [SerializeField]
         Keyframe[] m_keys;
 
         public AnimationCurve(params Keyframe[] keys)
