@@ -133,7 +133,8 @@ static class HostRun
             host.ErrorDataReceived += (sender, e) => { if (e.Data != null) lock (console) console.Add(e.Data); };
             host.BeginOutputReadLine();
             host.BeginErrorReadLine();
-            Assert.True(host.WaitForExit(120000), "the host didn't stop at its frame limit");
+            // Two minutes, or 60 ms a frame for a long run (a loaded machine runs a battle's frames slowly).
+            Assert.True(host.WaitForExit(Math.Max(120000, frames * 60)), "the host didn't stop at its frame limit");
             host.WaitForExit();
         }
         return console;

@@ -58,6 +58,42 @@ public class WorldJobTests : IDisposable
     }
 
     /// <summary>
+    /// The group-B player of the test above builds mission 1's world to its boss and beats it (the first creature's
+    /// ability, turn after turn); past the boss debriefing and the location's, the won orb (the episode's forest
+    /// ability) goes to the creature table, and the first creature's card takes it: the collection is committed
+    /// with the ability on that creature, and the completed mission leads back to the lobby.
+    /// </summary>
+    [Fact]
+    public void AGroupBPlayerBeatsTheBossAndPutsTheWonPassiveAbilityIntoACreature()
+    {
+        List<string> server = new List<string>();
+        _server.Log = line => { lock (server) server.Add(line); };
+        HostRun.Run(_server, Path.Combine(_folder, "first"), 150);
+        string input = Path.Combine(_folder, "input.txt");
+        const string cell = "tap WorldGrid AvailablePositions/*BlockAvailablePos", commit = "pause\nresume";
+        File.WriteAllText(input, string.Join("\n",
+            "tap NotificationWindow/_dragPanel/Page/_closeButton", "tap StoryWindow/Background Collider",
+            "tap Nodes/missionMapNormalNodePrefab(Clone)", "tap StoryWindow/Background Collider", "wait 20",
+            "tap StoryWindow/Background Collider", "tap MissionBriefingWindow/_startButton", "wait 300",
+            cell, "wait 60", commit, cell, "wait 60", commit, "tap MetagamePanel/recycleParent/hud_block(Clone)/recycleButton",
+            "wait 60", commit, "tap MetagamePanel/_jokerSwitch", "wait 30", cell, "wait 60", commit,
+            "tap MetagamePanel/_autoBattleButton", "tap BossWindow/m_battleButton", "wait 300", "tap BattleBriefing/_battleButton",
+            "tap AbilityPanel/_slots0 until BattleDebriefingWindowVictory/oneButtonPanel/okButton",
+            "tap BattleDebriefingWindowVictory/oneButtonPanel/okButton", "tap LocationSuccessDebriefingWindow/_okButton",
+            // The orb window's buttons take clicks once its show has played (mgAbilityWindowShowButtonsDelay).
+            "tap PassiveAbilityChangeWindow/_applyButton until _grid/_slotPrefab(Clone)", "tap _grid/_slotPrefab(Clone)", "wait 30",
+            "tap PassiveAbilityChangeWindow/_applyButton", "wait 150"));
+        List<string> console = HostRun.Run(_server, Path.Combine(_folder, "second"), 4000, input);
+
+        Assert.DoesNotContain(console, line => line.Contains("Exception") || line.StartsWith("Host: never shown"));
+        Assert.Contains("Host: loading scene lobby", console.SkipWhile(line => !line.Contains("PassiveAbilityChangeWindow/_applyButton")));
+        lock (server)
+            Assert.Single(server, line => line.EndsWith("/evt PassiveAbilityInserted"));
+        UnitCollection collection = Spark.Deserialize<UnitCollection>(_server.State.Players[1].Sync["UnitCollection"]);
+        Assert.Single(collection.Units, unit => unit.MetagameAbility != null && unit.MetagameAbility.Id == 1);
+    }
+
+    /// <summary>
     /// A new player takes mission 1's battle from the world; in the briefing's deck building the unit table's first
     /// card (a creature of the collection out of the deck) takes the centre's place. The player starts the fight and
     /// quits it from the corner menu: a defeat, a life lost; the streak's debriefing leads back to the world, whose
