@@ -133,8 +133,8 @@ static class HostRun
             host.ErrorDataReceived += (sender, e) => { if (e.Data != null) lock (console) console.Add(e.Data); };
             host.BeginOutputReadLine();
             host.BeginErrorReadLine();
-            // Two minutes, or 60 ms a frame for a long run (a loaded machine runs a battle's frames slowly).
-            Assert.True(host.WaitForExit(Math.Max(120000, frames * 60)), "the host didn't stop at its frame limit");
+            // The host keeps the engine's pace (30 frames a second); a loaded machine is given twice that time.
+            Assert.True(host.WaitForExit(Math.Max(120000, frames * 66)), "the host didn't stop at its frame limit");
             host.WaitForExit();
         }
         return console;
