@@ -18,6 +18,24 @@ public class WorldJobTests : IDisposable
     }
 
     /// <summary>
+    /// A group-B player's taps from the start to the boss's battle: the news, the story, mission 1 on the map and its
+    /// start, two offered blocks placed where they fit, the next recycled, the joker placed, auto-build, and the boss
+    /// window's battle button; the app goes to the background after each step, which commits the stats.
+    /// </summary>
+    static readonly string[] s_toTheBoss =
+    {
+        "tap NotificationWindow/_dragPanel/Page/_closeButton", "tap StoryWindow/Background Collider",
+        "tap Nodes/missionMapNormalNodePrefab(Clone)", "tap StoryWindow/Background Collider", "wait 20",
+        "tap StoryWindow/Background Collider", "tap MissionBriefingWindow/_startButton", "wait 300",
+        Cell, "wait 60", "pause", "resume", Cell, "wait 60", "pause", "resume",
+        "tap MetagamePanel/recycleParent/hud_block(Clone)/recycleButton", "wait 60", "pause", "resume",
+        "tap MetagamePanel/_jokerSwitch", "wait 30", Cell, "wait 60", "pause", "resume",
+        "tap MetagamePanel/_autoBattleButton", "tap BossWindow/m_battleButton",
+    };
+
+    const string Cell = "tap WorldGrid AvailablePositions/*BlockAvailablePos";
+
+    /// <summary>
     /// A group-B player (the second to register) taps mission 1 on the map and starts it, places two offered
     /// blocks on cells where they fit (a gold each), recycles the next (a gold), turns the joker on and places it,
     /// and taps auto-build, which completes both quests (their gold, and the mission's quest ether once the
@@ -33,14 +51,7 @@ public class WorldJobTests : IDisposable
         _server.Log = line => { lock (server) server.Add(line); };
         HostRun.Run(_server, Path.Combine(_folder, "first"), 150);
         string input = Path.Combine(_folder, "input.txt");
-        const string cell = "tap WorldGrid AvailablePositions/*BlockAvailablePos", commit = "pause\nresume";
-        File.WriteAllText(input, string.Join("\n",
-            "tap NotificationWindow/_dragPanel/Page/_closeButton", "tap StoryWindow/Background Collider",
-            "tap Nodes/missionMapNormalNodePrefab(Clone)", "tap StoryWindow/Background Collider", "wait 20",
-            "tap StoryWindow/Background Collider", "tap MissionBriefingWindow/_startButton", "wait 300",
-            cell, "wait 60", commit, cell, "wait 60", commit, "tap MetagamePanel/recycleParent/hud_block(Clone)/recycleButton",
-            "wait 60", commit, "tap MetagamePanel/_jokerSwitch", "wait 30", cell, "wait 60", commit,
-            "tap MetagamePanel/_autoBattleButton", "tap BossWindow/m_battleButton", "wait 150", "tap BattleBriefing/_battleButton",
+        File.WriteAllText(input, string.Join("\n", s_toTheBoss) + "\n" + string.Join("\n", "wait 150", "tap BattleBriefing/_battleButton",
             "tap AbilityPanel/_slots0 until oneButtonPanel/okButton", "wait 30", "tap oneButtonPanel/okButton", "wait 450",
             "tap? LocationSuccessDebriefingWindow/_okButton", "wait 30"));
         List<string> console = HostRun.Run(_server, Path.Combine(_folder, "second"), 6000, input);
@@ -82,14 +93,7 @@ public class WorldJobTests : IDisposable
         _server.Log = line => { lock (server) server.Add(line); };
         HostRun.Run(_server, Path.Combine(_folder, "first"), 150);
         string input = Path.Combine(_folder, "input.txt");
-        const string cell = "tap WorldGrid AvailablePositions/*BlockAvailablePos", commit = "pause\nresume";
-        File.WriteAllText(input, string.Join("\n",
-            "tap NotificationWindow/_dragPanel/Page/_closeButton", "tap StoryWindow/Background Collider",
-            "tap Nodes/missionMapNormalNodePrefab(Clone)", "tap StoryWindow/Background Collider", "wait 20",
-            "tap StoryWindow/Background Collider", "tap MissionBriefingWindow/_startButton", "wait 300",
-            cell, "wait 60", commit, cell, "wait 60", commit, "tap MetagamePanel/recycleParent/hud_block(Clone)/recycleButton",
-            "wait 60", commit, "tap MetagamePanel/_jokerSwitch", "wait 30", cell, "wait 60", commit,
-            "tap MetagamePanel/_autoBattleButton", "tap BossWindow/m_battleButton", "wait 300", "tap BattleBriefing/_battleButton",
+        File.WriteAllText(input, string.Join("\n", s_toTheBoss) + "\n" + string.Join("\n", "wait 300", "tap BattleBriefing/_battleButton",
             "tap AbilityPanel/_slots0 until BattleDebriefingWindowVictory/oneButtonPanel/okButton",
             "tap BattleDebriefingWindowVictory/oneButtonPanel/okButton", "tap LocationSuccessDebriefingWindow/_okButton",
             // The orb window's buttons take clicks once its show has played (mgAbilityWindowShowButtonsDelay).
