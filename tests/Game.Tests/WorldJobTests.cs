@@ -36,6 +36,19 @@ public class WorldJobTests : IDisposable
     const string Cell = "tap WorldGrid AvailablePositions/*BlockAvailablePos";
 
     /// <summary>
+    /// A throwaway first player's short run, then the group-B player's (the second to register) with the taps to the
+    /// boss's battle and those after it; its console, with the server's lines kept in the list.
+    /// </summary>
+    List<string> PlayToTheBoss(List<string> server, int frames, params string[] after)
+    {
+        _server.Log = line => { lock (server) server.Add(line); };
+        HostRun.Run(_server, Path.Combine(_folder, "first"), 150);
+        string input = Path.Combine(_folder, "input.txt");
+        File.WriteAllLines(input, s_toTheBoss.Concat(after));
+        return HostRun.Run(_server, Path.Combine(_folder, "second"), frames, input);
+    }
+
+    /// <summary>
     /// A group-B player (the second to register) taps mission 1 on the map and starts it, places two offered
     /// blocks on cells where they fit (a gold each), recycles the next (a gold), turns the joker on and places it,
     /// and taps auto-build, which completes both quests (their gold, and the mission's quest ether once the
@@ -48,13 +61,9 @@ public class WorldJobTests : IDisposable
     public void AGroupBPlayerBuildsTheWorldToItsBoss()
     {
         List<string> server = new List<string>();
-        _server.Log = line => { lock (server) server.Add(line); };
-        HostRun.Run(_server, Path.Combine(_folder, "first"), 150);
-        string input = Path.Combine(_folder, "input.txt");
-        File.WriteAllText(input, string.Join("\n", s_toTheBoss) + "\n" + string.Join("\n", "wait 150", "tap BattleBriefing/_battleButton",
+        List<string> console = PlayToTheBoss(server, 6000, "wait 150", "tap BattleBriefing/_battleButton",
             "tap AbilityPanel/_slots0 until oneButtonPanel/okButton", "wait 30", "tap oneButtonPanel/okButton", "wait 450",
-            "tap? LocationSuccessDebriefingWindow/_okButton", "wait 30"));
-        List<string> console = HostRun.Run(_server, Path.Combine(_folder, "second"), 6000, input);
+            "tap? LocationSuccessDebriefingWindow/_okButton", "wait 30");
 
         Assert.Contains("[ABTestGroup]B", console);
         Assert.Equal(3, console.Count(line => line.StartsWith("Host: tap WorldGrid Island/WorldGrid AvailablePositions/(")));
@@ -90,16 +99,12 @@ public class WorldJobTests : IDisposable
     public void AGroupBPlayerBeatsTheBossAndPutsTheWonPassiveAbilityIntoACreature()
     {
         List<string> server = new List<string>();
-        _server.Log = line => { lock (server) server.Add(line); };
-        HostRun.Run(_server, Path.Combine(_folder, "first"), 150);
-        string input = Path.Combine(_folder, "input.txt");
-        File.WriteAllText(input, string.Join("\n", s_toTheBoss) + "\n" + string.Join("\n", "wait 300", "tap BattleBriefing/_battleButton",
+        List<string> console = PlayToTheBoss(server, 4000, "wait 300", "tap BattleBriefing/_battleButton",
             "tap AbilityPanel/_slots0 until BattleDebriefingWindowVictory/oneButtonPanel/okButton",
             "tap BattleDebriefingWindowVictory/oneButtonPanel/okButton", "tap LocationSuccessDebriefingWindow/_okButton",
             // The orb window's buttons take clicks once its show has played (mgAbilityWindowShowButtonsDelay).
             "tap PassiveAbilityChangeWindow/_applyButton until _grid/_slotPrefab(Clone)", "tap _grid/_slotPrefab(Clone)", "wait 30",
-            "tap PassiveAbilityChangeWindow/_applyButton", "wait 150"));
-        List<string> console = HostRun.Run(_server, Path.Combine(_folder, "second"), 4000, input);
+            "tap PassiveAbilityChangeWindow/_applyButton", "wait 150");
 
         Assert.DoesNotContain(console, line => line.Contains("Exception") || line.StartsWith("Host: never shown"));
         Assert.Contains("Host: loading scene lobby", console.SkipWhile(line => !line.Contains("PassiveAbilityChangeWindow/_applyButton")));
