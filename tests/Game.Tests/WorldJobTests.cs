@@ -18,6 +18,37 @@ public class WorldJobTests : IDisposable
     }
 
     /// <summary>
+    /// A group-B player's taps from the start to the boss's battle: the news, the story, mission 1 on the map and its
+    /// start, two offered blocks placed where they fit, the next recycled, the joker placed, auto-build, and the boss
+    /// window's battle button; the app goes to the background after each step, which commits the stats.
+    /// </summary>
+    static readonly string[] s_toTheBoss =
+    {
+        "tap NotificationWindow/_dragPanel/Page/_closeButton", "tap StoryWindow/Background Collider",
+        "tap Nodes/missionMapNormalNodePrefab(Clone)", "tap StoryWindow/Background Collider", "wait 20",
+        "tap StoryWindow/Background Collider", "tap MissionBriefingWindow/_startButton", "wait 300",
+        Cell, "wait 60", "pause", "resume", Cell, "wait 60", "pause", "resume",
+        "tap MetagamePanel/recycleParent/hud_block(Clone)/recycleButton", "wait 60", "pause", "resume",
+        "tap MetagamePanel/_jokerSwitch", "wait 30", Cell, "wait 60", "pause", "resume",
+        "tap MetagamePanel/_autoBattleButton", "tap BossWindow/m_battleButton",
+    };
+
+    const string Cell = "tap WorldGrid AvailablePositions/*BlockAvailablePos";
+
+    /// <summary>
+    /// A throwaway first player's short run, then the group-B player's (the second to register) with the taps to the
+    /// boss's battle and those after it; its console, with the server's lines kept in the list.
+    /// </summary>
+    List<string> PlayToTheBoss(List<string> server, int frames, params string[] after)
+    {
+        _server.Log = line => { lock (server) server.Add(line); };
+        HostRun.Run(_server, Path.Combine(_folder, "first"), 150);
+        string input = Path.Combine(_folder, "input.txt");
+        File.WriteAllLines(input, s_toTheBoss.Concat(after));
+        return HostRun.Run(_server, Path.Combine(_folder, "second"), frames, input);
+    }
+
+    /// <summary>
     /// A group-B player (the second to register) taps mission 1 on the map and starts it, places two offered
     /// blocks on cells where they fit (a gold each), recycles the next (a gold), turns the joker on and places it,
     /// and taps auto-build, which completes both quests (their gold, and the mission's quest ether once the
@@ -30,20 +61,9 @@ public class WorldJobTests : IDisposable
     public void AGroupBPlayerBuildsTheWorldToItsBoss()
     {
         List<string> server = new List<string>();
-        _server.Log = line => { lock (server) server.Add(line); };
-        HostRun.Run(_server, Path.Combine(_folder, "first"), 150);
-        string input = Path.Combine(_folder, "input.txt");
-        const string cell = "tap WorldGrid AvailablePositions/*BlockAvailablePos", commit = "pause\nresume";
-        File.WriteAllText(input, string.Join("\n",
-            "tap NotificationWindow/_dragPanel/Page/_closeButton", "tap StoryWindow/Background Collider",
-            "tap Nodes/missionMapNormalNodePrefab(Clone)", "tap StoryWindow/Background Collider", "wait 20",
-            "tap StoryWindow/Background Collider", "tap MissionBriefingWindow/_startButton", "wait 300",
-            cell, "wait 60", commit, cell, "wait 60", commit, "tap MetagamePanel/recycleParent/hud_block(Clone)/recycleButton",
-            "wait 60", commit, "tap MetagamePanel/_jokerSwitch", "wait 30", cell, "wait 60", commit,
-            "tap MetagamePanel/_autoBattleButton", "tap BossWindow/m_battleButton", "wait 150", "tap BattleBriefing/_battleButton",
+        List<string> console = PlayToTheBoss(server, 5000, "wait 150", "tap BattleBriefing/_battleButton",
             "tap AbilityPanel/_slots0 until oneButtonPanel/okButton", "wait 30", "tap oneButtonPanel/okButton", "wait 450",
-            "tap? LocationSuccessDebriefingWindow/_okButton", "wait 30"));
-        List<string> console = HostRun.Run(_server, Path.Combine(_folder, "second"), 5000, input);
+            "tap? LocationSuccessDebriefingWindow/_okButton", "wait 30");
 
         Assert.Contains("[ABTestGroup]B", console);
         Assert.Equal(3, console.Count(line => line.StartsWith("Host: tap WorldGrid Island/WorldGrid AvailablePositions/(")));
@@ -67,6 +87,31 @@ public class WorldJobTests : IDisposable
             Assert.Contains("Host: tap UIRoot/Windows/LocationSuccessDebriefingWindow/_okButton", after);
         else
             Assert.Contains("Host: loading scene lobby", after);
+    }
+
+    /// <summary>
+    /// The group-B player of the test above builds mission 1's world to its boss and beats it (the first creature's
+    /// ability, turn after turn); past the boss debriefing and the location's, the won orb (the episode's forest
+    /// ability) goes to the creature table, and the first creature's card takes it: the collection is committed
+    /// with the ability on that creature, and the completed mission leads back to the lobby.
+    /// </summary>
+    [Fact]
+    public void AGroupBPlayerBeatsTheBossAndPutsTheWonPassiveAbilityIntoACreature()
+    {
+        List<string> server = new List<string>();
+        List<string> console = PlayToTheBoss(server, 4000, "wait 300", "tap BattleBriefing/_battleButton",
+            "tap AbilityPanel/_slots0 until BattleDebriefingWindowVictory/oneButtonPanel/okButton",
+            "tap BattleDebriefingWindowVictory/oneButtonPanel/okButton", "tap LocationSuccessDebriefingWindow/_okButton",
+            // The orb window's buttons take clicks once its show has played (mgAbilityWindowShowButtonsDelay).
+            "tap PassiveAbilityChangeWindow/_applyButton until _grid/_slotPrefab(Clone)", "tap _grid/_slotPrefab(Clone)", "wait 30",
+            "tap PassiveAbilityChangeWindow/_applyButton", "wait 150");
+
+        Assert.DoesNotContain(console, line => line.Contains("Exception") || line.StartsWith("Host: never shown"));
+        Assert.Contains("Host: loading scene lobby", console.SkipWhile(line => !line.Contains("PassiveAbilityChangeWindow/_applyButton")));
+        lock (server)
+            Assert.Single(server, line => line.EndsWith("/evt PassiveAbilityInserted"));
+        UnitCollection collection = Spark.Deserialize<UnitCollection>(_server.State.Players[1].Sync["UnitCollection"]);
+        Assert.Single(collection.Units, unit => unit.MetagameAbility != null && unit.MetagameAbility.Id == 1);
     }
 
     /// <summary>
