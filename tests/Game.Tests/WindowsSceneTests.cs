@@ -22,11 +22,10 @@ public class WindowsSceneTests : IDisposable
     {
         "UnitTableWindowDefault", "UnitTableWindowArenaDeckBuilding",
         "ArenaUnitTooltipWindow", "BattleBriefing", "BattleTopPanel", "BattleDebriefingWindowDefeat",
-        "BattleDebriefingWindowVictory", "BossBriefingWindow", "ChestKeyFoundWindow", "ChestOpenWindow",
-        "EtherlordUnitSelectionWindow", "FusionAbilityUpgradeWindow", "FusionEnhanceResultWindow", "FusionHUD",
+        "BattleDebriefingWindowVictory", "BossBriefingWindow", "FusionEnhanceResultWindow", "FusionHUD",
         "PassiveAbilityChangeWindow", "UnitWindowRoot", "ModelViewerWindow", "HeartOfferWindow", "MetagamePanel",
-        "PortalBriefingWindow", "QuestBriefingDebriefingWindow", "QuestProgressWindow", "UnitUnlockedMessageWindow",
-        "ShopWindow", "ShopOfferWindow", "OfferPreviewWindow", "NotificationWindow",
+        "PortalBriefingWindow", "QuestProgressWindow", "ShopWindow", "ShopOfferWindow", "OfferPreviewWindow",
+        "NotificationWindow",
     };
 
     /// <summary>The game's assemblies loaded afresh, so that the started game's static state is its own.</summary>
@@ -125,6 +124,8 @@ public class WindowsSceneTests : IDisposable
                     ((StoryWindow)window).param = new DialogDataEntry("", false, false);
                 if (window is MissionBriefingWindow)
                     typeof(MissionBriefingWindow).GetProperty("mission").SetValue(window, GameParamStorage.gameEpisodes[0].firstMission);
+                if (window is UnitUnlockedMessageWindow)
+                    ((UnitUnlockedMessageWindow)window).bossData = BossData.Get(GameParamStorage.gameEpisodes[0].firstMission.bossId);
                 // What the game has open (the start's messages, the map) is closed first, as a user closes it.
                 for (int i = 0; i < 5 && !window.isIdle(); i++)
                 {
@@ -132,15 +133,53 @@ public class WindowsSceneTests : IDisposable
                     yield return null;
                 }
                 int before = s_log.GetStringBuilder().Length;
-                Try(() => window.show(UIWindow.WindowMode.NotAnimated));
+                Try(() => Show(window));
                 yield return null;
                 yield return null;
                 Try(() => window.hide(UIWindow.WindowMode.NotAnimated));
                 yield return null;
+                if (Battle.CurrentChest != null)
+                {
+                    Battle.ResetChest();
+                    UserData.Stats.CurrentMissionId = -1;
+                }
                 if (s_log.GetStringBuilder().ToString(before, s_log.GetStringBuilder().Length - before).Contains("Exception: "))
                     s_failed.Add(window.GetType().Name);
             }
             Application.Quit();
+        }
+
+        /// <summary>A window that no job shows yet, shown with the content its code asks of its caller; the others bare.</summary>
+        static void Show(UIWindow window)
+        {
+            GameMission mission = GameParamStorage.gameEpisodes[0].firstMission;
+            UnitInstance unit = UserData.UnitCollection.GetAllUnits(true)[0];
+            switch (window)
+            {
+                case QuestBriefingDebriefingWindow quest:
+                    quest.show(QuestData.Get(mission.questLine[0]).getInstance(), Logic.ShowQuestWindowTask.InformationType.QuestBriefing);
+                    break;
+                case FusionAbilityUpgradeWindow upgrade:
+                    upgrade.show(unit, UnitInstance.CreateNotForCollection(unit.UnitId, unit.Level + 1, unit.Variation));
+                    break;
+                case EtherlordUnitSelectionWindow selection:
+                    // The deckbuilding scene's controller, with the drag controller that the scene holds.
+                    GameObject scene = new GameObject("mg_deckbuilding");
+                    scene.AddComponent<FusionDragController>();
+                    scene.SetActive(false);
+                    selection.show(scene.AddComponent<EtherlordSceneController>());
+                    break;
+                case ChestKeyFoundWindow _:
+                case ChestOpenWindow _:
+                    // In a mission's battle, with the chest of its win streak (Battle.EnterArenaPvP).
+                    UserData.Stats.CurrentMissionId = mission.Id;
+                    typeof(Battle).GetProperty("CurrentChest").SetValue(null, new ChestState(1, 0, false));
+                    window.GetType().GetMethod("show", new[] { typeof(ArenaMain) }).Invoke(window, new object[] { null });
+                    break;
+                default:
+                    window.show(UIWindow.WindowMode.NotAnimated);
+                    break;
+            }
         }
 
         static void Try(Action action)
