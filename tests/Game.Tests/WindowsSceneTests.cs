@@ -23,7 +23,7 @@ public class WindowsSceneTests : IDisposable
         "UnitTableWindowDefault", "UnitTableWindowArenaDeckBuilding",
         "ArenaUnitTooltipWindow", "BattleBriefing", "BattleTopPanel", "BattleDebriefingWindowDefeat",
         "BattleDebriefingWindowVictory", "BossBriefingWindow", "FusionEnhanceResultWindow", "FusionHUD",
-        "PassiveAbilityChangeWindow", "UnitWindowRoot", "ModelViewerWindow", "HeartOfferWindow", "MetagamePanel",
+        "PassiveAbilityChangeWindow", "UnitWindowRoot", "ModelViewerWindow", "MetagamePanel",
         "PortalBriefingWindow", "QuestProgressWindow", "ShopWindow", "ShopOfferWindow", "OfferPreviewWindow",
         "NotificationWindow",
     };
@@ -138,11 +138,9 @@ public class WindowsSceneTests : IDisposable
                 yield return null;
                 Try(() => window.hide(UIWindow.WindowMode.NotAnimated));
                 yield return null;
-                if (Battle.CurrentChest != null)
-                {
-                    Battle.ResetChest();
-                    UserData.Stats.CurrentMissionId = -1;
-                }
+                // Back to the lobby, out of the mission that a window was shown in.
+                Battle.ResetChest();
+                UserData.Stats.CurrentMissionId = -1;
                 if (s_log.GetStringBuilder().ToString(before, s_log.GetStringBuilder().Length - before).Contains("Exception: "))
                     s_failed.Add(window.GetType().Name);
             }
@@ -168,6 +166,11 @@ public class WindowsSceneTests : IDisposable
                     scene.AddComponent<FusionDragController>();
                     scene.SetActive(false);
                     selection.show(scene.AddComponent<EtherlordSceneController>());
+                    break;
+                case HeartOfferWindow _:
+                    // In a mission's battle briefing, as its repick offers a life (BattleBriefing.cs:122).
+                    UserData.Stats.CurrentMissionId = mission.Id;
+                    window.show(UIWindow.WindowMode.Animated);
                     break;
                 case ChestKeyFoundWindow _:
                 case ChestOpenWindow _:
