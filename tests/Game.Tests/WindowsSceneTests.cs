@@ -124,8 +124,6 @@ public class WindowsSceneTests : IDisposable
                     ((StoryWindow)window).param = new DialogDataEntry("", false, false);
                 if (window is MissionBriefingWindow)
                     typeof(MissionBriefingWindow).GetProperty("mission").SetValue(window, GameParamStorage.gameEpisodes[0].firstMission);
-                if (window is UnitUnlockedMessageWindow)
-                    ((UnitUnlockedMessageWindow)window).bossData = BossData.Get(GameParamStorage.gameEpisodes[0].firstMission.bossId);
                 // What the game has open (the start's messages, the map) is closed first, as a user closes it.
                 for (int i = 0; i < 5 && !window.isIdle(); i++)
                 {
@@ -147,13 +145,20 @@ public class WindowsSceneTests : IDisposable
             Application.Quit();
         }
 
-        /// <summary>A window that no job shows yet, shown with the content its code asks of its caller; the others bare.</summary>
+        /// <summary>
+        /// Shows a window: those that no job's run shows yet, and the life offer, with the content their code asks of
+        /// their caller (in the first mission, where they read it); the others bare.
+        /// </summary>
         static void Show(UIWindow window)
         {
             GameMission mission = GameParamStorage.gameEpisodes[0].firstMission;
             UnitInstance unit = UserData.UnitCollection.GetAllUnits(true)[0];
             switch (window)
             {
+                case UnitUnlockedMessageWindow unlocked:
+                    unlocked.bossData = BossData.Get(mission.bossId);
+                    unlocked.show(UIWindow.WindowMode.Animated);
+                    break;
                 case QuestBriefingDebriefingWindow quest:
                     quest.show(QuestData.Get(mission.questLine[0]).getInstance(), Logic.ShowQuestWindowTask.InformationType.QuestBriefing);
                     break;
