@@ -22,7 +22,7 @@ public class WindowsSceneTests : IDisposable
     {
         "UnitTableWindowDefault", "UnitTableWindowArenaDeckBuilding",
         "ArenaUnitTooltipWindow", "BattleBriefing", "BattleTopPanel", "BattleDebriefingWindowDefeat",
-        "BattleDebriefingWindowVictory", "BossBriefingWindow", "FusionEnhanceResultWindow", "FusionHUD",
+        "BattleDebriefingWindowVictory", "FusionEnhanceResultWindow", "FusionHUD",
         "PassiveAbilityChangeWindow", "UnitWindowRoot", "ModelViewerWindow", "MetagamePanel",
         "PortalBriefingWindow", "QuestProgressWindow", "ShopWindow", "ShopOfferWindow", "OfferPreviewWindow",
         "NotificationWindow",
@@ -158,6 +158,10 @@ public class WindowsSceneTests : IDisposable
                 case UnitUnlockedMessageWindow unlocked:
                     unlocked.bossData = BossData.Get(mission.bossId);
                     unlocked.show(UIWindow.WindowMode.Animated);
+                    break;
+                case BossBriefingWindow briefing:
+                    briefing.bossData = BossData.Get(mission.bossId);
+                    briefing.show(UIWindow.WindowMode.Animated);
                     break;
                 case QuestBriefingDebriefingWindow quest:
                     quest.show(QuestData.Get(mission.questLine[0]).getInstance(), Logic.ShowQuestWindowTask.InformationType.QuestBriefing);

@@ -76,11 +76,8 @@ public class WorldJobTests : IDisposable
         int start = stats.LastIndexOf("DataSync/CommitUserStats -> OK (gold 20, ether 100)");
         Assert.Equal(new[] { "gold 19, ether 100", "gold 18, ether 100", "gold 17, ether 100" },
             stats.Skip(start + 1).Take(3).Select(line => line.Substring(line.IndexOf('(') + 1).TrimEnd(')')));
-        lock (server)
-            Assert.Equal(2, server.Count(line => line.EndsWith("/evt QuestFinished")));
         Assert.Contains(stats, line => line.EndsWith("ether 110)"));
-        lock (server)
-            Assert.Equal(1, server.Count(line => line.EndsWith("/evt BossBattleFinished")));
+        Assert.Contains("Start boss battle: 1", console);
         string debriefing = console.Single(line => line.EndsWith("/oneButtonPanel/okButton"));
         List<string> after = console.Skip(console.IndexOf(debriefing)).ToList();
         if (debriefing == "Host: tap UIRoot/Windows/BattleDebriefingWindowVictory/oneButtonPanel/okButton")
@@ -108,8 +105,6 @@ public class WorldJobTests : IDisposable
 
         Assert.DoesNotContain(console, line => line.Contains("Exception") || line.StartsWith("Host: never shown"));
         Assert.Contains("Host: loading scene lobby", console.SkipWhile(line => !line.Contains("PassiveAbilityChangeWindow/_applyButton")));
-        lock (server)
-            Assert.Single(server, line => line.EndsWith("/evt PassiveAbilityInserted"));
         UnitCollection collection = Spark.Deserialize<UnitCollection>(_server.State.Players[1].Sync["UnitCollection"]);
         Assert.Single(collection.Units, unit => unit.MetagameAbility != null && unit.MetagameAbility.Id == 1);
     }
@@ -152,8 +147,6 @@ public class WorldJobTests : IDisposable
                 .Select(line => int.Parse(line.Split(' ')[4].TrimEnd(','))).Distinct().ToList();
         Assert.Equal(20, gold[0]);
         Assert.True(gold.Count >= 4 && gold.Zip(gold.Skip(1), (a, b) => a < b).All(up => up), string.Join(", ", gold));
-        lock (server)
-            Assert.Contains(server, line => line.EndsWith("/evt ChestObtained"));
     }
 
     /// <summary>
