@@ -17,6 +17,22 @@ public class WorldJobTests : IDisposable
             Directory.Delete(_folder, true);
     }
 
+    /// <summary>A copy of the shipped resources in the test's folder, with one text of one serialized asset replaced.</summary>
+    string CopyOfTheData(string asset, string text, string replacement)
+    {
+        string shipped = Path.Combine(HostRun.RepositoryRoot(), "data", "Resources"), data = Path.Combine(_folder, "Resources");
+        foreach (string file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
+        {
+            string copy = Path.Combine(data, Path.GetRelativePath(shipped, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.Copy(file, copy);
+        }
+        string path = Path.Combine(data, "Serialized", asset), before = File.ReadAllText(path);
+        File.WriteAllText(path, before.Replace(text, replacement));
+        Assert.NotEqual(before, File.ReadAllText(path));
+        return data;
+    }
+
     /// <summary>
     /// A group-B player's taps from the start to the boss's battle: the news, the story, mission 1 on the map and its
     /// start, two offered blocks placed where they fit, the next recycled, the joker placed, auto-build, and the boss
@@ -113,7 +129,9 @@ public class WorldJobTests : IDisposable
     /// A new player takes mission 1's battle from the world and wins it by tapping the first creature's ability
     /// (the fight is drawn at random): the victory's gold, and its button leads to the streak's next battle; a
     /// second win holds the chest's two keys, so its button opens the chest, whose reward box is tapped (its
-    /// gold); the chest found window's fight button enters the next battle.
+    /// gold); the chest found window's fight button enters the next battle. The player's starting creatures are of
+    /// level 10 in a copy of the data that the host takes, so that the fights drawn at random against creatures of
+    /// level 1 end in wins.
     /// </summary>
     [Fact]
     public void APlayerWinsTwiceOpensTheStreaksChestAndEntersTheNextBattle()
@@ -133,7 +151,8 @@ public class WorldJobTests : IDisposable
         });
         List<string> server = new List<string>();
         _server.Log = line => { lock (server) server.Add(line); };
-        List<string> console = HostRun.Run(_server, _folder, 4500, input);
+        string data = CopyOfTheData("GameParamStorage.asset", "\"_level\": 1 }", "\"_level\": 10 }");
+        List<string> console = HostRun.Run(_server, _folder, 4500, input, ("GAME_RESOURCES_PATH", data));
 
         // Two wins before the chest (the next battle, left to itself, ends as it may).
         int chest = console.IndexOf("Host: tap UIRoot/Windows/ChestFoundWindow/_fightButton");
@@ -212,16 +231,8 @@ public class WorldJobTests : IDisposable
     [Fact]
     public void APlayerFightsTheDungeonOfAClosedZoneAndGetsItsGold()
     {
-        string shipped = Path.Combine(HostRun.RepositoryRoot(), "data"), data = Path.Combine(_folder, "Resources");
-        foreach (string file in Directory.GetFiles(Path.Combine(shipped, "Resources"), "*", SearchOption.AllDirectories))
-        {
-            string copy = Path.Combine(data, Path.GetRelativePath(Path.Combine(shipped, "Resources"), file));
-            Directory.CreateDirectory(Path.GetDirectoryName(copy));
-            File.Copy(file, copy);
-        }
-        string missions = Path.Combine(data, "Serialized", "GameMissionStorage.asset"), text = File.ReadAllText(missions);
-        File.WriteAllText(missions, text.Replace("{ \"_buildingId\": 1, \"_rewardId\": 10 }, ", ""));
-        Assert.NotEqual(text, File.ReadAllText(missions));
+        string shipped = Path.Combine(HostRun.RepositoryRoot(), "data");
+        string data = CopyOfTheData("GameMissionStorage.asset", "{ \"_buildingId\": 1, \"_rewardId\": 10 }, ", "");
         string input = Path.Combine(_folder, "dungeon.txt");
         File.WriteAllLines(input, new[]
         {
