@@ -53,15 +53,17 @@ public class WorldJobTests : IDisposable
 
     /// <summary>
     /// A throwaway first player's short run, then the group-B player's (the second to register) with the taps to the
-    /// boss's battle and those after it; its console, with the server's lines kept in the list.
+    /// boss's battle and those after it, on the given resources (null: the shipped); its console, with the server's
+    /// lines kept in the list.
     /// </summary>
-    List<string> PlayToTheBoss(List<string> server, int frames, params string[] after)
+    List<string> PlayToTheBoss(List<string> server, int frames, string resources, params string[] after)
     {
         _server.Log = line => { lock (server) server.Add(line); };
         HostRun.Run(_server, Path.Combine(_folder, "first"), 150);
         string input = Path.Combine(_folder, "input.txt");
         File.WriteAllLines(input, s_toTheBoss.Concat(after));
-        return HostRun.Run(_server, Path.Combine(_folder, "second"), frames, input);
+        return HostRun.Run(_server, Path.Combine(_folder, "second"), frames, input,
+            resources == null ? new (string, string)[0] : new[] { ("GAME_RESOURCES_PATH", resources) });
     }
 
     /// <summary>
@@ -77,7 +79,7 @@ public class WorldJobTests : IDisposable
     public void AGroupBPlayerBuildsTheWorldToItsBoss()
     {
         List<string> server = new List<string>();
-        List<string> console = PlayToTheBoss(server, 5000, "wait 150", "tap BattleBriefing/_battleButton",
+        List<string> console = PlayToTheBoss(server, 5000, null, "wait 150", "tap BattleBriefing/_battleButton",
             "tap AbilityPanel/_slots0 until oneButtonPanel/okButton", "wait 30", "tap oneButtonPanel/okButton", "wait 450",
             "tap? LocationSuccessDebriefingWindow/_okButton", "wait 30");
 
@@ -106,13 +108,16 @@ public class WorldJobTests : IDisposable
     /// The group-B player of the test above builds mission 1's world to its boss and beats it (the first creature's
     /// ability, turn after turn); past the boss debriefing and the location's, the won orb (the episode's forest
     /// ability) goes to the creature table, and the first creature's card takes it: the collection is committed
-    /// with the ability on that creature, and the completed mission leads back to the lobby.
+    /// with the ability on that creature, and the completed mission leads back to the lobby. The player's starting
+    /// creatures are of level 10 in a copy of the data that the host takes, so that the fight drawn at random ends in
+    /// a win.
     /// </summary>
     [Fact]
     public void AGroupBPlayerBeatsTheBossAndPutsTheWonPassiveAbilityIntoACreature()
     {
         List<string> server = new List<string>();
-        List<string> console = PlayToTheBoss(server, 4000, "wait 300", "tap BattleBriefing/_battleButton",
+        List<string> console = PlayToTheBoss(server, 4000,
+            CopyOfTheData("GameParamStorage.asset", "\"_level\": 1 }", "\"_level\": 10 }"), "wait 300", "tap BattleBriefing/_battleButton",
             "tap AbilityPanel/_slots0 until BattleDebriefingWindowVictory/oneButtonPanel/okButton",
             "tap BattleDebriefingWindowVictory/oneButtonPanel/okButton", "tap LocationSuccessDebriefingWindow/_okButton",
             // The orb window's buttons take clicks once its show has played (mgAbilityWindowShowButtonsDelay).
