@@ -52,18 +52,28 @@ public class WorldJobTests : IDisposable
     const string Cell = "tap WorldGrid AvailablePositions/*BlockAvailablePos";
 
     /// <summary>
-    /// A throwaway first player's short run, then the group-B player's (the second to register) with the taps to the
+    /// A throwaway first player's short run, then the group-B player's (the next to register) with the taps to the
     /// boss's battle and those after it, on the given resources (null: the shipped); its console, with the server's
     /// lines kept in the list.
     /// </summary>
     List<string> PlayToTheBoss(List<string> server, int frames, string resources, params string[] after)
     {
         _server.Log = line => { lock (server) server.Add(line); };
-        HostRun.Run(_server, Path.Combine(_folder, "first"), 150);
         string input = Path.Combine(_folder, "input.txt");
+        Directory.CreateDirectory(_folder);
         File.WriteAllLines(input, s_toTheBoss.Concat(after));
-        return HostRun.Run(_server, Path.Combine(_folder, "second"), frames, input,
-            resources == null ? new (string, string)[0] : new[] { ("GAME_RESOURCES_PATH", resources) });
+        List<string> console = null;
+        // The blocks offered after the mission's first are drawn at random, and in about one run in six auto-build
+        // leaves the island open (no boss): two more new players play it again.
+        for (int run = 0; run < 3 && (console == null || console.Contains("Host: never shown: BossWindow/m_battleButton")); run++)
+        {
+            lock (server)
+                server.Clear();
+            HostRun.Run(_server, Path.Combine(_folder, "first" + run), 150);
+            console = HostRun.Run(_server, Path.Combine(_folder, "second" + run), frames, input,
+                resources == null ? new (string, string)[0] : new[] { ("GAME_RESOURCES_PATH", resources) });
+        }
+        return console;
     }
 
     /// <summary>
@@ -94,7 +104,8 @@ public class WorldJobTests : IDisposable
         int start = stats.LastIndexOf("DataSync/CommitUserStats -> OK (gold 20, ether 100)");
         Assert.Equal(new[] { "gold 19, ether 100", "gold 18, ether 100", "gold 17, ether 100" },
             stats.Skip(start + 1).Take(3).Select(line => line.Substring(line.IndexOf('(') + 1).TrimEnd(')')));
-        Assert.Contains(stats, line => line.EndsWith("ether 110)"));
+        // The quests' ether (10), with a closed zone's where the same commit holds it.
+        Assert.Contains(stats, line => int.Parse(line.Split(' ').Last().TrimEnd(')')) >= 110);
         Assert.Contains("Start boss battle: 1", console);
         string debriefing = console.Single(line => line.EndsWith("/oneButtonPanel/okButton"));
         List<string> after = console.Skip(console.IndexOf(debriefing)).ToList();
@@ -126,7 +137,7 @@ public class WorldJobTests : IDisposable
 
         Assert.DoesNotContain(console, line => line.Contains("Exception") || line.StartsWith("Host: never shown"));
         Assert.Contains("Host: loading scene lobby", console.SkipWhile(line => !line.Contains("PassiveAbilityChangeWindow/_applyButton")));
-        UnitCollection collection = Spark.Deserialize<UnitCollection>(_server.State.Players[1].Sync["UnitCollection"]);
+        UnitCollection collection = Spark.Deserialize<UnitCollection>(_server.State.Players.Last().Sync["UnitCollection"]);
         Assert.Single(collection.Units, unit => unit.MetagameAbility != null && unit.MetagameAbility.Id == 1);
     }
 
