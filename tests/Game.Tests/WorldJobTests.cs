@@ -33,6 +33,12 @@ public class WorldJobTests : IDisposable
         return data;
     }
 
+    /// <summary>A copy of the data whose starting creatures are of level 10, which win the fights drawn at random against level 1.</summary>
+    string StrongStartingCreatures()
+    {
+        return CopyOfTheData("GameParamStorage.asset", "\"_level\": 1 }", "\"_level\": 10 }");
+    }
+
     /// <summary>
     /// A group-B player's taps from the start to the boss's battle: the news, the story, mission 1 on the map and its
     /// start, two offered blocks placed where they fit, the next recycled, the joker placed, auto-build, and the boss
@@ -128,7 +134,7 @@ public class WorldJobTests : IDisposable
     {
         List<string> server = new List<string>();
         List<string> console = PlayToTheBoss(server, 4000,
-            CopyOfTheData("GameParamStorage.asset", "\"_level\": 1 }", "\"_level\": 10 }"), "wait 300", "tap BattleBriefing/_battleButton",
+            StrongStartingCreatures(), "wait 300", "tap BattleBriefing/_battleButton",
             "tap AbilityPanel/_slots0 until BattleDebriefingWindowVictory/oneButtonPanel/okButton",
             "tap BattleDebriefingWindowVictory/oneButtonPanel/okButton", "tap LocationSuccessDebriefingWindow/_okButton",
             // The orb window's buttons take clicks once its show has played (mgAbilityWindowShowButtonsDelay).
@@ -167,7 +173,7 @@ public class WorldJobTests : IDisposable
         });
         List<string> server = new List<string>();
         _server.Log = line => { lock (server) server.Add(line); };
-        string data = CopyOfTheData("GameParamStorage.asset", "\"_level\": 1 }", "\"_level\": 10 }");
+        string data = StrongStartingCreatures();
         List<string> console = HostRun.Run(_server, _folder, 4500, input, ("GAME_RESOURCES_PATH", data));
 
         // Two wins before the chest (the next battle, left to itself, ends as it may).
