@@ -1,6 +1,8 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Veltelix.Common;
 using Xunit;
@@ -45,5 +47,23 @@ public class TextTests : IDisposable
         Assert.Equal(Language.English, TextStorage.Language);
         Assert.Equal("Yes", TextStorage.GetText("yes_button"));
         Assert.Equal("First Stones", TextStorage.GameMissions[1].Name);
+    }
+
+    /// <summary>
+    /// Every key that the game's code looks up by its literal name (GetText, TryGetText, ParseAndFormat,
+    /// TryParseAndFormat, setTextById, parseTextById) has its English text in the shipped common files: a message
+    /// or label would show "[key]" or nothing.
+    /// </summary>
+    [Fact]
+    public void EveryTextTheCodeLooksUpByNameIsShippedInEnglish()
+    {
+        Engine.ResourcesPath = Path.Combine(RepositoryRoot(), "data", "Resources");
+        TextStorage.RefreshData();
+        TextStorage.Language = Language.English;
+        Regex lookup = new Regex(@"\b(?:GetText|TryGetText|ParseAndFormat|TryParseAndFormat|setTextById|parseTextById)\s*\(\s*""(\w+)""\s*[,)]");
+        string[] keys = Directory.GetFiles(Path.Combine(RepositoryRoot(), "src"), "*.cs", SearchOption.AllDirectories)
+            .SelectMany(file => lookup.Matches(File.ReadAllText(file)).Select(m => m.Groups[1].Value)).Distinct().ToArray();
+        Assert.True(keys.Length > 100);
+        Assert.Empty(keys.Where(key => !TextStorage.TryGetText(key, out _)));
     }
 }
