@@ -335,7 +335,7 @@ public class BattleBriefing : UIWindow
 
 						int stepCount = ChestState.maxKeys - currentStep;
 
-						this._streakLabel.applyLocalizeDefault(stepCount == 1 ? LOC_IDX_STREAK_ONE_LEFT_TMPL : LOC_IDX_STREAK_TMPL, stepCount);
+						this._streakLabel.applyLocalize(stepCount == 1 ? LOC_IDX_STREAK_ONE_LEFT_TMPL : LOC_IDX_STREAK_TMPL, stepCount);
 					}
 
 					Ether.EtherWorldEconomicsManager.Receipt receiptRepickButton = Ether.EtherWorldEconomicsManager.getReceipt(Ether.EtherWorldEconomicsManager.ItemType.PVP_REPICK);
