@@ -46,7 +46,8 @@ public class WindowsSceneTests : IDisposable
 
     /// <summary>
     /// The host starts a new player to the lobby with no exception; there every other window is shown and
-    /// hidden, and none logs one: what each window's code finds in the scene is there.
+    /// hidden, and none logs one or a label it can't localize: what each window's code finds in the scene is there; the
+    /// resources panel shows the player's gold and ether.
     /// </summary>
     [Fact]
     public void EachWindowShowsAndHidesWithNoException()
@@ -108,7 +109,7 @@ public class WindowsSceneTests : IDisposable
         {
             for (int i = 0; i < 30; i++)
                 yield return null;
-            if (s_log.ToString().Contains("Exception: "))
+            if (Failed(s_log.ToString()))
                 s_failed.Add("start");
             var windows = (Dictionary<Type, UIWindow>)typeof(EoUIRoot).GetField("_instances", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
             if (windows.Count != Array.FindAll(typeof(UIWindow).Assembly.GetTypes(), t => typeof(UIWindow).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition).Length)
@@ -139,7 +140,8 @@ public class WindowsSceneTests : IDisposable
                 // Back to the lobby, out of the mission that a window was shown in.
                 Battle.ResetChest();
                 UserData.Stats.CurrentMissionId = -1;
-                if (s_log.GetStringBuilder().ToString(before, s_log.GetStringBuilder().Length - before).Contains("Exception: "))
+                if (Failed(s_log.GetStringBuilder().ToString(before, s_log.GetStringBuilder().Length - before))
+                    || window is ResourcesPanel && Label(window, "_goldLabel") + " " + Label(window, "_etherLabel") != UserData.Stats.Gold + " " + UserData.Stats.Ether)
                     s_failed.Add(window.GetType().Name);
             }
             Application.Quit();
@@ -192,6 +194,16 @@ public class WindowsSceneTests : IDisposable
                     window.show(UIWindow.WindowMode.NotAnimated);
                     break;
             }
+        }
+
+        static bool Failed(string log)
+        {
+            return log.Contains("Exception: ") || log.Contains("Can't localize");
+        }
+
+        static string Label(UIWindow window, string field)
+        {
+            return ((UILabel)window.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window)).text;
         }
 
         static void Try(Action action)
