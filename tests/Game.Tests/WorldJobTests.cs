@@ -148,6 +148,36 @@ public class WorldJobTests : IDisposable
     }
 
     /// <summary>
+    /// The group-B player of the test above beats the boss and closes the location's debriefing; the app closes while
+    /// the won orb's window is open. The next start resumes the world's end from the saved mission data (the boss
+    /// defeated, the orb not used): the location's debriefing again and, once it and the start's news are closed, the
+    /// orb, which the first creature's card takes; the completed mission leads back to the lobby.
+    /// </summary>
+    [Fact]
+    public void AGroupBPlayerWhoseAppClosedAtTheOrbPutsItIntoACreatureOnTheNextStart()
+    {
+        List<string> server = new List<string>();
+        string resources = StrongStartingCreatures();
+        List<string> first = PlayToTheBoss(server, 3600, resources, "wait 300", "tap BattleBriefing/_battleButton",
+            "tap AbilityPanel/_slots0 until BattleDebriefingWindowVictory/oneButtonPanel/okButton",
+            "tap BattleDebriefingWindowVictory/oneButtonPanel/okButton", "tap LocationSuccessDebriefingWindow/_okButton", "wait 30");
+        string input = Path.Combine(_folder, "resumed.txt");
+        File.WriteAllLines(input, new[]
+        {
+            "tap LocationSuccessDebriefingWindow/_okButton", "tap NotificationWindow/_dragPanel/Page/_closeButton",
+            "tap PassiveAbilityChangeWindow/_applyButton until _grid/_slotPrefab(Clone)", "tap _grid/_slotPrefab(Clone)", "wait 30",
+            "tap PassiveAbilityChangeWindow/_applyButton", "wait 150",
+        });
+        List<string> second = HostRun.Run(_server, Directory.GetDirectories(_folder, "second*").Max(), 900, input, ("GAME_RESOURCES_PATH", resources));
+
+        Assert.Contains("[OpenGraph]set ability Forest Might", first);
+        Assert.DoesNotContain(first.Concat(second), line => line.Contains("Exception") || line.StartsWith("Host: never shown"));
+        Assert.Contains("Host: loading scene lobby", second.SkipWhile(line => !line.EndsWith("_grid/_slotPrefab(Clone)")));
+        UnitCollection collection = Spark.Deserialize<UnitCollection>(_server.State.Players.Last().Sync["UnitCollection"]);
+        Assert.Single(collection.Units, unit => unit.MetagameAbility != null && unit.MetagameAbility.Id == 1);
+    }
+
+    /// <summary>
     /// A new player takes mission 1's battle from the world and wins it by tapping the first creature's ability
     /// (the fight is drawn at random): the victory's gold, and its button leads to the streak's next battle; a
     /// second win holds the chest's two keys, so its button opens the chest, whose reward box is tapped (its
