@@ -9,7 +9,7 @@ public static partial class Program
 {
     /// <summary>
     /// A user's actions, one a line, done in order between the engine's frames: tap PATH, tap PATH until PATH, tap? PATH
-    /// (only if shown now), drag PATH PATH,
+    /// (only if shown now), drag PATH PATH, swipe PATH PIXELS (sideways, to the left if negative),
     /// hold PATH FRAMES, key KEYCODE, type TEXT, pause, resume, wait FRAMES. A path names an object by the end of its path
     /// in the scene (names joined with '/'); a tap, drag or hold waits until the object is shown.
     /// </summary>
@@ -40,7 +40,7 @@ public static partial class Program
                 if (w.Length == 0)
                     continue;
                 KeyCode key;
-                int frames;
+                int frames, pixels;
                 // A tapped object's path (or a typed text) is the rest of the line: names may hold spaces (a window's "Background Collider").
                 string path = line.Trim().Substring(w[0].Length).Trim();
                 int until = path.IndexOf(" until ");
@@ -49,6 +49,7 @@ public static partial class Program
                     : w[0] == "tap" && w.Length >= 2 ? Press(path, path, 0)
                     : w[0] == "tap?" && w.Length >= 2 ? (Find(path) != null ? Press(path, path, 0) : new object[0])
                     : w[0] == "drag" && w.Length == 3 ? Press(w[1], w[2], 0)
+                    : w[0] == "swipe" && w.Length >= 3 && int.TryParse(w[w.Length - 1], out pixels) ? Press(path.Substring(0, path.LastIndexOf(' ')).Trim(), null, 0, pixels)
                     : w[0] == "hold" && w.Length == 3 && int.TryParse(w[2], out frames) ? Press(w[1], w[1], frames)
                     : w[0] == "key" && w.Length == 2 && Enum.TryParse(w[1], out key) ? Key(key)
                     : w[0] == "type" && w.Length >= 2 ? Type(path)
@@ -66,23 +67,28 @@ public static partial class Program
         }
 
         /// <summary>
-        /// A finger on the first object, moved to the second (the same one for a tap), kept down a number of
+        /// A finger on the first object, moved to the second (the same one for a tap) and sideways by swipe pixels, kept down a number of
         /// frames (a long press) and lifted. On a UI object it goes through the UI kit's camera; on the world,
         /// through the mouse and touches at the objects' screen positions, which is what the world's input reads
         /// through the main camera.
         /// </summary>
-        IEnumerable<object> Press(string fromPath, string toPath, int holdFrames)
+        IEnumerable<object> Press(string fromPath, string toPath, int holdFrames, int swipe = 0)
         {
             GameObject from, to;
-            while ((from = Find(fromPath)) == null || (to = Find(toPath)) == null)
+            while ((from = Find(fromPath)) == null || (to = Find(toPath ?? fromPath)) == null)
             {
                 Failure = "never shown: " + (from == null ? fromPath : toPath);
                 yield return null;
             }
             Failure = null;
             Console.WriteLine(holdFrames > 0 ? "Host: hold " + PathOf(from.transform) + " " + holdFrames
+                : swipe != 0 ? "Host: swipe " + PathOf(from.transform) + " " + swipe
                 : from == to ? "Host: tap " + PathOf(from.transform) : "Host: drag " + PathOf(from.transform) + " " + PathOf(to.transform));
-            UICamera ui = NGUITools.FindInParents<UIRoot>(from) != null ? UICamera.FindCameraForLayer(from.layer) : null;
+            // An object a camera holds (the booster, under the booster camera) is pressed through that camera, unless it is the UI kit's.
+            Camera view = NGUITools.FindInParents<Camera>(from);
+            if (view != null && view.GetComponent<UICamera>() != null)
+                view = null;
+            UICamera ui = view == null && NGUITools.FindInParents<UIRoot>(from) != null ? UICamera.FindCameraForLayer(from.layer) : null;
             if (ui != null && holdFrames > 0)
             {
                 ui.SimulateOnPressEvent(from, true);
@@ -104,8 +110,9 @@ public static partial class Program
                 yield return null;
                 yield break;
             }
-            Vector3 start = Camera.main.WorldToScreenPoint(from.transform.position);
-            Vector3 end = Camera.main.WorldToScreenPoint(to.transform.position);
+            view = view ?? Camera.main;
+            Vector3 start = view.WorldToScreenPoint(from.transform.position);
+            Vector3 end = view.WorldToScreenPoint(to.transform.position) + new Vector3(swipe, 0f, 0f);
             Finger(start, true, TouchPhase.Began);
             yield return null;
             for (int i = 0; i < holdFrames; i++)
@@ -114,7 +121,7 @@ public static partial class Program
                 yield return null;
             }
             const int moves = 10;
-            for (int i = 1; from != to && i <= moves; i++)
+            for (int i = 1; (from != to || swipe != 0) && i <= moves; i++)
             {
                 Finger(Vector3.Lerp(start, end, (float)i / moves), true, TouchPhase.Moved);
                 yield return null;

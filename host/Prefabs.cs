@@ -31,6 +31,7 @@ public static partial class Program
         }
         // The boss intro plays its background's clip and swaps the boss's layer after it (EtherWorldCore.cs:1143).
         Clip((GameObject)Resources.Load("prefabs/metagame/boss_background"), "boss_background");
+        Booster();
         WorldBlockPrefabs();
         Atlases();
         ArenaCell();
@@ -53,7 +54,7 @@ public static partial class Program
         { "prefabs/common/building_effect", new[] { typeof(BuildingEffectController) } },
         { "prefabs/common/loot_effect", new[] { typeof(LootEffectController) } },
         { "prefabs/common/booster", new[] { typeof(BoosterSkin), typeof(BoosterBehaviour) } },
-        { "prefabs/common/booster_background", new Type[0] },
+        { "prefabs/common/booster_background", new[] { typeof(GameCore).Assembly.GetType("BoosterBackgroundBehaviour") } },
         { "prefabs/common/unpack_particles", new Type[0] },
         { "prefabs/common/unpack_collect", new[] { typeof(EffectPlayOnce) } },
         { "prefabs/common/fusion_selection", new[] { typeof(FusionSlotSelectionEffect) } },
@@ -88,6 +89,27 @@ public static partial class Program
         { "prefabs/battle/effect", new Type[0] },
         { "prefabs/cameras/model_viewer_camera", new[] { typeof(Camera), typeof(EoCamera) } },
     };
+
+    /// <summary>The layer of the booster, which the booster camera draws (the chest puts its booster on it, ChestBehaviour.cs:774).</summary>
+    const int BoosterLayer = 15;
+
+    /// <summary>
+    /// The booster (CommonResources.boosterPrefab) on the booster camera's layer, with the settings of each skin the
+    /// content names (BoosterSkin.SetSkin): the first of each art kind and colour, the common background.
+    /// </summary>
+    static void Booster()
+    {
+        GameObject booster = (GameObject)Resources.Load("prefabs/common/booster");
+        Type settings = typeof(BoosterSkin).GetNestedType("Settings", BindingFlags.NonPublic);
+        Array skins = Enum.GetValues(typeof(SharedTypes.BoosterSkinType)), all = Array.CreateInstance(settings, skins.Length);
+        for (int i = 0; i < skins.Length; i++)
+        {
+            all.SetValue(Activator.CreateInstance(settings, true), i);
+            settings.GetField("SkinType").SetValue(all.GetValue(i), skins.GetValue(i));
+        }
+        SetField(booster.GetComponent<BoosterSkin>(), "_settings", all);
+        Common.GoHelper.setLayerRecursively(booster, BoosterLayer);
+    }
 
     /// <summary>A prefab: an object outside the scene that Instantiate copies into it.</summary>
     static GameObject Prefab(string name)

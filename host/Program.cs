@@ -120,7 +120,8 @@ public static partial class Program
         UIRoot uiRoot = root.AddComponent<UIRoot>();
         EoUIRoot eoUiRoot = root.AddComponent<EoUIRoot>();
         GameObject camera = Child(root, "Camera");
-        camera.AddComponent<Camera>();
+        // The UI kit takes the touches of its camera; the engine's mouse messages don't go through it.
+        camera.AddComponent<Camera>().eventMask = 0;
         camera.AddComponent<UICamera>();
         SetField(eoUiRoot, "_uiRoot", uiRoot);
         SetField(eoUiRoot, "_windowRoot", Child(root, "Windows").transform);
@@ -130,6 +131,10 @@ public static partial class Program
         screenSize.uiCamera = camera.GetComponent<Camera>();
         screenSize.root = uiRoot;
         Read(eoUiRoot, typeof(EoUIRoot), root);
+        // The booster camera draws the booster over the rest, clearing only depth.
+        eoUiRoot.boosterCamera.depth = 1;
+        eoUiRoot.boosterCamera.clearFlags = CameraClearFlags.Depth;
+        eoUiRoot.boosterCamera.cullingMask = 1 << BoosterLayer;
         UnityEngine.Object.DontDestroyOnLoad(root);
         root.SetActive(true);
     }

@@ -270,7 +270,7 @@ namespace SharedTypes
             UnityEngine.Vector2 boosterCamCenterScr = boosterCamCenter;
             UnityEngine.Camera cam = EoUIRoot.instance.boosterCamera;
             UnityEngine.Vector3 screenPoint = new UnityEngine.Vector3(boosterCamCenterScr.x * boosterCanera.pixelWidth, boosterCamCenterScr.y * boosterCanera.pixelHeight, 0);
-            UnityEngine.Vector3 worldPoint = cam.ScreenToWorldPoint(new UnityEngine.Vector3(boosterCamCenterScr.x * boosterCanera.pixelWidth, boosterCamCenterScr.y * boosterCanera.pixelHeight, 270));
+            UnityEngine.Vector3 worldPoint = cam.ScreenToWorldPoint(new UnityEngine.Vector3(boosterCamCenterScr.x, boosterCamCenterScr.y, 270));
             var bb = BoosterController.Instance.CreateBooster(worldPoint, UnityEngine.Quaternion.identity, ui, cam);
             bb.skin.SetSkin(boosterSkinType);
             // The first callback queues the unit window; the second runs when the effect ends,

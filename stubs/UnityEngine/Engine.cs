@@ -521,19 +521,35 @@ namespace UnityEngine
         static GameObject s_mouseOver, s_mouseDown;
 
         /// <summary>
-        /// The mouse's messages to the collider under it, found by the main camera's ray through the mouse
-        /// (its culling mask's layers): OnMouseEnter, OnMouseOver and OnMouseExit as it comes and goes,
+        /// The mouse's messages to the collider under it, found by the ray through the mouse of a camera drawn over
+        /// the main camera that clears only depth (an overlay, as the booster's camera), where the mouse is in its
+        /// view, else by the main camera's ray (the layers of its culling and event masks): OnMouseEnter, OnMouseOver
+        /// and OnMouseExit as it comes and goes,
         /// OnMouseDown when the left button goes down on it, OnMouseDrag while held, OnMouseUp to the pressed one
         /// on release and OnMouseUpAsButton if released over the same one.
         /// </summary>
         static void MouseMessages()
         {
             GameObject hit = null;
-            Camera camera = Camera.main;
-            RaycastHit[] hits = camera == null ? new RaycastHit[0]
-                : Physics.RaycastAll(camera.ScreenPointToRay(Input.mousePosition), float.PositiveInfinity, camera.cullingMask & ~(1 << 2));
-            if (hits.Length > 0)
-                hit = hits[0].collider.gameObject;
+            Camera main = Camera.main;
+            List<Camera> cameras = new List<Camera>();
+            if (main != null)
+            {
+                foreach (Camera c in Camera.allCameras)
+                    if (c.depth > main.depth && c.clearFlags == CameraClearFlags.Depth && c.pixelRect.Contains(Input.mousePosition))
+                        cameras.Add(c);
+                cameras.Sort((a, b) => b.depth.CompareTo(a.depth));
+                cameras.Add(main);
+            }
+            foreach (Camera camera in cameras)
+            {
+                RaycastHit[] hits = Physics.RaycastAll(camera.ScreenPointToRay(Input.mousePosition), float.PositiveInfinity, camera.cullingMask & camera.eventMask & ~(1 << 2));
+                if (hits.Length > 0)
+                {
+                    hit = hits[0].collider.gameObject;
+                    break;
+                }
+            }
             if (s_mouseOver != hit)
             {
                 if (s_mouseOver != null)

@@ -69,6 +69,9 @@ namespace UnityEngine
 
         public int cullingMask { get; set; } = -1;
 
+        /// <summary>The layers whose colliders the camera's ray gives the mouse's messages to, of those it draws.</summary>
+        public int eventMask { get; set; } = -1;
+
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
 
         public Color backgroundColor { get; set; } = new Color(0f, 0f, 0f, 1f);
