@@ -81,6 +81,39 @@ public class ShopJobTests : IDisposable
         Assert.Equal(3, units.Units.Count(u => u.UnitId == 2));
     }
 
+    /// <summary>
+    /// A new player in mission 1's world buys the wooden booster in the shop (a copy of the content at 12 gold): the
+    /// gold is paid, the booster shows, a swipe spins its rings open, a creature of its loot table comes out and its
+    /// card closes, and the server keeps the player's sixth creature and no letter.
+    /// </summary>
+    [Fact]
+    public void ABoosterBoughtInTheShop_OpensIntoACreatureOfTheCollection()
+    {
+        string shipped = Path.Combine(HostRun.RepositoryRoot(), "data", "Server"), content = Path.Combine(_folder, "Server");
+        foreach (string file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
+        {
+            string copy = Path.Combine(content, Path.GetRelativePath(shipped, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.Copy(file, copy);
+        }
+        string goods = Path.Combine(content, "RemoteDataService.GetRemoteData.json");
+        File.WriteAllText(goods, File.ReadAllText(goods).Replace("\"cost\": 30, \"baseCost\": 30", "\"cost\": 12, \"baseCost\": 12"));
+        _server = HostRun.Server(null, content);
+        Play(1800, new[]
+        {
+            "tap NotificationWindow/_dragPanel/Page/_closeButton", "tap StoryWindow/Background Collider",
+            "tap Nodes/missionMapNormalNodePrefab(Clone)", "tap StoryWindow/Background Collider", "wait 20",
+            "tap StoryWindow/Background Collider", "tap MissionBriefingWindow/_startButton", "wait 300",
+            "tap QuestProgressWindow/_okButton", "tap MetagameBottomPanel/_shopButton", "tap ShopWindow/Category_0",
+            "tap PackageItem_1/_buyButton", "wait 60", "swipe TopRing -100", "wait 200", "tap UnitWindowRoot/_backgroundCollider", "wait 300",
+        });
+
+        Stats stats = Synced(out UnitCollection units);
+        Assert.Equal(8, stats.Gold);
+        Assert.Empty(stats.MailBox.Entries);
+        Assert.Equal(6, units.Units.Count);
+    }
+
     /// <summary>The admin events' player after a first run that unlocks mission 2 (so the tutorial is complete).</summary>
     void AReturningPlayer()
     {
