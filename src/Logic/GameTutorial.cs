@@ -52,6 +52,8 @@ public static class GameTutorial
             !UserData.Stats.ArenaTutorialCompleted)
         {
             CurrentArenaState = ArenaState.Started;
+            // The world's panels were shown before the mission was entered: they read the state again.
+            EoUIRoot.fireUpdateEvent();
         }
     }
 
