@@ -347,9 +347,11 @@ namespace GameServer
             });
         }
 
-        List<LeaderboardRecord> Page(List<LeaderboardRecord> records, int skip, int count)
+        /// <summary>A page of the records; past the last one, NoData, which the client takes as the list's end.</summary>
+        Reply Page(List<LeaderboardRecord> records, int skip, int count)
         {
-            return Logged(records.Skip(Math.Max(skip, 0)).Take(Math.Max(count, 0)).ToList());
+            List<LeaderboardRecord> page = Logged(records.Skip(Math.Max(skip, 0)).Take(Math.Max(count, 0)).ToList());
+            return page.Count > 0 ? Reply.Ok(page) : Reply.Status(SharedConsts.ServerResponseCodes.NoData);
         }
 
         /// <summary>A leaderboard page as the server answers it, logged: each place, name and points.</summary>
@@ -368,7 +370,7 @@ namespace GameServer
             int season = Season(Services.Now());
             int division;
             Func<Player, int> points = p => p.Arena.Points(season);
-            return Reply.Ok(Page(Records(Ranked(Division(Leagues(), c.Player, season, out division), points), points), skip, count));
+            return Page(Records(Ranked(Division(Leagues(), c.Player, season, out division), points), points), skip, count);
         }
 
         /// <summary>All the arena's players, by the points of all seasons: a page of them.</summary>
@@ -376,7 +378,7 @@ namespace GameServer
         {
             int skip = c.Arg<int>();
             int count = c.Arg<int>();
-            return Reply.Ok(Page(Records(Ranked(Members(c.Player), Total), Total), skip, count));
+            return Page(Records(Ranked(Members(c.Player), Total), Total), skip, count);
         }
 
         /// <summary>The player's friends, by the points of all seasons (the client adds the player).</summary>

@@ -292,4 +292,27 @@ public class WorldJobTests : IDisposable
         lock (stats)
             Assert.Equal(new[] { "gold 24, ether 100", "gold 34, ether 100" }, stats.Distinct().SkipWhile(s => s != "gold 24, ether 100"));
     }
+
+    /// <summary>
+    /// A player who started mission 1 in a first run comes back to its world: the arena opens with the first tap of its
+    /// button, and the arena's global leaderboard, opened, asks for its one page and once for the next, past the end.
+    /// </summary>
+    [Fact]
+    public void AReturningPlayerOpensTheArenaInMission1sWorldAndItsLeaderboardStopsAtItsEnd()
+    {
+        var server = new List<string>();
+        _server.Log = line => { lock (server) server.Add(line); };
+        string input = Path.Combine(_folder, "input.txt");
+        Directory.CreateDirectory(_folder);
+        File.WriteAllLines(input, s_toTheBoss.Take(8));
+        HostRun.Run(_server, _folder, 900, input);
+        File.WriteAllLines(input, new[] { "tap MetagameBottomPanel/_buildingButton", "tap PvPArenaWindow/_globalLeaderboardButton", "wait 60" });
+        List<string> console = HostRun.Run(_server, _folder, 900, input);
+
+        Assert.Contains("Host: tap UIRoot/Windows/PvPArenaWindow/_globalLeaderboardButton", console);
+        Assert.DoesNotContain(console, line => line.StartsWith("Exception") || line.StartsWith("Host: never shown"));
+        lock (server)
+            Assert.Equal(new[] { "LeaderboardsService/GetGlobalRecords -> OK", "LeaderboardsService/GetGlobalRecords -> NoData" },
+                server.Where(line => line.StartsWith("LeaderboardsService/GetGlobalRecords")));
+    }
 }
