@@ -106,7 +106,8 @@ public class ArenaTests : IDisposable
     /// <summary>
     /// Once a season has ended, each player with points there is sent, once, the reward of its place
     /// in its division (by its league's reward ranges), which the client keeps as its last arena
-    /// reward; the points won before a season decide its league, and so what a win is worth.
+    /// reward, of goods that the content's goods list holds (the client drops a reward whose goods
+    /// it lacks); the points won before a season decide its league, and so what a win is worth.
     /// </summary>
     [Fact]
     public void AnEndedSeasonRewardsEachPlaceOnceAndItsPointsDecideTheNextLeague()
@@ -114,6 +115,7 @@ public class ArenaTests : IDisposable
         int season = ArenaInfo().arenaInfo.seasonNum;
         _server.State.Find(_alpha.clientId).Arena.SeasonPoints[season - 1] = 12;
         _server.State.Find(_beta.clientId).Arena.SeasonPoints[season - 1] = 3;
+        List<GoodsPackage> goods = WebClient.Ask<RemoteData>(done => RemoteDataServiceProxy.remoteInstance.GetRemoteData(done)).goodsBundle.goodsList;
 
         foreach (PlayerKey player in new[] { _alpha, _beta })
         {
@@ -122,7 +124,8 @@ public class ArenaTests : IDisposable
             Assert.Null(WebClient.Ask<List<PlayerWebEventData>>(done => EventManagerProxy.remoteInstance.getStoredEvents(reward.InboxId, done)));
             UserData.OnPvPArenaReward(reward);
             Assert.Equal(player == _alpha ? 1 : 2, UserData.Stats.LastPvpArenaReward.rank);
-            Assert.Equal(player == _alpha ? 201 : 202, UserData.Stats.LastPvpArenaReward.goodsId);
+            Assert.Equal(player == _alpha ? 3 : 4, UserData.Stats.LastPvpArenaReward.goodsId);
+            Assert.Contains(goods, g => g.goodsId == UserData.Stats.LastPvpArenaReward.goodsId);
         }
 
         // Alpha's 12 points put it in the silver league, where a win is worth 2.
