@@ -132,14 +132,14 @@ namespace UnityEngine
             m_destroyed = true;
         }
 
-        /// <summary>Keeps the object (its root object, with all under it) when Application.LoadLevel loads another scene.</summary>
+        /// <summary>Keeps a root object (with all under it) when Application.LoadLevel loads another scene; as in the engine, a child's call keeps nothing.</summary>
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject;
             if (go == null && target is Component)
                 go = ((Component)target).gameObject;
-            if (go != null)
-                go.transform.root.gameObject.m_dontDestroyOnLoad = true;
+            if (go != null && go.transform.parent == null)
+                go.m_dontDestroyOnLoad = true;
         }
 
         // --- lookup -------------------------------------------------------------------------

@@ -125,26 +125,34 @@ public class WorldJobTests : IDisposable
     /// The group-B player of the test above builds mission 1's world to its boss and beats it (the first creature's
     /// ability, turn after turn); past the boss debriefing and the location's, the won orb (the episode's forest
     /// ability) goes to the creature table, and the first creature's card takes it: the collection is committed
-    /// with the ability on that creature, and the completed mission leads back to the lobby. The player's starting
-    /// creatures are of level 10 in a copy of the data that the host takes, so that the fight drawn at random ends in
-    /// a win.
+    /// with the ability on that creature, and the completed mission leads back to the lobby. In the same run the
+    /// player starts mission 2 from the map, whose world takes its first block where it fits (a gold of the
+    /// mission's starting 20). The player's starting creatures are of level 10 in a copy of the data that the host
+    /// takes, so that the fight drawn at random ends in a win.
     /// </summary>
     [Fact]
-    public void AGroupBPlayerBeatsTheBossAndPutsTheWonPassiveAbilityIntoACreature()
+    public void AGroupBPlayerBeatsTheBossPutsTheWonPassiveAbilityIntoACreatureAndPlacesTheNextMissionsFirstBlock()
     {
         List<string> server = new List<string>();
-        List<string> console = PlayToTheBoss(server, 4000,
+        List<string> console = PlayToTheBoss(server, 5000,
             StrongStartingCreatures(), "wait 300", "tap BattleBriefing/_battleButton",
             "tap AbilityPanel/_slots0 until BattleDebriefingWindowVictory/oneButtonPanel/okButton",
             "tap BattleDebriefingWindowVictory/oneButtonPanel/okButton", "tap LocationSuccessDebriefingWindow/_okButton",
             // The orb window's buttons take clicks once its show has played (mgAbilityWindowShowButtonsDelay).
             "tap PassiveAbilityChangeWindow/_applyButton until _grid/_slotPrefab(Clone)", "tap _grid/_slotPrefab(Clone)", "wait 30",
-            "tap PassiveAbilityChangeWindow/_applyButton", "wait 150");
+            "tap PassiveAbilityChangeWindow/_applyButton", "wait 300", "tap Nodes/missionMapFinalNodePrefab(Clone)",
+            "tap MissionBriefingWindow/_startButton", "wait 400", Cell, "wait 60", "pause", "resume");
 
         Assert.DoesNotContain(console, line => line.Contains("Exception") || line.StartsWith("Host: never shown"));
         Assert.Contains("Host: loading scene lobby", console.SkipWhile(line => !line.Contains("PassiveAbilityChangeWindow/_applyButton")));
         UnitCollection collection = Spark.Deserialize<UnitCollection>(_server.State.Players.Last().Sync["UnitCollection"]);
         Assert.Single(collection.Units, unit => unit.MetagameAbility != null && unit.MetagameAbility.Id == 1);
+        // Mission 2's commits: its starting gold, then its first block's.
+        List<string> mission2;
+        lock (server)
+            mission2 = server.Skip(server.FindLastIndex(line => line.EndsWith("/evt MissionStarted")))
+                .Where(line => line.StartsWith("DataSync/CommitUserStats -> OK (gold ")).Select(line => line.Split(' ')[4]).Distinct().ToList();
+        Assert.Equal(new[] { "20,", "19," }, mission2);
     }
 
     /// <summary>
