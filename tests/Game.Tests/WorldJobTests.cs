@@ -252,6 +252,47 @@ public class WorldJobTests : IDisposable
     }
 
     /// <summary>
+    /// A new player short of ether for a fusion (10 at the start, in a copy of the data that the server and the host
+    /// take) opens the fusion in mission 1's world, picks a base and a feeder and applies: the content's ether offer
+    /// opens, its buy button pays 10 of the mission's 20 gold, and its letter's 50 ether are unpacked.
+    /// </summary>
+    [Fact]
+    public void APlayerShortOfEtherForAFusionIsOfferedEtherAndBuysIt()
+    {
+        string data = CopyOfTheData("GameParamStorage.asset", "\"_strEther\": 100,", "\"_strEther\": 10,");
+        string input = Path.Combine(_folder, "fusion.txt");
+        File.WriteAllLines(input, new[]
+        {
+            "tap NotificationWindow/_dragPanel/Page/_closeButton", "tap StoryWindow/Background Collider",
+            "tap Nodes/missionMapNormalNodePrefab(Clone)", "tap MissionBriefingWindow/_startButton", "wait 150",
+            "tap StoryWindow/Background Collider", "tap MetagameBottomPanel/_fusionButton", "tap _grid/_slotPrefab(Clone)", "wait 30",
+            "tap _grid/_slotPrefab(Clone)", "tap FusionRoundBottomPanel/m_applyButton", "wait 30", "tap FusionRoundBottomPanel/m_applyButton",
+            "tap ShopOfferWindow/_buyButton", "tap GoodsUnpackWindow/m_slots0/m_meshRenderer", "wait 150",
+        });
+        var server = new GameServer.Server(new GameServer.Settings { Port = 0, DataFolder = data, ContentFolder = Path.Combine(HostRun.RepositoryRoot(), "data", "Server") });
+        var stats = new List<string>();
+        server.Log = line => { if (line.StartsWith("DataSync/CommitUserStats")) lock (stats) stats.Add(line.Substring(line.IndexOf('(') + 1).TrimEnd(')')); };
+        server.Start();
+        List<string> console;
+        try
+        {
+            console = HostRun.Run(server, _folder, 1800, input, ("GAME_RESOURCES_PATH", data));
+        }
+        finally
+        {
+            server.Stop();
+        }
+
+        Assert.DoesNotContain(console, line => line.StartsWith("Exception") || line.StartsWith("Host: never shown"));
+        // The mission's start, then the offer's price and ether (the letter may be unpacked before the buy's commit).
+        lock (stats)
+        {
+            Assert.Contains("gold 20, ether 10", stats);
+            Assert.Equal("gold 10, ether 60", stats.Last());
+        }
+    }
+
+    /// <summary>
     /// A new player places mission 1's first offered block, all forest, where it closes the forest zone, whose block
     /// gets the dungeon (the draw between the mission's treasure house and dungeon left to the dungeon, in a copy of
     /// the data that the server and the host take). The player closes the quest window, taps the dungeon, fights it
