@@ -109,10 +109,11 @@ public class ShopJobTests : IDisposable
 
     /// <summary>
     /// A returning player who has completed the Google Play quest opens the quests from the mission map and
-    /// accepts the reward: the quest is claimed and its 50 ether are the player's, the letter unpacked.
+    /// accepts the reward: the quest is claimed and its 50 ether are the player's, the letter unpacked. At the next
+    /// start the claimed quest, still completed, brings no reward.
     /// </summary>
     [Fact]
-    public void ACompletedGoogleQuestsReward_IsTakenFromTheQuestsButton()
+    public void ACompletedGoogleQuestsReward_IsTakenFromTheQuestsButtonOnce()
     {
         AReturningPlayer();
         int ether = Synced(out UnitCollection units).Ether;
@@ -127,5 +128,13 @@ public class ShopJobTests : IDisposable
         Stats stats = Synced(out units);
         Assert.Equal(ether + 50, stats.Ether);
         Assert.Empty(stats.MailBox.Entries);
+
+        console = Play(1000, new[]
+        {
+            "wait 300", "tap? NotificationWindow/_dragPanel/Page/_closeButton", "wait 30", "tap? StoryWindow/Background Collider", "wait 30",
+            "tap GoogleServicesMenu/_button", "tap GoogleServicesMenu/_questsButton", "wait 200", "tap? GoogleQuestRewardWindow/_acceptButton", "wait 100",
+        }, ("GOOGLE_PLAY_COMPLETED_QUESTS", "first_quest"));
+        Assert.DoesNotContain(console, line => line.StartsWith("Host: tap UIRoot/Windows/GoogleQuestRewardWindow") || line == "Google Play: quest first_quest claimed");
+        Assert.Equal(ether + 50, Synced(out units).Ether);
     }
 }

@@ -3,12 +3,14 @@
 // spinner, and the Google Play Games sign-in of the one stand-in user that GOOGLE_PLAY_USER_ID and
 // GOOGLE_PLAY_USER_NAME name, refused while no id is set. Google Play services are there and up to date. The
 // signed-in user has completed the Google Play quests that GOOGLE_PLAY_COMPLETED_QUESTS names (ids, comma
-// separated) and claims each once; the achievements the game unlocks and the best score it reports to each
+// separated) and claims each once: the claims are kept in the persistent data folder, as the platform keeps
+// them between runs. The achievements the game unlocks and the best score it reports to each
 // leaderboard are recorded and logged. The local notifications the game sets are kept by their tag until it
 // cancels them, and logged. A result reaches the game as the Java side sends it, a message to the
 // object the game named for its callbacks. Other calls are kept and answer nothing.
 using System;
 using System.Collections.Generic;
+using System.IO;
 
 namespace UnityEngine
 {
@@ -25,8 +27,16 @@ namespace UnityEngine
         public static readonly List<string> CompletedQuests = new List<string>(
             (Environment.GetEnvironmentVariable("GOOGLE_PLAY_COMPLETED_QUESTS") ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
 
-        /// <summary>The completed quests whose reward the user has claimed.</summary>
-        public readonly List<string> ClaimedQuests = new List<string>();
+        /// <summary>The completed quests whose reward the signed-in user has claimed, kept between runs in the persistent data folder.</summary>
+        public List<string> ClaimedQuests
+        {
+            get { return File.Exists(ClaimedQuestsFile) ? new List<string>(File.ReadAllLines(ClaimedQuestsFile)) : new List<string>(); }
+        }
+
+        static string ClaimedQuestsFile
+        {
+            get { return Path.Combine(Application.persistentDataPath, "GooglePlayClaimedQuests." + GooglePlayUserId + ".txt"); }
+        }
 
         /// <summary>The achievements unlocked for the user, by their Google Play id.</summary>
         public readonly List<string> UnlockedAchievements = new List<string>();
@@ -87,7 +97,7 @@ namespace UnityEngine
                 case "claimQuest":
                     if (UnclaimedQuests().Contains((string)args[0]))
                     {
-                        ClaimedQuests.Add((string)args[0]);
+                        File.AppendAllLines(ClaimedQuestsFile, new[] { (string)args[0] });
                         Debug.Log("Google Play: quest " + args[0] + " claimed");
                         SendToGame("onQuestClaimed", (string)args[0]);
                     }
