@@ -4,8 +4,8 @@ using SharedTypes;
 
 /// <summary>
 /// Shows the server's news (the notification pages of the remote data) once a run, when news has
-/// come: the pages seen least often come first, each keeping its place in the news as the key its
-/// views are counted under.
+/// come and the images cache has the pages' images: the pages seen least often come first, each
+/// keeping its place in the news as the key its views are counted under.
 /// </summary>
 public static class InfoNotificationManager
 {
@@ -24,6 +24,9 @@ public static class InfoNotificationManager
             .ToList();
 
         GameCore.WhatsNewWasShowed = true;
-        GameCore.Session.TaskManager.addTask(new ShowWindowTask(window));
+        // The pages take their images from the cache, which brings them in from the same remote data: the window
+        // waits until the cache has them (an image it can't have leaves its page without one).
+        ImagesCache.Instance.LoadImagesToCache(window.pages.Select(holder => holder.page.imageLink).ToList(),
+            loaded => GameCore.Session.TaskManager.addTask(new ShowWindowTask(window)));
     }
 }

@@ -40,7 +40,8 @@ public class StartTests : IDisposable
 
     /// <summary>
     /// The host, as the README starts it, brings a new player from the kickstarter through GameCore's
-    /// start (registration, auth, the game data bundle, data sync) into the lobby.
+    /// start (registration, auth, the game data bundle, data sync) into the lobby, where the news page
+    /// shows its image from the images cache.
     /// </summary>
     [Fact]
     public void TheHostBringsANewPlayerFromTheKickstarterToTheLobby()
@@ -49,6 +50,8 @@ public class StartTests : IDisposable
         List<string> console = HostRun.Run(_server, _folder, 450);
 
         Assert.Contains("[LoadSceneTask] Scene lobby loaded", console);
+        Assert.Contains(console, line => line.StartsWith("Loading texture "));
+        Assert.DoesNotContain(console, line => line.StartsWith("GetImage failed") || line.StartsWith("Error: Coroutine couldn't be started"));
         Assert.Single(_server.State.Players);
         lock (_calls)
         {
