@@ -65,6 +65,22 @@ public class StartTests : IDisposable
     }
 
     /// <summary>
+    /// A returning player's start (the same folders again: auth only) starts billing, as a new player's does: the
+    /// platform's sign-in result, which starts it, comes at every start of the app (the guest's is refused).
+    /// </summary>
+    [Fact]
+    public void AReturningPlayersStartStartsBilling()
+    {
+        StartServer(true);
+        HostRun.Run(_server, _folder, 450);
+        List<string> console = HostRun.Run(_server, _folder, 150);
+
+        Assert.Single(_server.State.Players);
+        Assert.Contains("[IAP] BILLING SUPPORTED", console);
+        Assert.DoesNotContain(console, line => line.StartsWith("Exception"));
+    }
+
+    /// <summary>
     /// At the start, before the game is initialised, a server copy of the stats that another device
     /// committed replaces the local one (here a new player's), rather than starting a resync.
     /// </summary>

@@ -53,7 +53,9 @@ namespace UnityEngine
             {
                 case "setUnityCallbackObjectName":
                     m_callbackObject = (string)args[0];
-                    return null;
+                    // The activity signs in as it starts, at every start of the app: the result reaches the game
+                    // once it names the object for its callbacks.
+                    goto case "beginUserInitiatedSignIn";
                 case "getScreenHeight":
                     return Screen.height;
                 case "setProgressBarVisible":
