@@ -372,6 +372,31 @@ namespace Game.Tests
             });
         }
 
+        /// <summary>
+        /// Mission 2's boss in the shipped data against what mission 1 leaves a player: three of the starting creatures,
+        /// of level 1, the first with the passive ability the won mission gives. Fought AI against AI (the fight is
+        /// drawn at random), the player wins nearly every time (the boss of level 4 with two guards of level 3 won
+        /// nearly every fight).
+        /// </summary>
+        [Fact]
+        public void TheSecondMissionsBossLosesToTheCreaturesTheFirstMissionLeaves()
+        {
+            WithShippedData(() =>
+            {
+                BossData boss = BossData.Get(GameMission.Get(2).bossId);
+                int wins = 0;
+                for (int fight = 0; fight < 50; fight++)
+                {
+                    var units = GameParamStorage.unitDeckParam.initialUnits.Take(3)
+                        .Select(u => UnitInstance.CreateNotForCollection(u.unitId, u.level, UnitVariation.Common)).ToList();
+                    units[0].SetMetagameAbility(new PassiveAbility(1));
+                    if (AutoBattle.GetWinner(new HeroLogic("player", UnitSide.Agressor, units.Select(u => new UnitLogic(u)).ToArray()), boss) == UnitSide.Agressor)
+                        wins++;
+                }
+                Assert.True(wins >= 45, wins + " wins of 50");
+            });
+        }
+
         private static void WithShippedData(Action test)
         {
             // The built-in data, which the server's data bundle is made from: no bundle another test loaded.
