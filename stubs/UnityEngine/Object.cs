@@ -132,14 +132,18 @@ namespace UnityEngine
             m_destroyed = true;
         }
 
-        /// <summary>Keeps the object (its root object, with all under it) when Application.LoadLevel loads another scene.</summary>
+        /// <summary>
+        /// Keeps the object, with all under it, when Application.LoadLevel loads another scene, while it is a root object:
+        /// a load destroys each root object not kept with everything under it, as the engine does, so an object kept
+        /// under another goes with that one (keeping it doesn't keep the object it hangs under).
+        /// </summary>
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject;
             if (go == null && target is Component)
                 go = ((Component)target).gameObject;
             if (go != null)
-                go.transform.root.gameObject.m_dontDestroyOnLoad = true;
+                go.m_dontDestroyOnLoad = true;
         }
 
         // --- lookup -------------------------------------------------------------------------

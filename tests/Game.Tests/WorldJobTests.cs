@@ -55,6 +55,20 @@ public class WorldJobTests : IDisposable
         "tap MetagamePanel/_autoBattleButton", "tap BossWindow/m_battleButton",
     };
 
+    /// <summary>
+    /// From the boss window's battle to the lobby: the boss fought with the first creature's ability, turn after turn,
+    /// to a win, the debriefings, and the won orb put into the first creature of the table.
+    /// </summary>
+    static readonly string[] s_winTheBossAndTakeTheOrb =
+    {
+        "wait 300", "tap BattleBriefing/_battleButton",
+        "tap AbilityPanel/_slots0 until BattleDebriefingWindowVictory/oneButtonPanel/okButton",
+        "tap BattleDebriefingWindowVictory/oneButtonPanel/okButton", "tap LocationSuccessDebriefingWindow/_okButton",
+        // The orb window's buttons take clicks once its show has played (mgAbilityWindowShowButtonsDelay).
+        "tap PassiveAbilityChangeWindow/_applyButton until _grid/_slotPrefab(Clone)", "tap _grid/_slotPrefab(Clone)", "wait 30",
+        "tap PassiveAbilityChangeWindow/_applyButton", "wait 150",
+    };
+
     const string Cell = "tap WorldGrid AvailablePositions/*BlockAvailablePos";
 
     /// <summary>
@@ -133,18 +147,35 @@ public class WorldJobTests : IDisposable
     public void AGroupBPlayerBeatsTheBossAndPutsTheWonPassiveAbilityIntoACreature()
     {
         List<string> server = new List<string>();
-        List<string> console = PlayToTheBoss(server, 4000,
-            StrongStartingCreatures(), "wait 300", "tap BattleBriefing/_battleButton",
-            "tap AbilityPanel/_slots0 until BattleDebriefingWindowVictory/oneButtonPanel/okButton",
-            "tap BattleDebriefingWindowVictory/oneButtonPanel/okButton", "tap LocationSuccessDebriefingWindow/_okButton",
-            // The orb window's buttons take clicks once its show has played (mgAbilityWindowShowButtonsDelay).
-            "tap PassiveAbilityChangeWindow/_applyButton until _grid/_slotPrefab(Clone)", "tap _grid/_slotPrefab(Clone)", "wait 30",
-            "tap PassiveAbilityChangeWindow/_applyButton", "wait 150");
+        List<string> console = PlayToTheBoss(server, 4000, StrongStartingCreatures(), s_winTheBossAndTakeTheOrb);
 
         Assert.DoesNotContain(console, line => line.Contains("Exception") || line.StartsWith("Host: never shown"));
         Assert.Contains("Host: loading scene lobby", console.SkipWhile(line => !line.Contains("PassiveAbilityChangeWindow/_applyButton")));
         UnitCollection collection = Spark.Deserialize<UnitCollection>(_server.State.Players.Last().Sync["UnitCollection"]);
         Assert.Single(collection.Units, unit => unit.MetagameAbility != null && unit.MetagameAbility.Id == 1);
+    }
+
+    /// <summary>
+    /// The group-B player of the tests above wins mission 1 and, in the same run, takes mission 2 from the map, starts
+    /// it and auto-builds its world to its boss, wins the fight and takes its orb back to the lobby, with no exception
+    /// (mission 1's world, moved into the boss intro's space with its camera, was kept across the scene loads, and
+    /// its camera, with its centre gone, was the main camera of mission 2's world). Creatures of level 10, in a copy
+    /// of the data, win the fights drawn at random.
+    /// </summary>
+    [Fact]
+    public void AGroupBPlayerWinsMissionOneAndThenMissionTwoInTheSameRun()
+    {
+        List<string> server = new List<string>();
+        List<string> console = PlayToTheBoss(server, 7000, StrongStartingCreatures(), s_winTheBossAndTakeTheOrb.Concat(new[]
+        {
+            "tap Nodes/missionMapFinalNodePrefab(Clone)", "tap MissionBriefingWindow/_startButton", "wait 300",
+            "tap MetagamePanel/_autoBattleButton", "tap BossWindow/m_battleButton",
+        }).Concat(s_winTheBossAndTakeTheOrb).ToArray());
+
+        Assert.DoesNotContain(console, line => line.Contains("Exception") || line.StartsWith("Host: never shown"));
+        Assert.Contains("Start boss battle: 2", console);
+        Assert.Equal(2, console.Count(line => line == "Host: tap UIRoot/Windows/LocationSuccessDebriefingWindow/_okButton"));
+        Assert.Contains("Host: loading scene lobby", console.SkipWhile(line => line != "Start boss battle: 2"));
     }
 
     /// <summary>
