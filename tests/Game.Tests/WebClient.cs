@@ -87,11 +87,11 @@ sealed class WebClient : IDisposable
 /// <summary>The host, as the README starts it, in a process of its own.</summary>
 static class HostRun
 {
-    /// <summary>A started server stand-in on the shipped data and content (or the content folder named), on a free port, keeping no state file; with the events file if named.</summary>
-    public static GameServer.Server Server(string eventsFile = null, string contentFolder = null)
+    /// <summary>A started server stand-in on the shipped data and content (or the data and content folders named), on a free port, keeping no state file; with the events file if named.</summary>
+    public static GameServer.Server Server(string eventsFile = null, string contentFolder = null, string dataFolder = null)
     {
         string data = Path.Combine(RepositoryRoot(), "data");
-        var settings = new GameServer.Settings { Port = 0, DataFolder = Path.Combine(data, "Resources"), ContentFolder = contentFolder ?? Path.Combine(data, "Server"), EventsFile = eventsFile };
+        var settings = new GameServer.Settings { Port = 0, DataFolder = dataFolder ?? Path.Combine(data, "Resources"), ContentFolder = contentFolder ?? Path.Combine(data, "Server"), EventsFile = eventsFile };
         GameServer.Server server = new GameServer.Server(settings);
         server.Log = s => { };
         server.Start();

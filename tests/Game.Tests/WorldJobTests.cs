@@ -8,7 +8,7 @@ using Xunit;
 public class WorldJobTests : IDisposable
 {
     readonly string _folder = Path.Combine(Path.GetTempPath(), "world-job-tests-" + Guid.NewGuid().ToString("N"));
-    readonly GameServer.Server _server = HostRun.Server();
+    GameServer.Server _server = HostRun.Server();
 
     public void Dispose()
     {
@@ -33,10 +33,16 @@ public class WorldJobTests : IDisposable
         return data;
     }
 
-    /// <summary>A copy of the data whose starting creatures are of level 10, which win the fights drawn at random against level 1.</summary>
+    /// <summary>
+    /// A copy of the data whose starting creatures are of level 10, which win the fights drawn at random against level 1;
+    /// the test's server now hands it out as the game data bundle, from which the game takes them.
+    /// </summary>
     string StrongStartingCreatures()
     {
-        return CopyOfTheData("GameParamStorage.asset", "\"_level\": 1 }", "\"_level\": 10 }");
+        string data = CopyOfTheData("GameParamStorage.asset", "\"_level\": 1 }", "\"_level\": 10 }");
+        _server.Stop();
+        _server = HostRun.Server(null, null, data);
+        return data;
     }
 
     /// <summary>
@@ -225,8 +231,8 @@ public class WorldJobTests : IDisposable
             "tap ChestFoundWindow/_fightButton", "wait 150", "tap BattleBriefing/_battleButton", "wait 10",
         });
         List<string> server = new List<string>();
-        _server.Log = line => { lock (server) server.Add(line); };
         string data = StrongStartingCreatures();
+        _server.Log = line => { lock (server) server.Add(line); };
         List<string> console = HostRun.Run(_server, _folder, 4500, input, ("GAME_RESOURCES_PATH", data));
 
         // Two wins before the chest (the next battle, left to itself, ends as it may).
