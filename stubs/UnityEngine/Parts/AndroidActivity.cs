@@ -134,7 +134,8 @@ namespace UnityEngine
         /// <summary>The signed-in user's completed quests not claimed yet; none while no one is signed in.</summary>
         List<string> UnclaimedQuests()
         {
-            return m_signedIn ? CompletedQuests.FindAll(q => !ClaimedQuests.Contains(q)) : new List<string>();
+            List<string> claimed = ClaimedQuests;
+            return m_signedIn ? CompletedQuests.FindAll(q => !claimed.Contains(q)) : new List<string>();
         }
 
         /// <summary>A message to the object the game named for the activity's callbacks (UnitySendMessage).</summary>
