@@ -89,16 +89,8 @@ public class ShopJobTests : IDisposable
     [Fact]
     public void ABoosterBoughtInTheShop_OpensIntoACreatureOfTheCollection()
     {
-        string shipped = Path.Combine(HostRun.RepositoryRoot(), "data", "Server"), content = Path.Combine(_folder, "Server");
-        foreach (string file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
-        {
-            string copy = Path.Combine(content, Path.GetRelativePath(shipped, file));
-            Directory.CreateDirectory(Path.GetDirectoryName(copy));
-            File.Copy(file, copy);
-        }
-        string goods = Path.Combine(content, "RemoteDataService.GetRemoteData.json");
-        File.WriteAllText(goods, File.ReadAllText(goods).Replace("\"cost\": 30, \"baseCost\": 30", "\"cost\": 12, \"baseCost\": 12"));
-        _server = HostRun.Server(null, content);
+        _server = HostRun.Server(null, HostRun.CopyOfTheShipped("Server", _folder, "RemoteDataService.GetRemoteData.json",
+            "\"cost\": 30, \"baseCost\": 30", "\"cost\": 12, \"baseCost\": 12"));
         Play(1800, new[]
         {
             "tap NotificationWindow/_dragPanel/Page/_closeButton", "tap StoryWindow/Background Collider",

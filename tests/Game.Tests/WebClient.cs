@@ -98,6 +98,22 @@ static class HostRun
         return server;
     }
 
+    /// <summary>A copy of the shipped data folder (data/name) in the folder, with one text of one of its files replaced; the copy's path.</summary>
+    public static string CopyOfTheShipped(string name, string folder, string file, string text, string replacement)
+    {
+        string shipped = Path.Combine(RepositoryRoot(), "data", name), data = Path.Combine(folder, name);
+        foreach (string each in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
+        {
+            string copy = Path.Combine(data, Path.GetRelativePath(shipped, each));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.Copy(each, copy);
+        }
+        string path = Path.Combine(data, file), before = File.ReadAllText(path);
+        File.WriteAllText(path, before.Replace(text, replacement));
+        Xunit.Assert.NotEqual(before, File.ReadAllText(path));
+        return data;
+    }
+
     public static string RepositoryRoot()
     {
         string folder = AppContext.BaseDirectory;

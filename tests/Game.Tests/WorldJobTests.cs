@@ -20,16 +20,14 @@ public class WorldJobTests : IDisposable
     /// <summary>A copy of the shipped resources in the test's folder, with one text of one serialized asset replaced.</summary>
     string CopyOfTheData(string asset, string text, string replacement)
     {
-        string shipped = Path.Combine(HostRun.RepositoryRoot(), "data", "Resources"), data = Path.Combine(_folder, "Resources");
-        foreach (string file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
-        {
-            string copy = Path.Combine(data, Path.GetRelativePath(shipped, file));
-            Directory.CreateDirectory(Path.GetDirectoryName(copy));
-            File.Copy(file, copy);
-        }
-        string path = Path.Combine(data, "Serialized", asset), before = File.ReadAllText(path);
-        File.WriteAllText(path, before.Replace(text, replacement));
-        Assert.NotEqual(before, File.ReadAllText(path));
+        return HostRun.CopyOfTheShipped("Resources", _folder, Path.Combine("Serialized", asset), text, replacement);
+    }
+
+    /// <summary>The test's server started again on the data folder, which it hands out as the game data bundle; the folder.</summary>
+    string OnTheServer(string data)
+    {
+        _server.Stop();
+        _server = HostRun.Server(null, null, data);
         return data;
     }
 
@@ -39,10 +37,7 @@ public class WorldJobTests : IDisposable
     /// </summary>
     string StrongStartingCreatures()
     {
-        string data = CopyOfTheData("GameParamStorage.asset", "\"_level\": 1 }", "\"_level\": 10 }");
-        _server.Stop();
-        _server = HostRun.Server(null, null, data);
-        return data;
+        return OnTheServer(CopyOfTheData("GameParamStorage.asset", "\"_level\": 1 }", "\"_level\": 10 }"));
     }
 
     /// <summary>
@@ -187,16 +182,12 @@ public class WorldJobTests : IDisposable
     {
         List<string> server = new List<string>();
         string resources = StrongStartingCreatures();
-        List<string> first = PlayToTheBoss(server, 3600, resources, "wait 300", "tap BattleBriefing/_battleButton",
-            "tap AbilityPanel/_slots0 until BattleDebriefingWindowVictory/oneButtonPanel/okButton",
-            "tap BattleDebriefingWindowVictory/oneButtonPanel/okButton", "tap LocationSuccessDebriefingWindow/_okButton", "wait 30");
+        // The boss's taps to the location debriefing's button; the orb's after it.
+        const int toTheOrb = 5;
+        List<string> first = PlayToTheBoss(server, 3600, resources, s_winTheBossAndTakeTheOrb.Take(toTheOrb).Append("wait 30").ToArray());
         string input = Path.Combine(_folder, "resumed.txt");
-        File.WriteAllLines(input, new[]
-        {
-            "tap LocationSuccessDebriefingWindow/_okButton", "tap NotificationWindow/_dragPanel/Page/_closeButton",
-            "tap PassiveAbilityChangeWindow/_applyButton until _grid/_slotPrefab(Clone)", "tap _grid/_slotPrefab(Clone)", "wait 30",
-            "tap PassiveAbilityChangeWindow/_applyButton", "wait 150",
-        });
+        File.WriteAllLines(input, new[] { "tap LocationSuccessDebriefingWindow/_okButton", "tap NotificationWindow/_dragPanel/Page/_closeButton" }
+            .Concat(s_winTheBossAndTakeTheOrb.Skip(toTheOrb)));
         List<string> second = HostRun.Run(_server, Directory.GetDirectories(_folder, "second*").Max(), 900, input, ("GAME_RESOURCES_PATH", resources));
 
         Assert.Contains("[OpenGraph]set ability Forest Might", first);
@@ -310,7 +301,7 @@ public class WorldJobTests : IDisposable
     [Fact]
     public void APlayerShortOfEtherForAFusionIsOfferedEtherAndBuysIt()
     {
-        string data = CopyOfTheData("GameParamStorage.asset", "\"_strEther\": 100,", "\"_strEther\": 10,");
+        string data = OnTheServer(CopyOfTheData("GameParamStorage.asset", "\"_strEther\": 100,", "\"_strEther\": 10,"));
         string input = Path.Combine(_folder, "fusion.txt");
         File.WriteAllLines(input, new[]
         {
@@ -320,19 +311,9 @@ public class WorldJobTests : IDisposable
             "tap _grid/_slotPrefab(Clone)", "tap FusionRoundBottomPanel/m_applyButton", "wait 30", "tap FusionRoundBottomPanel/m_applyButton",
             "tap ShopOfferWindow/_buyButton", "tap GoodsUnpackWindow/m_slots0/m_meshRenderer", "wait 150",
         });
-        var server = new GameServer.Server(new GameServer.Settings { Port = 0, DataFolder = data, ContentFolder = Path.Combine(HostRun.RepositoryRoot(), "data", "Server") });
         var stats = new List<string>();
-        server.Log = line => { if (line.StartsWith("DataSync/CommitUserStats")) lock (stats) stats.Add(line.Substring(line.IndexOf('(') + 1).TrimEnd(')')); };
-        server.Start();
-        List<string> console;
-        try
-        {
-            console = HostRun.Run(server, _folder, 1800, input, ("GAME_RESOURCES_PATH", data));
-        }
-        finally
-        {
-            server.Stop();
-        }
+        _server.Log = line => { if (line.StartsWith("DataSync/CommitUserStats")) lock (stats) stats.Add(line.Substring(line.IndexOf('(') + 1).TrimEnd(')')); };
+        List<string> console = HostRun.Run(_server, _folder, 1800, input, ("GAME_RESOURCES_PATH", data));
 
         Assert.DoesNotContain(console, line => line.StartsWith("Exception") || line.StartsWith("Host: never shown"));
         // The mission's start, then the offer's price and ether (the letter may be unpacked before the buy's commit).
