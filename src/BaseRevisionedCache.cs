@@ -40,7 +40,8 @@ public abstract class BaseRevisionedCache<T> where T : class
 
     /// <summary>
     /// Calls onComplete with the cached copy when the server confirms it, else with a fresh copy,
-    /// which then replaces the cached one and its file; null when no copy could be had.
+    /// which then replaces the cached one and its file; the cached copy when no fresh one came (a
+    /// request before the session exists fails both calls); null when no copy could be had.
     /// </summary>
     public void GetData(Action<T> onComplete)
     {
@@ -74,7 +75,7 @@ public abstract class BaseRevisionedCache<T> where T : class
                 cached_data = data;
                 Save(data);
             }
-            onComplete(data);
+            onComplete(cached_data);
         });
     }
 

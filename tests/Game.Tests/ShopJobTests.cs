@@ -114,16 +114,19 @@ public class ShopJobTests : IDisposable
     }
 
     /// <summary>
-    /// A returning player opens the events on the mission map and plays the event: its mission's world loads,
-    /// and the server keeps mission 20 of event 1 as the player's current one.
+    /// A returning player, at the third start, opens the events on the mission map as it shows and plays the event: its
+    /// mission's world loads, and the server keeps mission 20 of event 1 as the player's current one. The map asks for
+    /// the events before the start's login has a session, so the remote data come from the copy kept at the last start
+    /// (the events were lost, and the button did nothing).
     /// </summary>
     [Fact]
     public void TheEventWindowsPlayButton_StartsTheEventMission()
     {
         AReturningPlayer();
-        List<string> console = Play(1200, new[]
+        Play(400, new[] { "wait 300" });
+        List<string> console = Play(900, new[]
         {
-            "wait 400", "tap MissionMapBottomPanel/_eventsButton", "wait 30", "tap EventWindow/_dragPanel/Page/_playButton", "wait 300",
+            "tap MissionMapBottomPanel/_eventsButton", "wait 30", "tap EventWindow/_dragPanel/Page/_playButton", "wait 300",
         });
 
         Assert.Contains("Host: loading scene methagame", console.SkipWhile(line => !line.EndsWith("_playButton")));

@@ -50,6 +50,22 @@ public class TextTests : IDisposable
     }
 
     /// <summary>
+    /// Every mission of the shipped data has its English name and description (GameMission.Name and Desc, which a
+    /// mission's briefing shows): mission 2's briefing showed both empty.
+    /// </summary>
+    [Fact]
+    public void EveryMissionOfTheShippedDataHasItsNameAndDescriptionInEnglish()
+    {
+        Engine.ResourcesPath = Path.Combine(RepositoryRoot(), "data", "Resources");
+        TextStorage.RefreshData();
+        TextStorage.Language = Language.English;
+        string missions = File.ReadAllText(Path.Combine(Engine.ResourcesPath, "Serialized", "GameMissionStorage.asset"));
+        int[] ids = Regex.Matches(missions, "\"_internalId\": (\\d+)").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+        Assert.Contains(2, ids);
+        Assert.All(ids, id => Assert.False(string.IsNullOrEmpty(TextStorage.GameMissions[id].Name) || string.IsNullOrEmpty(TextStorage.GameMissions[id].Desc), "mission " + id));
+    }
+
+    /// <summary>
     /// Every key that the game's code looks up by its literal name (GetText, TryGetText, ParseAndFormat,
     /// TryParseAndFormat, setTextById, parseTextById) has its English text in the shipped common files: a message
     /// or label would show "[key]" or nothing.

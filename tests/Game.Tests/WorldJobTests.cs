@@ -198,6 +198,29 @@ public class WorldJobTests : IDisposable
     }
 
     /// <summary>
+    /// The group-B player of the tests above beats mission 1's boss and, past the debriefings, sells the won orb from
+    /// the first creature's preview: the sale adds the mission's price for an orb (10) to the ether the server keeps
+    /// (no mission had a price, so a sale left the ether as it was).
+    /// </summary>
+    [Fact]
+    public void AGroupBPlayerSellsMissionOnesOrbForItsPriceInEther()
+    {
+        List<string> server = new List<string>();
+        List<string> console = PlayToTheBoss(server, 3600, StrongStartingCreatures(),
+            s_winTheBossAndTakeTheOrb.Take(8).Concat(new[] { "tap PassiveAbilityChangeWindow/_sellButton", "wait 150" }).ToArray());
+
+        Assert.DoesNotContain(console, line => line.Contains("Exception") || line.StartsWith("Host: never shown"));
+        Func<string, bool> commit = line => line.StartsWith("DataSync/CommitUserStats -> OK (");
+        Func<string, int> ether = line => int.Parse(line.Split(' ').Last().TrimEnd(')'));
+        lock (server)
+        {
+            int sale = server.FindIndex(line => line.EndsWith("/evt PassiveAbilityDisassembled"));
+            Assert.True(sale > 0);
+            Assert.Equal(ether(server.Take(sale).Last(commit)) + 10, ether(server.Last(commit)));
+        }
+    }
+
+    /// <summary>
     /// A new player takes mission 1's battle from the world and wins it by tapping the first creature's ability
     /// (the fight is drawn at random): the victory's gold, and its button leads to the streak's next battle; a
     /// second win holds the chest's two keys, so its button opens the chest, whose reward box is tapped (its
