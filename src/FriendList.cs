@@ -52,12 +52,17 @@ public class FriendList : ScrollableList<FriendListData, InGameFriendNode>
     }
 
     /// <summary>
-    /// Removes the friend of a row: from the player's friends and from the list, whose rows close
-    /// up over the gap.
+    /// Removes the friend of a row: from the player's friends on the server (so that the next sync
+    /// doesn't bring the friend back) and here, and from the list, whose rows close up over the gap.
     /// </summary>
     public void removeFriend(LinkedListNode<FriendListData> link)
     {
         FriendInfo friend = link.Value.friendInfo;
+        SocialServiceProxy.remoteInstance.RemoveFriend(friend.friend_Id, (SharedConsts.ServerResponseCodes status) =>
+            {
+                if (status != SharedConsts.ServerResponseCodes.OK)
+                    Debug.LogWarning("RemoveFriend status :" + status);
+            });
         GameCore.Session.SocialManager.RemoveFriend(friend.friend_Id);
         _friends.Remove(friend);
         dataList.remove(link);

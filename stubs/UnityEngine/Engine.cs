@@ -23,8 +23,11 @@ namespace UnityEngine
         /// <summary>Application.persistentDataPath (PlayerPrefs live here too): env GAME_PERSISTENT_DATA_PATH, else a folder under the system temp folder.</summary>
         public static string PersistentDataPath = Setting("GAME_PERSISTENT_DATA_PATH", "persistent");
 
-        /// <summary>Application.temporaryCachePath: env GAME_TEMPORARY_CACHE_PATH, else a folder under the system temp folder.</summary>
-        public static string TemporaryCachePath = Setting("GAME_TEMPORARY_CACHE_PATH", "cache");
+        /// <summary>
+        /// Application.temporaryCachePath: env GAME_TEMPORARY_CACHE_PATH; else, where GAME_PERSISTENT_DATA_PATH names the
+        /// persistent folder, a folder under it (a device's cache is its own); else a folder under the system temp folder.
+        /// </summary>
+        public static string TemporaryCachePath = Setting("GAME_TEMPORARY_CACHE_PATH", "cache", Environment.GetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH"));
 
         /// <summary>Application.dataPath: env GAME_DATA_PATH, else a folder under the system temp folder.</summary>
         public static string DataPath = Setting("GAME_DATA_PATH", "data");
@@ -32,11 +35,13 @@ namespace UnityEngine
         /// <summary>The folder Resources.Load looks in: env GAME_RESOURCES_PATH, else "Resources" under DataPath.</summary>
         public static string ResourcesPath = Environment.GetEnvironmentVariable("GAME_RESOURCES_PATH") ?? Path.Combine(DataPath, "Resources");
 
-        static string Setting(string variable, string folder)
+        static string Setting(string variable, string folder, string under = null)
         {
             string value = Environment.GetEnvironmentVariable(variable);
             if (!string.IsNullOrEmpty(value))
                 return value;
+            if (!string.IsNullOrEmpty(under))
+                return Path.Combine(under, folder);
             return Path.Combine(Path.GetTempPath(), "GameEngine", folder);
         }
 

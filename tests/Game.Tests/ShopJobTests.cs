@@ -135,7 +135,8 @@ public class ShopJobTests : IDisposable
     /// <summary>
     /// A returning player who has completed the Google Play quest opens the quests from the mission map and
     /// accepts the reward: the quest is claimed and its 50 ether are the player's, the letter unpacked. At the next
-    /// start the claimed quest, still completed, brings no reward.
+    /// start, on another device (a fresh persistent folder, whose cache is its own), the claimed quest, still
+    /// completed, brings no reward: the platform keeps the user's claims.
     /// </summary>
     [Fact]
     public void ACompletedGoogleQuestsReward_IsTakenFromTheQuestsButtonOnce()
@@ -158,7 +159,7 @@ public class ShopJobTests : IDisposable
         {
             "wait 300", "tap? NotificationWindow/_dragPanel/Page/_closeButton", "wait 30", "tap? StoryWindow/Background Collider", "wait 30",
             "tap GoogleServicesMenu/_button", "tap GoogleServicesMenu/_questsButton", "wait 200", "tap? GoogleQuestRewardWindow/_acceptButton", "wait 100",
-        }, ("GOOGLE_PLAY_COMPLETED_QUESTS", "first_quest"));
+        }, ("GOOGLE_PLAY_COMPLETED_QUESTS", "first_quest"), ("GAME_PERSISTENT_DATA_PATH", Path.Combine(_folder, "another device")), ("GAME_TEMPORARY_CACHE_PATH", ""));
         Assert.DoesNotContain(console, line => line.StartsWith("Host: tap UIRoot/Windows/GoogleQuestRewardWindow") || line == "Google Play: quest first_quest claimed");
         Assert.Equal(ether + 50, Synced(out units).Ether);
     }

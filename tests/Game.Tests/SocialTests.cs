@@ -86,6 +86,21 @@ namespace Game.Tests
             return (firstPlayer, firstChat, secondPlayer, window);
         }
 
+        // Ann and Bob, friends on the server; Ann's game has her friends list and shows it in the social window.
+        private (GameServer.Player, GameServer.Player, SocialWindow) FriendsInAnnsSocialWindow()
+        {
+            GameServer.Player bob = SignIn("Bob");
+            GameServer.Player ann = SignIn("Ann");
+            GameServer.SocialCalls.Befriend(ann, bob);
+            Stats("Ann");
+            ShippedParams();
+            GameCore.Session.SocialManager.friendLists = FriendLists();
+            SocialWindow social = Window<SocialWindow>();
+            social.show(UIWindow.WindowMode.NotAnimated);
+            Engine.Step();
+            return (ann, bob, social);
+        }
+
         // The player's stats, as data sync keeps them: what the game sends about the player.
         private static void Stats(string name)
         {
@@ -341,15 +356,7 @@ namespace Game.Tests
         [Fact]
         public void Gift_SentFromAFriendsRow_AcceptedAmongTheMessages_GivesFriendPoints()
         {
-            GameServer.Player bob = SignIn("Bob");
-            GameServer.Player ann = SignIn("Ann");
-            GameServer.SocialCalls.Befriend(ann, bob);
-            Stats("Ann");
-            ShippedParams();
-            GameCore.Session.SocialManager.friendLists = FriendLists();
-            SocialWindow social = Window<SocialWindow>();
-            social.show(UIWindow.WindowMode.NotAnimated);
-            Engine.Step();
+            var (ann, bob, social) = FriendsInAnnsSocialWindow();
 
             Tap(social, "smallPanel/_sendGiftButton");
             PostEvents();
@@ -359,6 +366,22 @@ namespace Game.Tests
             Accept(social, bob, SharedTypes.EVENT_MESSAGE_TYPES.FRIEND_GIFT, UserData.OnFriendGift);
             Assert.Equal(5, UserData.Stats.GetResource(SharedTypes.UserResource.FRIENDS_POINTS));
             Assert.Empty(UserData.Stats.MailBox.Entries);
+        }
+
+        // Ann removes her friend Bob with the remove button of his row (opened) in the social window: the row goes, and the
+        // server, told of it, keeps neither as the other's friend, so the friend lists it gives them bring none back.
+        [Fact]
+        public void Friend_RemovedFromItsRow_IsNoMoreAFriendOfEitherOnTheServer()
+        {
+            var (ann, bob, social) = FriendsInAnnsSocialWindow();
+
+            Tap(social, "expandCollider");
+            Tap(social, "_bigPanelPrefab(Clone)/_removeButton");
+            Assert.Null(social.GetComponentInChildren<FriendListNodePanel>());
+            WebClient.WaitFor(() => !ann.Friends.Contains(bob.ClientId));
+            Assert.Empty(FriendLists().friendList);
+            Use(bob);
+            Assert.Empty(FriendLists().friendList);
         }
     }
 }

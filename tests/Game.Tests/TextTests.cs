@@ -51,8 +51,9 @@ public class TextTests : IDisposable
 
     /// <summary>
     /// Every key that the game's code looks up by its literal name (GetText, TryGetText, ParseAndFormat,
-    /// TryParseAndFormat, setTextById, parseTextById) has its English text in the shipped common files: a message
-    /// or label would show "[key]" or nothing.
+    /// TryParseAndFormat, setTextById, parseTextById) or passes to a social task's onError (whose error the windows
+    /// show through GetText; a key made of the network's prefix and a name, for Facebook and Google Play Games) has
+    /// its English text in the shipped common files: a message or label would show "[key]" or nothing.
     /// </summary>
     [Fact]
     public void EveryTextTheCodeLooksUpByNameIsShippedInEnglish()
@@ -60,9 +61,13 @@ public class TextTests : IDisposable
         Engine.ResourcesPath = Path.Combine(RepositoryRoot(), "data", "Resources");
         TextStorage.RefreshData();
         TextStorage.Language = Language.English;
-        Regex lookup = new Regex(@"\b(?:GetText|TryGetText|ParseAndFormat|TryParseAndFormat|setTextById|parseTextById)\s*\(\s*""(\w+)""\s*[,)]");
+        Regex lookup = new Regex(@"\b(?:GetText|TryGetText|ParseAndFormat|TryParseAndFormat|setTextById|parseTextById|onError)\s*\(\s*""(\w+)""\s*[,)]");
+        Regex prefixed = new Regex(@"(?:\bonError\s*\(|_error\s*=)\s*\w+\s*\+\s*""(\w+)""");
         string[] keys = Directory.GetFiles(Path.Combine(RepositoryRoot(), "src"), "*.cs", SearchOption.AllDirectories)
-            .SelectMany(file => lookup.Matches(File.ReadAllText(file)).Select(m => m.Groups[1].Value)).Distinct().ToArray();
+            .Select(File.ReadAllText)
+            .SelectMany(text => lookup.Matches(text).Select(m => m.Groups[1].Value)
+                .Concat(prefixed.Matches(text).SelectMany(m => new[] { SharedTypes.SocialType.SOC_PREFIX_FACEBOOK, SharedTypes.SocialType.SOC_PREFIX_GOOGLE_PLAY }.Select(p => p + m.Groups[1].Value))))
+            .Distinct().ToArray();
         Assert.True(keys.Length > 100);
         Assert.Empty(keys.Where(key => !TextStorage.TryGetText(key, out _)));
     }

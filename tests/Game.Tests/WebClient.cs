@@ -138,6 +138,7 @@ static class HostRun
         start.Environment["GAME_FRAME_LIMIT"] = frames.ToString();
         start.Environment["GAME_PERSISTENT_DATA_PATH"] = Path.Combine(folder, "persistent");
         start.Environment["GAME_TEMPORARY_CACHE_PATH"] = Path.Combine(folder, "cache");
+        start.Environment["GOOGLE_PLAY_DATA_PATH"] = Path.Combine(folder, "googleplay");
         if (input != null)
             start.Environment["GAME_INPUT"] = input;
         foreach ((string variable, string value) in settings)

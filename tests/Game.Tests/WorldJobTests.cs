@@ -396,4 +396,26 @@ public class WorldJobTests : IDisposable
             Assert.Equal(new[] { "LeaderboardsService/GetGlobalRecords -> OK", "LeaderboardsService/GetGlobalRecords -> NoData" },
                 server.Where(line => line.StartsWith("LeaderboardsService/GetGlobalRecords")));
     }
+
+    /// <summary>
+    /// Two new players on fresh folders that name no cache folder: each run keeps its cache under its own persistent
+    /// folder, so the second player's game reads none of the first's and asks this server for mission 1's armies: the
+    /// portal that its blocks open draws its army from them, the first player's deck, the one other player's.
+    /// </summary>
+    [Fact]
+    public void ANewPlayersPortal_HoldsAnotherPlayersDeckFromThisServer()
+    {
+        string input = Path.Combine(_folder, "input.txt");
+        Directory.CreateDirectory(_folder);
+        File.WriteAllLines(input, s_toTheBoss.Take(8).Concat(new[] { "wait 450", Cell, "wait 60", Cell, "wait 60", Cell, "wait 60" }));
+        List<string> console = null;
+        foreach (string player in new[] { "first", "second" })
+        {
+            console = HostRun.Run(_server, Path.Combine(_folder, player), 1500, input, ("GAME_TEMPORARY_CACHE_PATH", ""));
+            Assert.True(File.Exists(Path.Combine(_folder, player, "persistent", "cache", "streamdata.bin")));
+        }
+
+        Assert.DoesNotContain(console, line => line.StartsWith("Exception") || line.StartsWith("Host: never shown"));
+        Assert.Contains("Recieve aPvpArmy: Count = 1", console);
+    }
 }

@@ -3,8 +3,9 @@
 // spinner, and the Google Play Games sign-in of the one stand-in user that GOOGLE_PLAY_USER_ID and
 // GOOGLE_PLAY_USER_NAME name, refused while no id is set. Google Play services are there and up to date. The
 // signed-in user has completed the Google Play quests that GOOGLE_PLAY_COMPLETED_QUESTS names (ids, comma
-// separated) and claims each once: the claims are kept in the persistent data folder, as the platform keeps
-// them between runs. The achievements the game unlocks and the best score it reports to each
+// separated) and claims each once: the claims are kept with the user, outside the device's folders (in
+// GOOGLE_PLAY_DATA_PATH, else a folder under the system temp folder), as the platform keeps them between runs and
+// on every device. The achievements the game unlocks and the best score it reports to each
 // leaderboard are recorded and logged. The local notifications the game sets are kept by their tag until it
 // cancels them, and logged. A result reaches the game as the Java side sends it, a message to the
 // object the game named for its callbacks. Other calls are kept and answer nothing.
@@ -27,7 +28,11 @@ namespace UnityEngine
         public static readonly List<string> CompletedQuests = new List<string>(
             (Environment.GetEnvironmentVariable("GOOGLE_PLAY_COMPLETED_QUESTS") ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
 
-        /// <summary>The completed quests whose reward the signed-in user has claimed, kept between runs in the persistent data folder.</summary>
+        /// <summary>Where the platform keeps its users' data (their quest claims): env GOOGLE_PLAY_DATA_PATH, else a folder under the system temp folder.</summary>
+        public static string DataPath = string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GOOGLE_PLAY_DATA_PATH"))
+            ? Path.Combine(Path.GetTempPath(), "GooglePlay") : Environment.GetEnvironmentVariable("GOOGLE_PLAY_DATA_PATH");
+
+        /// <summary>The completed quests whose reward the signed-in user has claimed, kept between runs with the user, on every device.</summary>
         public List<string> ClaimedQuests
         {
             get { return File.Exists(ClaimedQuestsFile) ? new List<string>(File.ReadAllLines(ClaimedQuestsFile)) : new List<string>(); }
@@ -35,7 +40,7 @@ namespace UnityEngine
 
         static string ClaimedQuestsFile
         {
-            get { return Path.Combine(Application.persistentDataPath, "GooglePlayClaimedQuests." + GooglePlayUserId + ".txt"); }
+            get { return Path.Combine(Directory.CreateDirectory(DataPath).FullName, "ClaimedQuests." + GooglePlayUserId + ".txt"); }
         }
 
         /// <summary>The achievements unlocked for the user, by their Google Play id.</summary>
