@@ -235,6 +235,9 @@ namespace Logic
         : base(EoUIRoot.get<PvPArenaRewardWindow>())
       {
         _mails = mails;
+        // The league's image is found in the arena data, which only an opened arena window has fetched.
+        if (leagueData == null || arenaInfo == null)
+          dependencies.Add(RequestArenaPvPData.getCachedRequestOrCreate());
       }
 
       public override bool handleTask()

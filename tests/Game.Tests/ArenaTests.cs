@@ -107,7 +107,9 @@ public class ArenaTests : IDisposable
     /// Once a season has ended, each player with points there is sent, once, the reward of its place
     /// in its division (by its league's reward ranges), which the client keeps as its last arena
     /// reward, of goods that the content's goods list holds (the client drops a reward whose goods
-    /// it lacks); the points won before a season decide its league, and so what a win is worth.
+    /// it lacks) with a mailbox text that the reward window shows as it is (with no "[?]", which only
+    /// the mailbox fills in), in a league whose image the images bundle holds; the points won before
+    /// a season decide its league, and so what a win is worth.
     /// </summary>
     [Fact]
     public void AnEndedSeasonRewardsEachPlaceOnceAndItsPointsDecideTheNextLeague()
@@ -115,7 +117,9 @@ public class ArenaTests : IDisposable
         int season = ArenaInfo().arenaInfo.seasonNum;
         _server.State.Find(_alpha.clientId).Arena.SeasonPoints[season - 1] = 12;
         _server.State.Find(_beta.clientId).Arena.SeasonPoints[season - 1] = 3;
-        List<GoodsPackage> goods = WebClient.Ask<RemoteData>(done => RemoteDataServiceProxy.remoteInstance.GetRemoteData(done)).goodsBundle.goodsList;
+        RemoteData content = WebClient.Ask<RemoteData>(done => RemoteDataServiceProxy.remoteInstance.GetRemoteData(done));
+        LeagueData leagues = WebClient.Ask<LeagueData>(done => LeaderboardsServiceProxy.remoteInstance.GetLeagueData(done));
+        Assert.All(leagues.leagues, league => Assert.Contains(content.imagesBundle.categories.SelectMany(c => c.links), link => link.id == league.imageLinkId));
 
         foreach (PlayerKey player in new[] { _alpha, _beta })
         {
@@ -125,7 +129,8 @@ public class ArenaTests : IDisposable
             UserData.OnPvPArenaReward(reward);
             Assert.Equal(player == _alpha ? 1 : 2, UserData.Stats.LastPvpArenaReward.rank);
             Assert.Equal(player == _alpha ? 3 : 4, UserData.Stats.LastPvpArenaReward.goodsId);
-            Assert.Contains(goods, g => g.goodsId == UserData.Stats.LastPvpArenaReward.goodsId);
+            GoodsPackage goods = Assert.Single(content.goodsBundle.goodsList, g => g.goodsId == UserData.Stats.LastPvpArenaReward.goodsId);
+            Assert.DoesNotContain("[?]", goods.mailboxDesc["en"]);
         }
 
         // Alpha's 12 points put it in the silver league, where a win is worth 2.

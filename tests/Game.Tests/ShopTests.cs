@@ -219,6 +219,24 @@ public class ShopTests : IDisposable
         Assert.True(GameCore.Session.TaskManager.hasTaskOfType<GoodsUnpackTask>());
     }
 
+    /// <summary>
+    /// The shipped goods priced in gold that are not consumables (the shop's, the offers', the ether
+    /// offer's among them) show their price with its number before the gold symbol, the price that
+    /// ShopHelper writes for them.
+    /// </summary>
+    [Fact]
+    public void GoldGoods_ShowTheirPriceWithItsNumber()
+    {
+        SignIn(ShippedContent);
+        UILabelSymbolDrawer price = Keep(new GameObject("price")).AddComponent<UILabelSymbolDrawer>();
+
+        foreach (GoodsPackage goods in ShopGoods().goodsList.Where(g => g.resourceType == UserResource.GOLD && !g.IsConsumables()))
+        {
+            ShopHelper.setPriceAndCurrency(goods, price);
+            Assert.Equal(goods.cost + " [shop_currency_matter]", price.label.text);
+        }
+    }
+
     /// <summary>A real-money buy goes to the billing stand-in, which leaves it unpaid: the game tells the player why, and nothing is mailed.</summary>
     [Fact]
     public void MoneyPurchase_EndsUnpaid_WithTheStoresMessage()
