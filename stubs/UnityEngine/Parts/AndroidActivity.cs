@@ -40,7 +40,7 @@ namespace UnityEngine
 
         static string ClaimedQuestsFile
         {
-            get { return Path.Combine(Directory.CreateDirectory(DataPath).FullName, "ClaimedQuests." + GooglePlayUserId + ".txt"); }
+            get { return Path.Combine(DataPath, "ClaimedQuests." + GooglePlayUserId + ".txt"); }
         }
 
         /// <summary>The achievements unlocked for the user, by their Google Play id.</summary>
@@ -104,6 +104,7 @@ namespace UnityEngine
                 case "claimQuest":
                     if (UnclaimedQuests().Contains((string)args[0]))
                     {
+                        Directory.CreateDirectory(DataPath);
                         File.AppendAllLines(ClaimedQuestsFile, new[] { (string)args[0] });
                         Debug.Log("Google Play: quest " + args[0] + " claimed");
                         SendToGame("onQuestClaimed", (string)args[0]);
