@@ -139,6 +139,18 @@ public static partial class Program
             case FocusWidget focus:
                 FocusEffects((FocusEffectController)FieldValue(focus, "m_focusEffectControllerPrefab"));
                 break;
+            case MissionMapBottomPanel bottomPanel:
+                // The panel's clips: its Facebook button shows and hides with the panel's events (MissionMapBottomPanel.cs:126,
+                // :131, sampled as the panel shows, :143); the panel has no show clip.
+                bottomPanel.animationType = UIWindow.AnimationType.AnimationComponents;
+                UIWindowAnimation buttonClips = Script<UIWindowAnimation>(bottomPanel.gameObject);
+                foreach (bool on in new[] { true, false })
+                {
+                    AnimationClip clip = new AnimationClip(on ? "facebook_button_on" : "facebook_button_off", 0.1f);
+                    clip.SetCurve("_facebookButton", typeof(GameObject), "m_IsActive", new AnimationCurve(new Keyframe(0f, on ? 1f : 0f), new Keyframe(0.1f, on ? 1f : 0f)));
+                    buttonClips.customEventClips.Add(new UIWindowAnimation.AnimEvent(on ? "MM_FACEBOOK_BUTTON_ENABLED" : "MM_FACEBOOK_BUTTON_DISABLED", clip, true, 0, 0));
+                }
+                break;
             case WowTextEffect wowText:
                 // Each mode's object is the text form the code reads (WowTextEffect.cs:139), with its bitmap text.
                 foreach (FieldInfo f in SerializedFields(typeof(WowTextEffect)))

@@ -969,6 +969,9 @@ public partial class GameCore : MonoBehaviour
         UserData.Init(); // loads models, init battle controller, etc
         // From here on Update runs UserData and session logic instead of only the task queue.
         _bInit = true;
+        // The balance data (unit bubbles for the goods unpacked before any world) loads at the start.
+        if (!MetagameData.isDataLoaded)
+            MetagameData.loadMgData(SharedTypes.SettingType.VITAL);
         
         if ( String.IsNullOrEmpty(UserData.Stats.PlayerName) )
         {

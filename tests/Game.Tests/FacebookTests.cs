@@ -51,4 +51,38 @@ public class FacebookTests : IDisposable
         Assert.Equal("fb100", Assert.Single(_server.State.Players).Social["fb"]);
         Assert.Equal("Host: never shown: SocialConnectWindow/Background Collider", console[console.Count - 1]);
     }
+
+    /// <summary>
+    /// A player whose mission 2 the shipped admin events unlocked at the first start connects Facebook on the map
+    /// at the next start, before entering any world: the reward's creature is unpacked there and joins the
+    /// collection on the server, and the Facebook button is gone.
+    /// </summary>
+    [Fact]
+    public void TheConnectRewardsCreature_UnpackedOnTheMap_JoinsTheCollection()
+    {
+        GameServer.Server server = HostRun.Server(Path.Combine(HostRun.RepositoryRoot(), "data", "Server", "AdminEvents.json"));
+        try
+        {
+            HostRun.Run(server, _folder, 400);
+            Func<int> units = () => Spark.Deserialize<UnitCollection>(Assert.Single(server.State.Players).Sync["UnitCollection"]).Units.Count;
+            int before = units();
+            string input = Path.Combine(_folder, "input.txt");
+            File.WriteAllLines(input, new[]
+            {
+                "tap NotificationWindow/_dragPanel/Page/_closeButton", "tap StoryWindow/Background Collider",
+                "tap MissionMapBottomPanel/_facebookButton", "tap FacebookOfferWindow/_connectButton", "wait 60",
+                "tap FacebookRewardWindow/_okButton", "tap GoodsUnpackWindow/m_slots0/m_meshRenderer", "wait 200",
+                "tap? MissionMapBottomPanel/_facebookButton",
+            });
+            List<string> console = HostRun.Run(server, _folder, 900, input, ("FACEBOOK_USER_ID", "fb101"));
+
+            Assert.DoesNotContain(console, line => line.StartsWith("Exception") || line.StartsWith("Host: never shown"));
+            Assert.Equal(before + 1, units());
+            Assert.Single(console, line => line.EndsWith("MissionMapBottomPanel/_facebookButton"));
+        }
+        finally
+        {
+            server.Stop();
+        }
+    }
 }

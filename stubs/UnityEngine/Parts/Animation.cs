@@ -303,13 +303,20 @@ namespace UnityEngine
                 s.time = 0f;
         }
 
-        /// <summary>Takes the pose of the playing states at their times now; the pose (state names and times) is kept as the last sample.</summary>
+        /// <summary>
+        /// Takes the pose of the playing states at their times now, their clips' curves applied; the pose (state names and
+        /// times) is kept as the last sample.
+        /// </summary>
         public void Sample()
         {
             m_lastSample.Clear();
             foreach (AnimationState s in States)
                 if (s.enabled && s.weight > 0f)
+                {
                     m_lastSample.Add(new KeyValuePair<string, float>(s.name, s.time));
+                    if (s.clip != null)
+                        s.clip.ApplyCurves(transform, s.m_start + Mathf.Clamp(s.time, 0f, s.m_length));
+                }
         }
 
         // --- the frame --------------------------------------------------------------------------
