@@ -314,8 +314,7 @@ namespace UnityEngine
                 if (s.enabled && s.weight > 0f)
                 {
                     m_lastSample.Add(new KeyValuePair<string, float>(s.name, s.time));
-                    if (s.clip != null)
-                        s.clip.ApplyCurves(transform, s.m_start + Mathf.Clamp(s.time, 0f, s.m_length));
+                    s.ApplyCurves(s.EffectiveWrapMode);
                 }
         }
 

@@ -153,13 +153,19 @@ namespace UnityEngine
                 if (time < 0f)
                     time = 0f;
             }
-            if (clip != null)
-                clip.ApplyCurves(m_animation.transform, m_start + (mode == WrapMode.Loop && m_length > 0f ? time % m_length : System.Math.Min(System.Math.Max(time, 0f), m_length)));
+            ApplyCurves(mode);
             if (mode != WrapMode.ClampForever && mode != WrapMode.Loop && mode != WrapMode.PingPong)
             {
                 if ((speed >= 0f && time >= m_length) || (speed < 0f && time <= 0f))
                     Stop();
             }
+        }
+
+        /// <summary>Sets what the clip's curves animate, at the state's time in the clip (wrapped for a loop).</summary>
+        internal void ApplyCurves(WrapMode mode)
+        {
+            if (clip != null)
+                clip.ApplyCurves(m_animation.transform, m_start + (mode == WrapMode.Loop && m_length > 0f ? time % m_length : System.Math.Min(System.Math.Max(time, 0f), m_length)));
         }
 
         /// <summary>The clip's events whose times lie between the two state times (both ends for a fresh start).</summary>
