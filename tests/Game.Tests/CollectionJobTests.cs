@@ -51,8 +51,10 @@ public class CollectionJobTests : IDisposable
         }
         finally
         {
+            // The host's start sets the analytics address to this server's; a later test's host would inherit it.
             foreach (string variable in settings.Keys)
                 Environment.SetEnvironmentVariable(variable, null);
+            Environment.SetEnvironmentVariable("GAME_ANALYTICS_URL", null);
         }
     }
 

@@ -75,7 +75,8 @@ public class WindowsSceneTests : IDisposable
         }
         finally
         {
-            foreach (string variable in new[] { "GAME_SERVER_PORT", "GAME_FRAME_LIMIT", "GAME_PERSISTENT_DATA_PATH", "GAME_TEMPORARY_CACHE_PATH" })
+            // The host's start sets the analytics address to this server's; a later test's host would inherit it.
+            foreach (string variable in new[] { "GAME_SERVER_PORT", "GAME_FRAME_LIMIT", "GAME_PERSISTENT_DATA_PATH", "GAME_TEMPORARY_CACHE_PATH", "GAME_ANALYTICS_URL" })
                 Environment.SetEnvironmentVariable(variable, null);
         }
     }
