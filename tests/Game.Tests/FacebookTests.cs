@@ -7,20 +7,10 @@ using Xunit;
 public class FacebookTests : IDisposable
 {
     readonly string _folder = Path.Combine(Path.GetTempPath(), "facebook-tests-" + Guid.NewGuid().ToString("N"));
-    readonly GameServer.Server _server;
+    GameServer.Server _server = HostRun.Server();
 
     public FacebookTests()
     {
-        string data = Path.Combine(HostRun.RepositoryRoot(), "data");
-        _server = new GameServer.Server(new GameServer.Settings
-        {
-            Port = 0,
-            StateFile = null,
-            DataFolder = Path.Combine(data, "Resources"),
-            ContentFolder = Path.Combine(data, "Server"),
-        });
-        _server.Log = s => { };
-        _server.Start();
         Directory.CreateDirectory(_folder);
     }
 
@@ -60,29 +50,23 @@ public class FacebookTests : IDisposable
     [Fact]
     public void TheConnectRewardsCreature_UnpackedOnTheMap_JoinsTheCollection()
     {
-        GameServer.Server server = HostRun.Server(Path.Combine(HostRun.RepositoryRoot(), "data", "Server", "AdminEvents.json"));
-        try
+        _server.Stop();
+        _server = HostRun.Server(Path.Combine(HostRun.RepositoryRoot(), "data", "Server", "AdminEvents.json"));
+        HostRun.Run(_server, _folder, 400);
+        Func<int> units = () => Spark.Deserialize<UnitCollection>(Assert.Single(_server.State.Players).Sync["UnitCollection"]).Units.Count;
+        int before = units();
+        string input = Path.Combine(_folder, "input.txt");
+        File.WriteAllLines(input, new[]
         {
-            HostRun.Run(server, _folder, 400);
-            Func<int> units = () => Spark.Deserialize<UnitCollection>(Assert.Single(server.State.Players).Sync["UnitCollection"]).Units.Count;
-            int before = units();
-            string input = Path.Combine(_folder, "input.txt");
-            File.WriteAllLines(input, new[]
-            {
-                "tap NotificationWindow/_dragPanel/Page/_closeButton", "tap StoryWindow/Background Collider",
-                "tap MissionMapBottomPanel/_facebookButton", "tap FacebookOfferWindow/_connectButton", "wait 60",
-                "tap FacebookRewardWindow/_okButton", "tap GoodsUnpackWindow/m_slots0/m_meshRenderer", "wait 200",
-                "tap? MissionMapBottomPanel/_facebookButton",
-            });
-            List<string> console = HostRun.Run(server, _folder, 900, input, ("FACEBOOK_USER_ID", "fb101"));
+            "tap NotificationWindow/_dragPanel/Page/_closeButton", "tap StoryWindow/Background Collider",
+            "tap MissionMapBottomPanel/_facebookButton", "tap FacebookOfferWindow/_connectButton", "wait 60",
+            "tap FacebookRewardWindow/_okButton", "tap GoodsUnpackWindow/m_slots0/m_meshRenderer", "wait 200",
+            "tap? MissionMapBottomPanel/_facebookButton",
+        });
+        List<string> console = HostRun.Run(_server, _folder, 900, input, ("FACEBOOK_USER_ID", "fb101"));
 
-            Assert.DoesNotContain(console, line => line.StartsWith("Exception") || line.StartsWith("Host: never shown"));
-            Assert.Equal(before + 1, units());
-            Assert.Single(console, line => line.EndsWith("MissionMapBottomPanel/_facebookButton"));
-        }
-        finally
-        {
-            server.Stop();
-        }
+        Assert.DoesNotContain(console, line => line.StartsWith("Exception") || line.StartsWith("Host: never shown"));
+        Assert.Equal(before + 1, units());
+        Assert.Single(console, line => line.EndsWith("MissionMapBottomPanel/_facebookButton"));
     }
 }
