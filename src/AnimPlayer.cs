@@ -314,7 +314,7 @@ public class AnimPlayer : MonoBehaviour
 
     public void PlayFixed(UnitAnim unitAnim, int callbackId)
     {
-        Play(unitAnim, callbackId, false);
+        Play(unitAnim, callbackId, false, false);
     }
 
     /// <summary>
@@ -323,14 +323,19 @@ public class AnimPlayer : MonoBehaviour
     /// </summary>
     public void Play(UnitAnim unitAnim, int callbackId, bool loop)
     {
+        Play(unitAnim, callbackId, loop, true);
+    }
+
+    void Play(UnitAnim unitAnim, int callbackId, bool loop, bool variety)
+    {
         AnimName animName = AnimName.Idle;
         animName = GetAnimNameByUnitState(unitAnim);
 
-        Play(animName, callbackId, true);
+        m_loop = loop;
+        Play(animName, callbackId, variety);
 
         m_nextAnim = null;
         m_nextAnimName = null;
-        m_loop = loop;
         m_unitAnim = unitAnim;
 
         if (m_loop)
@@ -402,7 +407,7 @@ public class AnimPlayer : MonoBehaviour
             state.speed *= Random.Range(MinIdleNormalizedSpeed, MaxIdleNormalizedSpeed);
         }
 
-        if (m_component.isPlaying)
+        if (m_component.isPlaying && m_playingAnim != null)
         {
             float fadeLength = CrossFade.GetFadeLength(m_playingAnim.name, state.name);
             // Rewinds so a state already playing, such as idle into idle, restarts from the
