@@ -61,6 +61,7 @@ public class ArenaDeckBuilding{
 					// The logical replace happens at once; the view is rebuilt in add after the
 					// old unit's disappear animation.
 					_arenaMain.Agressor.ReplaceUnit(instance, unitPos);
+					Battle.Agressor.ReplaceUnit(instance, unitPos);
 
 					System.Action add = () => {
 						var unit_ = _arenaMain.Agressor.GetUnit(unitPos);
