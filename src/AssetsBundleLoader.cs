@@ -260,7 +260,7 @@ public class AssetsBundleLoader : MonoBehaviour
 		{
 			all_completed = true;
 
-			foreach (DictionaryEntry kv in _bundles)
+			foreach (DictionaryEntry kv in new Hashtable(_bundles))
 			{
 				var res = (Common.RemoteResource)kv.Value;
 
@@ -424,6 +424,7 @@ public class AssetsBundleLoader : MonoBehaviour
 		// bundles are dropped without unloading.
 		StopAllCoroutines();
 		_bundles.Clear();
+		_sequent_bundles_queue = null;
 		curTask = AssetsBundleLoaderTask.Load;
 		_all_completed = false;
 		_failed = false;
