@@ -240,9 +240,9 @@ namespace Audio
             source.clip = clip;
             source.volume = volume;
             source.Play();
-            // Lifetime is scaled by timeScale so the object outlives the clip when time runs slow;
-            // a timeScale of 0 divides to infinity and the object is never destroyed.
-            UnityEngine.Object.Destroy(go, clip.length / Time.timeScale);
+            // Lifetime is multiplied by timeScale because the delay is counted in scaled time;
+            // with a timeScale of 0 the clip's length is used, so the object goes once time runs.
+            UnityEngine.Object.Destroy(go, Time.timeScale > 0f ? clip.length * Time.timeScale : clip.length);
         }
     }
     #endregion
