@@ -515,6 +515,12 @@ public class BattleBriefing : UIWindow
                         UIForm.ui_setActiveRec(_repickAgressorButton, false);
 					}
 						break;
+					case Veltelix.Battle.BattleType.Draft:
+					{
+						UIForm.ui_setActiveRec(_repickButton, true);
+						UIForm.ui_setActiveRec(_battleButton, true);
+					}
+						break;
 					case Veltelix.Battle.BattleType.Unknown:
 					case Veltelix.Battle.BattleType.Boss:
 					case Veltelix.Battle.BattleType.RatingPvP:
