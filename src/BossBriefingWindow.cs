@@ -71,7 +71,7 @@ public class BossBriefingWindow : UIWindow
 
 		// A boss-variation unit outside the collection is built only to read ability lists and
 		// coloured descriptions for the boss's level.
-		UnitInstance unitInstance = UnitInstance.CreateNotForCollection(boss.Id, boss.Level, Veltelix.BattleLogic.UnitVariation.Boss);
+		UnitInstance unitInstance = boss == null ? null : UnitInstance.CreateNotForCollection(boss.Id, boss.Level, Veltelix.BattleLogic.UnitVariation.Boss);
 
         // The icon is hidden when there is no boss unit or its icon name is empty, so a missing
         // texture name is never assigned.
@@ -89,7 +89,7 @@ public class BossBriefingWindow : UIWindow
 
 		// The active ability is read from slot 1, not slot 0. It is hidden when the list is
 		// shorter than two, the slot is null, or its id has no AbilityData.
-		if (unitInstance.Abilities.Count < 2 || unitInstance.Abilities[1] == null || !AbilityData.Exist(unitInstance.Abilities[1].Id))
+		if (unitInstance == null || unitInstance.Abilities.Count < 2 || unitInstance.Abilities[1] == null || !AbilityData.Exist(unitInstance.Abilities[1].Id))
 		{
 			UIForm.ui_setActiveRec(_activeAbilityIcon, false);
 			UIForm.ui_setActiveRec(_activeAbilityDesc, false);
@@ -100,6 +100,8 @@ public class BossBriefingWindow : UIWindow
 		}
 		else
 		{
+			UIForm.ui_setActiveRec(_activeAbilityIcon, true);
+			UIForm.ui_setActiveRec(_activeAbilityDesc, true);
 			Ability activeAbility = unitInstance.Abilities[1];
 			_activeAbilityIcon.spriteName = activeAbility.Icon;
 			_activeAbilityName.text = activeAbility.Name;
@@ -107,7 +109,7 @@ public class BossBriefingWindow : UIWindow
 		}
 		
 		// Only the first passive ability is shown, with the same guards as the active one.
-		if (unitInstance.PassiveAbilities.Count == 0 || unitInstance.PassiveAbilities[0] == null || !PassiveAbilityData.Exist(unitInstance.PassiveAbilities[0].Id))
+		if (unitInstance == null || unitInstance.PassiveAbilities.Count == 0 || unitInstance.PassiveAbilities[0] == null || !PassiveAbilityData.Exist(unitInstance.PassiveAbilities[0].Id))
 		{
 			UIForm.ui_setActiveRec(_passiveAbilityIcon, false);
 			UIForm.ui_setActiveRec(_passiveAbilityDesc, false);
@@ -116,6 +118,8 @@ public class BossBriefingWindow : UIWindow
 		}
 		else
 		{
+			UIForm.ui_setActiveRec(_passiveAbilityIcon, true);
+			UIForm.ui_setActiveRec(_passiveAbilityDesc, true);
 			PassiveAbility passiveAbility = unitInstance.PassiveAbilities[0];
 			_passiveAbilityIcon.spriteName = passiveAbility.Icon;
 			_passiveAbilityName.text = passiveAbility.Name;
