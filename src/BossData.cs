@@ -498,12 +498,12 @@ public class BossData : IStorageData
         }
 
         /// <summary>
-        /// Deep copy: every unit is cloned, but the AI behaviour is left at its default empty
-        /// value.
+        /// Deep copy: every unit is cloned and the AI behaviour is copied.
         /// </summary>
         public Army Clone()
         {
             var army = new Army();
+            army.m_aiBehaviour = this.m_aiBehaviour;
             army.m_units = new List<Unit>(this.m_units.Count);
             foreach (var unit in this.m_units)
             {
