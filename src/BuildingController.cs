@@ -24,7 +24,9 @@ public class BuildingController : BuildingControllerBase<BuildingEffectControlle
     }
 
     public override void onActivated(bool playSound) {
-        snfEffect.playActivate(playSound);
+        if (snfEffect != null) {
+            snfEffect.playActivate(playSound);
+        }
     }
 
     public override void onDisabled(bool playSound) {
