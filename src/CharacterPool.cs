@@ -160,6 +160,7 @@ public class CharacterPool : MonoBehaviour
     public GameObject CreateFromPool(string name, Vector3 position, Quaternion rotation)
     {
         PoolItem pi = null;
+        m_pooledChars.TryGetValue(name, out pi);
 
         if (pi == null || pi.charList.Count == 0)
         {
