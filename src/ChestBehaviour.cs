@@ -311,7 +311,7 @@ public class ChestBehaviour : MonoBehaviour
         }
 
         // Ставим картинки 'Reward box'
-        for (int i = 0; i < m_resources.Count; ++i)        
+        for (int i = 0; i < m_resources.Count && i < m_rewards.Count; ++i)        
         {
             // Creature rewards are skipped here; their box content is created later in
             // ShowRewards.
@@ -699,7 +699,8 @@ public class ChestBehaviour : MonoBehaviour
         // numberOfBoxes; the index guards in the click and collect paths skip crediting for those.
         for (int i = 0; i < m_rewards.Count; ++i)
         {
-            OnRewardClick(m_rewards[i].gameObject, i);
+            if (m_rewards[i].TouchEventListener.enabled)
+                OnRewardClick(m_rewards[i].gameObject, i);
             
             // No wait follows the last box, so the coroutine ends right after the final pick.
             if (i != m_rewards.Count - 1)

@@ -193,5 +193,30 @@ namespace Game.Tests
             }
             Assert.False(boxes[2].gameObject.activeSelf);
         }
+
+        // A chest with more rewards than the prefab has boxes shows every box of the prefab.
+        [Fact]
+        public void CreateChest_MoreRewardsThanBoxes_ShowsEveryBox()
+        {
+            var rewards = new List<ChestData.RewardResource.Instance>();
+            for (int i = 0; i < 4; i++)
+            {
+                rewards.Add(new ChestData.RewardResource.Instance(ChestData.RewardResource.GetResource(SharedTypes.UserResource.GOLD, 10, 10), 10));
+            }
+
+            ChestBehaviour chest = ChestBehaviour.createChest(Vector3.zero, Vector3.zero, null, ChestState.createForDungeon(rewards), ChestBehaviour.StartMode.FallAndOpen);
+            m_objects.Add(chest.gameObject);
+            foreach (Transform part in chest.transform)
+            {
+                part.gameObject.SetActive(true);
+            }
+
+            Steps(61);
+            Assert.Equal(3, chest.numberOfBoxes);
+            foreach (var box in chest.GetComponentsInChildren<ChestRewardBehaviour>(true))
+            {
+                Assert.True(box.gameObject.activeInHierarchy);
+            }
+        }
     }
 }
