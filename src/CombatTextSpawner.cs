@@ -17,16 +17,26 @@ public class CombatTextSpawner : MonoBehaviour
     private Dictionary<int, Queue<CombatTextInfo>> m_instancesByPrefabId = new Dictionary<int, Queue<CombatTextInfo>>(PoolSize);
 
     /// <summary>
-    /// Pools and queue are only cleared, not destroyed, when the object is re-enabled.
+    /// Pooled and queued texts are destroyed and the collections cleared when the object is re-enabled.
     /// </summary>
     private void OnEnable()
     {
         foreach (var queue in m_instancesByPrefabId.Values)
         {
+            foreach (var info in queue)
+            {
+                if (info.CombatText != null)
+                    Destroy(info.CombatText.gameObject);
+            }
             queue.Clear();
         }
 
         m_instancesByPrefabId.Clear();
+        foreach (var info in m_queue)
+        {
+            if (info.CombatText != null)
+                Destroy(info.CombatText.gameObject);
+        }
         m_queue.Clear();
         m_time = 0f;
 
