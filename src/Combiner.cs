@@ -164,11 +164,10 @@ public class Combiner : MonoBehaviour
     // apply changes to all batches
     public static void FlushBatchChanges()
     {
-        // triCount is set to triIdx / 3, so this test stays true for any batch holding triangles.
-        // Every non-empty batch is re-uploaded on each flush; batches with triIdx 0 are skipped.
+        // Every batch that has a batch object is re-uploaded on each flush, including empty ones.
         foreach (BatchElement b in _batchElements)
         {
-            if (b.triIdx != b.triCount)
+            if (b.batchGameObject != null)
             {
                 MeshFilter mf = b.batchGameObject.GetComponent<MeshFilter>();
                 // triIdx counts indices: 12 indices give triCount 4.
@@ -182,7 +181,7 @@ public class Combiner : MonoBehaviour
                 // references them.
                 mf.mesh.vertices = b.vertPositions;
                 mf.mesh.uv = b.uvs;
-                // colors exists only if the batch's first mesh had vertex colours.
+                // colors exists only if some mesh in the batch had vertex colours.
                 if (b.colors != null)
                 {
                     mf.mesh.colors = b.colors;
@@ -254,6 +253,7 @@ public class Combiner : MonoBehaviour
                 }
             }
         }
+        FlushBatchChanges();
 
     }
 
@@ -272,10 +272,13 @@ public class Combiner : MonoBehaviour
                 mf.transform.localToWorldMatrix.MultiplyPoint3x4(mf.mesh.vertices[i]);
 
             b.uvs[b.vertIdx] = mf.mesh.uv[i];
-            // Writes into b.colors, which AddToBatch allocates only when the batch's first mesh
-            // had colours.
+            // Writes into b.colors, allocating it when the first mesh with colours arrives.
             if (mf.mesh.colors.Length > 0)
             {
+                if (b.colors == null)
+                {
+                    b.colors = new Color[MAX_VERTICES];
+                }
                 b.colors[b.vertIdx] = mf.mesh.colors[i];
             }
             b.vertIdx++;
@@ -347,7 +350,7 @@ public class Combiner : MonoBehaviour
                 // ------- Create storage ----
                 b.vertPositions = new Vector3[MAX_VERTICES];
                 b.uvs = new Vector2[MAX_VERTICES];
-                // The colour buffer is decided by the first mesh only.
+                // The colour buffer is allocated here if the first mesh has colours.
                 if (mf.mesh.colors.Length > 0)
                 {
                     b.colors = new Color[MAX_VERTICES];
