@@ -273,13 +273,14 @@ public static class GoHelper
     public static void tagForMetagame(this GameObject go, bool isTagged = true)
     {
         if (go != null)
-            go.tag = isTagged ? EtherWorldCore.METAGAME_TAG : String.Empty;
+            go.tag = isTagged ? EtherWorldCore.METAGAME_TAG : "Untagged";
     }
 
     private static GameObject _instantiateAndTag(GameObject prefab, Vector3 pos, Quaternion rot, string tag)
     {
         // The cast is needed because this Instantiate overload returns UnityEngine.Object.
         GameObject item = (GameObject)UnityEngine.Object.Instantiate(prefab, pos, rot);
+        item.tag = tag;
 
         return item;
     }
