@@ -319,9 +319,9 @@ namespace Common
 
 			string res_name = _bundleInfo.mName;
 
-			// This check appends ClientVersion, while GetResource caches under the override
-			// version when one is set.
-			if (_currentDownloadedBundles.ContainsKey(res_name + VersionNumber.ClientVersion.ToString()))
+			// This check uses the same key as GetResource: the override version when one is set,
+			// else ClientVersion.
+			if (_currentDownloadedBundles.ContainsKey(res_name + (_overrideVersion == null ? VersionNumber.ClientVersion : _overrideVersion.Value)))
 			{
 				// уже в памяти
 				_content_length = 0;
