@@ -45,7 +45,7 @@ public struct Vector3_int
 
     public float sqrMagnitude
     {
-        get { return (x * x) + (y * y); }
+        get { return (x * x) + (y * y) + (z * z); }
     }
 
     #endregion
@@ -66,7 +66,7 @@ public struct Vector3_int
 
     public bool Equals(Vector3_int other)
     {
-        return x == other.x && y == other.y;
+        return x == other.x && y == other.y && z == other.z;
     }
 
     #endregion
