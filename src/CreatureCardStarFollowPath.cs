@@ -17,7 +17,7 @@ public class CreatureCardStarFollowPath : MonoBehaviour {
 		
 		// The current position becomes the first point, so a path of n points gives n + 1 points.
 		Vector3[] ipath = new Vector3[path.Count + 1];
-		ipath [0] = gameObject.transform.position;
+		ipath [0] = gameObject.transform.localPosition;
 		path.CopyTo(ipath,1);
 		
 		// iTween calls OnStart and OnComplete on this object by name.
