@@ -40,7 +40,7 @@ public class CurveToMesh : MonoBehaviour
 		EnsureHelperExist();
 		m_meshFilter = GetComponent<MeshFilter>();
 		// Builds a mesh only when the filter reports none.
-		if (m_meshFilter.mesh == null)
+		if (m_meshFilter.sharedMesh == null)
 			GenerateMesh();
 	}
 
