@@ -1164,9 +1164,8 @@ namespace Data
 			}
 
 			/// <summary>
-			/// The copy carries capType, posType, isStatic, maxRand, minSize, maxSize and the
-			/// effects, but Name, sizeCoeff and valentineEvent keep their field defaults: "", 1.0
-			/// and Both.
+			/// The copy carries Name, capType, posType, isStatic, maxRand, minSize, maxSize,
+			/// sizeCoeff, valentineEvent and the effects.
 			/// </summary>
 			public AmbientEffectLayer getCopy()
 			{
@@ -1178,6 +1177,9 @@ namespace Data
 				layer.posType = posType;
 				layer.minSize = minSize;
 				layer.maxSize = maxSize;
+				layer.Name = Name;
+				layer.sizeCoeff = sizeCoeff;
+				layer.valentineEvent = valentineEvent;
 				foreach (AmbientEffect effect in effects)
 				{
 					// Each effect is copied too, so changes made to the returned layer do not
