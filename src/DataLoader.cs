@@ -146,6 +146,11 @@ public static class DataLoader
 	/// <returns>AssetBundleRequest.asset or null</returns>
 	public static AssetBundleRequest LoadUnitRenderAsync(string textureName)
 	{
+		if (ResourcesEx.useLocalLoadOnly)
+		{
+			return null;
+		}
+
         var remoteResource = GameCore.BundleLoader._assetsLoader.GetCreaturesResource(textureName);
         if (remoteResource == null)
         {
@@ -233,9 +238,9 @@ public static class DataLoader
 
     public static AudioClip LoadSound(string prefabName)
     {
-        // The path is built as "assets/" + SOUNDS_PATH + name + ".wav", so callers pass the bare
+        // The path is built as SOUNDS_PATH + name, so callers pass the bare
         // name without extension.
-        UnityEngine.Object sound = Resources.LoadAssetAtPath("assets/" + SOUNDS_PATH + prefabName + ".wav", typeof(AudioClip));
+        UnityEngine.Object sound = ResourcesEx.ExLoad(SOUNDS_PATH + prefabName, typeof(AudioClip));
         if (sound == null)
         {
             Debug.LogWarning("Load prefab failed: " + SOUNDS_PATH + prefabName);

@@ -267,7 +267,7 @@ public class UnitBubbleController : MonoBehaviour
 		
 		//unit
 		
-        if (GameParamStorage.mgEffectsParam.unitRenderLoadAsync)
+        if (GameParamStorage.mgEffectsParam.unitRenderLoadAsync && !ResourcesEx.useLocalLoadOnly)
         {
             // Stops a load from an earlier init so it cannot overwrite the new unit's texture.
             if(_loadUnitCoroutine != null)
