@@ -50,12 +50,12 @@ public class EoCameraAutoBuilding : MonoBehaviour
     }
 
     /// <summary>
-    /// Stops at the last key, but PlayCurrentSegment and Update read index plus one, so playing
-    /// from the last key goes out of range.
+    /// Stops at the start key of the last segment, since PlayCurrentSegment and Update read
+    /// index plus one.
     /// </summary>
     public void PathNextSegment()
     {
-        if (_pathCurrSegment < _pathSegments.Length - 1)
+        if (_pathCurrSegment < _pathSegments.Length - 2)
             _pathCurrSegment++;
     }
 
