@@ -67,7 +67,7 @@ public class EoFreeCamera : MonoBehaviour
     {
         if (Input.GetKey(KeyCode.Space) == true)
         {
-            transform.Translate(Vector3.up * m_moveSpeed);
+            transform.Translate(Vector3.up * m_moveSpeed * Time.deltaTime);
         }
     }
 
