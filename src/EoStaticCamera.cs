@@ -45,7 +45,7 @@ public class EoStaticCamera : MonoBehaviour
             dScale = resolutionRatio / expectedRatio - 1.0f;
             dScale = 1f + dScale * AspectZoomCoefficient;
 
-            transform.Translate(Vector3.back * Mathf.Abs((transform.position.z) - (transform.position.z * dScale)));
+            transform.position = new Vector3(transform.position.x, transform.position.y, startPosition.z - Mathf.Abs(startPosition.z - (startPosition.z * dScale)));
         }
 
         lastPosition = transform.position;
