@@ -129,12 +129,12 @@ namespace Ether
                     {
                         // Despite its name, this counts active quests that completed on this pass.
                         active_quests++;
-                        // Each completed quest activates at most one quest: the first INACTIVE one
-                        // in list order, because of the break. If two quests complete on the same
+                        // Each completed quest activates at most one quest: the INACTIVE quest
+                        // named by its NextQuestId, because of the break. If two quests complete on the same
                         // pass, both may pick that same INACTIVE quest.
                         foreach (QuestInstance nextQuest in UserData.CurrentQuests)
                         {
-                            if (nextQuest.State == QuestState.INACTIVE)
+                            if (nextQuest.State == QuestState.INACTIVE && nextQuest.Id == quest.NextQuestId)
                             {
                                 // Activating a follow-up is counted here as well, so the
                                 // main-quest event below is suppressed whenever a next quest was
