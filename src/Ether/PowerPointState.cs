@@ -6,8 +6,8 @@ namespace Ether
     public enum PowerPointState
     {
         NOT_AVAILABLE,
+        AVAILABLE,
         NEAR_THE_WORLD,
-        IN_THE_WORLD,
-        AVAILABLE
+        IN_THE_WORLD
     }
 }
