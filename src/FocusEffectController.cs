@@ -123,8 +123,8 @@ public class FocusEffectController : MonoBehaviour
 	{
 		foreach (var e in m_effectsByType)
 		{
-			// An entry with no object assigned throws here.
-			if (e.Value.activeSelf)
+			// An entry with no object assigned is skipped here.
+			if (e.Value != null && e.Value.activeSelf)
 			{
 				return true;
 			}
