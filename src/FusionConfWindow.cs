@@ -64,6 +64,10 @@ public class FusionConfWindow : UIWindow
         UIForm.ui_setActiveRec(this.m_priceIconMatter, false);
         UIForm.ui_setActiveRec(this._pricePanel, false);
 
+        UIForm.ui_setActiveRec(_cancelButton, true);
+        UIForm.ui_setActiveRec(_fuseButton, true);
+        UIForm.ui_setActiveRec(_topPanel, true);
+
         _fuseButton.GetComponentInChildren<UILabel>().text = Veltelix.Common.TextStorage.GetText("FusionWindow_Enhance");
     }
 
