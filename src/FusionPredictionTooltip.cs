@@ -78,7 +78,7 @@ public class FusionPredictionTooltip : UIForm {
 		float newExpCoef = (deltaExp + baseBefore.ExperiencePerc - levelsGain * 100) / 100.0f;
 
 		_expPredictionProgressBar.setValue(newExpCoef);
-		_expProgressBar.setValue(baseAfter.Experience01);
+		_expProgressBar.setValue(baseBefore.Experience01);
 
 		Gui.IconsAdjuster.setUnitRaceIcon(_raceIcon, baseAfter);
 		applyAligners();
