@@ -592,6 +592,7 @@ public class FusionSceneController : UnitLayoutSceneController
 		}
 
 		instance.onClear();
+		GameCore.Session.globalEventSystem.removeListener<Ether.Events.UnitSoldEventData>(instance._onUnitSold);
 		// Destroys the whole scene root and clears instance, so the next initScene loads the scene
 		// again.
 		Destroy(instance.sceneRootObject);
