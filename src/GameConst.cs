@@ -92,8 +92,8 @@ public static class GameConst
             return null;
         }
 
-        // The smallest chance becomes the lower bound of the roll and the sum of all chances
-        // becomes the upper bound. For chances 10, 30 and 60 the bounds are 10 and 100.
+        // The roll starts at 1 and the sum of all chances becomes the upper bound. The smallest
+        // chance is tracked for the check below. For chances 10, 30 and 60 the bounds are 1 and 100.
         int minSpawnChance = objects[0].spawnChance;
         int maxSpawnChance = 0;
 
@@ -115,12 +115,12 @@ public static class GameConst
         }
 
         // The integer overload of Range excludes its maximum, so adding 1 makes the sum itself a
-        // possible roll. With the example the roll lies in 10..100.
-        int random = UnityEngine.Random.Range(minSpawnChance, maxSpawnChance + 1);
+        // possible roll. With the example the roll lies in 1..100.
+        int random = UnityEngine.Random.Range(1, maxSpawnChance + 1);
         int currentSpawnCount = 0;
 
         // Walks the running total and returns the first entry whose total reaches the roll. With
-        // cumulative totals 10, 40 and 100, a roll of 10 gives the first entry, 11..40 the second
+        // cumulative totals 10, 40 and 100, a roll of 1..10 gives the first entry, 11..40 the second
         // and 41..100 the third.
         for (int i = 0; i < objects.Count; ++i)
         {
