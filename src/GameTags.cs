@@ -121,9 +121,9 @@ public static class GameTags
                 var memberValue = (member.MemberType == MemberTypes.Field) ? ((FieldInfo)member).GetValue(obj) : ((PropertyInfo)member).GetValue(obj, null);
 
                 // A collection member is matched element by element: element i gets tag i, and
-                // elements beyond the tag count are ignored. A string is also enumerable, so it is
-                // walked character by character.
-                if (memberValue is System.Collections.IEnumerable)
+                // elements beyond the tag count are ignored. A string is not a collection, so it is
+                // matched as a single value.
+                if (memberValue is System.Collections.ICollection)
                 {
                     var index = 0;
                     foreach (var val in memberValue as System.Collections.IEnumerable)
@@ -170,7 +170,7 @@ public static class GameTags
             {
                 var memberValue = (member.MemberType == MemberTypes.Field) ? ((FieldInfo)member).GetValue(obj) : ((PropertyInfo)member).GetValue(obj, null);
 
-                if (memberValue is System.Collections.IEnumerable)
+                if (memberValue is System.Collections.ICollection)
                 {
                     var index = 0;
                     foreach (var val in memberValue as System.Collections.IEnumerable)
