@@ -95,6 +95,7 @@ public class GoodsUnpackSlot : UIForm {
 		HideAllLabels();
 
 		m_handleClicks = true;
+		m_meshRenderer.enabled = true;
 
 		DestroyParticleEffect();
 		DestroyBoosterView();
@@ -361,6 +362,26 @@ public class GoodsUnpackSlot : UIForm {
 		{
 			OnCollect(m_currentGoods as HonorPackageGoods);
 		}
+		else
+		if (contentType == typeof(JokerPackageGoods))
+		{
+			OnCollect(m_currentGoods as JokerPackageGoods);
+		}
+	}
+
+	private void OnCollect(JokerPackageGoods jokerGoods)
+	{
+		CreateEffect(CommonResources.instance.unpackGoldEffect.CollectEffect, typeof(EffectPlayOnce));
+
+		Audio.SoundManager.Singleton.PlaySoundOneShot(MgSound.COLLECT_REWARD_GOLD);
+
+		ScaleDown(delegate()
+		{
+			if (DataSync.IsInit)
+			{
+				jokerGoods.Unpack();
+			}
+		});
 	}
 
 	/// <summary>
