@@ -72,13 +72,19 @@ public class GoodsUnpackWindow : UIWindow {
 			return;
 		}
 
+		List<IGoods> shownGoods = new List<IGoods>(goodsPackage.content);
+		for (int i = 0; i < m_slots.Length && i < shownGoods.Count; i++)
+		{
+			m_notUnpackedGoods.Add(shownGoods[i]);
+		}
+
 		for (int i = 0; i < m_slots.Length; i++)
 		{
-			if (i < goodsPackage.content.Count)
+			if (i < shownGoods.Count)
 			{
 				ui_setActiveRec(m_slots[i], true);
 
-				IGoods goods = goodsPackage.content[i];
+				IGoods goods = shownGoods[i];
 
 				m_notUnpackedGoods.Add(goods);
 
@@ -90,10 +96,8 @@ public class GoodsUnpackWindow : UIWindow {
 
 				goods.OnUnpackComplete = delegate()
 				{
-					m_notUnpackedGoods.Remove(goods);
-
 					// Completion fires once, when the last shown item reports in.
-					if (m_notUnpackedGoods.Count == 0)
+					if (m_notUnpackedGoods.Remove(goods) && m_notUnpackedGoods.Count == 0)
 					{
 						OnUnpackComplete();
 					}
