@@ -24,8 +24,8 @@ public class GraphicsTest : MonoBehaviour {
 		mNormals = new Vector3[] { Vector3.back, Vector3.back, Vector3.back, Vector3.back };
 		mUVCoords = new Vector2[4];
 		mColors = new Color[] { Color.white, Color.white, Color.white, Color.white };
-		// Only one triangle (0,1,3) is indexed, so half the quad is drawn.
-		mTriIndices = new int[] { 0, 1, 3 };
+		// Two triangles (0,1,3) and (1,2,3) with the same winding cover the whole quad.
+		mTriIndices = new int[] { 0, 1, 3, 1, 2, 3 };
 	}
 	
 	// Use this for initialization
