@@ -327,22 +327,21 @@ public partial class ImagesCache : MonoBehaviour
 				pvr = PVRHelper.LoadPvr(imageFolder + filename);
 				textureBytes = pvr.imageData;
 
-				// Adding to scaleInfo throws if the path is already there, and the outer catch
-				// then returns null.
-				scaleInfo.Add(imageFolder + filename, new ScaleInfo() { 
+				// Setting scaleInfo replaces any entry already stored for the path.
+				scaleInfo[imageFolder + filename] = new ScaleInfo() { 
 					scaleX = (float)pvr.tileRatioWidth, 
 					scaleY = (float)pvr.tileRatioHeight
-				});
+				};
 
 				texture = new Texture2D(pvr.size, pvr.size, TextureFormat.ETC_RGB4, false);
 			}
 			else {
 				textureBytes = File.ReadAllBytes(imageFolder + filename);
 
-				scaleInfo.Add(imageFolder + filename, new ScaleInfo() { 
+				scaleInfo[imageFolder + filename] = new ScaleInfo() { 
 					scaleX = 1.0f,
 					scaleY = 1.0f
-				});
+				};
 			}
 
 			bool result = false;
