@@ -232,7 +232,7 @@ public class IntroBossTable : ScriptableObject
    }
 
    /// <summary>
-   /// Removes only the key and clip; the other parallel lists keep their last entry. Throws on an
+   /// Removes the key and clip, and the last entry of each other parallel list that has one. Throws on an
    /// empty table because the index would be -1.
    /// </summary>
    public void RemoveLast()
@@ -240,11 +240,27 @@ public class IntroBossTable : ScriptableObject
       int idx = m_keys.Count-1;
       m_keys.RemoveAt(idx);
       m_animations.RemoveAt(idx);
+      RemoveAtIfPresent(m_bossStartTimes, idx);
+      RemoveAtIfPresent(m_wowTexts, idx);
+      RemoveAtIfPresent(m_bossAnims, idx);
+      RemoveAtIfPresent(m_abilities_delays, idx);
+      RemoveAtIfPresent(m_ground_fx_delays, idx);
+      RemoveAtIfPresent(m_ground_fx_position, idx);
+      RemoveAtIfPresent(m_ground_fx_scale, idx);
+      RemoveAtIfPresent(m_helperAnimations, idx);
+   }
+
+   private static void RemoveAtIfPresent<T>(List<T> list, int idx)
+   {
+      if (idx >= 0 && idx < list.Count)
+      {
+         list.RemoveAt(idx);
+      }
    }
 
    /// <summary>
-   /// An unknown key gives -1 and RemoveAt throws. Delays, ground fx lists and helper clips are not
-   /// removed here, so their later entries shift relative to m_keys.
+   /// An unknown key gives -1 and RemoveAt throws. Delays, ground fx lists and helper clips are
+   /// removed here where the list has an entry at that index.
    /// </summary>
    public void RemoveAtKey(string s)
    {
@@ -255,10 +271,15 @@ public class IntroBossTable : ScriptableObject
       m_bossStartTimes.RemoveAt(idx);
       m_wowTexts.RemoveAt(idx);
       m_bossAnims.RemoveAt(idx);
+      RemoveAtIfPresent(m_abilities_delays, idx);
+      RemoveAtIfPresent(m_ground_fx_delays, idx);
+      RemoveAtIfPresent(m_ground_fx_position, idx);
+      RemoveAtIfPresent(m_ground_fx_scale, idx);
+      RemoveAtIfPresent(m_helperAnimations, idx);
    }
 
    /// <summary>
-   /// Clears only these four lists; the others keep their data.
+   /// Clears every parallel list.
    /// </summary>
    public void RemoveAll()
    {
@@ -266,6 +287,12 @@ public class IntroBossTable : ScriptableObject
       m_animations.Clear();
       m_wowTexts.Clear();
       m_bossStartTimes.Clear();
+      m_bossAnims.Clear();
+      m_abilities_delays.Clear();
+      m_ground_fx_delays.Clear();
+      m_ground_fx_position.Clear();
+      m_ground_fx_scale.Clear();
+      m_helperAnimations.Clear();
    }
 
    public AnimationClip GetHelperClipByKey(string s)
@@ -308,8 +335,8 @@ public class IntroBossTable : ScriptableObject
    
    public void SetHelperClipByKey(string s, AnimationClip aClip)
    {
-      // Unlike the getter, this does not pad, so it throws if the helper list is still shorter
-      // than the index.
+      // Pads through the getter first so the helper list is long enough for the index.
+      GetHelperClipByKey(s);
       m_helperAnimations[getIndex(s)] = aClip;
    }
 
@@ -392,8 +419,12 @@ public class IntroBossTable : ScriptableObject
       int idx =getIndex(s);
       if (idx < 0)
       {
-         // Falls back to the "default" intro; if "default" is itself missing this recurses without
-         // end.
+         // Falls back to the "default" intro; if "default" is itself missing an empty list is
+         // returned.
+         if (s == "default")
+         {
+            return new List<CoupledAnimations>();
+         }
          return GetBossAnimsByKey("default");
       }
       return m_bossAnims[idx].list;
