@@ -15,8 +15,16 @@ public static class IntroController
 
    public static void sampleDebriefingState(GameObject root)
    {
-      // Clip can be null if the key has no clip assigned, which would throw at clip.name.
+      // Clip can be null if the key has no clip assigned; fall back to the default intro clip.
       var clip=IntroBossTable.Instance.GetClipByKey(getCurrentAnimKeyOrDefault());
+      if (clip == null)
+      {
+         clip = IntroBossTable.Instance.GetClipByKey(ANIM_DEFAULT_KEY);
+      }
+      if (clip == null)
+      {
+         return;
+      }
 
       var anim = root.animation;
       if (anim == null)

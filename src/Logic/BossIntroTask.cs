@@ -103,7 +103,8 @@ namespace Logic
             AnimationClip clip = IntroBossTable.Instance.GetClipByKey(key);
 
             Animation animation = gameObjHolder.AddComponent<Animation>();
-            animation.AddClip(clip, clip.name);
+            if (clip != null)
+                animation.AddClip(clip, clip.name);
             animation.clip = clip;
 
             var anim = gameObjHolder.AddComponent<IntroAnimator>();
