@@ -327,7 +327,7 @@ public static class Kontagent {
         string rawStr = sb.ToString();
         byte[] parameterBytes = Encoding.UTF8.GetBytes(rawStr);
 
-        return Convert.ToBase64String(parameterBytes);
+        return Uri.EscapeDataString(Convert.ToBase64String(parameterBytes));
     }
 
     private static void SendCustomEvent(string eventName, Dictionary<string, string> parameters, int value = 1, byte level = 1) {
@@ -608,6 +608,9 @@ public static class Kontagent {
         /// </summary>
         public void Update() {
             if (m_www == null || !m_www.isDone)
+                return;
+
+            if (isError && Time.realtimeSinceStartup - errorTime <= DelayAfterError)
                 return;
 
             // After a counted error, the same URL is retried once 30 seconds of real time have
