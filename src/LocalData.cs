@@ -77,6 +77,8 @@ public class LocalData
             return new LocalData();
         }
 
+        try
+        {
         using (IO.FileStream fs = IO.File.OpenRead(FullDataPath))
         {
             byte[] serData = new byte[fs.Length];
@@ -97,6 +99,12 @@ public class LocalData
             {
                 Debug.LogError(string.Format("Deserialize [{0}] failed: {1}. creating new instance", s_fileName, e.Message));
             }
+            return new LocalData();
+        }
+        }
+        catch (Exception ex)
+        {
+            Debug.LogError(string.Format("Read [{0}] failed: {1}. creating new instance", s_fileName, ex.Message));
             return new LocalData();
         }
     }
