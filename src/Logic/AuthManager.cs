@@ -210,6 +210,10 @@ namespace Logic
                 
                 GameCore.Session.TaskManager.addTask(new ShowAuthErrorWindowTask(maintenanceInfo,_purpose));
             break;
+
+			default:
+				OnAuth(response);
+			break;
 			}
 		}
 
