@@ -46,12 +46,12 @@ namespace Logic
 
         public GoodsUnpackTask(MailboxEntry mailboxEntry, GoodsPackage goods)
         {
-            // A dictionary keyed by mailbox entry holds one pair per key, so Add throws on the
-            // second pass when quantity exceeds 1.
+            // A dictionary keyed by mailbox entry holds one pair per key, so repeated passes
+            // set the same entry when quantity exceeds 1.
             var dict_param = new Dictionary<MailboxEntry, GoodsPackage>();
             for (int i = 0; i < goods.quantity; i++)
             {
-                dict_param.Add(mailboxEntry, goods);
+                dict_param[mailboxEntry] = goods;
             }
             _enqueue(dict_param);
         }
