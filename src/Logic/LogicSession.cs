@@ -23,9 +23,8 @@ namespace Logic {
     public gmtool.ClientConfig clientConfig { get; set; }
 
     /// <summary>
-    /// Copies server-sent settings into static tuning values across many systems. Reads
-    /// clientConfig without a null check from the save delay onward, so a response without a
-    /// ClientConfig throws there.
+    /// Copies server-sent settings into static tuning values across many systems. Settings read
+    /// from clientConfig are skipped when the response carries no ClientConfig.
     /// </summary>
     public void ApplyConfig(AuthResponse authResp) {
       clientIP = authResp.clientIP;
@@ -47,6 +46,7 @@ namespace Logic {
         Debug.Log("Local notifications NORMAL Mode");
       }
 
+      if (clientConfig != null) {
       DataSync.SaveDelay = clientConfig.CommitPeriodSeconds;
       Debug.Log("Save delay : " + DataSync.SaveDelay);
 
@@ -70,6 +70,7 @@ namespace Logic {
       PvPArenaWindow.PICK_REFRESH_DELAY = clientConfig.LeaderboardRefreshNewPickDelay;
       PvPArenaWindow.PICK_REFRESH_INTERVAL = clientConfig.LeaderboardRefreshNewPickInterval;
       PvPArenaWindow.SEASON_REFRESH_INTERVAL = clientConfig.LeaderboardRefreshNewSeasonInterval;
+      }
 
       ChatMuted = authResp.ChatMute;
       // The server and CDN addresses come from the auth response; setting the CDN also starts
