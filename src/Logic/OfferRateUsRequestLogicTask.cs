@@ -244,12 +244,12 @@ namespace Logic
 				case State.loadImage:
 					string langKey = TextStorage.Language.GetLanguageKey();
 					isExecuting = false;
-					// This branch does not return, so offerRateUs is dereferenced on the next line
-					// even when it is null.
+					// A missing offer ends the task here, before its fields are read.
 					if (offerRateUs == null)
 					{
 						Debug.Log("offerRateUs == null");
 						_setTaskAsInvalid();
+						return true;
 					}
 
 					if (offerRateUs.imgAndroidLinkId == null)
