@@ -244,6 +244,11 @@ namespace Logic
 						onError("version_mismatch_key");
 						break;
 					}
+					default:
+					{
+						onError(_error);
+						break;
+					}
 					}
 				});
 				break;
