@@ -158,7 +158,7 @@ namespace Logic {
 			switch (socPrefix) {
 				case "fb":
 					_task = new SocialNetworkLoginTask("fb", SocialNetworkLoginTask.TaskType.Check);
-					curId = GameCore.Session.SocialManager.socialNetworks.fb.id;
+					curId = GameCore.Session.SocialManager.socialNetworks.fb != null ? GameCore.Session.SocialManager.socialNetworks.fb.id : string.Empty;
 					break;
 				case "gc":
 					_task = new SocialNetworkLoginTask("gc", SocialNetworkLoginTask.TaskType.Check);
