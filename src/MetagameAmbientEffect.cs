@@ -25,8 +25,8 @@ public class MetagameAmbientEffect : MonoBehaviour
 
 	void Awake()
 	{
-		// Without a session nothing is collected, so onActivate would fail on a null _animations
-		// if hasAnimations is set.
+		// Without a session nothing is collected, so onActivate finds no animations to play
+		// even if hasAnimations is set.
 		if (GameCore.Session == null)
 			return;
 
@@ -69,7 +69,7 @@ public class MetagameAmbientEffect : MonoBehaviour
 	{
 		gameObject.SetActiveRecursively(true);
 
-		if (hasAnimations)
+		if (hasAnimations && _animations != null)
 		{
 			foreach (var anim in _animations)
 			{
@@ -81,6 +81,7 @@ public class MetagameAmbientEffect : MonoBehaviour
 				anim.wrapMode = WrapMode.Loop;
 
 				var animState = anim[anim.clip.name];
+				animState.wrapMode = WrapMode.Loop;
 
 				// A random start phase keeps copies of the same effect from moving in sync.
 				if (randomizeAnimationStartTime)
@@ -90,7 +91,7 @@ public class MetagameAmbientEffect : MonoBehaviour
 			}
 		}
 
-		if (hasParticleSystems)
+		if (hasParticleSystems && _pSystems != null)
 		{
 			foreach (ParticleSystem ps in _pSystems)
 				ps.Play(true);

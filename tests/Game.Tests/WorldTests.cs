@@ -610,5 +610,27 @@ namespace Game.Tests
             Assert.False(MetagameLocation.RecycleActiveBlock());
             Assert.Same(recycled, active.Value);
         }
+
+        // An ambient effect of the island, activated, loops its animation past the clip's end.
+        [Fact]
+        public void AnActivatedAmbientEffect_LoopsItsAnimation()
+        {
+            var effect = new GameObject("ambient");
+            m_objects.Add(effect);
+            effect.SetActive(false);
+            var clip = new AnimationClip("sway", 1f);
+            var animation = effect.AddComponent<Animation>();
+            animation.AddClip(clip, clip.name);
+            animation.clip = clip;
+            var ambient = effect.AddComponent<MetagameAmbientEffect>();
+            ambient.hasAnimations = true;
+            effect.SetActive(true);
+
+            ambient.onActivate();
+            for (int i = 0; i < 15; i++)
+                Engine.Step(0.1f);
+
+            Assert.True(animation.IsPlaying(clip.name));
+        }
     }
 }
