@@ -375,8 +375,8 @@ public class MissionMap : UIWindow
 
         EoUIRoot.get<MissionMapBottomPanel>().show();
 
-        // _episode is dereferenced here without the null check used above.
-        if (GameEpisode.Get(_episode.Id).showStoryDialog)
+        // The episode dialog is skipped when no episode is selected.
+        if (_episode != null && GameEpisode.Get(_episode.Id).showStoryDialog)
         {
             _showEpisodeDialog();
         }
