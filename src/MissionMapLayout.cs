@@ -57,7 +57,7 @@ public class MissionMapLayout : UIForm
             nodeList.Sort((node1, node2) => 
             {
                 if (node1.mission == null)
-                    return 1;
+                    return node2.mission == null ? 0 : 1;
 
                 if (node2.mission == null)
                     return -1;
