@@ -54,9 +54,9 @@ public partial class ObjectPool : MonoBehaviour
 					Destroy(go);
 			}			
 		}
-		// After this the pool stays unusable, because pooledObjects is null and every lookup that
-		// follows will throw.
-		pooledObjects = null;
+		// After this the pool starts empty again; pools are registered anew on later requests or
+		// by Initialize.
+		pooledObjects = new List<LinkedList<GameObject>>();
 		objIdPresenceInPools.Clear();
 		nameToIndexDict.Clear();
 		maximumUsedSlots.Clear();		
@@ -191,7 +191,8 @@ public partial class ObjectPool : MonoBehaviour
             {
                 // This fallback instance is not registered, so giving it back to PoolObject
                 // destroys it rather than pooling it.
-                GameObject newObj = Instantiate(objectPrefabs[index]) as GameObject;
+                GameObject prefab = objectPrefabs.FirstOrDefault(p => p != null && p.name == objectType);
+                GameObject newObj = prefab != null ? Instantiate(prefab) as GameObject : null;
                 return newObj;
             }
         }
