@@ -207,9 +207,9 @@ public abstract class PagedScrollWindow<PageType> : PagedScrollWindow
 				centerIdx = i;
 			}
 		}
-		// centerIdx stays -1 only if every view is inactive; _setAsCentral then matches neither
-		// neighbour and does nothing.
-		if(centerIdx != centralIdx)
+		// centerIdx stays -1 only if every view is inactive; nothing is rotated and no sound plays
+		// then.
+		if(centerIdx != -1 && centerIdx != centralIdx)
 		{
 			_setAsCentral(centerIdx);
 			Audio.SoundManager.Singleton.PlaySoundOneShot(MgSound.EVENT_WINDOW_SLIDE);
