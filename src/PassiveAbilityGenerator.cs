@@ -82,19 +82,19 @@ public class PassiveAbilityGenerator
         }
     }
 
-    [UnityEngine.SerializeField][ProtoMember(1)] List<VariantsForTerrain> m_chaot = new List<VariantsForTerrain> 
+    [UnityEngine.SerializeField][ProtoMember(1, OverwriteList = true)] List<VariantsForTerrain> m_chaot = new List<VariantsForTerrain> 
     {
         new VariantsForTerrain(SharedTypes.TerrainType.LAVA),
         new VariantsForTerrain(SharedTypes.TerrainType.FIELD),
         new VariantsForTerrain(SharedTypes.TerrainType.ROCK)
     };
-    [UnityEngine.SerializeField][ProtoMember(2)] List<VariantsForTerrain> m_kinet = new List<VariantsForTerrain> 
+    [UnityEngine.SerializeField][ProtoMember(2, OverwriteList = true)] List<VariantsForTerrain> m_kinet = new List<VariantsForTerrain> 
     {
         new VariantsForTerrain(SharedTypes.TerrainType.MOUNTAINS),
         new VariantsForTerrain(SharedTypes.TerrainType.ICE),
         new VariantsForTerrain(SharedTypes.TerrainType.SNOW)
     };
-    [UnityEngine.SerializeField][ProtoMember(3)] List<VariantsForTerrain> m_vital = new List<VariantsForTerrain> 
+    [UnityEngine.SerializeField][ProtoMember(3, OverwriteList = true)] List<VariantsForTerrain> m_vital = new List<VariantsForTerrain> 
     {
         new VariantsForTerrain(SharedTypes.TerrainType.FOREST),
         new VariantsForTerrain(SharedTypes.TerrainType.LAKE),

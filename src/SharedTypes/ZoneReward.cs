@@ -21,7 +21,7 @@ namespace SharedTypes
 		/// Defaults to {-1, 1}; the UnitAndEther case reads index 2, which this default does not
 		/// have.
 		/// </summary>
-		[SerializeField] [ProtoMember(2)] List<int> m_params = new List<int> { -1, 1 };
+		[SerializeField] [ProtoMember(2, OverwriteList = true)] List<int> m_params = new List<int> { -1, 1 };
 		[SerializeField] [ProtoMember(3)] bool m_rare;
 
 		public ZoneReward() {}
