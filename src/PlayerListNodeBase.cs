@@ -131,7 +131,7 @@ public abstract class PlayerListNodeBase<DType, PType> : ScrollableListNode<DTyp
 	/// </summary>
 	private void RemoveBigPanel()
 	{
-		if(_bigPanel != null)
+		if(_useBigPanelPool && _bigPanel != null)
 		{
 			var big = _bigPanel;
 			_bigPanel.transform.parent = Veltelix.Common.SceneFolder.Get("ObjectPool_" + typeof(PType));
