@@ -97,6 +97,7 @@ public class PvPArenaRewardWindow : UIWindow
 
             string rewardText = TextStorage.GetText("PvpArena_RewardTemplate");
             // The template takes the rank as {0} and the joined descriptions as {1}.
+            _rewardText.gameObject.SetActive(true);
             _rewardText.text = string.Format(rewardText, pvpArenaRewardMessage.rank, packageDesc);
         }
         else
