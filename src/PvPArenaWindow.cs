@@ -601,12 +601,11 @@ public class PvPArenaWindow : UIWindow
         }
 
         this._updateDataTask = null;
-        // With no cached info, the season-ended path resets the views and then waits
-        // SEASON_REFRESH_INTERVAL before requesting data.
+        // With no cached info, the views are reset and data is requested straight away.
         if (this.arenaInfo == null)
         {
             this._onSeasonEnded();
-            this.dataState = DataState.SeasonEnded;
+            this.dataState = DataState.UpdateRequired;
         }
         else
         {
