@@ -92,6 +92,7 @@ public class QuestProgressWindow : UIWindow
         if (patternGoal.enable)
         {
             // The pattern widget always takes the slot right after the zone goals.
+            UIForm.ui_setActiveRec(_goalWidgets[_dynamicCompleteZoneGoals.Count], true);
             _goalWidgets[_dynamicCompleteZoneGoals.Count].setContent(patternGoal, _questInstance.PatternCurrSize);
         }
 
