@@ -184,6 +184,7 @@ public class ResourceSnapshoter
 				}
 				else
 				{
+					Directory.CreateDirectory(SNAPSHOTS_DIR);
 					logFilename = SNAPSHOTS_DIR + '/' + logFilename;
 				}
 				
@@ -229,6 +230,11 @@ public class ResourceSnapshoter
 			
 			
 			int indexEnding = 0;
+			if (typedSnapshots[indexBeginning] == null || typedSnapshots[indexEnding] == null)
+			{
+				Debug.Log("At least 2 snapshot required...continue to play");
+				return;
+			}
 
 			
 			
@@ -289,6 +295,7 @@ public class ResourceSnapshoter
 			}
 			else
 			{
+				Directory.CreateDirectory(SNAPSHOTS_DIR);
 				logFilename = SNAPSHOTS_DIR + '/' + logFilename;
 			}
 			Debug.Log("filename : " + logFilename);
