@@ -42,6 +42,7 @@ public class ResourcesPanelHint : UIWindow
     }
     // Asks the symbol drawer to rebuild the layout for the new text.
     _textLabel.calculateNow = true;
+    _widget.position = new Vector3 (worldPos.x, worldPos.y, _widget.position.z);
   }
 
   protected override void onAwake ()
