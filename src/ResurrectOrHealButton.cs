@@ -53,6 +53,11 @@ public class ResurrectOrHealButton : UIForm {
                     case State.Activated:
                         queueAnimation(FORM_EVENT_CAST);
                         break;
+                    case State.Heal:
+                    case State.Resurrect:
+                        if (_state == State.Disabled || _state == State.NotEnoughResources)
+                            queueAnimation(FORM_EVENT_ENABLE);
+                        break;
                 }
                 _state = value;
             }
