@@ -68,6 +68,8 @@ public class ScreenGrab : MonoBehaviour
 			// The previous active texture is saved so it can be restored once reading is done.
 			RenderTexture savedRenderTexture = RenderTexture.active;
 			RenderTexture.active = rt;
+			try
+			{
 			camera.Render();
 
 
@@ -83,12 +85,16 @@ public class ScreenGrab : MonoBehaviour
 			// The file is written into the project's resources folder, so Start can load it as a
 			// sprite once it has been imported.
 			File.WriteAllBytes(PATH_TO_SSHOTS + "/" + SSHOT_NAME_WITH_EXTENTSION, result);
+			}
+			finally
+			{
 			
 			RenderTexture.active = savedRenderTexture;
 			
 			camera.targetTexture = null;
 			
 			RenderTexture.ReleaseTemporary( rt);						
+			}
 
 		}
 	}
