@@ -92,8 +92,8 @@ using UnityEngine;
         }
 
         /// <summary>
-        /// Walks from first along next, placing each node one previous-node height away in
-        /// direction; first itself is placed only when previous(first) exists.
+        /// Walks from first along next, placing each node one upper-node height away from the
+        /// previous node in direction; first itself is placed only when previous(first) exists.
         /// </summary>
         private void _repositionNodes(
                 LinkedListNode<NType> first, 
@@ -110,7 +110,7 @@ using UnityEngine;
             {
                 if (previousNode != null)
                     node.Value.transform.localPosition = previousNode.Value.transform.localPosition +
-                        direction * previousNode.Value.height;
+                        direction * (direction.y > 0 ? node.Value.height : previousNode.Value.height);
                 previousNode = node;
                 node = next(node);
             }
@@ -222,7 +222,7 @@ using UnityEngine;
                             wasFirst = true;
 
                         // Return node back to the pool
-                        _nodePooler.returnToPool(node.Value);
+                        _returnNodeToPool(node.Value);
                         activeNodes.Remove(node);
                         anyChanges = true;
                     }
