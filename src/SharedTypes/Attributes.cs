@@ -600,7 +600,7 @@ namespace SharedTypes
         [BsonIgnore]
         public const string ID = "_id";
         [BsonIgnore]
-        public const string COUNT = "cnt";
+        public const string COUNT = "count";
         [BsonIgnore]
         public const string IMAGE_LINK_ID = "imageLinkId";
         [BsonIgnore]
@@ -624,8 +624,8 @@ namespace SharedTypes
         [Member(0)]
         public int goodId { get; set; }
         /// <summary>
-        /// With no BsonElement name, count is stored under the property name, not under the COUNT
-        /// name "cnt".
+        /// With no BsonElement name, count is stored under the property name, which the COUNT
+        /// name "count" matches.
         /// </summary>
         [Member(1)]
         public int count { get; set; }
