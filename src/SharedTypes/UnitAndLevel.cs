@@ -19,7 +19,7 @@ namespace SharedTypes
 		/// <summary>
 		/// Defaults to true, so data without this field loads as enabled.
 		/// </summary>
-		[SerializeField] [ProtoMember(3)] private bool _enabled = true;
+		[SerializeField] [ProtoMember(3, IsRequired = true)] private bool _enabled = true;
 
 		public UnitAndLevel(int unitId, int level)
 		{
