@@ -5,7 +5,7 @@ using ProtoBuf;
 namespace SharedTypes
 {
 	[Serializable]
-	[ProtoContract]
+	[ProtoContract(SkipConstructor = true)]
 	public class UnitDropOption
 	{
 		[SerializeField] [ProtoMember(1)] private int _unitId;
