@@ -270,7 +270,8 @@ public class ShopPackageItem : UIForm
         if (packageAdd != null && packageAdd.goodsId == evt.goodsId)
         {
             packageAdd.UpdateCrystalsCost(evt.quantity, GameMission.GetOrder(UserData.Stats.MaxUnlockedMainMissionId));
-            ShopHelper.setPriceAndCurrency(package, _priceLabel);
+            if (package != null)
+                ShopHelper.setPriceAndCurrency(package, _priceLabel);
         }
     }
 
@@ -278,7 +279,7 @@ public class ShopPackageItem : UIForm
     {
         
         // A consumable cost can change when the timer completes, so the price is redrawn.
-        if ((package != null && package.IsConsumables()) || (packageAdd != null && packageAdd.IsConsumables()))
+        if (package != null && (package.IsConsumables() || (packageAdd != null && packageAdd.IsConsumables())))
         {
             ShopHelper.setPriceAndCurrency(package, _priceLabel);
         }
@@ -303,6 +304,9 @@ public class ShopPackageItem : UIForm
         {
             return;
         }
+
+        if (placeHolder == null)
+            return;
 
         // A count-limited offer counts as sold out when units sold reach maxCount. For example,
         // with maxCount 3, the third sale disables the tile.
