@@ -336,6 +336,7 @@ public class ShopWindow : UIWindow
 		}
 		this._disableAllPackageItems();
 		bool flag = false;
+		int num2 = 0;
 		using (List<int>.Enumerator enumerator = this.selectedPagedCategory.pageNumbers.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
@@ -371,7 +372,7 @@ public class ShopWindow : UIWindow
 						ShopPackageItem shopPackageItem;
 						// More items than pooled views: clone the first view under the same parent
 						// and keep it in the pool for later.
-						if (this._packageItems.Count <= i)
+						if (this._packageItems.Count <= num2)
 						{
 							shopPackageItem = (UnityEngine.Object.Instantiate(this._packageItems[0]) as ShopPackageItem);
 							shopPackageItem.transform.parent = this._packageItems[0].transform.parent;
@@ -383,11 +384,12 @@ public class ShopWindow : UIWindow
 						}
 						else
 						{
-							shopPackageItem = this._packageItems[i];
+							shopPackageItem = this._packageItems[num2];
 						}
 						shopPackageItem.gameObject.SetActive(true);
-						shopPackageItem.name = "PackageItem_" + i;
+						shopPackageItem.name = "PackageItem_" + num2;
 						shopPackageItem.setPackageAndPlaceHolder(goodsPackage, Enumerable.FirstOrDefault<GoodsPackage>(this.goods, (GoodsPackage pkg) => pkg.goodsId == place.additionalGoodsId), place, this.serverTimeRequestTask);
+						num2++;
 					}
 				}
 			}
