@@ -30,7 +30,7 @@ public class ShopWindowFeaturedBanner : UIForm
 	{
 		string languageKey = TextStorage.Language.GetLanguageKey();
 		string text;
-		if (!this.offerPackage.desc.TryGetValue(languageKey, out text))
+		if (this.offerPackage == null || !this.offerPackage.desc.TryGetValue(languageKey, out text))
 		{
 			text = string.Empty;
 		}
