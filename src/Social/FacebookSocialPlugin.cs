@@ -187,9 +187,9 @@ namespace Social
 	                var dict = Facebook.MiniJSON.Json.Deserialize(response.Text) as Dictionary<string, object>;
 	                userData = new SocialNetworkUserData();
 	                userData.sn_uid = dict["id"].ToString();
-	                // First and last names are joined without a separator, e.g. "Ann" + "Lee"
-	                // gives "AnnLee".
-	                userData.name = (string)dict["first_name"] + (string) dict["last_name"];
+	                // First and last names are joined with a space, e.g. "Ann" + "Lee"
+	                // gives "Ann Lee".
+	                userData.name = ((string)dict["first_name"] + " " + (string) dict["last_name"]).Trim();
 	                userData.gender =   (string)dict["gender"];
 	                userData.locale = (string)dict["locale"];
 					// User data goes to _callback only after this second request returns the

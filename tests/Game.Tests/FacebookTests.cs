@@ -42,6 +42,21 @@ public class FacebookTests : IDisposable
         Assert.Equal("Host: never shown: SocialConnectWindow/Background Collider", console[console.Count - 1]);
     }
 
+    /// <summary>A Facebook user with a first and a last name connects: the server keeps the two names apart.</summary>
+    [Fact]
+    public void TheConnectedFacebookName_KeepsFirstAndLastNameApart()
+    {
+        string input = Path.Combine(_folder, "input.txt");
+        File.WriteAllLines(input, new[]
+        {
+            "tap NotificationWindow/_dragPanel/Page/_closeButton", "tap StoryWindow/Background Collider",
+            "tap MissionMapBottomPanel/_facebookButton", "tap FacebookOfferWindow/_connectButton", "wait 60",
+        });
+        HostRun.Run(_server, _folder, 750, input, ("FACEBOOK_USER_ID", "fb102"), ("FACEBOOK_USER_NAME", "Fiona Lee"));
+
+        Assert.Equal("Fiona Lee", Assert.Single(_server.State.Players).SocialNames["fb"]);
+    }
+
     /// <summary>
     /// A player whose mission 2 the shipped admin events unlocked at the first start connects Facebook on the map
     /// at the next start, before entering any world: the reward's creature is unpacked there and joins the
