@@ -77,13 +77,13 @@ namespace Social
         protected SharedTypes.GoogleQuestReward reward;
 
         /// <summary>
-        /// The first completed quest creates and queues the reward request task; later quests reuse
-        /// its loaded bundle through onComplete.
+        /// A completed quest creates and queues a reward request task until a bundle has loaded;
+        /// later quests reuse the loaded bundle through onComplete.
         /// </summary>
         public void CompletedQuest(Ether.Events.GoogleQuestCompleted data)
         {
             string id = data.questId;
-            if (_gqRewardsRequestTask == null)
+            if (_gqRewardsRequestTask == null || _gqRewardsRequestTask.rewardBundle == null)
             {
                 _gqRewardsRequestTask = new GoogleQuestsRewardsBundleRequestLogicTask(onComplete);
                 _gqRewardsRequestTask.completedQuest = id;
@@ -146,9 +146,6 @@ namespace Social
                 submitMissionComplete);
             GameCore.Session.globalEventSystem.addListener<Ether.Events.EventCompliteEventData>(
                 submitEventComplete);
-            // The mission listener is added twice, so a completed mission may be submitted twice.
-            GameCore.Session.globalEventSystem.addListener<Ether.Events.MissionCompliteEventData>(
-                submitMissionComplete);
             GameCore.Session.globalEventSystem.addListener<Ether.Events.APVPRevengeVictoryEventData>(
                 submitEnemyDefeatedRevenge);
             GameCore.Session.globalEventSystem.addListener<Ether.Events.APVPAttackVictoryEventData>(
