@@ -113,6 +113,10 @@ public class SocialConnectWindow : UIWindow
                 _showError();
             }
         }
+        else
+        {
+            hide(UIWindow.WindowMode.Animated);
+        }
         // Cleared after any finished outcome so the result is handled only once.
         _task = null;
     }
