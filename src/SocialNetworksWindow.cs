@@ -426,13 +426,16 @@ public class SocialNetworksWindow : UIWindow
                     // over from here.
                     if (_task.Response == SharedConsts.ServerResponseCodes.UsedSocial)
                     {
+                        Logic.SocialNetworkTask usedSocialTask = _task;
                         Logic.SocialRequestMergeBundleLogicTask fb2fbRequestMergeTask = new Logic.SocialRequestMergeBundleLogicTask(_task, delegate()
                         {
                             connectionInProggressTask.removeTask();
                         },  delegate()
                         {
                             connectionInProggressTask.removeTask();
+                            _task = usedSocialTask;
                             _showError();
+                            _task = null;
                         }, false);
                         GameCore.Session.TaskManager.addTask(fb2fbRequestMergeTask);
                         _task = null;
