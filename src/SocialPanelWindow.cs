@@ -197,6 +197,7 @@ class SocialPanelWindow : UIWindow
 	{
 		// Raised once per showing and lowered once in onWindowHidden; the two have to stay paired.
 		ImagesCache.Instance.textureUserCounter++;
+		_nodes = new List<InGameFriendNode>();
 		if(GameCore.Session.IsValid)
 		{
 			GameCore.Session.SocialManager.CheckGiftRestrictions();
