@@ -15,6 +15,7 @@ public class SpinnerWindow : UIWindow
         {
             anim.Rewind();
             anim.Play();
+            delay = Mathf.Max(delay, anim.clip != null ? anim.clip.length : 0.0f);
         }
         
         System.Action oncomplete = () =>
@@ -23,8 +24,8 @@ public class SpinnerWindow : UIWindow
                 onCompleteRoll();
         };
 
-        // A zero-length tween with no delay, used only to invoke the completion callback through
-        // the tween system.
+        // A tween as long as the longest roll animation, used only to invoke the completion callback
+        // through the tween system.
         TgTween.Custom(TgTween.GetRandomId(), delay, 0.0f, false, null, null, oncomplete);
     }
 
