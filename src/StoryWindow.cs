@@ -56,6 +56,7 @@ public class StoryWindow : UIWindow
 
   private FocusWidget m_focusWidget;
   private bool m_waitForFocusWidgetClosed;
+  private bool m_closeCallbackDone;
   private FadeWidget _fadeWidget;
 
   public string text {get;set;}
@@ -149,15 +150,15 @@ public class StoryWindow : UIWindow
   {
     blackout = false; 
 
-    if (onCloseCallback != null) {
+    if (onCloseCallback != null && !m_closeCallbackDone) {
       onCloseCallback ();
     }
   }
 
   protected override void onWindowUpdate ()
   {
-    // When the focus widget closes, onCloseCallback runs here and then again in onWindowHidden
-    // after hide.
+    // When the focus widget closes, onCloseCallback runs here before hide, and onWindowHidden
+    // does not run it again.
     if (m_waitForFocusWidgetClosed && !m_focusWidget.isActive()) {
       m_waitForFocusWidgetClosed = false;
       backgroundCollider.SetActive (true);
@@ -165,6 +166,7 @@ public class StoryWindow : UIWindow
       if (onCloseCallback != null) {
         onCloseCallback ();
       }
+      m_closeCallbackDone = true;
 
       hide (WindowMode.Animated);
     }
@@ -174,6 +176,7 @@ public class StoryWindow : UIWindow
   {
     m_focusWidget = EoUIRoot.get<FocusWidget>();
     m_waitForFocusWidgetClosed = false;
+    m_closeCallbackDone = false;
     backgroundCollider.SetActive (true);
 
     bool    isTopPosition = param.IsTopPosition;
