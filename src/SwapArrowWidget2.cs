@@ -117,8 +117,8 @@ public class SwapArrowWidget2 : MonoBehaviour
 		
 		m_arrowStartPosition = m_arrow.transform.localPosition;
 		m_collider.enabled = false;
-        // ClickEnabled simply sets the collider, so this leaves clicks on even before Appear.
-        ClickEnabled = true;
+        // ClickEnabled simply sets the collider, so clicks stay off until Appear.
+        ClickEnabled = false;
 	}
 	
 	private void Update()
