@@ -807,6 +807,7 @@ public class TgTween : MonoBehaviour
         CustomTween customTween = null;
         if (s_customTweensById.TryGetValue(id, out customTween) == true)
         {
+            s_customTweensById.Remove(id);
             customTween.Stop();
         }
     }
@@ -870,19 +871,28 @@ public class TgTween : MonoBehaviour
     }
 
     readonly List<int> localVar_removedIds = new List<int>(10);
+    readonly List<KeyValuePair<int, CustomTween>> localVar_customTweens = new List<KeyValuePair<int, CustomTween>>(16);
     /// <summary>
     /// Starts a custom tween lazily on its first frame, so its time base is taken from here and not
-    /// from the Custom call. Finished tweens are stopped, which fires onComplete, and their ids are
-    /// removed after the loop.
+    /// from the Custom call. Finished or stopped tweens have their ids removed, then are stopped,
+    /// which fires onComplete. The loop walks a copy, so callbacks may start new tweens.
     /// </summary>
     private void UpdateCustomTweens()
     {
         localVar_removedIds.Clear();
+        localVar_customTweens.Clear();
+        localVar_customTweens.AddRange(s_customTweensById);
 
-        foreach(var pair in s_customTweensById)
+        foreach(var pair in localVar_customTweens)
         {
             var customTween = pair.Value;
-            if(customTween.IsRun == false)
+            CustomTween currentTween = null;
+            if(s_customTweensById.TryGetValue(pair.Key, out currentTween) == false || currentTween != customTween)
+            {
+                continue;
+            }
+
+            if(customTween.IsRun == false && customTween.IsDone == false)
             {
                 customTween.Start();
             }
@@ -890,8 +900,11 @@ public class TgTween : MonoBehaviour
             customTween.Update();
             if(customTween.IsDone == true)
             {
+                if(s_customTweensById.TryGetValue(pair.Key, out currentTween) == true && currentTween == customTween)
+                {
+                    s_customTweensById.Remove(pair.Key);
+                }
                 customTween.Stop();
-                localVar_removedIds.Add(pair.Key);
             }
         }
 

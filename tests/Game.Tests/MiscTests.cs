@@ -116,5 +116,24 @@ namespace Game.Tests
                 Engine.Step(0.1f); // t = 1.2
             Assert.True(foreign == null);
         }
+
+        // A custom tween whose end starts the next one: each ends once, and the first is not
+        // run again.
+        [Fact]
+        public void TgTween_CustomTweenChainedFromOnComplete_EachEndsOnce()
+        {
+            int firstEnds = 0, secondEnds = 0;
+            TgTween.Custom(TgTween.GetRandomId(), 0.2f, 0.0f, false, null, null, () =>
+            {
+                firstEnds++;
+                TgTween.Custom(TgTween.GetRandomId(), 0.2f, 0.0f, false, null, null, () => secondEnds++);
+            });
+
+            for (int i = 0; i < 10; i++)
+                Engine.Step(0.1f);
+
+            Assert.Equal(1, firstEnds);
+            Assert.Equal(1, secondEnds);
+        }
     }
 }
