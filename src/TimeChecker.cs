@@ -52,7 +52,7 @@ public partial class TimeChecker
 				if(_lastd != d || _lasth != h)
 					timeString = TextStorage.ParseAndFormat("days_hours_left", new object[] { d, h - Time.HOURS_IN_DAY * d });
 			}
-			else if(s != _lasts)
+			else if(s != _lasts || m != _lastm || h != _lasth)
 			{
 				timeString = string.Format("{0:00}:{1:00}:{2:00}", h, m, s);
 			}

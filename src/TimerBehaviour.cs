@@ -85,7 +85,7 @@ public class TimerBehaviour : MonoBehaviour
                 }
                 else
                 {
-                    if (s != _lasts)
+                    if (s != _lasts || m != _lastm || h != _lasth)
                     {
                         timerLabel.text = beforeTimer + string.Format("{0:00}:{1:00}:{2:00}", h, m, s);
                     }
