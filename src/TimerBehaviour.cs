@@ -62,8 +62,8 @@ public class TimerBehaviour : MonoBehaviour
         int s = timeRemain - h * 3600 - m * 60;
 
 
-        // The label is rewritten only when the value it shows would change. Weeks and days views
-        // update only when w or d change.
+        // The label is rewritten only when the value it shows would change. The weeks view
+        // updates only when w changes, the days view when d or h change.
         if (_lasth != h || _lastm != m || _lasts != s)
         {
 
@@ -78,7 +78,7 @@ public class TimerBehaviour : MonoBehaviour
             {
                 if (d > 0)
                 {
-                    if (_lastd != d)
+                    if (_lastd != d || _lasth != h)
                     {
                         timerLabel.text = beforeTimer + Veltelix.Common.TextStorage.ParseAndFormat("days_hours_left", d, h - 24 * d);
                     }
