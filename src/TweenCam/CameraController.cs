@@ -1014,7 +1014,8 @@ namespace TweenCam
                         return null;
                     }
                     
-                    return GetRandomGroup(m_groups).GetTask();
+                    var group = GetRandomGroup(m_groups);
+                    return (group != null) ? group.GetTask() : null;
                 }
                 return GetRandomTask(m_tasks);
             }
