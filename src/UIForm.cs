@@ -765,9 +765,9 @@ public class UIForm : IgnoreTimeScale
 	/// <param name="clearQueue">Eltávolítja az összes várakozó animációt?</param>
 	public float playAnimation( Event evt, bool recursive = true, bool clearQueue = true )
 	{
-		// This form's own duration is the longest of its animations, while each child's duration
-		// is added to it. The result is a sum over the tree, not the longest time. For example,
-		// own 0.5s plus children of 0.3s and 0.2s returns 1.0s.
+		// This form's own duration is the longest of its animations, and each child's duration
+		// is compared with it. The result is the longest time over the tree. For example,
+		// own 0.5s plus children of 0.3s and 0.2s returns 0.5s.
 		float longestAnimDuration = 0.0f;
 
 		foreach( UIWindowAnimation anim in cachedAnimations )
@@ -789,7 +789,7 @@ public class UIForm : IgnoreTimeScale
 		if( recursive )
 			foreach( UIForm child in cachedChilds )
 				if ( child )
-					longestAnimDuration += child.playAnimation(evt, recursive, clearQueue);
+					longestAnimDuration = Mathf.Max( longestAnimDuration, child.playAnimation(evt, recursive, clearQueue) );
 
 		return longestAnimDuration;
 	}
@@ -832,7 +832,7 @@ public class UIForm : IgnoreTimeScale
 	/// </summary>
 	private IEnumerator _queueAnimationHandler()
 	{
-		// Each queued event waits for playAnimation's summed duration before the next one plays.
+		// Each queued event waits for playAnimation's longest duration before the next one plays.
 		// The queue is played with clearQueue false so it does not cancel itself.
 		while ( playAnimationQueue.Count > 0 )
 			yield return new WaitForSeconds( playAnimation( playAnimationQueue.Dequeue(), clearQueue: false ) );
