@@ -59,7 +59,7 @@ public class UIGlobalEventReceiver : MonoBehaviour
 			// is treated as a release.
 			if ( objPressed == null || !objPressed.active )
 			{
-				OnPress( false );
+				_toReset = true;
 			}
 			
 
