@@ -79,6 +79,7 @@ public class UIGrid : UIWidgetContainer
 	public GameObject GetPreviousElement(GameObject gObj)
 	{
 		int prev = orderedPositions.IndexOf(gObj) - 1;
+		if (prev < 0) { return null; }
 		return orderedPositions[prev];
 	}
 
@@ -176,7 +177,7 @@ public class UIGrid : UIWidgetContainer
 	{
 		List<GameObject> list = new List<GameObject>();
 		int gPos = orderedPositions.IndexOf(gObj);
-		if (gPos < orderedPositions.Count)
+		if (gPos >= 0 && gPos < orderedPositions.Count)
 		{
 			for (int i = gPos; i < orderedPositions.Count; i++)
 			{
