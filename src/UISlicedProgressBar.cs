@@ -99,10 +99,10 @@ public class UISlicedProgressBar : UISprite
 		// applied to them.
 		if (!mSprite.hasBorder)
 		{
+			int firstVert = verts.size;
 			SimpleFill(verts, uvs, cols);
-			// uvs2 gets one saturation entry for each slot of the uvs buffer's capacity, not for
-			// each added vertex.
-			for (int i=0; i < uvs.buffer.Length; i++)
+			// uvs2 gets one saturation entry for each added vertex.
+			for (int i = firstVert; i < verts.size; i++)
 			{
 				uvs2.Add(new Vector2(finalSaturation, 0f));
 			}
@@ -135,8 +135,8 @@ public class UISlicedProgressBar : UISprite
 		
 		// When inverted, the fill runs from the far edge. A value of 0.3 then covers the last 30%
 		// of the width, not the first.
-		float range1W = isInverted ? dr.z : dr.x;
-		float range2W = isInverted ? dr.x : dr.z;
+		float range1W = dr.x;
+		float range2W = dr.z;
 		float range1Value = isInverted ? 1f - currValue : currValue;
 		
 		if (!isVertical)
