@@ -266,15 +266,14 @@ public class UIWindowAnimation : IgnoreTimeScale
 		{
 			if (e.Equals(UIForm.Event.showEvent))
 			{
-				// This dereferences the show and hide slots without a null check, unlike the
-				// custom lookup.
-				return onShowClip.clip;
+				// An empty show or hide slot yields null, like the custom lookup.
+				return onShowClip != null ? onShowClip.clip : null;
 			}
 			else
 			{
 				if (e.Equals(UIForm.Event.hideEvent))
 				{
-					return onHideClip.clip;
+					return onHideClip != null ? onHideClip.clip : null;
 				}
 				else
 				{
