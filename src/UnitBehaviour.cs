@@ -118,10 +118,6 @@ public class UnitBehaviour : MonoBehaviour
 
     protected virtual void OnDisable()
     {
-        // After re-enable, SetDefaultShader no longer restores the saved materials, since
-        // InitShaders runs only in Awake.
-        m_defaultShaders = null;
-
         if (!IsInit)
             return;
     }
@@ -464,11 +460,11 @@ public class UnitBehaviour : MonoBehaviour
         if (m_skinnedMeshRenderers.Length > 0)
         {
             AnimationClip animationClip = null;
-            // Takes the clip of the last state enumerated from the first mesh, and only while that
+            // Takes the clip of a state that is playing on the first mesh, and only while that
             // animation component is enabled.
             foreach (AnimationState state in m_skinnedMeshAnimations[0])
             {
-                if (m_skinnedMeshAnimations[0].enabled)
+                if (m_skinnedMeshAnimations[0].enabled && m_skinnedMeshAnimations[0].IsPlaying(state.name))
                 {
                     animationClip = state.clip;
                 }
