@@ -51,6 +51,7 @@ public class UnitBerserker : MonoBehaviour
 		// call must come after it to switch the copy to shrinking.
 		ub.SetEffectOutState();
 		ub.SetTargetModel(_targetModel);
+		ub._origModelScale = _origModelScale;
 	}
 
     private void Update()
