@@ -31,7 +31,9 @@ public static class UnitDataLocale
                 return TextStorage.GetText(RaceVitals);
             case UnitRace.Kinet:
                 return TextStorage.GetText(RaceKinets);
-            // Any race without a text key, NoRace included, is logged as an error and yields an
+            case UnitRace.NoRace:
+                return TextStorage.GetText(RaceNoRace);
+            // Any race without a text key is logged as an error and yields an
             // empty string.
             default:
                 _log.Error("Wrong race value={0}", ud.Race);
