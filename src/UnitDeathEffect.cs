@@ -306,8 +306,8 @@ public class UnitDeathEffect : MonoBehaviour
     }
     public void SwitchToFaintPhantom()
     {
-        // Uses the same phantom shader as SwitchToPhantom, setting _Power instead of _RimPower.
-        m_unitBehaviour.SetShader(m_phantomShader, null);
+        // Uses the faint phantom shader, setting _Power instead of _RimPower.
+        m_unitBehaviour.SetShader(m_faintPhantomShader, null);
         m_unitBehaviour.ForEachMaterial((Material material) =>
         {
             var power = 0.75f;
