@@ -134,7 +134,9 @@ public class UnitEffectAnchor : MonoBehaviour
 			
 			m_folders[i] = new GameObject(typeString).transform;
 			m_folders[i].parent = m_rootFolder;
-			m_folders[i].localScale = Vector3.one;
+			m_folders[i].localScale = new Vector3(transform.localScale.x / m_baseScale.x,
+			                                      transform.localScale.y / m_baseScale.y,
+			                                      transform.localScale.z / m_baseScale.z);
 			m_folders[i].localPosition = Vector3.zero;
 			m_folders[i].localRotation = Quaternion.identity;
 
