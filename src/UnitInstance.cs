@@ -173,6 +173,7 @@ public class UnitInstance
         newClone.AdditionalCost = AdditionalCost;
         newClone.Property = Property;
         newClone.IsEther = IsEther;
+        newClone.Variation = Variation;
 
         // complex
         if (HasMetagameAbility)
@@ -367,7 +368,8 @@ public class UnitInstance
             result += ability.GetDescriptionParam(param);
         }
 
-        result += MetagameAbility.GetDescriptionParam(param);
+        if (HasMetagameAbility && !PassiveAbilities.Contains(m_metagameAbility))
+            result += MetagameAbility.GetDescriptionParam(param);
 
         // Adding 0.5 and truncating rounds half up for non-negative totals, e.g. 2.5 becomes 3.
         // The cast truncates toward zero, so a negative total rounds differently.

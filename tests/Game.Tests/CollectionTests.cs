@@ -76,6 +76,17 @@ public class CollectionTests : IDisposable
     }
 
     /// <summary>
+    /// A creature's copy, as a battle's army and a fusion's preview take it, keeps its variation.
+    /// </summary>
+    [Fact]
+    public void ACreaturesCopyKeepsItsVariation()
+    {
+        UnitInstance boss = UnitInstance.CreateNotForCollection(1, 1, UnitVariation.Boss);
+
+        Assert.Equal(UnitVariation.Boss, boss.Clone().Variation);
+    }
+
+    /// <summary>
     /// A sold creature pays the selling table's price for its level in gold, leaves the collection (and the
     /// deck, which takes the next creature) and is announced; once the collection is down to the deck's
     /// minimum, nothing more is sold.
