@@ -148,6 +148,7 @@ public class UnitPreviewInstance : UIForm {
 						} else {
 								DestroyImmediate(_unitGo);
 						}
+						_unitGo = null;
 				}
 				
 				if(_pedestal) {
@@ -156,6 +157,7 @@ public class UnitPreviewInstance : UIForm {
 						} else {
 								DestroyImmediate(_pedestal);
 						}
+						_pedestal = null;
 				}
 		}
 		
