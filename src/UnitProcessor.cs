@@ -149,6 +149,8 @@ public static class UnitProcessor
         }
 
         var exchInfo = GetEnhanceOutput(baseUnit, donors);
+        if (type == UnitProcessor.EnhanceType.Excellent)
+            exchInfo.bonusExp = GetExcellentFusionExp(baseUnit.Level);
         if (!UserData.Stats.IsResEnough(SharedTypes.UserResource.ETHER, exchInfo.price))
         {
             UnityEngine.Debug.LogError("Player doesn't have enough gold to fuse the units");
