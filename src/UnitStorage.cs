@@ -164,7 +164,7 @@ public class UnitStorage : StorageBase<UnitData>
                 // animation prefab can still be added.
                 var prefabGo = DataLoader.LoadUnit(data.Prefab) as GameObject;
 
-                AnimPlayer anim = prefabGo.GetComponent<AnimPlayer>();
+                AnimPlayer anim = prefabGo != null ? prefabGo.GetComponent<AnimPlayer>() : null;
 
                 if (anim != null && !string.IsNullOrEmpty(anim.ReferenceName))
                 {
