@@ -24,8 +24,8 @@ public class UnitTableWindowArenaDeckBuilding : UnitTableWindowBase {
 				if(s1.unitInstance.CollectionId == s2.unitInstance.CollectionId && s1.unitInstance.CollectionId != -1)
 					return 0;
 				// if slot is invisible, put it at the end
-				if (!s1.enabled)
-					return 1;
+				if (s1.enabled != s2.enabled)
+					return s1.enabled ? -1 : 1;
 				// in all other cases use predefined sort method
 				return sortBy(s1.unitInstance, s2.unitInstance);
 			};
