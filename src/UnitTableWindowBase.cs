@@ -255,10 +255,6 @@ public abstract class UnitTableWindowBase : UIWindow
     {
         foreach (Transform transform in this._grid.transform)
         {
-            if (!transform.gameObject.activeInHierarchy)
-            {
-                this._grid.DestroyElementFromTable(transform.gameObject);
-            }
             FusionCreatureSlot component = transform.GetComponent<FusionCreatureSlot>();
             if (predicate(component.unitInstance))
             {
