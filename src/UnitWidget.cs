@@ -72,8 +72,11 @@ public class UnitWidget : UIForm {
         // Immediate snaps alpha. Otherwise alpha fades over 0.3 s from its current value, so
         // reversing mid-fade starts where it is. The tween is skipped once the GameObject is
         // destroyed.
-        if(immediate)
+        if(immediate) {
+            if(this.gameObject)
+                iTween.Stop(this.gameObject);
             alpha = 0.0f;
+        }
         else if(this.gameObject)
             iTween.ValueTo(this.gameObject, iTween.Hash("from", alpha, "to", 0.0f, "time", 0.3f, "easetype", iTween.EaseType.easeOutSine, "onupdate", (Action<object>)(v=>alpha=(float)v)));
     }
