@@ -613,6 +613,7 @@ public class UnitWindow : UIForm
             }
             else
             {
+                window.onClose = saved;
                 // facebook doesnt work, but we`ll let user to know, that he should log into facebook
                 string buttonText = TextStorage.GetText("facebook_disabled_problem");
                 string primaryButtonText = TextStorage.GetText("explore_buttton");
@@ -709,9 +710,8 @@ public class UnitWindow : UIForm
         if (isDeck) _setInDeck();
         else ui_setActiveRec(_inTheDeckMark, false);
 
-        // The sell panel is hidden here but never shown again by this method, so once disabled it
-        // stays hidden until something else activates it.
-        if (!_sellButtonEnabled) ui_setActiveRec(_sellPanel, false);
+        // The sell panel follows the sell flag here.
+        ui_setActiveRec(_sellPanel, _sellButtonEnabled);
 
         switch (_shareButtonMode)
         {
@@ -727,6 +727,7 @@ public class UnitWindow : UIForm
             // the bottom panel.
             case ShareButtonMode.Bottom:
                 ui_setActiveRec(_shareLeftPanel, false);
+                ui_setActiveRec(_shareBottomPanel, true);
                 ui_setActiveRec(_sellPanel, false);
                 break;
         }
