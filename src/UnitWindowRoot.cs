@@ -226,6 +226,7 @@ public class UnitWindowRoot : UIWindow
 			case UnitWindow.ShowLocation.BattleBriefing:
 			case UnitWindow.ShowLocation.FusionSelection:
 			case UnitWindow.ShowLocation.Fusion:
+			case UnitWindow.ShowLocation.BetweenWavesShop:
 				// Sliding one step left makes the old left window central and refills the new left
 				// slot, which is the slot that was previously on the right, with the preceding
 				// unit from the collection.
