@@ -79,6 +79,9 @@ public class UnitsDissolver : MonoBehaviour
 
     void ReplaceDissolvedShader()
     {
+        // Originals are still stored while an earlier fade is running; its dissolve shader stays.
+        if (_shadersToStorage.Count > 0)
+            return;
         foreach (Renderer rend in _rends)
         {
             // Originals are stored in renderer order; RestoreNativeShader pairs them back by
