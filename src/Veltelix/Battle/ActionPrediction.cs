@@ -110,6 +110,7 @@ namespace Veltelix.Battle
 						for (int i = 0; i < abilityActionPrediction.Values.Length; i++)
 						{
 							actionPrediction.Values[i] += abilityActionPrediction.Values[i];
+							actionPrediction.Bonuses[i] += abilityActionPrediction.Bonuses[i];
 						}
 					}
 				}
@@ -136,6 +137,7 @@ namespace Veltelix.Battle
 							for (int i = 0; i < abilityActionPrediction.Values.Length; i++)
 							{
 								actionPrediction.Values[i] += abilityActionPrediction.Values[i];
+								actionPrediction.Bonuses[i] += abilityActionPrediction.Bonuses[i];
 							}
 						}
 					}
