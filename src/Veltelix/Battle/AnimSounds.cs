@@ -47,15 +47,15 @@ namespace Veltelix.Battle
                 if (totalWeight == 0)
                     return null;
 
-                // The int overload of Range excludes its max, so the roll is 0..totalWeight. With
-                // weights 1 and 3 the first item wins on 0 or 1, two chances in five.
-                int random = UnityEngine.Random.Range(0, totalWeight + 1);
+                // The int overload of Range excludes its max, so the roll is 0..totalWeight-1. With
+                // weights 1 and 3 the first item wins on 0, one chance in four.
+                int random = UnityEngine.Random.Range(0, totalWeight);
                 int accumWeight = 0;
                 for (int i = 0; i < m_sounds.Count; i++)
                 {
                     accumWeight += m_sounds[i].Weight;
-                    // A roll of 0 selects the first item even when its weight is 0.
-                    if (accumWeight >= random)
+                    // An item whose weight is 0 is never selected.
+                    if (accumWeight > random)
                         return m_sounds[i].Clip;
                 }
 
