@@ -91,8 +91,8 @@ namespace Veltelix.Battle
         #endregion
 		
 		/// <summary>
-		/// Same weighted pick as AnimSounds.GetClip: null for an empty list or all-zero weights,
-		/// and the roll 0..totalWeight lets a zero-weight first entry win on 0.
+		/// Weighted pick: null for an empty list or all-zero weights,
+		/// and the roll 0..totalWeight-1 never picks a zero-weight entry.
 		/// </summary>
 		public Variation GetAnimFileName(AnimName animName)
 		{
@@ -107,12 +107,12 @@ namespace Veltelix.Battle
 			if (totalWeight == 0)
 				return null;
 
-			int random = m_random.Next(0, totalWeight + 1);
+			int random = m_random.Next(0, totalWeight);
 			int accumWeight = 0;
 			for (int i = 0; i < variations.Count; i++)
 			{
 				accumWeight += variations[i].Weight;
-				if (accumWeight >= random)
+				if (accumWeight > random)
 					return variations[i];
 			}
 
