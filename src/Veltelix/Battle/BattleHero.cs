@@ -226,8 +226,8 @@ namespace Veltelix.Battle
         }
 
         /// <summary>
-        /// The new Unit replaces the old one in the same slot without SetDamageMultipliers, unlike
-        /// AddUnit. The start position stays as it was. When the position is empty, the method
+        /// The new Unit replaces the old one in the same slot and gets this hero's multipliers, as
+        /// in AddUnit. The start position stays as it was. When the position is empty, the method
         /// falls back to AddUnit.
         /// </summary>
         public bool ReplaceUnit(UnitInstance unitInstance, UnitPos position)
@@ -237,6 +237,7 @@ namespace Veltelix.Battle
                 if (m_units[i].Position == position)
                 {
                     m_units[i] = new Unit(unitInstance, m_side, position);
+                    m_units[i].SetDamageMultipliers(m_damageMultipliers);
                     return true;
                 }
             }
