@@ -132,11 +132,11 @@ namespace Veltelix.Battle
         }
 
         /// <summary>
-        /// Checks neither the enabled flags nor HasComponent, so it needs a spawner attached.
+        /// Ignores the enabled flags; does nothing when no spawner is attached.
         /// </summary>
         public void OnAbsorb(int value)
         {
-            if (value <= 0)
+            if (value <= 0 || !HasComponent)
                 return;
 
             var text = value.ToString();
