@@ -156,6 +156,7 @@ namespace Veltelix.BattleLogic
 			result.m_effectHitAnchor = m_effectHitAnchor;
 
 			result.m_conditions = m_conditions.Clone();
+			result.m_space = m_space;
 
 			return result;
 		}
@@ -212,7 +213,7 @@ namespace Veltelix.BattleLogic
 		/// <summary>
 		/// A new list starts with one plain attack.
 		/// </summary>
-		[ProtoMember(2)]
+		[ProtoMember(2, OverwriteList = true)]
 		[SerializeField]
 		private List<AbilityAction> m_actions = new List<AbilityAction>() { AbilityAction.Attack };
 
