@@ -134,7 +134,7 @@ namespace Veltelix.BattleLogic
                     continue;
 
                 AbilityEffectForUnit effectForReflectionTarget;
-                if (!reflectedEffect.TryGetResultForUnit(unitEffect.Target, out effectForReflectionTarget))
+                if (!reflectedEffect.TryGetResultForUnit(caster, out effectForReflectionTarget))
                 {
                     effectForReflectionTarget = unitEffect.ReflectDamage((float)reflectionStatus.Percent);
 
