@@ -29,7 +29,7 @@ namespace Game.Tests
             public TestAbilityStorage() { m_items.AddRange(Pending); }
         }
 
-        private const int Strike = 1, Stunning = 2, ShieldAllies = 3, Burst = 4;
+        private const int Strike = 1, Stunning = 2, ShieldAllies = 3, Burst = 4, BonusStrike = 5;
 
         public BattleTests()
         {
@@ -45,6 +45,7 @@ namespace Game.Tests
                 Ability(Stunning, Action(ActionType.ConditionAdd, ActionSide.Enemy, ActionTarget.Default, "0", (int)UnitCondition.Stun, 1)),
                 Ability(ShieldAllies, Action(ActionType.ConditionAdd, ActionSide.Ally, ActionTarget.All, "3", (int)UnitCondition.Shield, 1)),
                 Ability(Burst, Action(ActionType.Damage, ActionSide.Enemy, ActionTarget.All, "[atk] / 2")),
+                Ability(BonusStrike, Action(ActionType.Damage, ActionSide.Enemy, ActionTarget.Default, "[atk^]")),
             };
             ScriptableObject.CreateInstance<TestAbilityStorage>();
         }
@@ -337,6 +338,19 @@ namespace Game.Tests
             Assert.All(defender.AllUnits, u => Assert.True(u.HasCondition(UnitCondition.Shield)));
             Special(agressor, UnitPos.Left);
             Assert.All(defender.AllUnits, u => Assert.Equal(93, u.Health));
+        }
+
+        [Fact]
+        public void AnAbilityOfTheAttackBonusDealsTheCastersBonus()
+        {
+            Units(Unit(1, 10, 100, special: BonusStrike), Unit(2, 1, 100));
+            var agressor = Hero(UnitSide.Agressor, 1);
+            var defender = Hero(UnitSide.Defender, 2);
+            Field(agressor, defender);
+            agressor.GetUnit(UnitPos.Left).AttackBonus = 4;
+
+            Special(agressor, UnitPos.Left);
+            Assert.Equal(96, defender.GetUnit(UnitPos.Left).Health);
         }
 
         /// <summary>

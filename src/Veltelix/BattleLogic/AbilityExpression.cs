@@ -324,7 +324,7 @@ namespace Veltelix.BattleLogic
 			{
 				if (parameter == m_casterParamBonuses[i])
 				{
-					var bonus = target.GetUnitParamBonus(m_unitParamBonuses[i]);
+					var bonus = caster.GetUnitParamBonus(m_unitParamBonuses[i]);
 					// A bonus of -5 is written as "0-5", so it reads as a subtraction from zero.
 					return (bonus >= 0) ? bonus.ToString() : "0" + bonus.ToString();
 				}
