@@ -371,14 +371,14 @@ namespace Veltelix.BattleLogic
 
         /// <summary>
         /// Returns the first taunting unit in list order that is not on the caster's side, ignoring
-        /// empty cells.
+        /// empty cells and dead units.
         /// </summary>
         private static bool TryGetProvoker(IUnit caster, IList<ICell> targetsBySide, out ICell provoker)
         {
             provoker = null;
             foreach (var cell in targetsBySide)
             {
-                if (cell.IsEmpty || cell.Unit.Side == caster.Side)
+                if (cell.IsEmpty || cell.Unit.IsDead || cell.Unit.Side == caster.Side)
                 {
                     continue;
                 }
