@@ -71,7 +71,7 @@ namespace Veltelix.BattleLogic
 
             BattleViewContainer.Mock = mock;
 
-            if (auto.Agressor.AliveUnits.Count > 0)
+            if (!auto.Breaked && auto.Agressor.AliveUnits.Count > 0)
             {
                 return UnitSide.Agressor;
             }
@@ -136,12 +136,17 @@ namespace Veltelix.BattleLogic
             m_agressor = m_agressor.MakeNew(false);
             m_defender = m_defender.MakeNew(false);
 
+            bool mock = BattleViewContainer.Mock;
+            BattleViewContainer.Mock = true;
+
             m_battlefield.Dispose();
             m_battlefield = new BattlefieldLogic();
             m_roundSystem.Dispose();
             m_roundSystem = new RoundSystem(new GlyphGenerator(), null);
             m_roundSystem.AivsAi = true;
             m_eventsArgs.Clear();
+
+            BattleViewContainer.Mock = mock;
 
             IsRun = false;
             IsDone = false;
