@@ -7,7 +7,7 @@ namespace Veltelix.BattleLogic
 	/// <summary>
 	/// Serialized by protobuf-net member number and by Unity; the numbers must stay fixed.
 	/// </summary>
-	[ProtoContract]
+	[ProtoContract(SkipConstructor = true)]
 	[Serializable]
 	public class GlyphSpawnInfo
 	{
