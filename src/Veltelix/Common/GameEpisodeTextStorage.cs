@@ -178,13 +178,17 @@ namespace Veltelix.Common
 				return;
 			}
 
-			// Only name and story texts are written; story names are kept in memory but never
-			// saved by this method.
+			// Name, story texts and story names are written.
 			writeLine(GetKeyValueLine(key, GameEpisodeText.FieldName_name, _value.Name));
 			
 			for (var i=0; i<_value.StoryTexts.Count; ++i)
 			{
 				writeLine(GetKeyValueLine(key, GameEpisodeText.FieldName_storyText, i, _value.StoryTexts[i]));
+			}
+
+			for (var i=0; i<_value.StoryNames.Count; ++i)
+			{
+				writeLine(GetKeyValueLine(key, GameEpisodeText.FieldName_storyName, i, _value.StoryNames[i]));
 			}
 		}
 		
