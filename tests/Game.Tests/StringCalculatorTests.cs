@@ -17,6 +17,12 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void EvaluatesLiteralsOfMoreThanTenDigits()
+        {
+            Assert.Equal(12345678901.5, StringCalculator.Evaluate("12345678901.5"));
+        }
+
+        [Fact]
         public void RejectsMalformedExpressions()
         {
             Assert.False(StringCalculator.IsValid("(1+2"));

@@ -172,10 +172,10 @@ namespace Veltelix.Common
             else
             {
                 bool decimalFlag = false;
-                // Integer and fractional digits are kept as int, so more than nine or ten digits
-                // on either side overflows silently.
-                int intValue = 0;
-                int decimalIntValue = 0;
+                // Integer and fractional digits are kept as double, so long literals keep their
+                // magnitude instead of wrapping around.
+                double intValue = 0;
+                double decimalIntValue = 0;
                 int decimalDigitsCount = 0;
                 while (index < endIndex)
                 {
