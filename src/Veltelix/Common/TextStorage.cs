@@ -237,10 +237,9 @@ namespace Veltelix.Common
             }
 
             // Order matters here. The asset for the new language replaces the instance first,
-            // every storage is switched, the linked fields are refreshed, and the common text
-            // dictionary is rebuilt last, since it reads Language. Linked fields are updated
-            // before that rebuild, so they see the dictionary of the instance as it stood before
-            // this set.
+            // every storage is switched, the common text dictionary is rebuilt, since it reads
+            // Language, and the linked fields are refreshed last, so they see the rebuilt
+            // dictionary.
             set
             {
                 if (CanLoadFromAsset)
@@ -260,6 +259,8 @@ namespace Veltelix.Common
                 {
                     cts.Language = value;
                 }
+
+                Instance.CommonTextsToDictionary();
                 foreach (var links in m_linksByType.Values)
                 {
                     for(int i=0; i<links.Count; ++i)
@@ -267,8 +268,6 @@ namespace Veltelix.Common
                         links[i].Update();
                     }
                 }
-
-                Instance.CommonTextsToDictionary();
             }
         }
 
@@ -585,7 +584,7 @@ namespace Veltelix.Common
 
             // The old instance is only torn down after a replacement has been found, so a failed
             // load leaves it intact.
-            if (m_instance != null)
+            if (m_instance != null && m_instance != asset)
             {
                 if (Application.isPlaying)
                     Destroy(m_instance);
