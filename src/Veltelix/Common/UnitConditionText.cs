@@ -154,9 +154,9 @@ namespace Veltelix.Common
             try
             {
                 // Any text that is not an enum member name throws; the empty catch turns that into
-                // None. Numeric text such as "[2]" also parses, because Enum.Parse accepts
-                // numbers.
-                result = (UnitCondition)Enum.Parse(typeof(UnitCondition), s);
+                // None. Numeric text such as "[2]" is not a member name, so it gives None as well.
+                if (Enum.IsDefined(typeof(UnitCondition), s))
+                    result = (UnitCondition)Enum.Parse(typeof(UnitCondition), s);
             }
             catch {}
 
