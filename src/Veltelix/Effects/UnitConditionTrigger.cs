@@ -96,6 +96,8 @@ namespace Veltelix.Effects {
 				switch (m_actionType) {
 				case ActionType.SetShader:    newAd.m_setShader    = m_setShader.MakeNewForTarget(target.renderer);  break;
 				case ActionType.PlayAnimation:newAd.m_playAnimation= m_playAnimation.MakeNewForTarget(target); break;
+				case ActionType.CreateObject: newAd.m_createObject = m_createObject.MakeNew(); break;
+				case ActionType.DestroyObject:newAd.m_destroyObject= m_destroyObject; break;
 				default: Debug.LogError("Case for " + m_actionType + " not implemented");break;
 				}
 				return newAd;
@@ -183,6 +185,14 @@ namespace Veltelix.Effects {
 		[System.Serializable]
 		class CreateObject : IAction {
 			#region public
+			public CreateObject MakeNew() {
+				var newCo = new CreateObject();
+				newCo.m_identifier = m_identifier;
+				newCo.m_object = m_object;
+				newCo.m_anchor = m_anchor;
+				return newCo;
+			}
+
 			public void Execute(UnitConditionTrigger trigger) {
 				// Needs a prefab, an anchor and a non-empty identifier; otherwise nothing is
 				// spawned.
