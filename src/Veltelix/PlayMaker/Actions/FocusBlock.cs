@@ -46,8 +46,14 @@ namespace Veltelix.PlayMaker.Actions
 
         public override void OnUpdate()
         {
-            // A negative time left means the delay has passed, so the action stops retrying.
-            if (m_timeLeft < 0.0f) return;
+            // A negative time left means the delay has passed, so the action retries the focus
+            // on every update until it succeeds.
+            if (m_timeLeft < 0.0f)
+            {
+                if (Focus())
+                    Finish();
+                return;
+            }
 
             m_timeLeft -= Time.time;
 
