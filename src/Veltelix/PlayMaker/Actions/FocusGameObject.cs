@@ -43,7 +43,12 @@ namespace Veltelix.PlayMaker.Actions
 
         public override void OnUpdate()
         {
-            if (m_timeLeft < 0.0f) return;
+            if (m_timeLeft < 0.0f)
+            {
+                if (Focus())
+                    Finish();
+                return;
+            }
 
             m_timeLeft -= Time.time;
 
