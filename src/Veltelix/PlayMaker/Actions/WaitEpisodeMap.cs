@@ -47,10 +47,10 @@ namespace Veltelix.PlayMaker.Actions
                 {
                     return item2.Id == item.missionId;
                 });
+                num2 = 0;
                 if (completedMissionInfo != null)
                 {
-                    // The play count stays 0 when no completion record exists; it may come from an
-                    // earlier node if a later one has none.
+                    // The play count stays 0 when no completion record exists.
                     num2 = completedMissionInfo.PlayCount;
                 }
             }
