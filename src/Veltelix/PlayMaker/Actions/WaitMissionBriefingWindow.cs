@@ -19,6 +19,14 @@ namespace Veltelix.PlayMaker.Actions
         /// </summary>
         public override void OnUpdate()
         {
+            if (m_missionBriefingWindow == null)
+            {
+                m_missionBriefingWindow = EoUIRoot.get<MissionBriefingWindow>();
+                if (m_missionBriefingWindow == null)
+                {
+                    return;
+                }
+            }
             if (m_missionBriefingWindow.isActive() && m_missionBriefingWindow.mission != null)
             {
                 base.Fsm.Variables.GetFsmInt("missionIndex").Value = m_missionBriefingWindow.mission.mainMissionIndex + 1;
