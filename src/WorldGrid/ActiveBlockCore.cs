@@ -110,6 +110,7 @@ namespace WorldGrid
             {
                 if(m_availablePosInfo.IsOneStepToCloseZone(pos))
                 {
+                    ResetRotation();
                     var rotation = m_availablePosInfo.GetRotation(pos);
                     Rotate(rotation);
                     m_events.Invoke(new ActiveBlockPlaceOnGridEvent(pos.X, pos.Y, false));
@@ -122,6 +123,7 @@ namespace WorldGrid
             {
                 if (randomPositionIndex == posIndex++)
                 {
+                    ResetRotation();
                     var rotation = m_availablePosInfo.GetRotation(pos);
                     Rotate(rotation);
                     m_events.Invoke(new ActiveBlockPlaceOnGridEvent(pos.X, pos.Y, false));
