@@ -607,6 +607,7 @@ namespace WorldGrid {
         /// no neighbouring all-mountain block uses. This avoids matching orientations side by side.
         /// </summary>
         public void HandleGridItemMonoPrePlace(int x, int y, IGridItem gridItem, GameObject mono) {
+            var placedItemType = gridItem.ItemType;
             if (m_settingType == SharedTypes.SettingType.KINET && gridItem.ItemType == GridItemType.WORLD_BLOCK) {
                 // 4 mountains around a block
                 if (_check4mountains == null) {
@@ -662,7 +663,7 @@ namespace WorldGrid {
                 }
             }
 
-            if (gridItem.ItemType == GridItemType.WORLD_BLOCK) {
+            if (placedItemType == GridItemType.WORLD_BLOCK) {
                 AssignMaterialToBlock(mono);
             }
         }
@@ -867,7 +868,7 @@ namespace WorldGrid {
                 building.SaveData();
             }
 
-            return false;
+            return result;
         }
 
         /// <summary>
