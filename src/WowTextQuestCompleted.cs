@@ -6,6 +6,7 @@ public class WowTextQuestCompleted : WowText
 	public LootEffectController _lootEffect;	///< The particle effect played when text displayed
 	public UnityEngine.GameObject _collectEffect;///< The effect played after the text fades
 	private UnityEngine.GameObject _collectEffectInstance;///< Collect effect instance
+	private bool _etherRewardPending;			///< True while the reward is held as not collected
 	public float collectEffectDelay = 1.0f;		///< Time to wait between loot effect start and collect effect
 	public float lootEffectDelay = 0.5f;		///< Time to wait between collect effect and loot explosion at UI
 
@@ -14,6 +15,7 @@ public class WowTextQuestCompleted : WowText
         // The reward is held as not collected from here until just before it is credited, so it is
         // counted exactly once while the animation plays.
         LootManager.EtherNotCollected += UserData.QuestEtherReward;
+        _etherRewardPending = true;
 
 		yield return new UnityEngine.WaitForSeconds(this.collectEffectDelay);
 
@@ -46,6 +48,7 @@ public class WowTextQuestCompleted : WowText
 
         // The icon is hidden just as the ether is credited and flies from the effect position.
         UIForm.ui_setActiveRec(_etherIcon, false);
+        _etherRewardPending = false;
         LootManager.EtherNotCollected -= UserData.QuestEtherReward;
         LootManager.addEther(UserData.QuestEtherReward, opDisplayPos, false);
         Audio.SoundManager.Singleton.PlaySoundOneShot(MgSound.COLLECT_REWARD_ETHER);
@@ -53,6 +56,12 @@ public class WowTextQuestCompleted : WowText
 
     protected override void onDisable()
     {
+        if (_etherRewardPending)
+        {
+            _etherRewardPending = false;
+            LootManager.EtherNotCollected -= UserData.QuestEtherReward;
+            LootManager.addEther(UserData.QuestEtherReward, new UnityEngine.Vector3(0, 0, 0), false);
+        }
         if (_collectEffectInstance != null)
         {
             UnityEngine.Object.Destroy(_collectEffectInstance);
