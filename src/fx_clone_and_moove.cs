@@ -24,7 +24,7 @@ void Awake()
 {
 	// Seconds between clones; rate 4 gives one clone every 0.25 s.
 	trigger = 1.0f/rate;
-	currPos = transform.localPosition;
+	currPos = Vector3.zero;
 }
 //-------------------------------------------------------------------------
 void Update()
