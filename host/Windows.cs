@@ -24,7 +24,7 @@ public static partial class Program
         WindowParts(window);
         // What the window's own parts added is read in turn.
         Read(window, t, go);
-        // The player's own rows at the arena's bottom have no season timer, which a list's first row shows (LeaderboardList.2.cs:183).
+        // The player's own rows at the arena's bottom have no season timer, which a list's first row shows (LeaderboardListNode.cs:183).
         if (window is PvPArenaWindow arena)
             foreach (LeaderboardListNode node in Fields<LeaderboardListNode>(arena, "_playerLeaderboardNode", "_playerArmyNode"))
                 SetField(node, "_timerLabel", null);
