@@ -41,7 +41,7 @@ public static partial class Program
     /// </summary>
     static void WindowParts(UIWindow window)
     {
-        // A paged window finds its first page under its drag panel by type and copies it (PagedScrollWindow.2.cs:231).
+        // A paged window finds its first page under its drag panel by type and copies it (PagedScrollWindow.Generic.cs:231).
         for (Type t = window.GetType(); t != typeof(UIWindow); t = t.BaseType)
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(PagedScrollWindow<>))
             {
