@@ -121,9 +121,9 @@ public class ShopOfferWindow : UIWindow
 		{
 			// In non-info modes, free offers have no close button, so the buy button is the only
 			// way out.
-			bool flag = this.goodsPackage.resourceType == SharedTypes.UserResource.FREE;
-			UIForm.ui_setActiveRec(this._closeButton, !flag);
-			UIForm.ui_setActiveRec(this._spriteCloseFrame, !flag);
+			bool isFree = this.goodsPackage.resourceType == SharedTypes.UserResource.FREE;
+			UIForm.ui_setActiveRec(this._closeButton, !isFree);
+			UIForm.ui_setActiveRec(this._spriteCloseFrame, !isFree);
 		}
 	}
 	private bool _checkAndSetTimer()
@@ -264,8 +264,8 @@ public class ShopOfferWindow : UIWindow
 			case ShopOfferWindow.Mode.Normal:
 			{
 				// Logs goods id 0 when there is no goods package.
-				int num = (this.goodsPackage != null) ? this.goodsPackage.goodsId : 0;
-				Kontagent.ShopLog.OnOfferDeclined(num);
+				int goodsId = (this.goodsPackage != null) ? this.goodsPackage.goodsId : 0;
+				Kontagent.ShopLog.OnOfferDeclined(goodsId);
 				break;
 			}
 			}
