@@ -44,36 +44,36 @@ public class PageNavigation : UIForm
 			// step s (width plus gap), the first sits 1.5s left: s/2 + (4-2)s/2.
 			if (count % 2 == 0)
 			{
-				Vector3 vector = new Vector3(localPosition.x - (x + this.betweenSpace) / 2f - (float)(count - 2) * (x + this.betweenSpace) / 2f, localPosition.y, localPosition.z);
-				this.navigationButton.transform.localPosition = vector;
+				Vector3 firstPosition = new Vector3(localPosition.x - (x + this.betweenSpace) / 2f - (float)(count - 2) * (x + this.betweenSpace) / 2f, localPosition.y, localPosition.z);
+				this.navigationButton.transform.localPosition = firstPosition;
 				Vector3 position = this.navigationButton.transform.position;
 				Quaternion rotation = this.navigationButton.transform.rotation;
 				for (int i = 0; i < count - 1; i++)
 				{
-					GameObject gameObject = UnityEngine.Object.Instantiate(this.navigationButton.gameObject, position, rotation) as GameObject;
-					gameObject.transform.parent = this.navigationButton.transform.parent;
-					gameObject.transform.localScale = this.navigationButton.transform.localScale;
-					gameObject.transform.localPosition = new Vector3(vector.x + (x + this.betweenSpace) * (float)(i + 1), vector.y, vector.z);
-					this.m_addedGameobjects.Add(gameObject);
-					this.m_allObjects.Add(gameObject);
+					GameObject dot = UnityEngine.Object.Instantiate(this.navigationButton.gameObject, position, rotation) as GameObject;
+					dot.transform.parent = this.navigationButton.transform.parent;
+					dot.transform.localScale = this.navigationButton.transform.localScale;
+					dot.transform.localPosition = new Vector3(firstPosition.x + (x + this.betweenSpace) * (float)(i + 1), firstPosition.y, firstPosition.z);
+					this.m_addedGameobjects.Add(dot);
+					this.m_allObjects.Add(dot);
 				}
 			}
 			else
 			{
 				// For odd counts the middle dot stays on the original spot. With 5 dots, the first
 				// sits 2s left.
-				Vector3 vector2 = new Vector3(localPosition.x - (x + this.betweenSpace) * (float)(count / 2), localPosition.y, localPosition.z);
-				this.navigationButton.transform.localPosition = vector2;
-				Vector3 position2 = this.navigationButton.transform.position;
-				Quaternion rotation2 = this.navigationButton.transform.rotation;
+				Vector3 firstPosition = new Vector3(localPosition.x - (x + this.betweenSpace) * (float)(count / 2), localPosition.y, localPosition.z);
+				this.navigationButton.transform.localPosition = firstPosition;
+				Vector3 position = this.navigationButton.transform.position;
+				Quaternion rotation = this.navigationButton.transform.rotation;
 				for (int j = 0; j < count - 1; j++)
 				{
-					GameObject gameObject2 = UnityEngine.Object.Instantiate(this.navigationButton.gameObject, position2, rotation2) as GameObject;
-					gameObject2.transform.parent = this.navigationButton.transform.parent;
-					gameObject2.transform.localScale = this.navigationButton.transform.localScale;
-					gameObject2.transform.localPosition = new Vector3(vector2.x + (x + this.betweenSpace) * (float)(j + 1), vector2.y, vector2.z);
-					this.m_addedGameobjects.Add(gameObject2);
-					this.m_allObjects.Add(gameObject2);
+					GameObject dot = UnityEngine.Object.Instantiate(this.navigationButton.gameObject, position, rotation) as GameObject;
+					dot.transform.parent = this.navigationButton.transform.parent;
+					dot.transform.localScale = this.navigationButton.transform.localScale;
+					dot.transform.localPosition = new Vector3(firstPosition.x + (x + this.betweenSpace) * (float)(j + 1), firstPosition.y, firstPosition.z);
+					this.m_addedGameobjects.Add(dot);
+					this.m_allObjects.Add(dot);
 				}
 			}
 			// Each dot adds its width plus gap, then padding is added. The result is truncated to
