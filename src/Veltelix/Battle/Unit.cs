@@ -360,11 +360,11 @@ namespace Veltelix.Battle
 			base.OnDamage(damage, absrobed, damageInfo);
 			// Wounded fires only on the hit that crosses half health. With MaxHealth 100: health
 			// 60 hit for 15 goes to 45 and fires; a later drop from 45 to 30 does not.
-			int num = base.MaxHealth / 2;
+			int halfHealth = base.MaxHealth / 2;
 			// Health is already reduced here, so adding the damage back gives the value before the
 			// hit.
 			int health = this.Health + damage;
-			if (health > num && this.Health <= num && this.OnWoundedEvent != null)
+			if (health > halfHealth && this.Health <= halfHealth && this.OnWoundedEvent != null)
 			{
 				this.OnWoundedEvent(this);
 			}
@@ -374,10 +374,10 @@ namespace Veltelix.Battle
 		protected override void OnDeath(int damage, int absorbed, Damage damageInfo)
 		{
 			base.OnDeath(damage, absorbed, damageInfo);
-			int num = base.MaxHealth / 2;
+			int halfHealth = base.MaxHealth / 2;
 			// A killing blow that crosses half health fires Wounded before the death handling.
 			int health = this.Health + damage;
-			if (health > num && this.Health <= num && this.OnWoundedEvent != null)
+			if (health > halfHealth && this.Health <= halfHealth && this.OnWoundedEvent != null)
 			{
 				this.OnWoundedEvent(this);
 			}
@@ -465,57 +465,57 @@ namespace Veltelix.Battle
 		private void TryUsePassiveAbility(PassiveAbility ability, IUnitEvent reason)
 		{
 			// The roll is 1 to 100 inclusive, so chance 100 always passes and chance 0 never does.
-			int num = UnityEngine.Random.Range(1, 101);
+			int roll = UnityEngine.Random.Range(1, 101);
 			int chance = ability.GetChance();
-			if (num > chance)
+			if (roll > chance)
 			{
 				return;
 			}
-			bool flag = false;
-			bool flag2 = true;
+			bool hasSelfAction = false;
+			bool hasTargets = true;
 			foreach (AbilityAction abilityAction in ability.AbilityData.Actions)
 			{
 				if (abilityAction.Side == ActionSide.Self)
 				{
-					flag = true;
+					hasSelfAction = true;
 				}
 			}
-			List<ICell> list = null;
+			List<ICell> targets = null;
 			if (reason.Type == UnitEventType.AutoAbility)
 			{
 				UnitEvent.AutoAbility autoAbility = (UnitEvent.AutoAbility)reason;
-				list = autoAbility.Targets;
+				targets = autoAbility.Targets;
 			}
 			if (reason.Type == UnitEventType.SpecialAbility)
 			{
 				UnitEvent.SpecialAbility specialAbility = (UnitEvent.SpecialAbility)reason;
-				list = specialAbility.Targets;
+				targets = specialAbility.Targets;
 			}
-			if (list != null)
+			if (targets != null)
 			{
 				// Dead units are removed from the event's own target list, which changes it for
 				// anyone else holding it. i-- keeps the next item from being skipped.
-				for (int i = 0; i < list.Count; i++)
+				for (int i = 0; i < targets.Count; i++)
 				{
-					if (!list[i].IsEmpty)
+					if (!targets[i].IsEmpty)
 					{
-						if (list[i].Unit.IsDead)
+						if (targets[i].Unit.IsDead)
 						{
-							list.RemoveAt(i--);
+							targets.RemoveAt(i--);
 						}
 					}
 				}
-				if (flag)
+				if (hasSelfAction)
 				{
 					// Self-targeting actions add the caster's own cell, so the target list is not
 					// empty when only the caster remains.
-					list.Add(base.Cell);
+					targets.Add(base.Cell);
 				}
 				// Only auto and special ability events can be blocked by an empty target list;
 				// other events always get through.
-				flag2 = (list.Count != 0);
+				hasTargets = (targets.Count != 0);
 			}
-			if (flag2 && this.OnUsePassiveAbility(this, ability, reason))
+			if (hasTargets && this.OnUsePassiveAbility(this, ability, reason))
 			{
 				this.m_combatText.OnPassiveAbility(ability.AbilityData.Name);
 			}
@@ -662,25 +662,24 @@ namespace Veltelix.Battle
 
 		private void UpdateHealthBar()
 		{
-			float num = (float)this.MaxHealth;
-			int num2;
+			float maxHealth = (float)this.MaxHealth;
+			int maxShield;
 			if (base.StatusManager.AbsorbShield != null)
 			{
-				num2 = base.StatusManager.AbsorbShield.MaxValue;
+				maxShield = base.StatusManager.AbsorbShield.MaxValue;
 			}
 			else
 			{
-				num2 = 0;
+				maxShield = 0;
 			}
-			float num3 = (float)num2;
 			// Fraction of max health. With 30 of 120: 0.25. MaxHealth 0 gives a float division
 			// result, not an exception.
-			float healthValue = (float)this.Health / num;
+			float healthValue = (float)this.Health / maxHealth;
 			float shieldValue = base.StatusManager.Absorb;
 			this.HealthBar.SetHealthTimed(healthValue);
 			// The shield bar is scaled by the shield's max value, or 0 when there is no absorb
 			// shield.
-			this.HealthBar.SetShieldTimed(shieldValue, num3);
+			this.HealthBar.SetShieldTimed(shieldValue, maxShield);
 		}
 
 		public void SetPaused(bool paused)
