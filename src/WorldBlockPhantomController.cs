@@ -198,7 +198,7 @@ public class WorldBlockPhantomController : MonoBehaviour
 	{
 		// The delay is the longest chosen clip over all Animations, so no clip is cut off by
 		// destroy; with no Animation at all it stays 0 and the object goes at once.
-		float num = 0f;
+		float longestClip = 0f;
 		using (Dictionary<Animation, List<string>>.Enumerator enumerator = this._animations.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
@@ -208,16 +208,16 @@ public class WorldBlockPhantomController : MonoBehaviour
 				// order the states are enumerated in Awake.
 				if (current.Value.Count - 1 >= animIndex)
 				{
-					string text = current.Value[animIndex];
-					if (current.Key[text].length > num)
+					string clipName = current.Value[animIndex];
+					if (current.Key[clipName].length > longestClip)
 					{
-						num = current.Key[text].length;
+						longestClip = current.Key[clipName].length;
 					}
-					current.Key.Play(text);
+					current.Key.Play(clipName);
 				}
 			}
 		}
-		base.StartCoroutine(this._destroy(num));
+		base.StartCoroutine(this._destroy(longestClip));
 	}
 
 	private IEnumerator _destroy(float delay)
