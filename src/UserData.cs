@@ -292,10 +292,10 @@ public static class UserData
             {
                 // The timer runs only when wind is below the cap and server time is known, so no
                 // wind is earned against an unsynced clock.
-                bool flag = Stats.EtherWind < GameParamStorage.mgCommonParam.etherWindCap && Logic.ServerTimeRequestTask.timeReceived;
-                if (flag != timer.IsActive)
+                bool shouldRun = Stats.EtherWind < GameParamStorage.mgCommonParam.etherWindCap && Logic.ServerTimeRequestTask.timeReceived;
+                if (shouldRun != timer.IsActive)
                 {
-                    timer.IsActive = flag;
+                    timer.IsActive = shouldRun;
                 }
             }
         };
