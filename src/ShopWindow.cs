@@ -152,19 +152,19 @@ public class ShopWindow : UIWindow
 	{
 		// Number of columns that fit; with a view narrower than one item this is zero and the grid
 		// keeps its old layout.
-		int num = viewWidth / this._packageItemWidth;
-		if (num == 0)
+		int columns = viewWidth / this._packageItemWidth;
+		if (columns == 0)
 		{
 			return;
 		}
 		// Leftover width is shared out evenly between columns. Example: view 1000, item 300 gives
 		// 3 columns, 100 spare, each cell 333 wide.
-		int num2 = viewWidth - num * this._packageItemWidth;
-		int num3 = num2 / num;
+		int spareWidth = viewWidth - columns * this._packageItemWidth;
+		int extraWidth = spareWidth / columns;
 		this._packageGrid.arrangement = UIGrid.Arrangement.Horizontal;
 		this._packageGrid.sorted = true;
-		this._packageGrid.maxPerLine = num;
-		this._packageGrid.cellWidth = (float)(this._packageItemWidth + num3);
+		this._packageGrid.maxPerLine = columns;
+		this._packageGrid.cellWidth = (float)(this._packageItemWidth + extraWidth);
 		this._packageGrid.cellHeight = (float)this._packageItemHeight;
 		// Shifts the first column by half a cell so items are centred in their cells.
 		this._packageGrid.cornerPadding = Vector3.right * this._packageGrid.cellWidth / 2f;
@@ -407,11 +407,11 @@ public class ShopWindow : UIWindow
 	{
 		// Grid is rebuilt only when the clipped width in pixels changes, which keeps per-frame
 		// calls cheap.
-		int num = Mathf.RoundToInt(this._scrollView.panel.finalClipRegion.z);
-		if (num != this._lastViewWidth)
+		int clipWidth = Mathf.RoundToInt(this._scrollView.panel.finalClipRegion.z);
+		if (clipWidth != this._lastViewWidth)
 		{
-			this._setGridParameters(num - 2 * this._minSidePadding);
-			this._lastViewWidth = num;
+			this._setGridParameters(clipWidth - 2 * this._minSidePadding);
+			this._lastViewWidth = clipWidth;
 		}
 	}
 
