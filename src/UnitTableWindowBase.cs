@@ -850,13 +850,13 @@ public abstract class UnitTableWindowBase : UIWindow
         // laid out.
         Comparison<Transform> comparison = delegate (Transform t1, Transform t2)
         {
-            FusionCreatureSlot component = t1.GetComponent<FusionCreatureSlot>();
-            FusionCreatureSlot component2 = t2.GetComponent<FusionCreatureSlot>();
-            if (component.unitInstance.CollectionId == component2.unitInstance.CollectionId && component.unitInstance.CollectionId != -1)
+            FusionCreatureSlot slot1 = t1.GetComponent<FusionCreatureSlot>();
+            FusionCreatureSlot slot2 = t2.GetComponent<FusionCreatureSlot>();
+            if (slot1.unitInstance.CollectionId == slot2.unitInstance.CollectionId && slot1.unitInstance.CollectionId != -1)
             {
                 return 0;
             }
-            return this.sortBy(component.unitInstance, component2.unitInstance);
+            return this.sortBy(slot1.unitInstance, slot2.unitInstance);
         };
         // The start delay grows with a card's index in this sorted list. For example, with
         // initialDelay 0.2, betweenDelay 0.05 and index 3, the card starts at 0.2 + 3 * 0.05 =
@@ -869,8 +869,8 @@ public abstract class UnitTableWindowBase : UIWindow
         }
         // The last card is tweened separately because it is the only one that carries the
         // callback. It has the largest delay, so it finishes last when all durations are equal.
-        Transform key2 = list[list.Count - 1];
-        TgTween.MoveTo(key2, dictionary[key2], GameParamStorage.uiParam.durationFusionUI, GameParamStorage.uiParam.initialDelayFusionUI + (float)(list.Count - 1) * GameParamStorage.uiParam.betweenDelayFusionUI, false, Space.World, GameParamStorage.uiParam.curveFusionUI, null, null, null, null, callback);
+        Transform lastKey = list[list.Count - 1];
+        TgTween.MoveTo(lastKey, dictionary[lastKey], GameParamStorage.uiParam.durationFusionUI, GameParamStorage.uiParam.initialDelayFusionUI + (float)(list.Count - 1) * GameParamStorage.uiParam.betweenDelayFusionUI, false, Space.World, GameParamStorage.uiParam.curveFusionUI, null, null, null, null, callback);
     }
 
     /// <summary>
@@ -963,19 +963,19 @@ public abstract class UnitTableWindowBase : UIWindow
     private void checkVisibleNewUnits()
     {
         Vector4 finalClipRegion = this._scrollView.panel.finalClipRegion;
-        Vector3 vector = this._scrollView.panel.cachedTransform.TransformPoint(new Vector3(finalClipRegion.x - finalClipRegion.z / 2f, finalClipRegion.y - finalClipRegion.w / 2f, 0f));
-        Vector3 vector2 = this._scrollView.panel.cachedTransform.TransformPoint(new Vector3(finalClipRegion.x + finalClipRegion.z / 2f, finalClipRegion.y + finalClipRegion.w / 2f, 0f));
-        Bounds outerBounds = new Bounds(vector, Vector3.zero);
-        outerBounds.Encapsulate(vector2);
+        Vector3 minCorner = this._scrollView.panel.cachedTransform.TransformPoint(new Vector3(finalClipRegion.x - finalClipRegion.z / 2f, finalClipRegion.y - finalClipRegion.w / 2f, 0f));
+        Vector3 maxCorner = this._scrollView.panel.cachedTransform.TransformPoint(new Vector3(finalClipRegion.x + finalClipRegion.z / 2f, finalClipRegion.y + finalClipRegion.w / 2f, 0f));
+        Bounds outerBounds = new Bounds(minCorner, Vector3.zero);
+        outerBounds.Encapsulate(maxCorner);
         outerBounds.extents *= 1.1f;
         FusionCreatureSlot[] componentsInChildren = this._grid.transform.GetComponentsInChildren<FusionCreatureSlot>();
         foreach (FusionCreatureSlot fusionCreatureSlot in componentsInChildren)
         {
             Vector3 localPosition = fusionCreatureSlot.transform.localPosition;
-            vector = this._grid.transform.TransformPoint(new Vector3(localPosition.x - fusionCreatureSlot.width / 2f, localPosition.y - fusionCreatureSlot.height / 2f, 0f));
-            vector2 = this._grid.transform.TransformPoint(new Vector3(localPosition.x + fusionCreatureSlot.width / 2f, localPosition.y + fusionCreatureSlot.height / 2f, 0f));
-            Bounds bounds = new Bounds(vector, Vector3.zero);
-            bounds.Encapsulate(vector2);
+            minCorner = this._grid.transform.TransformPoint(new Vector3(localPosition.x - fusionCreatureSlot.width / 2f, localPosition.y - fusionCreatureSlot.height / 2f, 0f));
+            maxCorner = this._grid.transform.TransformPoint(new Vector3(localPosition.x + fusionCreatureSlot.width / 2f, localPosition.y + fusionCreatureSlot.height / 2f, 0f));
+            Bounds bounds = new Bounds(minCorner, Vector3.zero);
+            bounds.Encapsulate(maxCorner);
             if (outerBounds.Contains(bounds.min) && outerBounds.Contains(bounds.max) && !fusionCreatureSlot.unitInstance.WasViewed)
             {
                 UserData.UnitCollection.MarkAsViewed(fusionCreatureSlot.unitInstance.CollectionId);
