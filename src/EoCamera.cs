@@ -333,7 +333,7 @@ public class EoCamera : MonoBehaviour {
   void Awake() {
     camera.fieldOfView = CurrFov;
 
-    camera.nearClipPlane = 3f;
+    camera.nearClipPlane = NEAR_CLIP_PLANE;
     camera.farClipPlane = FAR_CLIP_PLANE;
 
     // Removes layer 8 from what this camera renders; other layers in the mask are left as they
