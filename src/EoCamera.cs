@@ -338,7 +338,7 @@ public class EoCamera : MonoBehaviour {
 
     // Removes layer 8 from what this camera renders; other layers in the mask are left as they
     // were.
-    camera.cullingMask &= ~(1 << 8);
+    camera.cullingMask &= ~(1 << EoUIRoot.UI_LAYER);
 
     m_center = CreateCameraCenter();
 
