@@ -336,7 +336,7 @@ namespace Veltelix.BattleLogic
 			int duration = action.GetDuration ();
 			// Power is rounded half up; the extra true argument to GetResult changes how the
 			// expression is evaluated.
-			int power = (int)((float)0.5f + AbilityExpression.GetResult (action.Expression, this.m_caster, this.m_target, abilityLevel, resultModifier, true));
+			int power = (int)(0.5f + AbilityExpression.GetResult (action.Expression, this.m_caster, this.m_target, abilityLevel, resultModifier, true));
 			switch (condition) {
 			case UnitCondition.Might:
 				// Attack, shield, defence, provocation and reflection effects get one extra turn;
