@@ -169,12 +169,12 @@ namespace Veltelix.BattleLogic
 				{
 					// Draws 1..TotalCount and walks the cumulative counts; with 2, 1 and 1 values
 					// 1-2 give Chaot, 3 gives Kinet and 4 gives Vital.
-					int num = s_random.Next(1, TotalCount + 1);
-					if (num <= m_chaotCount)
+					int roll = s_random.Next(1, TotalCount + 1);
+					if (roll <= m_chaotCount)
 						race = UnitRace.Chaot;
-					else if (num <= m_chaotCount + m_kinetCount)
+					else if (roll <= m_chaotCount + m_kinetCount)
 						race = UnitRace.Kinet;
-					else if (num <= m_chaotCount + m_kinetCount + m_vitalCount)
+					else if (roll <= m_chaotCount + m_kinetCount + m_vitalCount)
 						race = UnitRace.Vital;
 					else
 						throw new ArgumentException();
@@ -237,9 +237,9 @@ namespace Veltelix.BattleLogic
 			{
 				if (createInCellWithUnit)
 				{
-					bool flag = m_unitsWithoutGlyph.Count != 0;
-					int index = !flag ? s_random.Next(0, m_cellsWithoutGlyph.Count) : s_random.Next(0, m_unitsWithoutGlyph.Count);
-					cell = flag ? m_unitsWithoutGlyph[index].Cell : m_cellsWithoutGlyph[index];
+					bool unitsWithoutGlyph_Exists = m_unitsWithoutGlyph.Count != 0;
+					int index = !unitsWithoutGlyph_Exists ? s_random.Next(0, m_cellsWithoutGlyph.Count) : s_random.Next(0, m_unitsWithoutGlyph.Count);
+					cell = unitsWithoutGlyph_Exists ? m_unitsWithoutGlyph[index].Cell : m_cellsWithoutGlyph[index];
 				}
 				else
 				{
@@ -260,13 +260,13 @@ namespace Veltelix.BattleLogic
 			UnitRace unitRace = UnitRace.NoRace;
 			// If TotalCount is zero, Next(1, 1) returns 1, which fails every branch and gives
 			// NoRace.
-			int num = s_random.Next(1, TotalCount + 1);
+			int roll = s_random.Next(1, TotalCount + 1);
 
-			if (num <= m_chaotCount)
+			if (roll <= m_chaotCount)
 				unitRace = UnitRace.Chaot;
-			else if (num <= m_chaotCount + m_kinetCount)
+			else if (roll <= m_chaotCount + m_kinetCount)
 				unitRace = UnitRace.Kinet;
-			else if (num <= m_chaotCount + m_kinetCount + m_vitalCount)
+			else if (roll <= m_chaotCount + m_kinetCount + m_vitalCount)
 				unitRace = UnitRace.Vital;
 			else
 				unitRace = UnitRace.NoRace;
