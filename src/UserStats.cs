@@ -1962,8 +1962,8 @@ public class UserStats : IVersioned, IDataSyncData, ICallbacks
     public int CurrentMissionReplayCount
     {
         get {
-            int num = CompletedMissionsInfo.FindIndex((CompletedMissionInfo info) => info.Id == CurrentMissionId);
-            return num < 0 ? 0 : CompletedMissionsInfo[num].ReplayCount;
+            int index = CompletedMissionsInfo.FindIndex((CompletedMissionInfo info) => info.Id == CurrentMissionId);
+            return index < 0 ? 0 : CompletedMissionsInfo[index].ReplayCount;
         }
     }
 
@@ -2085,20 +2085,20 @@ public class UserStats : IVersioned, IDataSyncData, ICallbacks
     /// </summary>
     private CompletedMissionInfo GetCurrentMissionInfo()
     {
-        int num = CompletedMissionsInfo.FindIndex((CompletedMissionInfo info) => info.Id == CurrentMissionId);
-        CompletedMissionInfo info2 = null;
-        if (num < 0)
+        int index = CompletedMissionsInfo.FindIndex((CompletedMissionInfo info) => info.Id == CurrentMissionId);
+        CompletedMissionInfo missionInfo = null;
+        if (index < 0)
         {
-            info2 = new CompletedMissionInfo {
+            missionInfo = new CompletedMissionInfo {
                 Id = CurrentMissionId
             };
-            CompletedMissionsInfo.Add(info2);
+            CompletedMissionsInfo.Add(missionInfo);
         }
         else
         {
-            info2 = CompletedMissionsInfo[num];
+            missionInfo = CompletedMissionsInfo[index];
         }
-        return info2;
+        return missionInfo;
     }
 
 	[JsonIgnore]
