@@ -977,9 +977,8 @@ public static class Battle
             
             if(isSuccessfulRepick)
             {
-                // The listener is added after the local branches dispatch their event
-                // synchronously, so those events arrive before it listens; it is removed again on
-                // the first event it receives.
+                // The global event system queues the local branches' event, so it arrives after this
+                // listener is added; the listener is removed again on the first event it receives.
                 GameCore.Session.globalEventSystem.addListener<PvpEnemyRepickedEventData>(OnEnemyRepicked);
             }
             
