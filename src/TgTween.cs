@@ -870,7 +870,6 @@ public class TgTween : MonoBehaviour
         UpdateCustomTweens();
     }
 
-    readonly List<int> localVar_removedIds = new List<int>(10);
     readonly List<KeyValuePair<int, CustomTween>> localVar_customTweens = new List<KeyValuePair<int, CustomTween>>(16);
     /// <summary>
     /// Starts a custom tween lazily on its first frame, so its time base is taken from here and not
@@ -879,7 +878,6 @@ public class TgTween : MonoBehaviour
     /// </summary>
     private void UpdateCustomTweens()
     {
-        localVar_removedIds.Clear();
         localVar_customTweens.Clear();
         localVar_customTweens.AddRange(s_customTweensById);
 
@@ -906,11 +904,6 @@ public class TgTween : MonoBehaviour
                 }
                 customTween.Stop();
             }
-        }
-
-        for (int i = 0; i < localVar_removedIds.Count; i++)
-        {
-            s_customTweensById.Remove(localVar_removedIds[i]);
         }
     }
 
