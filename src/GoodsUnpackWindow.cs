@@ -86,8 +86,6 @@ public class GoodsUnpackWindow : UIWindow {
 
 				IGoods goods = shownGoods[i];
 
-				m_notUnpackedGoods.Add(goods);
-
 				goods.OnGet = delegate()
 				{
 					goodsPackage.Remove(goods);
