@@ -336,7 +336,7 @@ public class ShopWindow : UIWindow
 		}
 		this._disableAllPackageItems();
 		bool flag = false;
-		int num2 = 0;
+		int itemIndex = 0;
 		using (List<int>.Enumerator enumerator = this.selectedPagedCategory.pageNumbers.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
@@ -372,7 +372,7 @@ public class ShopWindow : UIWindow
 						ShopPackageItem shopPackageItem;
 						// More items than pooled views: clone the first view under the same parent
 						// and keep it in the pool for later.
-						if (this._packageItems.Count <= num2)
+						if (this._packageItems.Count <= itemIndex)
 						{
 							shopPackageItem = (UnityEngine.Object.Instantiate(this._packageItems[0]) as ShopPackageItem);
 							shopPackageItem.transform.parent = this._packageItems[0].transform.parent;
@@ -384,12 +384,12 @@ public class ShopWindow : UIWindow
 						}
 						else
 						{
-							shopPackageItem = this._packageItems[num2];
+							shopPackageItem = this._packageItems[itemIndex];
 						}
 						shopPackageItem.gameObject.SetActive(true);
-						shopPackageItem.name = "PackageItem_" + num2;
+						shopPackageItem.name = "PackageItem_" + itemIndex;
 						shopPackageItem.setPackageAndPlaceHolder(goodsPackage, Enumerable.FirstOrDefault<GoodsPackage>(this.goods, (GoodsPackage pkg) => pkg.goodsId == place.additionalGoodsId), place, this.serverTimeRequestTask);
-						num2++;
+						itemIndex++;
 					}
 				}
 			}
