@@ -48,14 +48,8 @@ namespace Veltelix.PlayMaker.Actions
         {
             // A negative time left means the delay has passed, so the action retries the focus
             // on every update until it succeeds.
-            if (m_timeLeft < 0.0f)
-            {
-                if (Focus())
-                    Finish();
-                return;
-            }
-
-            m_timeLeft -= Time.time;
+            if (m_timeLeft >= 0.0f)
+                m_timeLeft -= Time.time;
 
             if (m_timeLeft < 0.0f && Focus())
                 Finish();

@@ -43,14 +43,8 @@ namespace Veltelix.PlayMaker.Actions
 
         public override void OnUpdate()
         {
-            if (m_timeLeft < 0.0f)
-            {
-                if (Focus())
-                    Finish();
-                return;
-            }
-
-            m_timeLeft -= Time.time;
+            if (m_timeLeft >= 0.0f)
+                m_timeLeft -= Time.time;
 
             if (m_timeLeft < 0.0f && Focus())
                 Finish();
