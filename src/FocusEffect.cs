@@ -41,10 +41,10 @@ public class FocusEffect : MonoBehaviour
 	private Vector3 m_lastFocusedObjectPos = Vector3.zero * 1000;
 
 	/// <summary>
-	/// Static, so every FocusEffect shares one tween id and a new fade on one instance may replace
-	/// a running fade on another.
+	/// Each FocusEffect has a tween id of its own, so a new fade replaces only this instance's
+	/// running fade.
 	/// </summary>
-	private static int m_tgTweenId = TgTween.GetRandomId();
+	private int m_tgTweenId = TgTween.GetRandomId();
 	private MeshRenderer[] m_meshRenderers;
 	private Vector3 m_focusEffectStartScale = Vector3.zero;
 	private float m_materialScaleMultiplier = 1.0f;

@@ -165,5 +165,41 @@ namespace Game.Tests
             Object.DestroyImmediate(focusGo);
             Object.DestroyImmediate(checkboxGo);
         }
+
+        // A focus effect as its prefab holds it, shown, with its blackout on.
+        private static FocusEffect Focus(string name)
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            var focus = go.AddComponent<FocusEffect>();
+            Link(focus, "m_collider", go.AddComponent<BoxCollider>());
+            Link(focus, "m_meshRenderers", new MeshRenderer[0]);
+            go.SetActive(true);
+            var blackout = Child<UITexture>(go, "blackout");
+            blackout.material = new Material((Shader)null);
+            Link(focus, "m_blackout", blackout);
+            return focus;
+        }
+
+        // Two focus effects hidden by the same click each fade their blackout out and go away.
+        [Fact]
+        public void FocusEffect_TwoEffectsHiddenTogether_BothFadeOutAndGoAway()
+        {
+            var first = Focus("first");
+            var second = Focus("second");
+
+            first.Hide();
+            second.Hide();
+            for (int i = 0; i < 20; i++)
+            {
+                Engine.Step();
+            }
+
+            Assert.False(first.gameObject.activeSelf);
+            Assert.False(second.gameObject.activeSelf);
+
+            Object.DestroyImmediate(first.gameObject);
+            Object.DestroyImmediate(second.gameObject);
+        }
     }
 }
