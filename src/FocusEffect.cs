@@ -276,6 +276,7 @@ public class FocusEffect : MonoBehaviour
 		m_focusedWidget = null;
 		m_focusedGameObject = null;
 		m_focusOffset = offset;
+		m_hideCondition = null;
 		m_lastFocusedObjectPos = Vector3.zero * 1000;
 		ResetInputDelegates();
 
@@ -334,8 +335,7 @@ public class FocusEffect : MonoBehaviour
 		if (m_focusedGameObject == null)
 			return;
 
-		// Only this setter keeps a hide condition; the form setter leaves the previous one
-		// unchanged.
+		// Only this setter keeps a hide condition; the form and widget setters clear it.
 		m_hideCondition = hideCondition;
 		Vector3 pos = WorldToScreenPoint(go.transform.position + offset);
 		SetPosition(pos, Space.Self);

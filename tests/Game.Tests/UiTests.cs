@@ -174,6 +174,7 @@ namespace Game.Tests
             var focus = go.AddComponent<FocusEffect>();
             Link(focus, "m_collider", go.AddComponent<BoxCollider>());
             Link(focus, "m_meshRenderers", new MeshRenderer[0]);
+            Link(focus, "m_effect", Child<UIWidget>(go, "effect").gameObject);
             go.SetActive(true);
             var blackout = Child<UITexture>(go, "blackout");
             blackout.material = new Material((Shader)null);
@@ -200,6 +201,38 @@ namespace Game.Tests
 
             Object.DestroyImmediate(first.gameObject);
             Object.DestroyImmediate(second.gameObject);
+        }
+
+        // A tutorial focus on a button after one on a block that stays until the block is placed:
+        // the player's tap on the focused button closes the focus.
+        [Fact]
+        public void FocusEffect_ButtonFocusedAfterABlockWithAHideCondition_ClosesOnTheTap()
+        {
+            var camera = UiCamera();
+            var main = new GameObject("main camera");
+            main.tag = "MainCamera";
+            main.AddComponent<Camera>();
+            var focus = Focus("focus");
+            focus.ClickEnabled = true;
+            var root = new GameObject("ui root");
+            root.AddComponent<UIRoot>();
+            var block = new GameObject("block");
+            var button = Child<UIButton2>(root, "button");
+
+            focus.SetGameObject(block, () => false);
+            focus.SetUIForm(button);
+            focus.OnButtonClick(focus.Collider.gameObject);
+            for (int i = 0; i < 20; i++)
+            {
+                Engine.Step();
+            }
+
+            Assert.False(focus.gameObject.activeSelf);
+
+            foreach (var go in new[] { focus.gameObject, root, block, main, camera.gameObject })
+            {
+                Object.DestroyImmediate(go);
+            }
         }
     }
 }
