@@ -35,10 +35,10 @@ public class FocusEffect : MonoBehaviour
 	private Func<bool> m_hideCondition;
 	private Vector3 m_focusOffset = Vector3.zero;
 	/// <summary>
-	/// Vector3.zero * 1000 is still zero, so a target sitting exactly at the origin is treated as
-	/// already placed until it moves.
+	/// Vector3.one * 1000 is a place no target sits at, so the next update always moves the effect
+	/// onto a new target.
 	/// </summary>
-	private Vector3 m_lastFocusedObjectPos = Vector3.zero * 1000;
+	private Vector3 m_lastFocusedObjectPos = Vector3.one * 1000;
 
 	/// <summary>
 	/// Each FocusEffect has a tween id of its own, so a new fade replaces only this instance's
@@ -277,7 +277,7 @@ public class FocusEffect : MonoBehaviour
 		m_focusedGameObject = null;
 		m_focusOffset = offset;
 		m_hideCondition = null;
-		m_lastFocusedObjectPos = Vector3.zero * 1000;
+		m_lastFocusedObjectPos = Vector3.one * 1000;
 		ResetInputDelegates();
 
 		if (m_focusedForm == null)
@@ -305,7 +305,7 @@ public class FocusEffect : MonoBehaviour
 		m_focusedGameObject = null;
 		m_focusOffset = offset;
 		m_hideCondition = null;
-		m_lastFocusedObjectPos = Vector3.zero * 1000;
+		m_lastFocusedObjectPos = Vector3.one * 1000;
 		ResetInputDelegates();
 
 		if (m_focusedWidget == null)
@@ -329,7 +329,7 @@ public class FocusEffect : MonoBehaviour
 		m_focusedForm = null;
 		m_focusedWidget = null;
 		m_focusOffset = offset;
-		m_lastFocusedObjectPos = Vector3.zero * 1000;
+		m_lastFocusedObjectPos = Vector3.one * 1000;
 		ResetInputDelegates();
 
 		if (m_focusedGameObject == null)

@@ -150,6 +150,8 @@ namespace Game.Tests
             var focusCollider = focusGo.AddComponent<BoxCollider>();
             Link(focus, "m_collider", focusCollider);
             Link(focus, "m_meshRenderers", new MeshRenderer[0]);
+            Link(focus, "m_effect", Child<UIWidget>(focusGo, "effect").gameObject);
+            var camera = UiCamera();
             focusGo.SetActive(true);
             focus.ClickEnabled = true;
             focus.ClickColliderOnly = false;
@@ -164,6 +166,7 @@ namespace Game.Tests
 
             Object.DestroyImmediate(focusGo);
             Object.DestroyImmediate(checkboxGo);
+            Object.DestroyImmediate(camera.gameObject);
         }
 
         // A focus effect as its prefab holds it, shown, with its blackout on.
@@ -230,6 +233,30 @@ namespace Game.Tests
             Assert.False(focus.gameObject.activeSelf);
 
             foreach (var go in new[] { focus.gameObject, root, block, main, camera.gameObject })
+            {
+                Object.DestroyImmediate(go);
+            }
+        }
+
+        // A focus moved from a button onto a button in the middle of the screen, at the world's
+        // origin, goes onto it.
+        [Fact]
+        public void FocusEffect_MovedOntoAButtonAtTheOrigin_GoesOntoIt()
+        {
+            var camera = UiCamera();
+            var focus = Focus("focus");
+            var root = new GameObject("ui root");
+            root.AddComponent<UIRoot>();
+            var left = Child<UIButton2>(root, "left");
+            left.transform.localPosition = new Vector3(-100f, 0f, 0f);
+            var middle = Child<UIButton2>(root, "middle");
+
+            focus.SetUIForm(left);
+            focus.SetUIForm(middle);
+
+            Assert.Equal(middle.transform.position, focus.transform.GetChild(0).position);
+
+            foreach (var go in new[] { focus.gameObject, root, camera.gameObject })
             {
                 Object.DestroyImmediate(go);
             }
