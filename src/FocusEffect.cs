@@ -35,16 +35,16 @@ public class FocusEffect : MonoBehaviour
 	private Func<bool> m_hideCondition;
 	private Vector3 m_focusOffset = Vector3.zero;
 	/// <summary>
-	/// Vector3.zero * 1000 is still zero, so a target sitting exactly at the origin is treated as
-	/// already placed until it moves.
+	/// Vector3.one * 1000 is a place no target sits at, so the next update always moves the effect
+	/// onto a new target.
 	/// </summary>
-	private Vector3 m_lastFocusedObjectPos = Vector3.zero * 1000;
+	private Vector3 m_lastFocusedObjectPos = Vector3.one * 1000;
 
 	/// <summary>
-	/// Static, so every FocusEffect shares one tween id and a new fade on one instance may replace
-	/// a running fade on another.
+	/// Each FocusEffect has a tween id of its own, so a new fade replaces only this instance's
+	/// running fade.
 	/// </summary>
-	private static int m_tgTweenId = TgTween.GetRandomId();
+	private int m_tgTweenId = TgTween.GetRandomId();
 	private MeshRenderer[] m_meshRenderers;
 	private Vector3 m_focusEffectStartScale = Vector3.zero;
 	private float m_materialScaleMultiplier = 1.0f;
@@ -276,7 +276,8 @@ public class FocusEffect : MonoBehaviour
 		m_focusedWidget = null;
 		m_focusedGameObject = null;
 		m_focusOffset = offset;
-		m_lastFocusedObjectPos = Vector3.zero * 1000;
+		m_hideCondition = null;
+		m_lastFocusedObjectPos = Vector3.one * 1000;
 		ResetInputDelegates();
 
 		if (m_focusedForm == null)
@@ -304,7 +305,7 @@ public class FocusEffect : MonoBehaviour
 		m_focusedGameObject = null;
 		m_focusOffset = offset;
 		m_hideCondition = null;
-		m_lastFocusedObjectPos = Vector3.zero * 1000;
+		m_lastFocusedObjectPos = Vector3.one * 1000;
 		ResetInputDelegates();
 
 		if (m_focusedWidget == null)
@@ -328,14 +329,13 @@ public class FocusEffect : MonoBehaviour
 		m_focusedForm = null;
 		m_focusedWidget = null;
 		m_focusOffset = offset;
-		m_lastFocusedObjectPos = Vector3.zero * 1000;
+		m_lastFocusedObjectPos = Vector3.one * 1000;
 		ResetInputDelegates();
 
 		if (m_focusedGameObject == null)
 			return;
 
-		// Only this setter keeps a hide condition; the form setter leaves the previous one
-		// unchanged.
+		// Only this setter keeps a hide condition; the form and widget setters clear it.
 		m_hideCondition = hideCondition;
 		Vector3 pos = WorldToScreenPoint(go.transform.position + offset);
 		SetPosition(pos, Space.Self);

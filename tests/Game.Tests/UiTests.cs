@@ -150,6 +150,8 @@ namespace Game.Tests
             var focusCollider = focusGo.AddComponent<BoxCollider>();
             Link(focus, "m_collider", focusCollider);
             Link(focus, "m_meshRenderers", new MeshRenderer[0]);
+            Link(focus, "m_effect", Child<UIWidget>(focusGo, "effect").gameObject);
+            var camera = UiCamera();
             focusGo.SetActive(true);
             focus.ClickEnabled = true;
             focus.ClickColliderOnly = false;
@@ -164,6 +166,100 @@ namespace Game.Tests
 
             Object.DestroyImmediate(focusGo);
             Object.DestroyImmediate(checkboxGo);
+            Object.DestroyImmediate(camera.gameObject);
+        }
+
+        // A focus effect as its prefab holds it, shown, with its blackout on.
+        private static FocusEffect Focus(string name)
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            var focus = go.AddComponent<FocusEffect>();
+            Link(focus, "m_collider", go.AddComponent<BoxCollider>());
+            Link(focus, "m_meshRenderers", new MeshRenderer[0]);
+            Link(focus, "m_effect", Child<UIWidget>(go, "effect").gameObject);
+            go.SetActive(true);
+            var blackout = Child<UITexture>(go, "blackout");
+            blackout.material = new Material((Shader)null);
+            Link(focus, "m_blackout", blackout);
+            return focus;
+        }
+
+        // Two focus effects hidden by the same click each fade their blackout out and go away.
+        [Fact]
+        public void FocusEffect_TwoEffectsHiddenTogether_BothFadeOutAndGoAway()
+        {
+            var first = Focus("first");
+            var second = Focus("second");
+
+            first.Hide();
+            second.Hide();
+            for (int i = 0; i < 20; i++)
+            {
+                Engine.Step();
+            }
+
+            Assert.False(first.gameObject.activeSelf);
+            Assert.False(second.gameObject.activeSelf);
+
+            Object.DestroyImmediate(first.gameObject);
+            Object.DestroyImmediate(second.gameObject);
+        }
+
+        // A tutorial focus on a button after one on a block that stays until the block is placed:
+        // the player's tap on the focused button closes the focus.
+        [Fact]
+        public void FocusEffect_ButtonFocusedAfterABlockWithAHideCondition_ClosesOnTheTap()
+        {
+            var camera = UiCamera();
+            var main = new GameObject("main camera");
+            main.tag = "MainCamera";
+            main.AddComponent<Camera>();
+            var focus = Focus("focus");
+            focus.ClickEnabled = true;
+            var root = new GameObject("ui root");
+            root.AddComponent<UIRoot>();
+            var block = new GameObject("block");
+            var button = Child<UIButton2>(root, "button");
+
+            focus.SetGameObject(block, () => false);
+            focus.SetUIForm(button);
+            focus.OnButtonClick(focus.Collider.gameObject);
+            for (int i = 0; i < 20; i++)
+            {
+                Engine.Step();
+            }
+
+            Assert.False(focus.gameObject.activeSelf);
+
+            foreach (var go in new[] { focus.gameObject, root, block, main, camera.gameObject })
+            {
+                Object.DestroyImmediate(go);
+            }
+        }
+
+        // A focus moved from a button onto a button in the middle of the screen, at the world's
+        // origin, goes onto it.
+        [Fact]
+        public void FocusEffect_MovedOntoAButtonAtTheOrigin_GoesOntoIt()
+        {
+            var camera = UiCamera();
+            var focus = Focus("focus");
+            var root = new GameObject("ui root");
+            root.AddComponent<UIRoot>();
+            var left = Child<UIButton2>(root, "left");
+            left.transform.localPosition = new Vector3(-100f, 0f, 0f);
+            var middle = Child<UIButton2>(root, "middle");
+
+            focus.SetUIForm(left);
+            focus.SetUIForm(middle);
+
+            Assert.Equal(middle.transform.position, focus.transform.GetChild(0).position);
+
+            foreach (var go in new[] { focus.gameObject, root, camera.gameObject })
+            {
+                Object.DestroyImmediate(go);
+            }
         }
     }
 }
