@@ -1041,12 +1041,11 @@ public static class UserData
                     // after 120 s, the next after 300 s more, and the last 280 s stay as progress.
                     if (EtherWindTimer.TimeLeft <= elapsed)
                     {
+                        // The time left is subtracted before the reset, so the remainder is
+                        // consumed first and later steps deduct whole cooldowns.
+                        elapsed -= EtherWindTimer.TimeLeft;
                         EtherWindTimer.CurrentTime = 0;
                         Stats.IncrResource(UserResource.ETHER_WIND, 1);
-                        // The time is subtracted after the reset, so TimeLeft here is the full
-                        // cooldown rather than the remainder consumed first; later steps therefore
-                        // deduct whole cooldowns.
-                        elapsed -= EtherWindTimer.TimeLeft;
                     }
                     else
                     {

@@ -611,6 +611,38 @@ namespace Game.Tests
             Assert.Same(recycled, active.Value);
         }
 
+        // Offline time on the stats' load: with a 600 s cooldown, 120 s of it left and 1400 s
+        // away, the wind comes after 120 s and after two whole cooldowns more, and 80 s stay as
+        // progress.
+        [Fact]
+        public void EtherWindOnStatsLoad_TakesTheSavedRemainderFirst_ThenWholeCooldowns()
+        {
+            Asset("Serialized/WindParams.asset", "{ \"script\": \"GameParamStorage\", \"_mgCommonParam\": { \"_etherWindUnlockMissionId\": 1, \"_etherWindCap\": 5, \"_etherWindCooldownMin\": 10 } }");
+            Resources.Load("Serialized/WindParams", typeof(ScriptableObject));
+            TimerManager.ClearTimers();
+            UserData.InitTimers();
+            UserData.Stats.CompletedMissions.Add(1);
+            UserData.Stats.EtherWindCooldownTimeLeft = 120;
+            UserData.Stats.lastSaveOnlineTime = 100000;
+            var time = (Logic.ServerTimeRequestTask)Activator.CreateInstance(typeof(Logic.ServerTimeRequestTask), true);
+            typeof(Logic.ServerTimeRequestTask).GetProperty("serverTime").SetValue(time, 101400);
+            typeof(Logic.ServerTimeRequestTask).GetProperty("localTimeSinceStartup").SetValue(time, Mathf.RoundToInt(Time.realtimeSinceStartup));
+            typeof(Logic.ServerTimeRequestTask).GetProperty("state").SetValue(time, Logic.ServerTimeRequestTask.State.Success);
+            FieldInfo cached = typeof(Logic.ServerTimeRequestTask).GetField("s_requestTask", BindingFlags.NonPublic | BindingFlags.Static);
+            cached.SetValue(null, time);
+            try
+            {
+                UserData.OnStatsLoad();
+            }
+            finally
+            {
+                cached.SetValue(null, null);
+            }
+
+            Assert.Equal(3, UserData.Stats.EtherWind);
+            Assert.Equal(80, UserData.EtherWindTimer.CurrentTime);
+        }
+
         // An ambient effect of the island, activated, loops its animation past the clip's end.
         [Fact]
         public void AnActivatedAmbientEffect_LoopsItsAnimation()
