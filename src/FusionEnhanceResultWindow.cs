@@ -182,9 +182,11 @@ public class FusionEnhanceResultWindow : UIWindow
 		int currExpDeltaPerc = 0;
 		
 		// At most three level-ups are animated. Any extra levels are added to the starting level
-		// at once, so the label jumps and only the last three are played out.
+		// at once, so the label jumps and only the last three are played out. The skipped levels
+		// count off the normal levels as well, which stop at zero if the bonus paid for some of them.
 		if (levelUps > 3)
 		{
+			normalLevels = Mathf.Max(normalLevels - (levelUps-3), 0);
 			currLevel	+= levelUps-3;
 			levelUps	= 3;
 		}

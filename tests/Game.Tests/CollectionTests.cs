@@ -111,4 +111,56 @@ public class CollectionTests : IDisposable
         Assert.Equal(15, UserData.Stats.Gold);
         Assert.Equal(3, UserData.UnitCollection.Count);
     }
+
+    /// <summary>
+    /// An excellent fusion of five levels, three of them from the fusion and two from the bonus: of the five, the first
+    /// two are skipped and the last three played out, and the glow comes on at the first that the bonus paid for.
+    /// </summary>
+    [Fact]
+    public void AnExcellentFusionsResultGlowsAtTheFirstLevelTheBonusPaidFor()
+    {
+        // The game's constants and sounds, as the host's prefabs hold them: blank.
+        foreach (Type constants in new[] { typeof(MetagameConstants), typeof(MetagameSounds) })
+        {
+            var prefab = new GameObject(constants.Name);
+            prefab.AddComponent(constants);
+            Engine.MakePrefab(prefab);
+            Engine.AddResource("prefabs/metagame/" + constants.Name, prefab);
+        }
+        var root = new GameObject("ui root");
+        EoUIRoot.uiRoot = root.AddComponent<UIRoot>();
+        var go = new GameObject("FusionEnhanceResultWindow");
+        go.SetActive(false);
+        go.transform.parent = root.transform;
+        var window = go.AddComponent<FusionEnhanceResultWindow>();
+        window.animationType = UIWindow.AnimationType.None;
+        window.createBackgroundCollider = false;
+        var glow = new GameObject("glow");
+        glow.AddComponent<BoxCollider>();
+        foreach (FieldInfo field in typeof(FusionEnhanceResultWindow).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+            if (field.GetCustomAttribute<SerializeField>() != null && field.FieldType != typeof(UITweener.Method))
+            {
+                var part = new GameObject(field.Name);
+                part.transform.parent = go.transform;
+                field.SetValue(window, field.FieldType == typeof(GameObject) ? part : part.AddComponent(field.FieldType));
+            }
+        typeof(FusionEnhanceResultWindow).GetField("_excellentEffectPrefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(window, glow);
+        go.SetActive(true);
+        // As the fusion's HUD gives it: the experience gained, the bonus's 200 among the 500.
+        var excellent = new FusionResult { UnitBefore = Unit(1, 1), UnitAfter = Unit(1, 6), LevelDelta = 500, ExcellentExp = 200 };
+
+        window.show(excellent);
+        var effect = (GameObject)typeof(FusionEnhanceResultWindow).GetField("_excellentEffect", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window);
+        bool glowed = false;
+        for (int i = 0; i < 200 && !glowed; i++)
+        {
+            Engine.Step(0.05f);
+            glowed = effect.GetComponent<BoxCollider>().enabled;
+        }
+
+        Assert.True(glowed);
+        EoUIRoot._activeWindows.Clear();
+        UnityEngine.Object.DestroyImmediate(root);
+        UnityEngine.Object.DestroyImmediate(glow);
+    }
 }
