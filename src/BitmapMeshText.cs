@@ -201,9 +201,9 @@ public class BitmapMeshText : MonoBehaviour {
     }
 
     /// <summary>
-    /// Word-wraps Text when its rendered height on screen, through ToScreenSpace, is under a tenth
-    /// of the screen width, then greedily refills lines word by word, rebuilding the mesh for each
-    /// candidate line.
+    /// Word-wraps Text when its rendered extent on screen, through ToScreenSpace, reaches into the
+    /// left or right tenth of the screen width, then greedily refills lines word by word, rebuilding
+    /// the mesh for each candidate line.
     /// </summary>
     public void Format(Camera camera) {
         if (camera == null) {
@@ -211,7 +211,8 @@ public class BitmapMeshText : MonoBehaviour {
         }
         this.ApplyChanges();
 
-        if (ToScreenSpace(this.renderer.bounds, camera).x < Screen.width / 10f) {
+        Rect screenRect = ToScreenSpace(this.renderer.bounds, camera);
+        if (screenRect.x < Screen.width / 10f || screenRect.xMax > Screen.width * 9f / 10f) {
             // Splits on single spaces only, so existing newlines stay inside words and repeated
             // spaces give empty words.
             string[] words = this.Text.Split(' ');
@@ -227,7 +228,8 @@ public class BitmapMeshText : MonoBehaviour {
 
                 // A candidate line that fails the same test keeps the previous line and starts a
                 // new one with the current word.
-                if (ToScreenSpace(this.renderer.bounds, camera).x < Screen.width / 10f) {
+                screenRect = ToScreenSpace(this.renderer.bounds, camera);
+                if (screenRect.x < Screen.width / 10f || screenRect.xMax > Screen.width * 9f / 10f) {
                     newText.Add(strCurrLine);
                     strCurrLine = words[i];
                 }

@@ -87,4 +87,31 @@ public class TextTests : IDisposable
         Assert.True(keys.Length > 100);
         Assert.Empty(keys.Where(key => !TextStorage.TryGetText(key, out _)));
     }
+
+    /// <summary>
+    /// A left-anchored bitmap text that starts at the screen's middle is wrapped by Format before it reaches the
+    /// screen's right tenth, as a centred one is before its left tenth: it ran on past the screen's right edge.
+    /// </summary>
+    [Fact]
+    public void FormatWrapsALeftAnchoredTextBeforeTheScreensRightTenth()
+    {
+        var font = ScriptableObject.CreateInstance<BitmapFont>();
+        font.PageMaterials = new[] { new Material((Shader)null) };
+        font.Chars = new[] { new BitmapChar { Id = 'a', Size = new Vector2(32f, 32f), XAdvance = 32f }, new BitmapChar { Id = ' ', XAdvance = 32f } };
+        var camera = new GameObject("camera").AddComponent<Camera>();
+        camera.orthographic = true;
+        var text = new GameObject("text");
+        text.SetActive(false);
+        text.transform.position = new Vector3(0f, 0f, 10f);
+        var label = text.AddComponent<BitmapMeshText>();
+        label.Font = font;
+        label.Text = "aa aa aa aa";
+        text.SetActive(true);
+
+        label.Format(camera);
+
+        Assert.Equal("aa aa\naa aa", label.Text);
+        UnityEngine.Object.DestroyImmediate(text);
+        UnityEngine.Object.DestroyImmediate(camera.gameObject);
+    }
 }
