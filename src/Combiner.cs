@@ -504,6 +504,12 @@ public class Combiner : MonoBehaviour
                     }
                 }
 
+                // A 16-bit index reaches 65536 vertices at most: a group with more is left as it is,
+                // as a single object is.
+                if (numVertices > 65536)
+                {
+                    continue;
+                }
 
                 // GameObject that joined meshes attached to - batch
                 GameObject newGo = new GameObject();
