@@ -131,6 +131,9 @@ namespace Logic
 						return true;
 					}
 
+					if (UserData.Stats.RateUsState == null)
+						UserData.Stats.RateUsState = new SharedTypes.RateUsState();
+
 					RateUsRequest = RequestRateUsLogicTask.getCachedRequestOrCreate();
 					if (RateUsRequest.state == RequestRateUsLogicTask.State.Success)
 					{

@@ -282,6 +282,28 @@ public class ShopTests : IDisposable
         Assert.Equal(2, OffersLogic.getOfferState(1).promptedCount);
     }
 
+    /// <summary>
+    /// Stats that hold no rate-us state: once a first rate-us request has fetched the server's conditions, the next
+    /// takes them into a new state, and ends as they say (no mission checked yet: no window).
+    /// </summary>
+    [Fact]
+    public void RateUs_WithNoStoredState_TakesTheFetchedConditions()
+    {
+        SignIn(ShippedContent);
+        var first = new OfferRateUsRequestLogicTask();
+        GameCore.Session.TaskManager.addTask(first);
+        Run(() => first.isRemoving);
+        UserData.Stats.RateUsState = null;
+
+        var rateUs = new OfferRateUsRequestLogicTask();
+        GameCore.Session.TaskManager.addTask(rateUs);
+        Run(() => rateUs.isRemoving);
+
+        Assert.Equal(OfferRateUsRequestLogicTask.State.invalid, rateUs.state);
+        Assert.Equal(1, UserData.Stats.RateUsState.minMissionId);
+        Assert.Equal(3, UserData.Stats.RateUsState.cooldownValue);
+    }
+
     /// <summary>The Google Play user of the activity stand-in, with the quests given completed, signed in as the platform sign-in does it.</summary>
     Social.GooglePlaySocialPlugin GooglePlayUser(params string[] completedQuests)
     {
