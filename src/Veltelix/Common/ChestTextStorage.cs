@@ -49,7 +49,7 @@ namespace Veltelix.Common {
         }
 
         /// <summary>
-        /// Chests without ChestData are skipped. Only the name line is written for each chest.
+        /// Chests without ChestData are skipped. The desc and name lines are written for each chest.
         /// </summary>
         protected override void WriteValueToFile(ChestText value, Action<string> writeLine) {
             int key = value.Key;
@@ -58,6 +58,7 @@ namespace Veltelix.Common {
             }
 
 
+            writeLine(this.GetKeyValueLine(key, ChestText.FieldName_desc, value.Desc));
             writeLine(this.GetKeyValueLine(key, ChestText.FieldName_name, value.Name));
         }
 
