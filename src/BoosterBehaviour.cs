@@ -267,11 +267,11 @@ public class BoosterBehaviour : MonoBehaviour
         // Back key acts as a drag only while all three rings idle and are unlocked. The side is
         // picked from the even or odd second.
         if (!TopRing.isLocked &&
-            TopRing.state == BoosterRingBehaviour.RingState.idleRotating &&
+            TopRing.state == BoosterRingBehaviour.RingState.idle &&
             !MidRing.isLocked &&
-            MidRing.state == BoosterRingBehaviour.RingState.idleRotating &&
+            MidRing.state == BoosterRingBehaviour.RingState.idle &&
             !BottomRing.isLocked &&
-            BottomRing.state == BoosterRingBehaviour.RingState.idleRotating &&
+            BottomRing.state == BoosterRingBehaviour.RingState.idle &&
             Input.GetKeyUp(UIWindow.getKeyCodeForInput(UIWindow.InputEvent.ButtonBack))) {
             if ((int)Time.realtimeSinceStartup % 2 == 0) {
                 MidRing.onLeftDrag();

@@ -84,10 +84,12 @@ public class ShopJobTests : IDisposable
     /// <summary>
     /// A new player in mission 1's world buys the wooden booster in the shop (a copy of the content at 12 gold): the
     /// gold is paid, the booster shows, a swipe spins its rings open, a creature of its loot table comes out and its
-    /// card closes, and the server keeps the player's sixth creature and no letter.
+    /// card closes, and the server keeps the player's sixth creature and no letter. The back key spins the waiting rings as a swipe does.
     /// </summary>
-    [Fact]
-    public void ABoosterBoughtInTheShop_OpensIntoACreatureOfTheCollection()
+    [Theory]
+    [InlineData("swipe TopRing -100")]
+    [InlineData("key Escape")]
+    public void ABoosterBoughtInTheShop_OpensIntoACreatureOfTheCollection(string spin)
     {
         _server = HostRun.Server(null, HostRun.CopyOfTheShipped("Server", _folder, "RemoteDataService.GetRemoteData.json",
             "\"cost\": 30, \"baseCost\": 30", "\"cost\": 12, \"baseCost\": 12"));
@@ -97,7 +99,7 @@ public class ShopJobTests : IDisposable
             "tap Nodes/missionMapNormalNodePrefab(Clone)", "tap StoryWindow/Background Collider", "wait 20",
             "tap StoryWindow/Background Collider", "tap MissionBriefingWindow/_startButton", "wait 300",
             "tap QuestProgressWindow/_okButton", "tap MetagameBottomPanel/_shopButton", "tap ShopWindow/Category_0",
-            "tap PackageItem_1/_buyButton", "wait 60", "swipe TopRing -100", "wait 200", "tap UnitWindowRoot/_backgroundCollider", "wait 300",
+            "tap PackageItem_1/_buyButton", "wait 60", spin, "wait 200", "tap UnitWindowRoot/_backgroundCollider", "wait 300",
         });
 
         Stats stats = Synced(out UnitCollection units);
