@@ -337,8 +337,8 @@ class SocialPanelWindow : UIWindow
 		bool result = false;
 		foreach(MailboxEntry e in UserData.Stats.MailBox.Entries)
 		{
-			int index = 0;
-			if(index < 0)
+			int index = UserData.Stats.MailBox.Entries.IndexOf(e);
+			if(index >= _messageNodes.Count)
 			{
 				MessageboxNode node = Instantiate(_mbNodePrefab) as MessageboxNode;
 				node.transform.parent = _mailboxEntryTable.transform;

@@ -383,5 +383,22 @@ namespace Game.Tests
             Use(bob);
             Assert.Empty(FriendLists().friendList);
         }
+
+        // A letter that comes while the social panel's letters tab is open gets a row of its own there.
+        [Fact]
+        public void SocialPanel_ALetterComingWhileTheLettersTabIsOpen_GetsARow()
+        {
+            SignIn("Ann");
+            Stats("Ann");
+            ShippedParams();
+            GameCore.Session.SocialManager.friendLists = FriendLists();
+            SocialPanelWindow panel = Window<SocialPanelWindow>();
+            panel.show(UIWindow.WindowMode.NotAnimated);
+            Engine.Step();
+            Tap(panel, "_lettersTab");
+
+            UserData.Stats.MailBox.Add(new MailboxEntry { MessageType = MailboxEntry.Type.Gift });
+            Assert.Single(panel.GetComponentsInChildren<MessageboxNode>());
+        }
     }
 }
