@@ -544,7 +544,8 @@ public class UnitBehaviour : MonoBehaviour
         }
 
         // reassign skin shader
-        m_unitSkin.SetCurrent();
+        if (m_unitSkin != null)
+            m_unitSkin.SetCurrent();
 
         m_shaderAnimation = null;
     }
@@ -562,7 +563,7 @@ public class UnitBehaviour : MonoBehaviour
 
     public bool IsSkinAssigned(UnitSkinType skinType)
     {
-        return m_unitSkin.IsAssigned(skinType);
+        return m_unitSkin != null && m_unitSkin.IsAssigned(skinType);
     }
 
     public Bounds GetBounds()

@@ -411,6 +411,24 @@ namespace Game.Tests
             });
         }
 
+        /// <summary>
+        /// A unit whose prefab has no skin (as one that Unit gives its behaviour) goes back to the default mode, as a
+        /// disposed battle unit does, with no exception.
+        /// </summary>
+        [Fact]
+        public void AUnitWithNoSkinGoesBackToTheDefaultMode()
+        {
+            GameObject unit = new GameObject("unit");
+            unit.AddComponent<UnitEffectAnchor>();
+            UnitBehaviour behaviour = unit.AddComponent<UnitBehaviour>();
+            behaviour.Mode = UnitBehaviour.ModeType.Battle;
+
+            behaviour.Mode = UnitBehaviour.ModeType.Default;
+
+            Assert.Equal(UnitBehaviour.ModeType.Default, behaviour.Mode);
+            UnityEngine.Object.DestroyImmediate(unit);
+        }
+
         private static void WithShippedData(Action test)
         {
             // The built-in data, which the server's data bundle is made from: no bundle another test loaded.
