@@ -254,6 +254,16 @@ public class ShopPackageItem : UIForm
         GameCore.Session.globalEventSystem.addListener<Timer24Complete>(_onTimer24);
     }
 
+    private void OnDestroy()
+    {
+        // The session is dropped when the app quits, before its objects are destroyed.
+        if (GameCore.Session == null)
+            return;
+
+        GameCore.Session.globalEventSystem.removeListener<CrystalsBought>(_onCrystalsBought);
+        GameCore.Session.globalEventSystem.removeListener<Timer24Complete>(_onTimer24);
+    }
+
     private void updateCrystalsCost(GoodsPackage goodsPackage, int quantity)
     {
     }

@@ -341,4 +341,29 @@ public class ShopTests : IDisposable
 
         Assert.Equal(new[] { "achievement_three_creatures" }, AndroidActivity.Current.UnlockedAchievements);
     }
+
+    /// <summary>
+    /// A package tile that is destroyed is let go: the session's events, which keep a shown tile's price
+    /// current, hold it no more.
+    /// </summary>
+    [Fact]
+    public void PackageTile_Destroyed_IsLetGo()
+    {
+        typeof(GameCore).GetField("_session", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new LogicSession(null));
+        WeakReference tile = DestroyedTile();
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        GC.Collect();
+
+        Assert.False(tile.IsAlive);
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    static WeakReference DestroyedTile()
+    {
+        ShopPackageItem tile = new GameObject("PackageItem_0").AddComponent<ShopPackageItem>();
+        UnityEngine.Object.DestroyImmediate(tile.gameObject);
+        Engine.Step();
+        return new WeakReference(tile);
+    }
 }
