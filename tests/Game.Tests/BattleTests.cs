@@ -353,6 +353,36 @@ namespace Game.Tests
             Assert.Equal(96, defender.GetUnit(UnitPos.Left).Health);
         }
 
+        private class TestPassiveStorage : PassiveAbilityStorage
+        {
+            public static List<PassiveAbilityData> Pending = new List<PassiveAbilityData>();
+            public TestPassiveStorage() { m_items.AddRange(Pending); }
+        }
+
+        /// <summary>
+        /// A passive that strikes back at the cells its event names (as the arena passes an enemy's ability
+        /// event's caster) hits the named enemy alone.
+        /// </summary>
+        [Fact]
+        public void APassiveOnTheEventsTargetsHitsTheCellsTheEventNames()
+        {
+            Units(Unit(1, 10, 100), Unit(2, 1, 100));
+            var passive = new PassiveAbilityData();
+            Set(passive, "m_id", 7);
+            Set(passive, "m_actions", new List<AbilityAction> { Action(ActionType.Damage, ActionSide.Enemy, ActionTarget.Predefined, "[atk]") });
+            TestPassiveStorage.Pending = new List<PassiveAbilityData> { passive };
+            ScriptableObject.CreateInstance<TestPassiveStorage>();
+            Veltelix.Battle.Unit View(int id, UnitSide side, UnitPos pos) => new Veltelix.Battle.Unit(UnitInstance.CreateNotForCollection(id, 1, UnitVariation.Common), side, pos);
+            var agressor = new HeroLogic("a", UnitSide.Agressor, View(1, UnitSide.Agressor, UnitPos.Left));
+            var defender = new HeroLogic("d", UnitSide.Defender, View(2, UnitSide.Defender, UnitPos.Left), View(2, UnitSide.Defender, UnitPos.Center));
+            var field = Field(agressor, defender);
+
+            Veltelix.Battle.AbilityProcessor.ProcessPassive((Veltelix.Battle.Unit)agressor.GetUnit(UnitPos.Left), new PassiveAbility(7),
+                field.GetAllCells(), new List<ICell> { defender.GetUnit(UnitPos.Center).Cell }, field.GetAllCells());
+
+            Assert.Equal(new[] { 100, 90 }, defender.AllUnits.Select(u => u.Health));
+        }
+
         /// <summary>
         /// A new player's PvP enemy, from the shipped data, as Battle.EnterArenaPvP makes it before more units are
         /// unlocked: the first mission's generator of the unlocked units marked Include, an army of three of them.

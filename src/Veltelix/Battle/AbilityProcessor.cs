@@ -171,7 +171,7 @@ namespace Veltelix.Battle
                 return AbilityResult.CreateEmpty(caster);
             }
 
-            var targetsByAction = AbilityTargets.Get(caster, ability.AbilityData.Actions, allCells);
+            var targetsByAction = AbilityTargets.Get(caster, ability.AbilityData.Actions, targets, predefinedTargets);
             return ProcessActions(caster, targetsByAction, ability.Level, ability.ResultModifier, ability.AbilityData.HitEffectId, AbilityType.Passive);
         }
 
