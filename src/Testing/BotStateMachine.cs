@@ -80,15 +80,15 @@ namespace Testing
 		/// </summary>
 		public void changeState(BotState targetState)
 		{
-			// Nothing happens while no current state is set. Only a transition from an existing
-			// state runs beforeExit, records previousState, then runs beforeEnter on the target.
+			// Only a transition from an existing state runs beforeExit and records previousState;
+			// the first change sets the current state. beforeEnter runs on the target either way.
 			if (currentState != null)
 			{
 				currentState.beforeExit();
 				previousState = currentState;
-				allStates.TryGetValue(targetState, out currentState);
-				currentState.beforeEnter();
 			}
+			allStates.TryGetValue(targetState, out currentState);
+			currentState.beforeEnter();
 		}
 
 		private FsmState determineCurrentState()

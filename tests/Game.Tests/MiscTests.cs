@@ -135,5 +135,18 @@ namespace Game.Tests
             Assert.Equal(1, firstEnds);
             Assert.Equal(1, secondEnds);
         }
+
+        // The test bot's state machine enters the first state it is sent to, and runs it.
+        [Fact]
+        public void BotStateMachine_FirstChangeEntersTheState()
+        {
+            var machine = new Testing.BotStateMachine();
+            machine.initialize();
+
+            machine.changeState(Testing.BotState.Unauthorized);
+            machine.execute();
+            machine.changeState(Testing.BotState.Authorized);
+            machine.execute();
+        }
     }
 }
