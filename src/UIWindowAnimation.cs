@@ -403,11 +403,11 @@ public class UIWindowAnimation : IgnoreTimeScale
 			_sampleClip(evt, 0);
 			AnimationState animState = evt.addAnimState(animation);
 			// Backwards is done with a negative speed. The returned length is the clip state
-			// length, not scaled by speed.
+			// length over the speed, the time the clip plays.
 			animState.speed = evt.backwards ? -evt.speed : evt.speed;
 			animState.wrapMode = WrapMode.Once;
             animation.Play(animState.name, PlayMode.StopSameLayer);
-            return animState.length;
+            return animState.length / evt.speed;
 		}
 
 		return 0;
@@ -418,7 +418,7 @@ public class UIWindowAnimation : IgnoreTimeScale
 		if (evt != null && evt.clip != null)
 		{
 			AnimationState animState = evt.addAnimState(animation);
-			return animState.length;
+			return animState.length / evt.speed;
 		}
 
 		return 0;

@@ -165,5 +165,23 @@ namespace Game.Tests
             Object.DestroyImmediate(focusGo);
             Object.DestroyImmediate(checkboxGo);
         }
+
+        // A window's show clip set to twice its speed: the time its form waits for it is half the
+        // clip's length, when the clip is over.
+        [Fact]
+        public void WindowAnimation_ClipAtTwiceItsSpeed_LastsHalfItsLength()
+        {
+            var go = new GameObject("animated");
+            var clips = go.AddComponent<UIWindowAnimation>();
+            clips.onShowClip = new UIWindowAnimation.AnimEvent(new AnimationClip("show", 2f), true, 0, 0) { speed = 2f };
+
+            Assert.Equal(1f, clips.getAnimationDuration(UIForm.Event.showEvent));
+            Assert.Equal(1f, clips.onEvent(UIForm.Event.showEvent));
+            for (int i = 0; i < 11; i++)
+                Engine.Step(0.1f);
+            Assert.False(clips.isPlaying());
+
+            Object.DestroyImmediate(go);
+        }
     }
 }
