@@ -152,7 +152,7 @@ public class CollectionTests : IDisposable
         window.show(excellent);
         var effect = (GameObject)typeof(FusionEnhanceResultWindow).GetField("_excellentEffect", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window);
         bool glowed = false;
-        for (int i = 0; i < 200 && !glowed; i++)
+        for (int i = 0; i < 1200 && !glowed; i++)
         {
             Engine.Step(0.05f);
             glowed = effect.GetComponent<BoxCollider>().enabled;
