@@ -191,7 +191,7 @@ public class SwapArrowPanel : MonoBehaviour
 
     private void SetArrowMode(Dictionary<SwapArrowMode, SwapArrowWidget> widgets, SwapArrowMode mode)
     {
-        // None hides every arrow in the group. Otherwise the chosen arrow appears and the other
+        // Hide hides every arrow in the group. Otherwise the chosen arrow appears and the other
         // five fade out. A mode missing from the dictionary throws.
         SwapArrowWidget show = mode == SwapArrowMode.Hide ? null : widgets[mode];
         if (show != null)

@@ -24,8 +24,8 @@ namespace Logic
                 case ActionType.debug_error:
                     return new TClass<DebugErrorAction>();
             }
-            // For an unlisted type this returns null, so reading or writing Action with a non-none
-            // unlisted type throws NullReferenceException.
+            // For an unlisted type this returns null, so reading or writing Action with an unlisted type
+            // other than invalid throws NullReferenceException.
             return null;
         }
         public ActionType Type

@@ -67,7 +67,7 @@ namespace Logic
             // Every read deserializes a new object; changing it has no effect until it is assigned
             // back.
             get { return m_type == TriggerType.invalid || m_serialized == null ? null : GetGenericWrapper().Deserialize(m_serialized) as TriggerBase; }
-            // Ignored when the type is none, so such a wrapper never holds any state.
+            // Ignored when the type is invalid, so such a wrapper never holds any state.
             set { if (m_type != TriggerType.invalid) { m_serialized = GetGenericWrapper().Serialize(value); } }
         }
 
