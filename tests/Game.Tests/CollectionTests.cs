@@ -119,14 +119,7 @@ public class CollectionTests : IDisposable
     [Fact]
     public void AnExcellentFusionsResultGlowsAtTheFirstLevelTheBonusPaidFor()
     {
-        // The game's constants and sounds, as the host's prefabs hold them: blank.
-        foreach (Type constants in new[] { typeof(MetagameConstants), typeof(MetagameSounds) })
-        {
-            var prefab = new GameObject(constants.Name);
-            prefab.AddComponent(constants);
-            Engine.MakePrefab(prefab);
-            Engine.AddResource("prefabs/metagame/" + constants.Name, prefab);
-        }
+        HostRun.GameConstPrefabs();
         var root = new GameObject("ui root");
         EoUIRoot.uiRoot = root.AddComponent<UIRoot>();
         var go = new GameObject("FusionEnhanceResultWindow");

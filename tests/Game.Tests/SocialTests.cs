@@ -145,6 +145,7 @@ namespace Game.Tests
         {
             if (_uiRoot == null)
             {
+                HostRun.GameConstPrefabs();
                 _uiRoot = new GameObject("ui root");
                 EoUIRoot.uiRoot = _uiRoot.AddComponent<UIRoot>();
                 _camera = new GameObject("ui camera").AddComponent<Camera>().gameObject.AddComponent<UICamera>();

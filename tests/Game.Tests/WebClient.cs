@@ -114,6 +114,16 @@ static class HostRun
         return data;
     }
 
+    /// <summary>
+    /// GameConst's constants and sounds, as the host builds them at its start: GameConst loads them once in a
+    /// process, and fails for good in a process where they were missing.
+    /// </summary>
+    public static void GameConstPrefabs()
+    {
+        foreach (string builder in new[] { "MetagameConstants", "MetagameSounds" })
+            typeof(Program).GetMethod(builder, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+    }
+
     public static string RepositoryRoot()
     {
         string folder = AppContext.BaseDirectory;
